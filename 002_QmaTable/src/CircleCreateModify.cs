@@ -1,0 +1,7 @@
+/// <summary>
+/// Club create and edit scene; adds nothing to the base.
+/// </summary>
+public class CircleCreateModify : CircleSceneBase
+{
+
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Root flow for the club scenes; adds nothing to SceneFlowBase.
+/// </summary>
+public class CircleRootScene : SceneFlowBase
+{
+
+}

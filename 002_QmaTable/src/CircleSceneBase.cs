@@ -1,0 +1,11 @@
+using UnityEngine;
+using TMPro;
+using UnityEngine.UI;
+
+/// <summary>
+/// サークル関連のシーンベースクラス
+/// </summary>
+public class CircleSceneBase : MyPageSceneBase
+{
+
+}

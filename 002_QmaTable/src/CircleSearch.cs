@@ -1,0 +1,6 @@
+/// <summary>
+/// Club search scene; adds nothing to the base.
+/// </summary>
+public class CircleSearch : CircleSceneBase {
+
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class EaseTest : MonoBehaviour
+{
+	void Start()
+	{
+	}
+
+	void Update()
+	{
+	}
+}

@@ -1,0 +1,9 @@
+namespace GooglePlayGames.BasicApi.Multiplayer
+{
+    using GooglePlayGames.OurUtils;
+
+    /// <summary>
+    /// Receives the match plus a flag saying whether to launch it directly.
+    /// </summary>
+    public delegate void MatchDelegate(TurnBasedMatch match, bool shouldAutoLaunch);
+}

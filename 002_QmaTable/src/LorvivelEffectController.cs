@@ -1,0 +1,24 @@
+using UnityEngine;
+
+public class LorvivelEffectController : MonoBehaviour {
+	public GameObject objMyself;
+
+	// Timer counter
+	private float fCurTime = 0;
+	public float fMaxTime = 3;
+
+	// Use this for initialization
+	void Start () {
+		fCurTime = 0;
+	}
+	
+	// Update is called once per frame
+	void Update () {
+		// The timer never resets after the object hides, so enabling it again hides it on the next
+		// frame.
+		fCurTime += Time.deltaTime;
+		if( fCurTime >= fMaxTime && objMyself.activeSelf == true) {
+			objMyself.SetActive(false);
+		}
+	}
+}

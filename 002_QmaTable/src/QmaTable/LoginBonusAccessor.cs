@@ -1,0 +1,84 @@
+using System.Collections.Generic;
+using UnityEngine;
+using QmaEnums;
+using QmaTableTypes;
+
+namespace QmaTable
+{
+    /// <summary>
+    /// LoginBonus.
+    /// </summary>
+    public class LoginBonusAccessor : AccessorBase
+    {
+        /// <summary>
+        /// アセット情報.
+        /// </summary>
+        [SerializeField]
+        protected List<LoginBonusDetail> detailList = new List<LoginBonusDetail>();
+
+        /// <summary>
+        /// インスタンス.
+        /// </summary>
+        private static LoginBonusAccessor instance = null;
+
+        /// <summary>
+        /// constructor.
+        /// </summary>
+        private LoginBonusAccessor()
+        {
+        }
+
+        /// <summary>
+        /// インスタンス取得.
+        /// </summary>
+        /// <returns>インスタンス</returns>
+        public static LoginBonusAccessor GetInstance()
+        {
+            // Loaded lazily on first call; a null load is retried on the next call.
+            if( instance == null )
+            {
+                instance = AssetBundleManager.CreateResource<LoginBonusAccessor>( "table", "Assets/Bundle/Table/ms_login_bonus.asset" );
+                if( instance != null )
+                {
+                    // 拡張初期化.
+                    instance.LoadExtension();
+                }
+            }
+            return instance;
+        }
+
+        /// <summary>
+        /// 解放.
+        /// </summary>
+        public static void Unload()
+        {
+            if( instance != null )
+            {
+                // 拡張解放.
+                instance.UnloadExtension();
+            }
+            // Cleared unconditionally so the next GetInstance reloads the asset.
+            instance = null;
+        }
+
+        /// <summary>
+        /// 取得;.
+        /// </summary>
+        /// <param name="_bonus_id">カラムの値.</param>
+        /// <returns>指定カラムの一致する行.見つからない場合は空を返します.</returns>
+        public LoginBonusDetail Find( uint _bonus_id )
+        {
+            for( int ii = 0; ii < detailList.Count; ++ii )
+            {
+                LoginBonusDetail wk_detail = detailList[ii];
+                // The first row with the id wins.
+                if( wk_detail.bonus_id == _bonus_id )
+                {
+                    return wk_detail;
+                }
+            }
+            // A miss yields a default row, never null.
+            return new LoginBonusDetail();
+        }
+    }
+}

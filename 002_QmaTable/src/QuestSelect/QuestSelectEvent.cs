@@ -1,0 +1,20 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using TMPro;
+using DarkTonic.MasterAudio;
+
+
+
+namespace QuestSelect
+{
+	/// <summary>
+	/// Unity event type carrying the selected quest button, so the button can be passed to
+	/// listeners.
+	/// </summary>
+	public class QuestSelectEvent : UnityEvent<QuestButtonBase>
+	{
+
+	}
+}
