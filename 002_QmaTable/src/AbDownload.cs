@@ -42,7 +42,7 @@ class AbDownLoadDataFromCDN : AbDownloadDataBase
             // A failure to build the URL is reported as UnConnectionError with no exception, and
             // the coroutine ends without starting a download.
             uriPlatform = AbUtil.GetUrl(filename, 
-                (info.IsDebug()) ? AbUtil.AssetType.Debug : AbUtil.AssetType.Release);
+                (info.IsDebug()) ? AbUtil.AssetType.Debug : AbUtil.AssetType.AssetBundle);
         }
         catch (Exception)
         {
@@ -103,7 +103,7 @@ class AbDownLoadDataFromExternal : AbDownloadDataBase
     {
         string filename = Utils.MakeHashName(info.name);
         string pathSrc = AbUtil.GetExStorageAssetBundlePath(filename);
-		string pathDst = AbUtil.GetAssetBundleSavePath(filename, (info.IsDebug()) ? AbUtil.AssetType.Debug : AbUtil.AssetType.Release);
+		string pathDst = AbUtil.GetAssetBundleSavePath(filename, (info.IsDebug()) ? AbUtil.AssetType.Debug : AbUtil.AssetType.AssetBundle);
 		if ( info.IsDebug() )
 		{
 			pathSrc = AbUtil.GetExStorageAssetBundlePathDebug(filename);
@@ -284,8 +284,8 @@ class AbDownLoadDataFromStreamingAssets : AbDownloadDataBase
     override public IEnumerator CoDownload(AbConfig.ABInfo info)
     {
         string filename = Utils.MakeHashName(info.name);
-        string pathSrc = AbUtil.GetStreamingAssetPath(filename, (info.IsDebug()) ? AbUtil.AssetType.Debug : AbUtil.AssetType.Release);
-		string pathDst = AbUtil.GetAssetBundleSavePath(filename, (info.IsDebug()) ? AbUtil.AssetType.Debug : AbUtil.AssetType.Release);
+        string pathSrc = AbUtil.GetStreamingAssetPath(filename, (info.IsDebug()) ? AbUtil.AssetType.Debug : AbUtil.AssetType.AssetBundle);
+		string pathDst = AbUtil.GetAssetBundleSavePath(filename, (info.IsDebug()) ? AbUtil.AssetType.Debug : AbUtil.AssetType.AssetBundle);
         string path;
 
         if (Application.platform == RuntimePlatform.Android)

@@ -158,7 +158,7 @@ public class AbmBehaviourMaster : AbmBehaviour
         }
 
         AssetBundleManager.ABData data = assetBundles[name];
-        if(data.status==AssetBundleManager.ABData.STATUS.Empty)
+        if(data.status==AssetBundleManager.ABData.STATUS.Init)
         {
             return (0);
         }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 public class AchievementPage : MonoBehaviour
 {
@@ -134,7 +134,7 @@ public class AchievementPage : MonoBehaviour
     /// </summary>
     private void CreateAchievementNode()
     {
-        GameRequest.Achievement.GetAchievementList((_parameter) => ApiCallbackGetAchievementList(_parameter));
+        GameRequest.Achievement.GetAchievementList((_parameter) => ApiCallbackGetAchievementList(_parameter), null, null);
     }
 
     /// <summary>

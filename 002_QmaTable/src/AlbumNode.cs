@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using TMPro;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// A collection card node that shows the training level, gauge and bonuses, with train and move
@@ -369,7 +369,7 @@ public class AlbumNode : MonoBehaviour
 		}
 
 		// 修練経験値をまとめて消費する.
-		GameRequest.Fragments.MultiLevelUp( _fragmentsId, multiLevelUpCallback, _fragmentsId );
+		GameRequest.Fragments.MultiLevelUp( _fragmentsId, multiLevelUpCallback, _fragmentsId, null );
 	}
 
 	//修練通信のコールバック

@@ -1,7 +1,6 @@
 using System.Security.Cryptography;
 using UnityEngine;
 using UnityEngine.Events;
-using Quaveren;
 
 // animator.json用のステートビヘイビア
 public class AnimationEventMuteOption : StateMachineBehaviour

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Master;
+using static Master;
 using System.Collections;
 using System.Collections.Generic;
 using System;

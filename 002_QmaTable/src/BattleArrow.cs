@@ -473,7 +473,7 @@ public class BattleArrow : BattleEventBase
 				// Materials are cloned before the texture is swapped, so shared materials on the
 				// prefab and other normal arrows keep their original texture.
 				QmaAvatarUtil.CloneMaterials(child.gameObject);
-				QmaAvatarUtil.ReplaceTexture(child.gameObject, _arrowTex);
+				QmaAvatarUtil.ReplaceTexture(child.gameObject, _arrowTex, null, false);
 				QmaAvatarUtil.ReplaceCubemap(child.gameObject, _arrowTex.name);
 			}
 		}

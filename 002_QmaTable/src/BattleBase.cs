@@ -2,11 +2,9 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
-using Master;
+using static Master;
 using UnityEngine.SceneManagement;
 using GameEffects;
-using BlueMoon;
-using QMA0201;
 
 public abstract class BattleBase : SceneFlowBase
 {

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 
-using BlueMoon;
-using QMA0201;
 using UnityEngine;
 using QmaEnums;
 using QmaTableTypes;

@@ -64,7 +64,7 @@ public class BattleContinuousQuiz : BattleEventBase
     protected int _resultEffectEndCnt;
 
     protected PlayerProgress[] _eachPlayerProgress;
-    protected Collider[] _playerColliders = new Collider[Define.Party.MaxMember];
+    protected Collider[] _playerColliders = new Collider[Const.Party.MemberMax];
     private HitPropCallback _hitCallback;
 
     protected class PlayerProgress
@@ -90,8 +90,8 @@ public class BattleContinuousQuiz : BattleEventBase
     {
         base.Awake();
 
-        _eachPlayerProgress = new PlayerProgress[Define.Party.MaxMember];
-        for (int i = 0; i < Define.Party.MaxMember; i++)
+        _eachPlayerProgress = new PlayerProgress[Const.Party.MemberMax];
+        for (int i = 0; i < Const.Party.MemberMax; i++)
         {
             _eachPlayerProgress[i] = new PlayerProgress();
         }
@@ -113,7 +113,7 @@ public class BattleContinuousQuiz : BattleEventBase
             }, true);
         }
 
-        for (int i = 0; i < Define.Party.MaxMember; i++)
+        for (int i = 0; i < Const.Party.MemberMax; i++)
         {
             Collider col = Instantiate(_playerCollider);
             BattleUnitPlayer player = stage.GetBattlePlayerFromOriginIndex(i);
@@ -131,7 +131,7 @@ public class BattleContinuousQuiz : BattleEventBase
     }
     protected void Update()
     {
-        for(int viewIdx = 0; viewIdx < Define.Party.MaxMember; viewIdx++)
+        for(int viewIdx = 0; viewIdx < Const.Party.MemberMax; viewIdx++)
         {
             PlayerProgress progress = _eachPlayerProgress[viewIdx];
             BattleUnitPlayer player = stage.GetBattlePlayerFromViewIndex(viewIdx);
@@ -353,7 +353,7 @@ public class BattleContinuousQuiz : BattleEventBase
 
             System.Func<bool> waitRunEnd = () =>
             {
-                for (int i = 0; i < Define.Party.MaxMember; i++)
+                for (int i = 0; i < Const.Party.MemberMax; i++)
                 {
                     PlayerProgress progress = _eachPlayerProgress[i];
                     if (progress._src != progress._dest) return false;
@@ -376,7 +376,7 @@ public class BattleContinuousQuiz : BattleEventBase
         _successCnt = 0;
         _resultEffectEndCnt = 0;
 
-        for (int viewIdx = 0; viewIdx < Define.Party.MaxMember; viewIdx++)
+        for (int viewIdx = 0; viewIdx < Const.Party.MemberMax; viewIdx++)
         {
             PlayerProgress progress = _eachPlayerProgress[viewIdx];
             // Players who reached the quota are counted as successes and left where they stand.
@@ -402,7 +402,7 @@ public class BattleContinuousQuiz : BattleEventBase
 
         System.Func<bool> waitRunEnd = () =>
         {
-            for (int i = 0; i < Define.Party.MaxMember; i++)
+            for (int i = 0; i < Const.Party.MemberMax; i++)
             {
                 PlayerProgress progress = _eachPlayerProgress[i];
                 if (progress._src != progress._dest) return false;
@@ -431,7 +431,7 @@ public class BattleContinuousQuiz : BattleEventBase
         // 全エリアオブジェクト削除
         foreach (var areaProps in _eventArea._propAreas)
         {
-            for (int viewIdx = 0; viewIdx < Define.Party.MaxMember; viewIdx++)
+            for (int viewIdx = 0; viewIdx < Const.Party.MemberMax; viewIdx++)
             {
                 EventAreaProp prop = areaProps[viewIdx].GetComponent<EventAreaProp>();
                 // Only the EventAreaProp components are removed, which stops further collision
@@ -447,7 +447,7 @@ public class BattleContinuousQuiz : BattleEventBase
 
             yield return ShiftStageObject();
 
-            for(int viewIdx = 0; viewIdx < Define.Party.MaxMember; viewIdx++)
+            for(int viewIdx = 0; viewIdx < Const.Party.MemberMax; viewIdx++)
             {
                 PlayerProgress progress = _eachPlayerProgress[viewIdx];
                 if (progress._correctCnt >= _quizQuota) continue;
@@ -463,7 +463,7 @@ public class BattleContinuousQuiz : BattleEventBase
         {
             if (_successCnt != 0)
             {
-                for (int viewIdx = 0; viewIdx < Define.Party.MaxMember; viewIdx++)
+                for (int viewIdx = 0; viewIdx < Const.Party.MemberMax; viewIdx++)
                 {
                     PlayerProgress progress = _eachPlayerProgress[viewIdx];
                     if (progress._correctCnt >= _quizQuota) continue;
@@ -495,7 +495,7 @@ public class BattleContinuousQuiz : BattleEventBase
         {
             shiftEndCnt++;
         };
-        for (int viewIdx = 0; viewIdx < Define.Party.MaxMember; viewIdx++)
+        for (int viewIdx = 0; viewIdx < Const.Party.MemberMax; viewIdx++)
         {
             PlayerProgress progress = _eachPlayerProgress[viewIdx];
             BattleUnitPlayer player = stage.GetBattlePlayerFromOriginIndex(viewIdx);
@@ -536,7 +536,7 @@ public class BattleContinuousQuiz : BattleEventBase
         stage.stageBg.SetScroll(false);
         StopCoroutine(shiftHnd);
 
-        for (int viewIdx = 0; viewIdx < Define.Party.MaxMember; viewIdx++)
+        for (int viewIdx = 0; viewIdx < Const.Party.MemberMax; viewIdx++)
         {
             PlayerProgress progress = _eachPlayerProgress[viewIdx];
             if (progress._coMoveHandle != null)

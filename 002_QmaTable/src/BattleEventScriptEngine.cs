@@ -82,9 +82,11 @@ public class BattleEventScriptEngine : UnityEngine.MonoBehaviour
         manager.AddFunction("歩行停止", new QScript.Function.Battle.NeutralSceneFunction(commandsImplements));
         manager.AddFunction("生成", new QScript.Function.Battle.CreatePropFunction(commandsImplements));
         manager.AddFunction("座標設定", new QScript.Function.Battle.SetPropPositionFunction(commandsImplements));
+        manager.AddFunction("座標設定MT", new QScript.Function.Battle.SetPropPositionMTFunction(commandsImplements));
 		manager.AddFunction("回転設定", new QScript.Function.Battle.SetPropRotationFunction(commandsImplements));
 		manager.AddFunction("表示設定", new QScript.Function.Battle.ChangeActiveFunction(commandsImplements));
 		manager.AddFunction("移動", new QScript.Function.Battle.MoveToFunction(commandsImplements));
+		manager.AddFunction("移動MT", new QScript.Function.Battle.MoveToMTFunction(commandsImplements));
         manager.AddFunction("アニメーション設定", new QScript.Function.Battle.SetAnimationTriggerFunction(commandsImplements));
         manager.AddFunction("文字列置き換え", new QScript.Function.Battle.FormatTextFunction(commandsImplements));
         manager.AddFunction("セリフ", new QScript.Function.Battle.SetSerifTextFunction(commandsImplements));

@@ -1,5 +1,3 @@
-using QAssembly;
-using QDebug;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -110,7 +110,7 @@ public class BattlePickpocket : BattleEventBase
         return GameFlyText.Create(flytext, Vector3.zero,
                                          bPosPlayer ? transFlyTextPlayer : transFlyTextEnemy,
                                          message,
-                                         strIdPlane: "damage").gameObject;
+                                         "damage", 0, false, false).gameObject;
     }
 
 

@@ -1,5 +1,6 @@
 using Qma;
 using System;
+using UnityEngine.Assertions;
 
 /// <summary>
 /// バトルスキル

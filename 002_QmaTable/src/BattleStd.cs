@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using GameEffects;
 using QmaTableTypes;
-using Master;
+using static Master;
 
 /// <summary>
 /// Standard single-player quiz battle. Each turn is one quiz or one fired special skill, then the

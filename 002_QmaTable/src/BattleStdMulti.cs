@@ -601,7 +601,7 @@ public class BattleStdMulti : BattleBase
 
     private void ExecuteCom()
     {
-        for (int i = 0; i < BattleStdCommon.CNT_MEMBER; ++i)
+        for (int i = 0; i < Const.Party.MemberMax; ++i)
         {
             BattleUnitCom com = scene.GetCom(i);
             if (com == null)
@@ -777,7 +777,7 @@ public class BattleStdMulti : BattleBase
 
     private bool CheckIdleMyselfAndCom()
     {
-        for (int i = 0; i < BattleStdCommon.CNT_MEMBER; ++i)
+        for (int i = 0; i < Const.Party.MemberMax; ++i)
         {
             if (scene.GetCom(i) != null)
             {
@@ -904,7 +904,7 @@ public class BattleStdMulti : BattleBase
         {
             int idxMyself = scene.party.GetMyselfOriginIndex();
             bool preempt = false;
-            for(int index = 0; index < BattleStdCommon.CNT_MEMBER; ++index)
+            for(int index = 0; index < Const.Party.MemberMax; ++index)
             {
                 bool bSend = false;
                 if(index == idxMyself)
@@ -1008,7 +1008,7 @@ public class BattleStdMulti : BattleBase
             yield return new WaitForSeconds(0.2f);
             m_BattleStdCommon.enemy.StopEffectLoop(EnemyBody.LoopEffect.Anger);
             int endCnt = 0;
-            m_BattleStdCommon.enemy.Play(scene.isLastRoom ? EnemyBody.Anime.Destroy2 : EnemyBody.Anime.Destroy);
+            m_BattleStdCommon.enemy.Play(scene.isLastRoom ? EnemyBody.Anime.DestroyMulti : EnemyBody.Anime.Destroy);
             yield return new WaitForSeconds(0.3f);
             this.stage.stageCamera.SetCameraModeQuiz();
             // Room 5 (the boss room) emits four reward effects and other rooms one, and the code
@@ -1243,7 +1243,7 @@ public class BattleStdMulti : BattleBase
         }
 
         // Resets every party unit to neutral after the hit animations, whichever members were hit.
-        for (int i = 0; i < BattleStdCommon.CNT_MEMBER; ++i)
+        for (int i = 0; i < Const.Party.MemberMax; ++i)
         {
             BattleUnitPlayer player = scene.stage.GetBattlePlayerFromOriginIndex(i);
             player.AnimNeutral();
@@ -1391,7 +1391,7 @@ public class BattleStdMulti : BattleBase
         Vector3 pos = this.stage.stageCamera.Stage2UIPosition(m_BattleStdCommon.unitEnemy.body.GetHitEffectTransform().position);
         // Skill gram for the local player flies as an effect before it is added, while other
         // members' gauges are updated at once.
-        for (int i = 0; i < BattleStdCommon.CNT_MEMBER; ++i)
+        for (int i = 0; i < Const.Party.MemberMax; ++i)
         {
             if (m_WsGameControl.party.IsMyselfOriginIndex(i))
             {
@@ -1601,7 +1601,7 @@ public class BattleStdMulti : BattleBase
             this.scene.AddUnisonQuizHistory(quiz.unisonResult);
             this.scene.AddQuizHistory(quiz.GetQuizID(),
             QuizBase.jJudge == QuizBase.JUDGE.CORRECT ? "ユニゾンクリア" : "ユニゾン失敗",
-            QuizBase.jJudge, (ulong)quiz.GetUseTime());
+            QuizBase.jJudge, (ulong)(quiz.GetUseTime() * 1000));
         }
         {
             QuizChoutatou2 quiz = UnityEngine.GameObject.FindObjectOfType<QuizChoutatou2>();
@@ -1624,7 +1624,7 @@ public class BattleStdMulti : BattleBase
         if (comCount < 3)
         {
             List<MvpJudgeData> mvpJudgeDatas = new List<MvpJudgeData>();
-            for (int i = 0; i < BattleStdCommon.CNT_MEMBER; i++)
+            for (int i = 0; i < Const.Party.MemberMax; i++)
             {
                 // NPCではない場合
                 if (!scene.IsCom(i))

@@ -450,7 +450,7 @@ public class BattleTakarabako : BattleEventBase
 			yield return CoExecBattleEventEnemy(1);
 
 			// A mimic fight pays the fixed number only on a win.
-			uint rewardNum = (BattleBase.battleResult == BattleBase.BattleResult.Win) ? s_FixedNum : 0;
+			uint rewardNum = (BattleBase.battleResult == BattleBase.BattleResult.Clear) ? s_FixedNum : 0;
 			SetOutput(QmaEnums.EventResult.RewardBattle, EventBattleType.Level1, rewardNum);
 		}
 		else if (pattern == Pattern.PatternE_MimicChange)
@@ -680,7 +680,7 @@ public class BattleTakarabako : BattleEventBase
 				// box, and the reward count is zero unless the battle was won.
 				if (this.pattern == Pattern.PatternD_Alarm)
 				{
-					uint rewardNum = (BattleBase.battleResult == BattleBase.BattleResult.Win) ? s_FixedNum : 0;
+					uint rewardNum = (BattleBase.battleResult == BattleBase.BattleResult.Clear) ? s_FixedNum : 0;
 					SetOutput(QmaEnums.EventResult.RewardBattle, EventBattleType.Rand, rewardNum);
 				}
 				else

@@ -207,7 +207,7 @@ public class BattleTarai : BattleEventBase
 		// Materials are cloned before the texture is replaced so that recolouring one basin does
 		// not change the others sharing the template's materials.
 		QmaAvatarUtil.CloneMaterials(inst.gameObject);
-		QmaAvatarUtil.ReplaceTexture(inst.gameObject, tex, null);
+		QmaAvatarUtil.ReplaceTexture(inst.gameObject, tex, null, false);
 		QmaAvatarUtil.ReplaceCubemap(inst.gameObject, tex.name);
 		return	inst;
 	}
@@ -233,11 +233,9 @@ public class BattleTarai : BattleEventBase
 			// local judge only.
 			var result =
 				multiMode ?
-					cntCorrect > 0 ? QmaEnums.EventResult.RewardEvent : QmaEnums.EventResult.Failed
-					: QuizBase.jJudge == QuizBase.JUDGE.CORRECT ? QmaEnums.EventResult.RewardEvent : QmaEnums.EventResult.Failed;
+					cntCorrect > 0 ? QmaEnums.EventResult.RewardEvent : QmaEnums.EventResult.None
+					: QuizBase.jJudge == QuizBase.JUDGE.CORRECT ? QmaEnums.EventResult.RewardEvent : QmaEnums.EventResult.None;
 
-			// Result is always RewardEvent or Failed here, so s_FixedNum is reported even when the
-			// quiz fails; only a reward result drops the box.
 			uint rewardNum = result != QmaEnums.EventResult.None ? s_FixedNum : 0;
 			
 			SetOutput(result, EventBattleType.NoBattle, rewardNum);

@@ -53,7 +53,7 @@ public class BattleUnitEnemy2D : MonoBehaviour ,BattleUnit
         cbAnime += _cbAnime;
 
 		body.Play( EnemyBody.Anime.In );
-		if ( body.kind == EnemyBody.Kind.e2D )
+		if ( body.kind == EnemyBody.Kind.Zako )
 		{
 	        yield return new WaitForSeconds(1.0f);
 		}

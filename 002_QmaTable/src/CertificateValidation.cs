@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.NetworkInformation;
-using Qma.Netw;
 using System.Text;
 using System.Net;
 using UnityEngine;

@@ -6,6 +6,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.Events;
 using TMPro;
 using UnityEngine.UI;
+using GameObjectExtensions;
 
 /// <summary>
 /// キャラ装備シーン
@@ -605,8 +606,8 @@ public class CharaEquip : MyPageSceneBase
     private IEnumerator loadCheck(GameObject _avatarPosition, GameObject _avatarRoot, QmaAvatarUnit.AsyncParameter _paramter, QmaAvatarGameUnit _unit)
     {
         // Waits until the loader is past the settings-loading stage before reparenting. The enum
-        // order of AsyncParameter.State matters here.
-        while (_paramter.state <= QmaAvatarUnit.AsyncParameter.State.LoadingSetting) { yield return null; }
+        // order of AsyncState matters here.
+        while (_paramter.state <= QmaAvatarUnit.AsyncState.None) { yield return null; }
 
         //  所定の位置にセット
         _avatarRoot.transform.SetParent(_avatarPosition.transform, false);
@@ -1630,7 +1631,7 @@ public class CharaEquip : MyPageSceneBase
                     }
                 );
 
-                var changedThumb = Thumbnail.Factory.CreateCharacterThumbnail();
+                var changedThumb = Thumbnail.Factory.CreateCharacterThumbnail(dialog.transform);
                 changedThumb.SetFromDetail(Master.CharacterAccessor.Find(changeInfo.equipedCharaId));
                 changedThumb.SetThumbnailSettings(ThumbnailSettings.ThumbnailList);
                 changedThumb.buttonState = Thumbnail.CharacterThumbnail.ButtonState.View;
@@ -2009,7 +2010,7 @@ public class CharaEquip : MyPageSceneBase
     /// </summary>
     private IEnumerator CoFadeOut()
     {
-        ScreenInfo.WipeIn(ScreenInfo.WipePattern.Black, playSE: false, withProgress: false);
+        ScreenInfo.WipeIn(ScreenInfo.WipePattern.Black, false, false);
         yield return ScreenInfo.WaitWipe();
     }
 

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.Assertions;
 using UnityEngine.UI;
-using Master;
+using static Master;
 using GameObjectExtensions;
 
 /// <summary>

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using QScript;
-using QScript.Commands;
 using QScript.Function;
 using QScript.Function.Battle;
 using System.Text;

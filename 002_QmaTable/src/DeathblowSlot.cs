@@ -32,7 +32,7 @@ public class DeathblowSlot : MonoBehaviour
 
 	private TooltipDisplayArea _dispArea = null;
 	private Canvas _canvas = null;
-	private QmaTableTypes.SkillDetail _detail = null;
+	private QmaTableTypes.SkillDetail _detail;
 
 	private bool _enableShowTooltip = true;
 

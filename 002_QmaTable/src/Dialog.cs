@@ -428,7 +428,7 @@ public class Dialog : MonoBehaviour
     /// <param name="action">ボタンが押された時に呼び出される関数</param>
     /// <param name="destroyOnPushed">trueでボタンを押したときにダイアログを破壊する</param>
     /// <param name="overrrideSeLabel">デフォルトSEのラベルを上書きする。</param>
-    public UnityEngine.UI.Button AddButton(string buttonName, UnityAction action, bool destroyOnPushed = true, string overrrideSeLabel = null)
+    public UnityEngine.UI.Button AddButton(string buttonName, UnityAction action = null, bool destroyOnPushed = true, string overrrideSeLabel = null)
     {
         if (m_buttonRoot.activeSelf == false)
         {
@@ -517,7 +517,7 @@ public class Dialog : MonoBehaviour
     /// <param name="onYesAction">はいが押された時に呼び出される関数</param>
     /// <param name="onNoAction">いいえが押された時に呼び出される関数</param>
     /// <returns>追加したボタンのリスト</returns>
-    public List<UnityEngine.UI.Button> AddButtonSetYesNo(UnityAction onYesAction, UnityAction onNoAction)
+    public List<UnityEngine.UI.Button> AddButtonSetYesNo(UnityAction onYesAction = null, UnityAction onNoAction = null)
     {
         // "No" is added first, so it sits before "Yes" in the button layout and in the returned
         // list.
@@ -532,7 +532,7 @@ public class Dialog : MonoBehaviour
     /// </summary>
     /// <param name="action">OKが押された時に呼び出される関数</param>
     /// <returns>追加したボタン</returns>
-    public UnityEngine.UI.Button AddButtonSetOK(UnityAction action)
+    public UnityEngine.UI.Button AddButtonSetOK(UnityAction action = null)
     {
         return AddButton(Master.StringAccessor.Get("DIALOG_OK"), action, true);
     }

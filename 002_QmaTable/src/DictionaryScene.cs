@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using ObjNullChecker;
+using static ObjNullChecker;
 using QmaTableTypes;
 using UnityEngine;
 using UnityEngine.Events;

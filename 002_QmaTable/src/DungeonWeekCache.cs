@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 
-public class DungeonWeekCache : ResponseCacheBase<DungeonWeekCache>, DungeonWeekCacheInterface
+public class DungeonWeekCache : ResponseCacheBase<DungeonWeekCache>
 {
 	#region メンバー変数
 	private List<QmaDungeonInstanceWeekData> list;

@@ -580,7 +580,7 @@ public class EnemyBody : MonoBehaviour
             parentTransform = transform;
         }
 
-        return GameEffect.CreateSingle(effectName, transform, parentTransform.position, parentTransform.rotation);
+        return GameEffect.CreateSingle(effectName, transform, parentTransform.position, parentTransform.rotation, null);
     }
 
     /// <summary>

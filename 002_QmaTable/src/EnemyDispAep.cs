@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Anima2D;
+using static UnityEngine.Object;
 
 /// <summary>
 /// エネミー表示管理AEPバージョン

@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using GameObjectExtensions;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using TMPro;

@@ -1596,7 +1596,7 @@ public class FragmentsComposition : MyPageSceneBase
             Fragmentsvalue.rank = m_baseFragmentsData.Rank;
             Fragmentsvalue.maxlevel = (uint)m_baseFragmentsData.LevelMax;
 
-            if (skillCheck.condition_type == QmaEnums.FragmentsConditionType.None)
+            if (skillCheck.condition_type == QmaEnums.SkillConditionType.None)
             {
                 Fragmentsvalue.hp = ResponseCacheUtil.GetFragmentsFullStatus(m_baseFragmentsData.SerialId, ResponseCacheUtil.Status.Hp);
                 Fragmentsvalue.atk = ResponseCacheUtil.GetFragmentsFullStatus(m_baseFragmentsData.SerialId, ResponseCacheUtil.Status.Atk);
@@ -1737,7 +1737,7 @@ public class FragmentsComposition : MyPageSceneBase
             }
 
             QmaTableTypes.SkillDetail skillNowData = Master.SkillAccessor.Find(skillId);
-            if (skillNowData.condition_type == QmaEnums.FragmentsConditionType.None)
+            if (skillNowData.condition_type == QmaEnums.SkillConditionType.None)
             {
                 switch (skillNowData.effect_type1)
                 {
@@ -2105,9 +2105,7 @@ public class FragmentsComposition : MyPageSceneBase
         Thumbnail.FragmentsList thumbList = gameObject.AddComponent<Thumbnail.FragmentsList>();
         m_fragmentsList = thumbList;
 
-        // The enumerator is never run here, so this call has no effect. The main loop's
-        // WaitBaseChoice state builds the list.
-        CreateListFragmentsCombineBase();
+        m_coroutine = StartCoroutine(CreateListFragmentsCombineBase());
 
         //参照
         SetCompositionState = FragmentsCompositionMainState.Wait;

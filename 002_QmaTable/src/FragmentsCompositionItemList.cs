@@ -293,7 +293,7 @@ public class FragmentsCompositionItemList : MonoBehaviour
 	/// <summary>
 	/// サムネイル選択のクリア
 	/// </summary>
-	public void ClearSelect( bool _bevent )
+	public void ClearSelect( bool _bevent = false )
 	{
 		// サムネイルの選択を解除.
 		if ( m_thumbnailList.Count != 0 )

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
-using ObjNullChecker;
+using static ObjNullChecker;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -564,7 +564,7 @@ public class FragmentsDetails : MyPageSceneBase
         // The panel level is capped at the stage-4 max level of rarity 4, so the last panels
         // repeat that level instead of going past it.
         uint numNum = Master.FragmentsLimitBreakAccessor.Find(4, 4).max_level;
-        QmaEnums.LevelBonusType type = QmaEnums.LevelBonusType.Attack;
+        QmaEnums.LevelBonusType type = QmaEnums.LevelBonusType.UpAtk;
 
         for (int i = 0; i < (int)m_panelObjList.Count; i++)
         {

@@ -1,4 +1,4 @@
-using ObjNullChecker;
+using static ObjNullChecker;
 using UnityEngine;
 using UnityEngine.UI;
 

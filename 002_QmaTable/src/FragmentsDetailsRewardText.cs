@@ -1,5 +1,5 @@
 using UnityEngine;
-using ObjNullChecker;
+using static ObjNullChecker;
 using TMPro;
 
 public class FragmentsDetailsRewardText : MonoBehaviour

@@ -352,7 +352,7 @@ public class FragmentsLimitBreak : MyPageSceneBase {
 
         // Rarities above R warn. When an item id is still set, it also warns even though the
         // fragment is the material.
-        if (m_materialFragmentsData.Detail.rarity > QmaEnums.FragmentsRarity.R) {
+        if (m_materialFragmentsData.Detail.rarity > QmaEnums.Rarity.Rare) {
             bwait = true;
         }
         else if (m_materialItemID != 0) {
@@ -634,7 +634,7 @@ public class FragmentsLimitBreak : MyPageSceneBase {
         if (_selectThumb.kind == Thumbnail.ThumbnailBase.Kind.Item) {
             // Items and fragments exclude each other. Picking one kind rebuilds its list and
             // clears the other, so only one material kind is ever sent.
-            m_materialItemIdList = m_fragmentsList.GetSelectedList().ConvertAll(_thumb => _thumb.itemId);
+            m_materialItemIdList = m_fragmentsList.GetSelectedList().ConvertAll(_thumb => (ulong)_thumb.itemId);
             m_materialSerialIdList.Clear();
             SetMaterialFromItem(_bSelectState);
         }
@@ -832,7 +832,7 @@ public class FragmentsLimitBreak : MyPageSceneBase {
 
             // The displayed stats depend on the first skill's condition type: passive skills use
             // the cache's full status, and other types use the raw stats.
-            if (skillDetail.condition_type == QmaEnums.SkillConditionType.Passive) {
+            if (skillDetail.condition_type == QmaEnums.SkillConditionType.None) {
                 status.hp = ResponseCacheUtil.GetFragmentsFullStatus(m_baseFragmentsData.SerialId, ResponseCacheUtil.Status.Hp);
                 status.atk = ResponseCacheUtil.GetFragmentsFullStatus(m_baseFragmentsData.SerialId, ResponseCacheUtil.Status.Atk);
                 status.def = ResponseCacheUtil.GetFragmentsFullStatus(m_baseFragmentsData.SerialId, ResponseCacheUtil.Status.Def);
@@ -980,7 +980,7 @@ public class FragmentsLimitBreak : MyPageSceneBase {
             // is added unchanged.
             QmaTableTypes.SkillDetail newSkilldetail = Master.SkillAccessor.Find(newSkillId);
 
-            if (newSkilldetail.condition_type == QmaEnums.SkillConditionType.Passive) {
+            if (newSkilldetail.condition_type == QmaEnums.SkillConditionType.None) {
 
                 switch (newSkilldetail.effect_type1) {
                     case QmaEnums.SkillEffectType.Atk:

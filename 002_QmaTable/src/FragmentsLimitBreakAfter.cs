@@ -1,6 +1,4 @@
-using AppUtils;
-using ObjNullChecker;
-using ZalvaNor.MyPage;
+using static ObjNullChecker;
 using UnityEngine;
 using TMPro;
 

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using ZalvaNor.MyPage;
-using ObjNullChecker;
-using AppUtils;
+using static ObjNullChecker;
 using TMPro;
 
 /// <summary>

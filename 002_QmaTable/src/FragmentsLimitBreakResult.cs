@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using AppUtils;
-using ObjNullChecker;
-using ZalvaNor.MyPage;
+using static ObjNullChecker;
 using Thumbnail;
 using UnityEngine;
 using UnityEngine.UI;

@@ -264,7 +264,7 @@ public class FragmentsList : QMAListView.QMAListViewBase<FragmentsThumbnailPrefu
     public void SetLayoutMode(FragmentsLayoutSize mode) {
         // Nodes is cast with "as". A node of another type would be null here and throw on the next
         // line.
-        for(int Index = 0; Index < Nodes.Count; Index++)
+        for(int Index = 0; Index < Nodes.Length; Index++)
         {
             FragmentsThumbnailPrefub node = Nodes[Index] as FragmentsThumbnailPrefub;
             node.LayoutMode = mode;
@@ -561,14 +561,14 @@ public class FragmentsList : QMAListView.QMAListViewBase<FragmentsThumbnailPrefu
     }
 
     public void SetFragmentsNodesPriceEnable(bool enable) {
-        for(int i = 0; i < Nodes.Count; i++) {
+        for(int i = 0; i < Nodes.Length; i++) {
             FragmentsThumbnailPrefub node = Nodes[i] as FragmentsThumbnailPrefub;
             node.PriceDisp = enable;
         }
     }
 
     public void SetFragmentsNodesLevelEnable(bool enable) {
-        for(int i = 0; i < Nodes.Count; i++) {
+        for(int i = 0; i < Nodes.Length; i++) {
             FragmentsThumbnailPrefub node = Nodes[i] as FragmentsThumbnailPrefub;
             node.LevelDisp = enable;
         }
@@ -584,7 +584,7 @@ public class FragmentsList : QMAListView.QMAListViewBase<FragmentsThumbnailPrefu
     /// 経験値ゲージを更新
     /// </summary>
     public void SetFragmentsNodesExp() {
-        for(int i = 0; i < Nodes.Count; ++i){
+        for(int i = 0; i < Nodes.Length; ++i){
             FragmentsThumbnailPrefub node = Nodes[i] as FragmentsThumbnailPrefub;
             uint exp = node.InstanceData.Exp;
             // The gauge spans from the total exp needed for the current level to the total needed

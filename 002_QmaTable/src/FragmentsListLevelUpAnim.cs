@@ -3,7 +3,7 @@ using System.Collections;
 using System;
 using System.Collections.Generic;
 using GameObjectExtensions;
-using ObjNullChecker;
+using static ObjNullChecker;
 using UnityEngine.Events;
 using UnityEngine.UI;
 

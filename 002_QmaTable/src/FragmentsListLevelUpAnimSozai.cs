@@ -1,5 +1,5 @@
 using UnityEngine;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// 特訓演出の素材表示用

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ObjNullChecker;
+using static ObjNullChecker;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -208,7 +208,7 @@ public class FragmentsMarge : MyPageSceneBase
 		
 		bool bRare = false;
 		for(int i = 0 ; i < m_materialFragmentsData.Count ; i++ ){
-			if( 1 < m_materialFragmentsData[i].Detail.rarity ){
+			if( 1 < (int)m_materialFragmentsData[i].Detail.rarity ){
 				bRare = true;
 				break;
 			}

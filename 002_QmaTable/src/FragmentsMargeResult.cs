@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
+using GameObjectExtensions;
 
 /** フラグメンツ：汎用作成物レベルアップ結果画面 */
 public class FragmentsMargeResult : MyPageSceneBase
@@ -394,7 +395,7 @@ public class FragmentsMargeResult : MyPageSceneBase
 			// Without an upgrade, skillUpId is still the base skill's own id.
 			QmaTableTypes.SkillDetail detailSkill = Master.SkillAccessor.Find(skillUpId);
 			// Only skills that start at battle start change the displayed stats.
-			if (detailSkill.condition_type == QmaEnums.SkillStart.BattleStart)
+			if (detailSkill.condition_type == QmaEnums.SkillConditionType.None)
 			{
 				switch (detailSkill.effect_type1)
 				{

@@ -435,7 +435,7 @@ public class FragmentsSell2 : MyPageSceneBase
     {
         // A new FragmentsList component is added on every call, including each rebuild after a
         // sale.
-        var _thumbList = gameObject.AddComponent<FragmentsList>();
+        var _thumbList = gameObject.AddComponent<Thumbnail.FragmentsList>();
         _thumbList.Initialize(rectTransform);
         _thumbList.SetThumbnailSettings(ThumbnailSettings.ThumbnailList);
         
@@ -527,7 +527,7 @@ public class FragmentsSell2 : MyPageSceneBase
             {
                 continue;
             }
-            if (item.data.Detail.rarity >= FragmentsRarity.SR)
+            if (item.data.Detail.rarity >= QmaEnums.Rarity.SuperRare)
             {
                 _bUseHigh = true;
                 break;

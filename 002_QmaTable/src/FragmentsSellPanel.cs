@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using System;
 using UnityEngine.EventSystems;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 
 /// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 public class FragmentsStory : MyPageSceneBase
 {
@@ -373,7 +373,7 @@ public class FragmentsStory : MyPageSceneBase
 
 		// アイテム
 		Thumbnail.ItemThumbnail thumbnail_item = Thumbnail.Factory.CreateItemThumbnail(iconholder.transform);
-		GameObject icon = Thumbnail.Factory.CreateRewardThumbnail (iconholder.transform, (QmaEnums.ItemCategory)rewardDetail.category_type, rewardDetail.category_id, (ulong)rewardDetail.exparam1, rewardDetail.num);
+		GameObject icon = Thumbnail.Factory.CreateRewardThumbnail (iconholder.transform, (QmaEnums.ItemCategory)rewardDetail.category_type, rewardDetail.category_id, (ulong)rewardDetail.exparam1, rewardDetail.num).gameObject;
 
         GameObject nonrewardsub = trans.Find("disable").gameObject;
         // The greyed cover is shown only for locked rows.

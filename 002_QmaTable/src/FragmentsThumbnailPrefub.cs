@@ -594,8 +594,8 @@ public class FragmentsThumbnailPrefub
 		if( _type == "prefab" )
 		{
 			GameObject prefub = _info.Request.GetAsset<GameObject>();
-			GameObject obj = GameObject.Instantiate( prefub ) as GameObject;
-			_data[ "prefab" ] = obj;
+			GameObject objPrefab = GameObject.Instantiate( prefub ) as GameObject;
+			_data[ "prefab" ] = objPrefab;
 		}
 		else if( _type == "sprite" )
 		{
@@ -699,8 +699,8 @@ public class FragmentsThumbnailPrefub
 		if( _type == "prefab" )
 		{
 			var prefub = _info.Request.GetAsset<GameObject>();
-			var obj = GameObject.Instantiate( prefub ) as GameObject;
-			_data[ "prefab" ] = obj;
+			var objPrefab = GameObject.Instantiate( prefub ) as GameObject;
+			_data[ "prefab" ] = objPrefab;
 		}
 		else if( _type == "sprite" )
 		{

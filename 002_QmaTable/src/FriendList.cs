@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 
-using SEnum = QmaEnums.QmaSceneNameList;
 
 /// <summary>
 /// フレンドリスト画面

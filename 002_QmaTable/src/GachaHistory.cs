@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ObjNullChecker;
+using static ObjNullChecker;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -59,7 +59,7 @@ public class GachaHistory : MonoBehaviour
 
 	private List<HistoryInfo> m_historyList = new List<HistoryInfo>();
 
-	private void start()
+	private void Start()
 	{
 		m_historyList = new List<HistoryInfo>();
 	}

@@ -1,7 +1,7 @@
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// Info panel with currency rows, per-draw decide buttons and the step-discount price table.

@@ -1,7 +1,7 @@
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using ObjNullChecker;
+using static ObjNullChecker;
 using Thumbnail;
 
 /// <summary>

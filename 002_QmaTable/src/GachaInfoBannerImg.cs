@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// Banner with a sprite passed in directly and an optional detail link.

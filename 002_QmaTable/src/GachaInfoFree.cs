@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using System.Collections.Generic;
-using DataDefine;
 
 /// <summary>
 /// Panel for draws paid with gems or points; each option is a clone of m_decideButton placed under

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using System.Collections.Generic;
-using DataDefine;
 
 /// <summary>
 /// Ticket panel: each AddNode row is a banner, and AddDecideButton puts draw buttons inside a row

@@ -3,13 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using ObjNullChecker;
-using SmplNetImg;
+using static ObjNullChecker;
 using QmaEnums;
-using QmaNet;
+using static QmaNet;
 using Thumbnail;
-using Master;
-using UI;
+using static Master;
 using QmaTableTypes;
 
 public class GachaList : MonoBehaviour
@@ -130,7 +128,7 @@ public class GachaList : MonoBehaviour
 	private List<LayoutList> InitGachaListInfo(RequestParameter _parameter)
 	{
 		List<LayoutList> result = new List<LayoutList>();
-		IList layoutArray = Utils.FindDictionaryValueNested(_parameter.Response["result"], "gacha/layout_list", false) as IList;
+		IList layoutArray = Utils.FindDictionaryValueNested((IDictionary)_parameter.Response["result"], "gacha/layout_list", false) as IList;
 		string imgPath = ResponseCacheBase<ServerURLCache>.Instance.Get().ImgPath;
 		if (layoutArray != null)
 		{
@@ -338,7 +336,7 @@ public class GachaList : MonoBehaviour
 					// The card is instantiated and parented before this check, so an expired
 					// campaign still leaves an empty card in the list; moving the check earlier
 					// changes what is shown.
-					TimeSpan remaining = layout.endTime - now;
+					System.TimeSpan remaining = layout.endTime - now;
 					if (remaining.Ticks <= 0)
 					{
 						continue;
@@ -384,7 +382,7 @@ public class GachaList : MonoBehaviour
 						layout.fragmentsThumb = Factory.CreateFragmentsThumbnail(selectButton.transformRecommendCardRoot, Factory.ThumbnailSize.Normal);
 						layout.fragmentsThumb.SetFromDetail(layout.recommendList[layout.recommendIdx].fragmentsDetail);
 						layout.fragmentsThumb.buttonState = FragmentsThumbnail.ButtonState.View;
-						layout.fragmentsThumb.SetCollisionEnable(enable: false);
+						layout.fragmentsThumb.SetCollisionEnable(false);
 						layout.fragmentsThumb.SetRectType(ThumbnailBase.RectType.Default);
 						layout.fragmentsThumb.isNew = false;
 						layout.fragmentsThumb.thumbnailNameVisible = false;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ObjNullChecker;
+using static ObjNullChecker;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

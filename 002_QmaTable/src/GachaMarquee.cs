@@ -1,5 +1,4 @@
-using HttpResult;
-using ObjNullChecker;
+using static ObjNullChecker;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

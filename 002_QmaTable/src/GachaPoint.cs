@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ObjNullChecker;
+using static ObjNullChecker;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,4 +1,4 @@
-using ObjNullChecker;
+using static ObjNullChecker;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

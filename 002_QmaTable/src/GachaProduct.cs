@@ -1,4 +1,4 @@
-using Master;
+using static Master;
 using QmaTableTypes;
 using System;
 using System.Collections;

@@ -1,7 +1,4 @@
-using CpkOnlineLib;
-using CpkUnityLibShortcut;
-using ObjNullChecker;
-using QmaHelper;
+using static ObjNullChecker;
 
 using System;
 using System.Collections;
@@ -639,7 +636,7 @@ public class GachaResult : MyPageSceneBase
             }
             else
             {
-                FragmentsDetailWrapper fragments = Master.FragmentsAccessor.Find(curr.id);
+                QmaTableTypes.FragmentsDetail fragments = Master.FragmentsAccessor.Find(curr.id);
                 card.SetFromDetail(fragments);
             }
             card.SetRectType(Thumbnail.ThumbnailBase.RectType.Default);

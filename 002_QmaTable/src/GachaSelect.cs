@@ -1,5 +1,5 @@
-using Master;
-using ObjNullChecker;
+using static Master;
+using static ObjNullChecker;
 using QmaEnums;
 using QmaTableTypes;
 using System;

@@ -65,7 +65,7 @@ public class GachaSelect2 : MyPageSceneBase
     /// Returns the gem icon for any layout type not listed below, since the first assignment is the
     /// fallback. isLarge is not used here.
     /// </summary>
-    public static Sprite GetIcon(QmaEnums.GachaLayoutType gachaLayoutType, bool isLarge)
+    public static Sprite GetIcon(QmaEnums.GachaLayoutType gachaLayoutType, bool isLarge = false)
     {
         Sprite sprite = null;
         sprite = AbUtil.CreateResourceDefault<Sprite>("SceneData/Common/texture_v1/point_gem.png");

@@ -71,6 +71,17 @@ public class GameEventFlyText : MonoBehaviour
 
 	public static GameEventFlyText Create(GameEventFlyText flytext, Vector3 pos, Transform parent, string message)
 	{
-		return null;
+		GameEventFlyText obj = Instantiate(flytext, parent, false);
+		obj.transform.localPosition = pos;
+		obj.gameObject.SetActive(true);
+		obj.message = message;
+		obj.StartCoroutine(obj.CoDestroyOnEnd());
+		return obj;
+	}
+
+	private IEnumerator CoDestroyOnEnd()
+	{
+		yield return new WaitWhile(() => _executing || _messageQueue.Count > 0);
+		Destroy(gameObject);
 	}
 }

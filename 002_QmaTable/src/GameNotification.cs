@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 public class GameNotification : SingletonBehaviour<GameNotification>
 {

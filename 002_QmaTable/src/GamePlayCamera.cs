@@ -13,19 +13,19 @@ public class GamePlayCamera : MonoBehaviour
     [System.Serializable]
     private struct CameraParameter
     {
-        [Tooltip("カメラ座標")] public Vector3 pos;                 // カメラ座標
-        [Tooltip("カメラサイズ")] public float size;                // カメラサイズ
-        [Tooltip("縦長スクリーン時の最大アスペクトレシオ")]
+        [UnityEngine.Tooltip("カメラ座標")] public Vector3 pos;                 // カメラ座標
+        [UnityEngine.Tooltip("カメラサイズ")] public float size;                // カメラサイズ
+        [UnityEngine.Tooltip("縦長スクリーン時の最大アスペクトレシオ")]
         // 縦長スクリーン時の最大アスペクトレシオ
         public float cameraHMin;
-        [Tooltip("横長スクリーン時の最大アスペクトレシオ")]
+        [UnityEngine.Tooltip("横長スクリーン時の最大アスペクトレシオ")]
         // 横長スクリーン時の最大アスペクトレシオ
         public float cameraHMax;
         /// <summary>
         /// This is the fraction of screen height given to this view. It is also used as the border
         /// that the viewport bottom is pushed up by.
         /// </summary>
-        [Range(0.0f, 1.0f), Tooltip("画面の境目0～1")]
+        [Range(0.0f, 1.0f), UnityEngine.Tooltip("画面の境目0～1")]
         // 画面の境目0～1
         public float cameraHKeep;
     }

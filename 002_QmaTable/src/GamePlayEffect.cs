@@ -125,7 +125,7 @@ public class GamePlayEffect : MonoBehaviour
 	}
 
 	//アクティブスキルカットイン
-	public IEnumerator CoFragmentsCutin(ActivationSkillList skillList, int idxOrigin)
+	public IEnumerator CoFragmentsCutin(ActivationSkillList skillList, int idxOrigin = -1)
 	{
 		// With an empty list the cutin object is never turned on, so a caller waiting on it does
 		// not block.
@@ -172,7 +172,7 @@ public class GamePlayEffect : MonoBehaviour
 				continue; //指定のキャラのカットインではないものは対象外
 			}
 
-			if (skillList.allList[loop].GetSkillFrom() != BattleSkill.SkillFrom.Fragments)
+			if (skillList.allList[loop].GetSkillFrom() != BattleSkillInfo.SkillFrom.Fragments)
 			{
 				continue; //フラグメンツスキル以外は対象外
 			}

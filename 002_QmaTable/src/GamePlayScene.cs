@@ -553,9 +553,9 @@ public class GamePlayScene : SceneFlowBase
             // The COM tables exist only in online mode, with one slot per party position. Solo,
             // they stay null; GetCom, IsCom and GetComCount must not be called then, and UpdateCom
             // checks for null before using them.
-            m_ComList = new List<BattleUnitCom>((int)(UnitConstant.PlayerIndex.End));
-            m_IsComList = new List<bool>((int)(UnitConstant.PlayerIndex.End));
-            for (int i = 0; i < (int)(UnitConstant.PlayerIndex.End); i++)
+            m_ComList = new List<BattleUnitCom>((int)(Const.Party.MemberMax));
+            m_IsComList = new List<bool>((int)(Const.Party.MemberMax));
+            for (int i = 0; i < (int)(Const.Party.MemberMax); i++)
             {
                 m_ComList.Add(null);
                 m_IsComList.Add(false);
@@ -614,7 +614,7 @@ public class GamePlayScene : SceneFlowBase
             // runs restore the saved countdowns instead, so they are not reset or counted twice.
             if (m_ResumeData.gameStep < BattleResumeData.GameStep.Main)
             {
-                for (int j = 0; j < (int)(UnitConstant.PlayerIndex.End); j++)
+                for (int j = 0; j < (int)(Const.Party.MemberMax); j++)
                 {
                     BattleMemberStatus player = m_Party.GetStatusFromOrigin(j);
 
@@ -697,7 +697,7 @@ public class GamePlayScene : SceneFlowBase
         chainInfo.Clear();
 
         // 個人ダメージをクリアしておく
-        for (int i = 0; i < (int)(UnitConstant.PlayerIndex.End); i++)
+        for (int i = 0; i < (int)(Const.Party.MemberMax); i++)
         {
             BattleBase.totalDamage[i] = 0;
         }
@@ -778,7 +778,7 @@ public class GamePlayScene : SceneFlowBase
                 data.AddHashValue(QmaWsVarName.GamePlay.SpSkillDamageBlockEffect, 1.0f);
                 data.AddHashValue(QmaWsVarName.GamePlay.SpSkillDamageReflectionEffect, 0.0f);
 
-                for (int i = 0; i < (int)(UnitConstant.PlayerIndex.End); i++)
+                for (int i = 0; i < (int)(Const.Party.MemberMax); i++)
                 {
                     data.AddHashValue(QmaWsVarName.GamePlay.PROP_SP_GAUGE_MAX[i], party.GetStatusFromOrigin(i).GetSpGaugeMax());
 
@@ -883,7 +883,7 @@ public class GamePlayScene : SceneFlowBase
 
         // まず、Memberの生存を確認する
         // また自身の生死は自身で判別する
-        for (int i = 0; i < (int)(UnitConstant.PlayerIndex.End); i++)
+        for (int i = 0; i < (int)(Const.Party.MemberMax); i++)
         {
             bool isChange = false;    // CPU発生
 
@@ -921,7 +921,7 @@ public class GamePlayScene : SceneFlowBase
         }
 
         // CPUの状態を確認して、AIを作る
-        for (int i = 0; i < (int)(UnitConstant.PlayerIndex.End); i++)
+        for (int i = 0; i < (int)(Const.Party.MemberMax); i++)
         {
             bool isMake = false;    // CPU発生
 
@@ -957,7 +957,7 @@ public class GamePlayScene : SceneFlowBase
         enemyAttackTimer.gameObject.SetActive(false);
         enemyWeakAttribute.gameObject.SetActive(false);
 
-        for (int i = 0; i < (int)UnitConstant.PlayerIndex.End; i++)
+        for (int i = 0; i < (int)Const.Party.MemberMax; i++)
         {
             var unit = m_Stage.GetBattlePlayerFromViewIndex(i);
             unit.transform.position = m_Stage.objPlayerIdlePositions[i].transform.position;
@@ -1047,7 +1047,7 @@ public class GamePlayScene : SceneFlowBase
             var chat = FindObjectOfType<IngameChat>();
             if (chat != null)
             {
-                for (int i = 0; i < (int)(UnitConstant.PlayerIndex.End); i++)
+                for (int i = 0; i < (int)(Const.Party.MemberMax); i++)
                 {
                     BattleMemberStatus player = m_Party.GetStatusFromOrigin(i);
                     StartCoroutine(CoProfileComment(player.idPlayer));
@@ -1070,7 +1070,7 @@ public class GamePlayScene : SceneFlowBase
         var chat = FindObjectOfType<IngameChat>();
         if (chat != null)
         {
-            for (int i = 0; i < (int)(UnitConstant.PlayerIndex.End); i++)
+            for (int i = 0; i < (int)(Const.Party.MemberMax); i++)
             {
                 BattleMemberStatus player = m_Party.GetStatusFromOrigin(i);
                 BattleUnitCom com = GetCom(i);
@@ -1188,7 +1188,7 @@ public class GamePlayScene : SceneFlowBase
                 m_ResumeMainData.SetChallengeEventResult(rer.output.happeningResult);
             }
 
-            for (int i = 0; i < (int)(UnitConstant.PlayerIndex.End); i++)
+            for (int i = 0; i < (int)(Const.Party.MemberMax); i++)
             {
                 m_ResumeMainData.totalDamage[i] += BattleBase.totalDamage[i];
             }
@@ -1324,17 +1324,17 @@ public class GamePlayScene : SceneFlowBase
             m_Output.countSpecialSkill = m_ResumeMainData.countSpecialSkill;
             m_Output.unisonResult = m_ResumeMainData.unisonResult;
             m_Output.member = party.GetOrgList();
-            m_Output.is_com = new bool[(int)(UnitConstant.PlayerIndex.End)];
+            m_Output.is_com = new bool[(int)(Const.Party.MemberMax)];
             if (isMultiMode)
             {
-                for (int i = 0; i < (int)(UnitConstant.PlayerIndex.End); i++)
+                for (int i = 0; i < (int)(Const.Party.MemberMax); i++)
                 {
                     m_Output.is_com[i] = IsCom(i);
                 }
             }
             else
             {
-                for (int i = 0; i < (int)(UnitConstant.PlayerIndex.End); i++)
+                for (int i = 0; i < (int)(Const.Party.MemberMax); i++)
                 {
                     m_Output.is_com[i] = false;
                 }
@@ -1342,7 +1342,7 @@ public class GamePlayScene : SceneFlowBase
             if (!isMultiMode)
             {
                 // 4人分のダメージ
-                for (int i = 0; i < (int)(UnitConstant.PlayerIndex.End); i++)
+                for (int i = 0; i < (int)(Const.Party.MemberMax); i++)
                 {
                     m_Output.totalDamage += m_ResumeMainData.totalDamage[i];
                 }
@@ -1486,6 +1486,11 @@ public class GamePlayScene : SceneFlowBase
                 case QmaEnums.DungeonEventType.Arrow:
                     {
                         sceneName = "BattleArrow";
+                        break;
+                    }
+                case QmaEnums.DungeonEventType.Pickpocket:
+                    {
+                        sceneName = "BattlePickpocket";
                         break;
                     }
                 case QmaEnums.DungeonEventType.BonusEnemy:
@@ -1768,7 +1773,7 @@ public class GamePlayScene : SceneFlowBase
 
     public void TutorialEnterInit()
     {
-        for (int i = 0; i < (int)UnitConstant.PlayerIndex.End; i++)
+        for (int i = 0; i < (int)Const.Party.MemberMax; i++)
         {
             var unit = m_Stage.GetBattlePlayerFromViewIndex(i);
             // The units start offset from their idle positions so they can run in.
@@ -1795,7 +1800,7 @@ public class GamePlayScene : SceneFlowBase
     public IEnumerator CoTutorialEnterMove()
     {
         int cnt = 0;
-        for (int i = 0; i < (int)UnitConstant.PlayerIndex.End; i++)
+        for (int i = 0; i < (int)Const.Party.MemberMax; i++)
         {
             StartCoroutine(
                 CoTutorialEnterMove(i, delegate { cnt++; })
@@ -1867,7 +1872,7 @@ public class GamePlayScene : SceneFlowBase
             }
         }
 
-        for (int i = 0; i < (int)(UnitConstant.PlayerIndex.End); i++)
+        for (int i = 0; i < (int)(Const.Party.MemberMax); i++)
         {
             m_ResumeMainData.totalDamage[i] += BattleBase.totalDamage[i];
         }
@@ -1953,7 +1958,7 @@ public class GamePlayScene : SceneFlowBase
             }
         }
 
-        for (int i = 0; i < (int)(UnitConstant.PlayerIndex.End); i++)
+        for (int i = 0; i < (int)(Const.Party.MemberMax); i++)
         {
             m_ResumeMainData.totalDamage[i] += BattleBase.totalDamage[i];
         }

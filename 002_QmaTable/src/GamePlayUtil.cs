@@ -282,7 +282,7 @@ public class GamePlayUtil
 			dlg.SetMessage(mes);
 
 			ResponseCallback cbStart = new ResponseCallback();
-			GameRequest.Dungeon.Start(idQuest, difficulty, cbStart.Callback, error: cbStart.CloseCallback);
+			GameRequest.Dungeon.Start(idQuest, difficulty, cbStart.Callback, null, cbStart.CloseCallback);
 			yield return cbStart.CoWaitForFinish();
 			if (cbStart.isError)
 			{
@@ -290,7 +290,7 @@ public class GamePlayUtil
 			}
 
 			ResponseCallback cbDungeonCreate = new ResponseCallback();
-			GameRequest.Dungeon.Create(cbDungeonCreate.Callback, error: cbDungeonCreate.CloseCallback);
+			GameRequest.Dungeon.Create(cbDungeonCreate.Callback, null, cbDungeonCreate.CloseCallback);
 			yield return cbDungeonCreate.CoWaitForFinish();
 			if (cbDungeonCreate.isError)
 			{
@@ -317,7 +317,7 @@ public class GamePlayUtil
 					quizLog += "12";
 				}
 			}
-			GameRequest.Dungeon.Result((uint)roomInfo.RoomList.Count, eventReslt, quizLog, bMvp, cbDungeonResult.Callback, error: cbDungeonResult.CloseCallback);
+			GameRequest.Dungeon.Result((uint)roomInfo.RoomList.Count, eventReslt, quizLog, bMvp, cbDungeonResult.Callback, null, cbDungeonResult.CloseCallback);
 			yield return cbDungeonResult.CoWaitForFinish();
 			if (cbDungeonResult.isError)
 			{
@@ -351,7 +351,7 @@ public class GamePlayUtil
 		if(!isResume)
 		{
 			ResponseCallback rStart = new ResponseCallback();
-			GameRequest.Dungeon.Start(quest_id, difficulty, rStart.Callback, error: rStart.CloseCallback);
+			GameRequest.Dungeon.Start(quest_id, difficulty, rStart.Callback, null, rStart.CloseCallback);
 			yield return rStart.CoWaitForFinish();
 			if(rStart.isError)
 			{
@@ -366,7 +366,7 @@ public class GamePlayUtil
 		}
 
 		ResponseCallback rCreate = new ResponseCallback();
-		GameRequest.Dungeon.Create(rCreate.Callback, error: rCreate.CloseCallback);
+		GameRequest.Dungeon.Create(rCreate.Callback, null, rCreate.CloseCallback);
 		yield return rCreate.CoWaitForFinish();
 		if(rCreate.isError)
 		{

@@ -372,7 +372,7 @@ public class GameSkillGaugeButton : MonoBehaviour
 	/// <param name="emblem">属性エンブレム</param>
 	public void SetEmblem(QmaEnums.Emblem emblem)
 	{
-		if (emblem == QmaEnums.Emblem.NONE)
+		if (emblem == QmaEnums.Emblem.None)
 		{
 			SetVisibleEmblem(false);
 		}

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// シーンで確実に取れるコルーチンが欲しい

@@ -46,7 +46,7 @@ internal class IngameChatCom : IDisposable
 		QmaHashtable htSend = new QmaHashtable();
 		htSend.Add("player_id",_idPlayer);
 		htSend.Add("talk_id",_idTalk);
-		m_WsGameControl.channel.eventRouter.Publish(TAG, htSend);
+		m_WsGameControl.channel.eventRouter.Publish(TAG, htSend, null);
 	}
 
 	/// <summary>

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 
 using Thumbnail;
 using UnityEngine.Events;
-using QMA;
 using TMPro;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// Drives one base slot and one material slot for combining fragments or weapons; a
@@ -162,7 +161,7 @@ public class ItemCombineUI : MonoBehaviour
     /// 素材データのフラグメンツを ID から初期化する
     /// </summary>
     /// <param name="_materialId"></param>
-    public void SetCompositionMaterialFromID(ulong _materialId, uint _materialNum, uint _setItemNum)
+    public void SetCompositionMaterialFromID(ulong _materialId, uint _materialNum, uint _setItemNum = 0)
     {
         // These five IDs are looked up in the item cache rather than the fragments cache and are
         // shown with the item thumbnail.

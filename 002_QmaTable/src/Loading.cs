@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using ObjNullChecker;
+using static ObjNullChecker;
 using TMPro;
 
 public class Loading : SingletonBehaviour<Loading> {

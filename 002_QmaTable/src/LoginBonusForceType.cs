@@ -2,11 +2,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using DG.Tweening;
 using TMPro;
 using UnityEngine.SceneManagement;
-using QMA;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// スプレッド:ログインボーナス 強制表示系シーン

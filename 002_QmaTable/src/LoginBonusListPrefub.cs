@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using TMPro;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>プレハブ：ログインボーナスリスト画面 期間内リスト部分</summary>
 public class LoginBonusListPrefub : MonoBehaviour

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using TMPro;
 using GameObjectExtensions;
 
-using Master;
+using static Master;
 
 /// <summary>
 /// Co-op lobby: shows the four deck characters, lets the player pick one, then matches over a
@@ -211,9 +211,9 @@ public class MatchingLobby : MyPageSceneBase
 
     IEnumerator CoLoadCharaSync( QmaAvatarUnit.AsyncParameter async, QmaAvatarGameUnit unit )
     {
-        // Polls each frame until loading has passed doAfterFinish, then moves the model to the UI
+        // Polls each frame until loading has finished, then moves the model to the UI
         // layer so the UI camera renders it.
-        while ( async.state <= QmaAvatarUnit.AsyncParameter.LoadState.doAfterFinish ) {
+        while ( async.state <= QmaAvatarUnit.AsyncState.DispOk ) {
             yield return null;
         }
         unit.gameObject.SetLayerRecursively("UI");

@@ -1,9 +1,5 @@
-using brameren.SceneFlow;
 using GameObjectExtensions;
-using Master;
-using ModelUtility;
-using PartyLibrary;
-using RequestResponse;
+using static Master;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -1843,7 +1839,7 @@ public class MyPage : MyPageSceneBase
 		QmaAvatarGameUnit unit = m_units[_deckIdx];
 		var parameter = unit.LoadWithGameSettingAsync(charaInstanceData.CharaId, charaInstanceData.EquipSet, false, CharaVoiceController.LoadType.Menu);
 		// Keeps waiting while the load state is loading or any earlier state.
-		while (parameter.state <= QmaAvatarUnit.AsyncParameter.State.loading)
+		while (parameter.state <= QmaAvatarUnit.AsyncState.DispOk)
 			yield return null;
 
 		// アバターのレイヤー設定

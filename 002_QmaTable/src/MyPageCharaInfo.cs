@@ -1,4 +1,5 @@
 using UnityEngine;
+using GameObjectExtensions;
 using UI = UnityEngine.UI;
 using TMPro;
 using UnityEngine.Events;
@@ -262,7 +263,7 @@ public class MyPageCharaInfo : MonoBehaviour {
 	{
 		// Waits while the state is at or below Loading; any later state, success or not, continues
 		// with the reparenting.
-		while( _paramter.state <= QmaAvatarUnit.AsyncParameter.State.Loading )
+		while( _paramter.state <= QmaAvatarUnit.AsyncState.DispOk )
 		{
 			yield return null;
 		}

@@ -258,7 +258,7 @@ public class MyPageSceneBase : SceneStackBase
 			}
 
 			// ※マイページは自身でSetSubSceneState()を呼び出してはいけない
-			MyPage.instance.ReEntry(defaultPage);
+			MyPage.instance.ReEntry(defaultPage, true);
 			// ※ReEntry()がScreenInfo.WipeIn/WipeOutを呼び出す
 		}
 		else

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using System.Collections;
 using TMPro;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 // 名前入力
 public class NameInput : SceneFlowBase
@@ -185,7 +185,7 @@ public class NameInput : SceneFlowBase
 		if (response.ContainsKey("result"))
 		{
 			// A missing outer or inner "result" key is treated as success and exits.
-			Hashtable resulthash = new Hashtable((Hashtable)response["result"]);
+			Hashtable resulthash = new Hashtable((IDictionary)response["result"]);
 			if (resulthash.ContainsKey("result"))
 			{
 				// Parsed from the value's string form; a non-numeric value throws FormatException.

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
-using ObjNullChecker;
-using Live;
+using static ObjNullChecker;
 
 /// <summary>
 /// Singleton that plays the new-student animation prefab once per call and then runs the caller's

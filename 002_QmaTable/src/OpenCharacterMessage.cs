@@ -1,9 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
-using Live;
 using UnityEngine;
 using UnityEngine.Events;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// セリフを一つ一つ再生する奴

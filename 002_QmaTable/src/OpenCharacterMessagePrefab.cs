@@ -1,8 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Live;
-using ObjNullChecker;
+using static ObjNullChecker;
 using QScript.Function.ADV;
 
 
@@ -75,8 +74,8 @@ public class OpenCharacterMessagePrefab : MonoBehaviour
         var charaDetail = Master.CharacterAccessor.Find(charaId);
 
         var charaName = charaDetail.name;
-        var message   = StringUtil.QMCRichTextParse(charaDetail.message);
-        var label     = charaDetail.voice;
+        var message   = StringUtil.QMCRichTextParse(charaDetail.get_message);
+        var label     = charaDetail.get_voice;
 
         StoryChara storyChara = StoryChara.Create(charaName);
         storyChara.gameObject.transform.SetParent(storyCharaObject.transform,false);

@@ -1,8 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using UILib;
-using ObjNullChecker;
+using static ObjNullChecker;
 using GameRequest;
 using GameObjectExtensions;
 using Thumbnail;

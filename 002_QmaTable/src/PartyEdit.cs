@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Thumbnail;
-using ObjNullChecker;
+using static ObjNullChecker;
 using GameObjectExtensions;
 
 /// <summary>

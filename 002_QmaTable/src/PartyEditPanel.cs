@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Thumbnail;
-using ObjNullChecker;
+using static ObjNullChecker;
 using GameObjectExtensions;
 
 public class PartyEditPanel : MonoBehaviour
@@ -107,7 +107,7 @@ public class PartyEditPanel : MonoBehaviour
     }
     IEnumerator loadCheck( GameObject _avatarPosition, GameObject _avatarRoot, QmaAvatarUnit.AsyncParameter _paramter )
     {
-        while( _paramter.state <= QmaAvatarUnit.AsyncState.State_HalfProgress)
+        while( _paramter.state <= QmaAvatarUnit.AsyncState.DispOk)
         {
             yield return null;
         }

@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ObjNullChecker;
+using static ObjNullChecker;
 using GameObjectExtensions;
 
 /// <summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// Builds one avatar per deck entry by cloning a hidden template member. The clones load in

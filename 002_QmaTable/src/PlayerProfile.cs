@@ -1,8 +1,8 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using ObjNullChecker;
-using Master;
+using static ObjNullChecker;
+using static Master;
 using TMPro;
 
 /// <summary>

@@ -1,9 +1,8 @@
 using System.Collections;
-using Resource;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// Popup that shows text for m_dispTime seconds, fades out, raises OnFadeEnd and can destroy

@@ -148,7 +148,7 @@ public class PopupNpc : MonoBehaviour
             QmaEnums.NpcTiming result = QmaEnums.NpcTiming.First;
 
             // エリアがリストから外れていたら、一番上のタイミングを返す
-            if (_area == QmaEnums.NpcArea.List || (!System.Enum.IsDefined(typeof(QmaEnums.NpcArea), _area)))
+            if (_area == QmaEnums.NpcArea.None || (!System.Enum.IsDefined(typeof(QmaEnums.NpcArea), _area)))
             {
                   return result;
             }

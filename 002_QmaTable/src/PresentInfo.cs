@@ -1,4 +1,4 @@
-using Master;
+using static Master;
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using ObjNullChecker;
+using static ObjNullChecker;
 using TMPro;
 using GameObjectExtensions;
 using ScrollRectExtensions;
@@ -62,7 +62,7 @@ public class PromotionBanner : MonoBehaviour
 	{
 		public bool done = false;
 		public QmaNetDownloadRawImage manager = null;
-		public QmaEnums.TransitionTarget distination = QmaEnums.TransitionTarget.NONE;
+		public QmaEnums.TransitionTarget distination = QmaEnums.TransitionTarget.None;
 	}
 	System.Collections.Generic.List<download_buffer> m_listDownload = new System.Collections.Generic.List<download_buffer>();
 	UnityEngine.UI.ScrollRect m_scrollView = null;

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using TMPro;
 using System.Collections;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// Experience bar with two layered gauges: the base gauge shows current experience and the add
@@ -33,20 +33,20 @@ public class QMAGaugeExp : MonoBehaviour {
 
     [SerializeField]
     [Header("GameObjects(任意)")]
-    [Tooltip("あとxxx表示")]
+    [UnityEngine.Tooltip("あとxxx表示")]
     private TextMeshProUGUI m_textLestExp = null;
 
     [SerializeField]
     [Header("GameObjects(任意)")]
-    [Tooltip("▲５などのレベルアップ表示")]
+    [UnityEngine.Tooltip("▲５などのレベルアップ表示")]
     private TextMeshProUGUI m_textUpLv = null;
 
     [SerializeField]
-    [Tooltip("レベルアップ表示の位置")]
+    [UnityEngine.Tooltip("レベルアップ表示の位置")]
     private RectTransform m_rtLevelUpPos = null;
 
     [SerializeField]
-    [Tooltip("レベルアップステータス表示の位置")]
+    [UnityEngine.Tooltip("レベルアップステータス表示の位置")]
     private RectTransform m_rtLevelUpParamPos = null;
 
     [SerializeField] [NotNull] [Header("Assets")]

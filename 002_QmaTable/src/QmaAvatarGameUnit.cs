@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using QmaTable;
-using Master;
+using static Master;
 
 #pragma warning disable 618
 
@@ -391,7 +391,7 @@ public class QmaAvatarGameUnit : QmaAvatarUnit
     {
         // Takes an item ID and converts it to the avatar part ID before looking up its slot flags.
         // The other Change* methods here expect the avatar part ID directly.
-        uint aceId = AvatarItemAccessor.Find(id).ac_avatar_id;
+        uint aceId = Master.AvatarItemAccessor.Find(id).ac_avatar_id;
         // 頭の装備される場所を取得
         // 取得したアバターの装備箇所でアバターを呼び出す
         QmaAvatar.EquipPartsFlag eQuip_Flag = AvatarPartsTable.GetEquipPartsFlagHead(aceId);
@@ -417,7 +417,7 @@ public class QmaAvatarGameUnit : QmaAvatarUnit
 
     public void ChangeFaceAsync(uint id, bool bForce = false, LoadAsyncEndCallback callback = null)
     {
-        uint aceId = AvatarItemAccessor.Find(id).ac_avatar_id;
+        uint aceId = Master.AvatarItemAccessor.Find(id).ac_avatar_id;
         // 顔の装備される場所を取得
         // 取得したアバターの装備箇所でアバターを呼び出す
         QmaAvatar.EquipPartsFlag eQuip_Flag = AvatarPartsTable.GetEquipPartsFlagHead(aceId);
@@ -441,7 +441,7 @@ public class QmaAvatarGameUnit : QmaAvatarUnit
     
     public void ChangeAcc1Async(uint id, bool bForce = false, LoadAsyncEndCallback callback = null)
     {
-        uint aceId = AvatarItemAccessor.Find(id).ac_avatar_id;
+        uint aceId = Master.AvatarItemAccessor.Find(id).ac_avatar_id;
         // 取得したアバターの装備箇所でアバターを呼び出す
         QmaAvatar.EquipPartsFlag eqAcc = AvatarPartsTable.GetEquipPartsFlagAcc(aceId);
         // Checks are independent, so a multi-slot accessory triggers several async changes, each
@@ -470,7 +470,7 @@ public class QmaAvatarGameUnit : QmaAvatarUnit
     }
     public void ChangeAcc2Async(uint id, bool bForce = false, LoadAsyncEndCallback callback = null)
     {
-        uint aceId = AvatarItemAccessor.Find(id).ac_avatar_id;
+        uint aceId = Master.AvatarItemAccessor.Find(id).ac_avatar_id;
         // 取得したアバターの装備箇所でアバターを呼び出す
         QmaAvatar.EquipPartsFlag eqAcc = AvatarPartsTable.GetEquipPartsFlagAcc(aceId);
         if ((eqAcc & QmaAvatar.EquipPartsFlag.AccBody) == QmaAvatar.EquipPartsFlag.AccBody)
@@ -516,7 +516,7 @@ public class QmaAvatarGameUnit : QmaAvatarUnit
         m_IdWeapon = _idWeapon;
         m_WeaponType = type;
 
-        if ( loadType == LoadType.SYNC)
+        if ( loadType == LoadType.Sync)
         {
             ChangeAccHandL(idAccL, bForce);
             ChangeAccHandR(idAccR, bForce);
@@ -544,7 +544,7 @@ public class QmaAvatarGameUnit : QmaAvatarUnit
         // here.
         uint bodyIdAcc = Master.AvatarItemAccessor.Find(m_CostumeId).ac_avatar_id;
 
-        if ( loadType == LoadType.SYNC)
+        if ( loadType == LoadType.Sync)
         {
             ChangeBody(bodyIdAcc, bForce);
         }else
@@ -567,7 +567,7 @@ public class QmaAvatarGameUnit : QmaAvatarUnit
         m_HeadId = _idHead;
         uint headIdAcc = Master.AvatarItemAccessor.Find(m_HeadId).ac_avatar_id;
 
-        if ( loadType == LoadType.SYNC)
+        if ( loadType == LoadType.Sync)
         {
             ChangeAccHead0(headIdAcc, bForce);
         }else

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using TMPro;
 
 using GameObjectExtensions;
-using Master;
+using static Master;
 
 //------------------------------------------------------
 /// <summary>

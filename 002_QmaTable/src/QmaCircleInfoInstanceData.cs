@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using QmaEnums;
-using Master;
+using static Master;
 
 /// <summary>
 /// Read status of one club's comments. Comparing the latest comment id with the latest read id lets

@@ -13,7 +13,7 @@ public class QmaDungeonCompleteInstanceData
 
         private DungeonDifficulty m_difficulty = DungeonDifficulty.Normal;
 
-        private DropCompleteState m_state = DropCompleteState.UnComplete;
+        private DropCompleteState m_state = DropCompleteState.Uncomplete;
 
         public uint DungeonId
         {

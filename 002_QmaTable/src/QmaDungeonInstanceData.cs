@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using QmaEnums;
-using Master;
+using static Master;
 
 /// <summary>
 /// One floor of a story dungeon, holding up to three difficulty entries from the keys "normal",

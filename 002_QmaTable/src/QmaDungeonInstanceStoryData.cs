@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using QmaEnums;
-using Master;
+using static Master;
 using System;
 
 /// <summary>
@@ -17,7 +17,7 @@ public class QmaDungeonInstanceStoryData
 
         private List<uint> m_drop = new List<uint>();    // DropId.
 
-        private DropCompleteState m_complete = DropCompleteState.UnComplete;
+        private DropCompleteState m_complete = DropCompleteState.Uncomplete;
 
         public uint DungeonId
         {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using QmaEnums;
-using Master;
+using static Master;
 
 /// <summary>
 /// A weekly dungeon. The quest id, needed amount, today flag and play count are read once and

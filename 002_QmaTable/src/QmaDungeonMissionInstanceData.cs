@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using QmaEnums;
-using Master;
+using static Master;
 
 public class QmaDungeonMissionInstanceData
 {

@@ -2,7 +2,6 @@ using System.Net.Security;
 using System.IO;
 using System.Security.Cryptography;
 using UnityEngine;
-using Qma.Netw;
 
 // アセットバンドルのダウンロード
 public class QmaNetDownloadAb : QmaNetDownloadFile

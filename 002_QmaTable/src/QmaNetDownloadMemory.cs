@@ -21,7 +21,7 @@ public class QmaNetDownloadMemory : QmaNetDownloadBase
 	public static QmaNetDownloadMemory Create(string uri,IWebProxy proxy,bool keepalive)
 	{
 		QmaNetDownloadMemory download = new QmaNetDownloadMemory();
-		download.ExecuteGet(uri, proxy,keepalive);
+		download.ExecuteGet(uri, proxy, null, keepalive);
 		return download;
 	}
 

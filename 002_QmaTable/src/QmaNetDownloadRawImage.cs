@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Qma.Netw;
 using System.IO;
 using System.Collections.Generic;
 

@@ -3,7 +3,6 @@ using System.Net;
 using System.Net.Security;
 using System.IO;
 using UnityEngine;
-using Qma.Netw;
 
 public class QmaNetGet : QmaNet
 {

@@ -58,7 +58,7 @@ public abstract class QmaNetPost : QmaNet
                 // come after m_PostData is final.
                 var sha = SHA256.Create();
                 sha.ComputeHash(m_PostData);
-                m_Request.Headers.Add("x-qma-hash", QmaNetPost.hash_string(sha.Hash));
+                m_Request.Headers.Add("x-qma-hash", hash_string(sha.Hash));
             };
 
             // リクエストの前処理を呼ぶ.

@@ -470,7 +470,7 @@ public class QmaSettingFile : QmaConfigFile
             // 念のため想定外の値は弾く
             FpsUtil.FpsSetting vol = value;
             // Values cast from out of range ints fall back to Middle.
-            if( vol != FpsUtil.FpsSetting.Hi &&
+            if( vol != FpsUtil.FpsSetting.High &&
                 vol != FpsUtil.FpsSetting.Middle &&
                 vol != FpsUtil.FpsSetting.Low)
             {
@@ -500,7 +500,7 @@ public class QmaSettingFile : QmaConfigFile
             ResoUtil.ResoSetting vol = value;
             if( vol != ResoUtil.ResoSetting.Low &&
                 vol != ResoUtil.ResoSetting.Middle &&
-                vol != ResoUtil.ResoSetting.Hi)
+                vol != ResoUtil.ResoSetting.High)
             {
                 vol = ResoUtil.ResoSetting.Middle;
             }

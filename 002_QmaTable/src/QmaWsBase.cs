@@ -66,7 +66,7 @@ public abstract class QmaWsBase
         m_Socket.OnMessage += OnMessage;
         m_Socket.OnError += OnError;
 
-        m_Socket.Log.Level = LogLevel.DEBUG;
+        m_Socket.Log.Level = LogLevel.Debug;
 
         // proxy host.
         if (SingletonBehaviour<NetEnvironment>.Instance.ProxyHost.Length > 0)
@@ -106,7 +106,7 @@ public abstract class QmaWsBase
     public void Send(IList jsonStruct)
     {
         // Exception check.
-        if (m_Socket.ReadyState != WebSocketState.OPEN)
+        if (m_Socket.ReadyState != WebSocketState.Open)
         {
             // Messages sent while not open are dropped silently.
             return;
@@ -121,7 +121,7 @@ public abstract class QmaWsBase
     /// <summary>
     /// Reports CLOSED before Connect and after Clear.
     /// </summary>
-    public virtual WebSocketState state { get { return null == m_Socket ? WebSocketState.CLOSED : m_Socket.ReadyState; } }
+    public virtual WebSocketState state { get { return null == m_Socket ? WebSocketState.Closed : m_Socket.ReadyState; } }
     public ErrorEventArgs error { get { return m_Error; } }
     public CloseEventArgs closeEvent { get { return m_CloseEvent; } }
 

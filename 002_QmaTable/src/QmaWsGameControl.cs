@@ -164,7 +164,7 @@ public class QmaWsGameControl : MonoBehaviour {
 	/// The loading screen is shown only while waiting and is hidden by the same "GameSync" key once
 	/// every member has finished.
 	/// </summary>
-	public IEnumerator CoSendSyncAndWait( string name, object variable, bool bWaitDraw = true, QmaWsSync.SyncedCallback cb = null, bool bClear = true ) {
+	public IEnumerator CoSendSyncAndWait( string name, object variable = null, bool bWaitDraw = true, QmaWsSync.SyncedCallback cb = null, bool bClear = true ) {
 		m_Channel.sync.SendSync( name, variable, cb );
 		// 全員の通信が完了するのを待つ
 		if ( bWaitDraw ) {

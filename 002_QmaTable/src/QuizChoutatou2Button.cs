@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using System.Collections;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// One answer choice drawn as a sprite with a 2D collider; once answered it stays in the

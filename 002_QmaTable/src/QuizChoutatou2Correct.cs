@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// Name label that is reparented to m_parent at Awake; Update moves it to m_target whenever a

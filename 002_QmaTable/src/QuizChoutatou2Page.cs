@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
-using ObjNullChecker;
+using static ObjNullChecker;
 using System.Collections.Generic;
 using UnityEngine.UI;
 

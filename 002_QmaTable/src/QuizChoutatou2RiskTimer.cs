@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using ObjNullChecker;
+using static ObjNullChecker;
 using TMPro;
 using GameObjectExtensions;
 

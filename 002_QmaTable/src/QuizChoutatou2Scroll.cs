@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using ObjNullChecker;
+using static ObjNullChecker;
 using System.Collections.Generic;
 using System;
 
@@ -107,7 +107,7 @@ public class QuizChoutatou2Scroll : MonoBehaviour
   /// </summary>
   public void CreatePage(int pageNum, QuizChoutatou2.QUIZ_OPTIONS option, QuizChoutatou2UI.ButtonInfo[] buttonInfos)
   {
-    var srcPage = (option == QuizChoutatou2.QUIZ_OPTIONS._8CHOICES) ? m_srcPage8 : m_srcPage12;
+    var srcPage = (option == QuizChoutatou2.QUIZ_OPTIONS.CHOICES_8) ? m_srcPage8 : m_srcPage12;
 
     m_pages.Clear();
 

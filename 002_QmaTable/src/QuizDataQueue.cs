@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
-using Master;
+using static Master;
 
 /// <summary>
 /// クイズデータキュー.

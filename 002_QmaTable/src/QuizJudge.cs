@@ -1,5 +1,5 @@
 using UnityEngine;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// クイズ再生時の正誤判定クラス

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using ObjNullChecker;
+using static ObjNullChecker;
 using TMPro;
 
 /// <summary>

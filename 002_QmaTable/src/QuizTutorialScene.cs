@@ -1,5 +1,5 @@
 using GameObjectExtensions;
-using Master;
+using static Master;
 using System;
 using System.Collections;
 using System.Collections.Generic;

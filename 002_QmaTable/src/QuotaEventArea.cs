@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using DayTime;
 
 public class QuotaEventArea
 {

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Thumbnail;
 using TMPro;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 public class RecommendWindow : MonoBehaviour
 {

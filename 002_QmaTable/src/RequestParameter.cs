@@ -50,3 +50,31 @@ public enum ResponseTypes
     TEXT,
     BYTE
 };
+
+/// <summary>
+/// 強制遷移判定デリゲート
+/// </summary>
+public delegate bool FoceMoving(RequestParameter _parameter);
+
+/// <summary>
+/// リクエスト情報
+/// </summary>
+public class RequestParameter
+{
+    public RequestType RequestType = RequestType.Api;
+    public string Url = string.Empty;
+    public System.Collections.Hashtable Parameter;
+    public string RequestId = string.Empty;
+    public long RetryInfo;
+    public RequestDelegate UserDelegate;
+    public object UserData;
+    public RequestDelegate CloseDelegate;
+    public RequestDelegate FaildDelegate;
+    public bool ManualRetry;
+    public FoceMoving ForceMovingDelegate;
+    public RequestDelegate RetryDelegate;
+    public bool EnableRetry = true;
+    public System.Collections.Hashtable Response;
+    public string UserError = string.Empty;
+    public bool MismatchContentType;
+}

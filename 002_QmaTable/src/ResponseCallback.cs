@@ -138,7 +138,7 @@ public class ResponseCallback
 		string errorMessage = QmaRequest.GetErrorMessage(this.response);
 
 		//エラーコードを表示
-		Dialog dialog = SingletonBehaviour<DialogManager>.Instance.Create();
+		Dialog dialog = DialogManager.Instance.Create();
 		dialog.SetTitle(Dialog.Title.Caution);
 		dialog.SetMessage(errorCode + "\n" + errorMessage);
 		dialog.AddButtonSetOK(() => { });

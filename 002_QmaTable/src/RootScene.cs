@@ -590,7 +590,7 @@ public class RootScene : SceneFlowBase
 				}
 			}
 
-			if ( resumeData.gameStep <= BattleBase.GameStep.BattleMain)
+			if ( resumeData.gameStep <= BattleResumeData.GameStep.Main)
 			{
 				yield return CoStagePlayMain( resumeData, output );
 			}else{
@@ -730,17 +730,17 @@ public class RootScene : SceneFlowBase
 		else 
 		{
 
-			if( ResponseCacheBase<TutorialCache>.Instance.Step <= TutorialCache.STEP.START )
+			if( ResponseCacheBase<TutorialCache>.Instance.Step <= QmaEnums.TutorialStep.Start )
 			{
 			}
 
 			// チュートリアルステップ２
-			if( ResponseCacheBase<TutorialCache>.Instance.Step <= TutorialCache.STEP.TUTORIAL_BATTLE_1 )
+			if( ResponseCacheBase<TutorialCache>.Instance.Step <= QmaEnums.TutorialStep.FirstBattle )
 			{
 			}
 
 			// チュートリアルステップ３
-			if( ResponseCacheBase<TutorialCache>.Instance.Step <= TutorialCache.STEP.TUTORIAL_BATTLE_1_END )
+			if( ResponseCacheBase<TutorialCache>.Instance.Step <= QmaEnums.TutorialStep.FirstBattle )
 			{
 				// チュートリアル向け１戦目バトル。体験。
 				yield return CoTutorialStepFirstBattle();
@@ -748,11 +748,11 @@ public class RootScene : SceneFlowBase
 			}
 
 			// チュートリアルステップ５
-			if( ResponseCacheBase<TutorialCache>.Instance.Step <= TutorialCache.STEP.TUTORIAL_GACHA_END ||
-				ResponseCacheBase<TutorialCache>.Instance.Step <= TutorialCache.STEP.TUTORIAL_GACHA_RESULT ||
-				ResponseCacheBase<TutorialCache>.Instance.Step <= TutorialCache.STEP.TUTORIAL_CHACTER_1 ||
-				ResponseCacheBase<TutorialCache>.Instance.Step <= TutorialCache.STEP.TUTORIAL_CHACTER_2 ||
-				ResponseCacheBase<TutorialCache>.Instance.Step <= TutorialCache.STEP.TUTORIAL_WEAPON_1 )
+			if( ResponseCacheBase<TutorialCache>.Instance.Step <= QmaEnums.TutorialStep.MypageToCharadetail ||
+				ResponseCacheBase<TutorialCache>.Instance.Step <= QmaEnums.TutorialStep.SetFragments ||
+				ResponseCacheBase<TutorialCache>.Instance.Step <= QmaEnums.TutorialStep.TotalPower ||
+				ResponseCacheBase<TutorialCache>.Instance.Step <= QmaEnums.TutorialStep.SetWeapon ||
+				ResponseCacheBase<TutorialCache>.Instance.Step <= QmaEnums.TutorialStep.MypageToWorldmap )
 			{
 				// マイページ経由+武器合成完了経由でチャプタ１ステージ１クエスト１回戦へ。
 				yield return CoMyPage();
@@ -761,7 +761,7 @@ public class RootScene : SceneFlowBase
 
 
 			// チュートリアルステップ６
-			if( ResponseCacheBase<TutorialCache>.Instance.Step <= TutorialCache.STEP.TUTORIAL_BATTLE_2 )
+			if( ResponseCacheBase<TutorialCache>.Instance.Step <= QmaEnums.TutorialStep.SecondBattle )
 			{
 				// チュートリアル向け２戦目バトル。
 				yield return CoTutorialStepSecondBattle();
@@ -771,15 +771,15 @@ public class RootScene : SceneFlowBase
 
 		// チュートリアルステップ８
 		// もう一度マイページへ。
-		if( ResponseCacheBase<TutorialCache>.Instance.Step <= TutorialCache.STEP.TUTORIAL_WORLD_MAP || 
-		    ResponseCacheBase<TutorialCache>.Instance.Step <= TutorialCache.STEP.TUTORIAL_END )
+		if( ResponseCacheBase<TutorialCache>.Instance.Step <= QmaEnums.TutorialStep.InputName || 
+		    ResponseCacheBase<TutorialCache>.Instance.Step <= QmaEnums.TutorialStep.FreeStart )
 		{
 			yield return CoMyPage();
 			yield return Utils.UnloadUnusedAssets();
 		}
 
 		// チュートリアルステップ９
-		if( ResponseCacheBase<TutorialCache>.Instance.Step < TutorialCache.STEP.END )
+		if( ResponseCacheBase<TutorialCache>.Instance.Step < QmaEnums.TutorialStep.End )
 		{
 		}
 

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using UnityEngine.EventSystems;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// スクロールレクトを入れ子にし、それぞれの方向だけをスクロールレクトにする

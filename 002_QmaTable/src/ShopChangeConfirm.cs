@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 using TMPro;
 
-using ObjNullChecker;
+using static ObjNullChecker;
 
 public class ShopChangeConfirm : MonoBehaviour
 {

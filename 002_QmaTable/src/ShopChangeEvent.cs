@@ -5,7 +5,7 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
 
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// Event exchange screen: reads the event period from cached event data, places story buttons along

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 using QmaTableTypes;
 
-using ObjNullChecker;
+using static ObjNullChecker;
 
 public class ShopChangeEventStory : MonoBehaviour
 {

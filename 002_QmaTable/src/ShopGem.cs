@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Master;
+using static Master;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -80,7 +80,7 @@ public class ShopGem : MyPageSceneBase
             Description = _data["description"] + string.Empty;
             ProductInfo = null;
             ProductId = _data["product_id"] + string.Empty;
-            Price = Detail.price;
+            Price = (float)Detail.price;
             // Master-table price is only a fallback; getItemDetailCallback overwrites it with the
             // store's price when the product id matches.
             DisplayPrice = Price + string.Empty;
@@ -465,7 +465,7 @@ public class ShopGem : MyPageSceneBase
             PurchaseInfo purchaseInfo = _list[i];
 
             //消費、もしくは無期限限定アイテムで在庫が無い場合は表示しない
-            if ((QmaTableTypes.PurchasesType_1)purchaseInfo.Detail.kind != QmaTableTypes.PurchasesType_1.LIMITED)
+            if ((QmaEnums.Billing)purchaseInfo.Detail.kind != QmaEnums.Billing.PurchaseKindLimited)
             {
                 if (purchaseInfo.RestNum <= 0)
                     continue;

@@ -1,11 +1,10 @@
-using Master;
+using static Master;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using UniRx;
 
 /// <summary>
 /// 購入履歴

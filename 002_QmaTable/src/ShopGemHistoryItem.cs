@@ -1,5 +1,5 @@
 using System;
-using Master;
+using static Master;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

@@ -1,5 +1,5 @@
 using System;
-using Master;
+using static Master;
 using QmaEnums;
 using UnityEngine;
 using UnityEngine.UI;
@@ -35,14 +35,14 @@ public class ShopItemButton : MonoBehaviour
     /// <param name="_endTime">終了日時</param>
     public void SetEndTime(Billing _kind, DateTime _endTime)
     {
-        var _isIndefinite = _endTime.IsIndefinite();
+        var _isIndefinite = Utils.IsIndefinite(_endTime);
 
         // デイリー系か無期限であれば非表示
         m_textEndTime.gameObject.SetActive(!_isIndefinite && _kind != QmaEnums.Billing.PurchaseKindUnlimited);
 
         // The text is appended, so calling this more than once adds the date again; daily items
         // get no date text.
-        if (!_isIndefinite && _kind != Billing.PurchaseKindDaily)
+        if (!_isIndefinite && _kind != Billing.PurchaseKindLimitedDaily)
         {
             m_textEndTime.text += string.Empty + _endTime.ToString("yyyy/MM/dd HH:mm") + "まで";
         }

@@ -777,7 +777,7 @@ public class Story : MyPageSceneBase, IAdvScriptCommands
 		{
 			return;
 		}
-		else if(System.Enum.IsDefined( typeof(AudioManager.BgmId), label))
+		else if(System.Enum.IsDefined( typeof(SoundPlayer.BgmId), label))
 		{
 			SoundPlayer.BgmId bgmId = (SoundPlayer.BgmId)System.Enum.Parse(typeof(SoundPlayer.BgmId), label, true);
 
@@ -806,7 +806,7 @@ public class Story : MyPageSceneBase, IAdvScriptCommands
 	{
 		switch(dialogKind)
 		{
-			case QScript.Function.ADV.DialogKind.Image:
+			case QScript.Function.ADV.DialogKind.ImageAndOk:
 			{
 				DialogImageAndOkOpen(message, itemImageName);
 
@@ -856,7 +856,7 @@ public class Story : MyPageSceneBase, IAdvScriptCommands
 	public IEnumerator ChoiceCoroutine()
 	{
 		// 選択中
-		while(m_choice.eventChoices.state == EventChoices.State.dispChoice)
+		while(m_choice.eventChoices.state == EventChoices.ChoiceState.None)
 		{
 			yield return null;
 		}

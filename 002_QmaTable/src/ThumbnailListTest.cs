@@ -81,7 +81,7 @@ using QmaEnums;
 
         Term();
 
-        var thumbList = gameObject.AddComponent<FragmentsList>();
+        var thumbList = gameObject.AddComponent<Thumbnail.FragmentsList>();
         thumbList.Initialize( m_targetContent );
 
         thumbList.SetStackScene( this );
@@ -115,7 +115,7 @@ using QmaEnums;
 
         Term();
 
-        var thumbList = gameObject.AddComponent<FragmentsList>();
+        var thumbList = gameObject.AddComponent<Thumbnail.FragmentsList>();
         thumbList.Initialize( m_targetContent );
 
         thumbList.SetStackScene( this );
@@ -153,7 +153,7 @@ using QmaEnums;
 
         Term();
 
-        var thumbList = gameObject.AddComponent<FragmentsList>();
+        var thumbList = gameObject.AddComponent<Thumbnail.FragmentsList>();
         thumbList.Initialize( m_targetContent );
 
         thumbList.SetStackScene( this );
@@ -186,7 +186,7 @@ using QmaEnums;
 
         Term();
 
-        var thumbList = gameObject.AddComponent<FragmentsList>();
+        var thumbList = gameObject.AddComponent<Thumbnail.FragmentsList>();
         thumbList.Initialize( m_targetContent );
         // Caps multi-selection at 10 thumbnails.
         thumbList.SetSelectMaxNum( 10 );
@@ -230,7 +230,7 @@ using QmaEnums;
 
         Term();
 
-        var thumbList = gameObject.AddComponent<FragmentsList>();
+        var thumbList = gameObject.AddComponent<Thumbnail.FragmentsList>();
         thumbList.Initialize( m_targetContent );
 
         thumbList.SetStackScene( this );
@@ -259,7 +259,7 @@ using QmaEnums;
 
         Term();
 
-        var thumbList = gameObject.AddComponent<FragmentsList>();
+        var thumbList = gameObject.AddComponent<Thumbnail.FragmentsList>();
         thumbList.Initialize( m_targetContent );
         thumbList.SetSelectMaxNum( 10 );
 
@@ -295,7 +295,7 @@ using QmaEnums;
 
         Term();
 
-        var thumbList = gameObject.AddComponent<FragmentsList>();
+        var thumbList = gameObject.AddComponent<Thumbnail.FragmentsList>();
         thumbList.Initialize( m_targetContent );
         thumbList.SetSelectMaxNum( 10 );
 

@@ -4,8 +4,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using Master;
-using Quaveren;
+using static Master;
 
 /// <summary>
 /// Title画面のSceneControllerです.
@@ -247,7 +246,7 @@ public class TitleScene : SceneFlowBase
     SoundPlayer.PlaySe("SD_MODE_SELECT");
 
     bool bExit = false;
-    var dlg = Dialog.Create();
+    var dlg = Dialog.Create(this.gameObject);
     dlg.SetTitle(Dialog.Title.Confirm);
     dlg.SetMessage(StringAccessor.Get("DIALOG_APP_END"));
     dlg.AddButtonSetYesNo(() =>
@@ -352,7 +351,7 @@ public class TitleScene : SceneFlowBase
 
   public IEnumerator CoDeleteCache()
   {
-    Dialog dlg = Dialog.Create();
+    Dialog dlg = Dialog.Create(this.gameObject);
     bool execDelete = false;
     dlg.SetTitle(Dialog.Title.Caution);
     dlg.SetMessage(StringAccessor.Get("DIALOG_TITLE_DELETE_CACHE"));
@@ -518,7 +517,7 @@ public class TitleScene : SceneFlowBase
     // Tables and preloads depend on the downloaded asset bundles, so they come after the download.
     BootScene.LoadTable();
 
-    yield return BootScene.PreloadAssets();
+    yield return BootScene.PreloadAssets(null);
 
     SoundPlayer.SoundInit();
 
@@ -661,7 +660,7 @@ public class TitleScene : SceneFlowBase
     // goes on as EndTutorial.
     if (ResponseCacheBase<TutorialCache>.Instance.Step == QmaEnums.TutorialStep.Start)
     {
-      var dlg = Dialog.Create();
+      var dlg = Dialog.Create(this.gameObject);
       dlg.SetEnableCloseButton(false);
       dlg.SetMessage(StringAccessor.Get("DIALOG_TUTORIAL_SKIP_MESSAGE"));
       dlg.AddButtonSetYesNo(() =>
@@ -726,10 +725,10 @@ public class TitleScene : SceneFlowBase
       // ワイプ開始
       ScreenInfo.WipeIn(
         pattern:ScreenInfo.WipePattern.Black,
-        scale:false,
-        syncro:false,
-        bNextSceneLasts:true,
-        tipOnly:tipType);
+        bNow:false,
+        bCircle:false,
+        bShowTips:true,
+        _tipsType:tipType);
 
       // Waits until the wipe covers the screen before unloading scenes, so nothing shows behind
       // it.

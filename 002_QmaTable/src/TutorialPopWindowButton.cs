@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Helper.HelpModule;
 
 public class TutorialPopWindowButton : MonoBehaviour
 {

@@ -403,7 +403,7 @@ public class TutorialScript : MonoBehaviour
     {
         protected override Result Evaluate(Parser parser, string data, ref int from)
         {
-            List<string> args = Utils.GetFunctionArgs(parser, data, ref from);
+            List<string> args = QScript.Utils.GetFunctionArgs(parser, data, ref from);
             // With a wrong number of arguments the command does nothing. A value that bool.Parse
             // cannot read throws instead.
             if (args.Count != 1)
@@ -426,7 +426,7 @@ public class TutorialScript : MonoBehaviour
     {
         protected override Result Evaluate(Parser parser, string data, ref int from)
         {
-            List<string> args = Utils.GetFunctionArgs(parser, data, ref from);
+            List<string> args = QScript.Utils.GetFunctionArgs(parser, data, ref from);
             if (args.Count != 1)
             {
                 return new Result();
@@ -444,7 +444,7 @@ public class TutorialScript : MonoBehaviour
     {
         protected override Result Evaluate(Parser parser, string data, ref int from)
         {
-            List<string> args = Utils.GetFunctionArgs(parser, data, ref from);
+            List<string> args = QScript.Utils.GetFunctionArgs(parser, data, ref from);
             if (args.Count != 1)
             {
                 return new Result();
@@ -462,7 +462,7 @@ public class TutorialScript : MonoBehaviour
     {
         protected override Result Evaluate(Parser parser, string data, ref int from)
         {
-            List<string> args = Utils.GetFunctionArgs(parser, data, ref from);
+            List<string> args = QScript.Utils.GetFunctionArgs(parser, data, ref from);
             int num = args.Count;
             // One argument plays the motion with no face change. A second one must be a
             // MetisModel.Face name, or Enum.Parse throws.
@@ -491,7 +491,7 @@ public class TutorialScript : MonoBehaviour
     {
         protected override Result Evaluate(Parser parser, string data, ref int from)
         {
-            List<string> args = Utils.GetFunctionArgs(parser, data, ref from);
+            List<string> args = QScript.Utils.GetFunctionArgs(parser, data, ref from);
             if (args.Count != 1)
             {
                 return new Result();
@@ -509,7 +509,7 @@ public class TutorialScript : MonoBehaviour
     {
         protected override Result Evaluate(Parser parser, string data, ref int from)
         {
-            List<string> args = Utils.GetFunctionArgs(parser, data, ref from);
+            List<string> args = QScript.Utils.GetFunctionArgs(parser, data, ref from);
             if (args.Count != 1)
             {
                 return new Result();
@@ -537,7 +537,7 @@ public class TutorialScript : MonoBehaviour
     {
         protected override Result Evaluate(Parser parser, string data, ref int from)
         {
-            List<string> args = Utils.GetFunctionArgs(parser, data, ref from);
+            List<string> args = QScript.Utils.GetFunctionArgs(parser, data, ref from);
             int num = args.Count;
             // Arguments are cut number, wait for tap, and an optional long tap. Long tap only
             // counts when wait for tap is true, so (5, false, true) plays cut 5 with no tap.
@@ -578,7 +578,7 @@ public class TutorialScript : MonoBehaviour
     {
         protected override Result Evaluate(Parser parser, string data, ref int from)
         {
-            List<string> args = Utils.GetFunctionArgs(parser, data, ref from);
+            List<string> args = QScript.Utils.GetFunctionArgs(parser, data, ref from);
             if (args.Count != 1)
             {
                 return new Result();
@@ -597,7 +597,7 @@ public class TutorialScript : MonoBehaviour
     {
         protected override Result Evaluate(Parser parser, string data, ref int from)
         {
-            List<string> args = Utils.GetFunctionArgs(parser, data, ref from);
+            List<string> args = QScript.Utils.GetFunctionArgs(parser, data, ref from);
             if (args.Count != 1)
             {
                 return new Result();
@@ -616,7 +616,7 @@ public class TutorialScript : MonoBehaviour
     {
         protected override Result Evaluate(Parser parser, string data, ref int from)
         {
-            List<string> args = Utils.GetFunctionArgs(parser, data, ref from);
+            List<string> args = QScript.Utils.GetFunctionArgs(parser, data, ref from);
             if (args.Count != 1)
             {
                 return new Result();
@@ -634,7 +634,7 @@ public class TutorialScript : MonoBehaviour
     {
         protected override Result Evaluate(Parser parser, string data, ref int from)
         {
-            List<string> args = Utils.GetFunctionArgs(parser, data, ref from);
+            List<string> args = QScript.Utils.GetFunctionArgs(parser, data, ref from);
             body.WaitTouch();
 
             return new Result();
@@ -646,7 +646,7 @@ public class TutorialScript : MonoBehaviour
     {
         protected override Result Evaluate(Parser parser, string data, ref int from)
         {
-            List<string> args = Utils.GetFunctionArgs(parser, data, ref from);
+            List<string> args = QScript.Utils.GetFunctionArgs(parser, data, ref from);
             if (args.Count != 1)
             {
                 return new Result();
@@ -679,7 +679,7 @@ public class TutorialScript : MonoBehaviour
     {
         protected override Result Evaluate(Parser parser, string data, ref int from)
         {
-            List<string> args = Utils.GetFunctionArgs(parser, data, ref from);
+            List<string> args = QScript.Utils.GetFunctionArgs(parser, data, ref from);
             // Arguments are message text, balloon type name, text size name, and whether to wait
             // for a tap. Both names are looked up through the assets set in the Inspector.
             if (args.Count != 4)
@@ -715,7 +715,7 @@ public class TutorialScript : MonoBehaviour
     {
         protected override Result Evaluate(Parser parser, string data, ref int from)
         {
-            List<string> args = Utils.GetFunctionArgs(parser, data, ref from);
+            List<string> args = QScript.Utils.GetFunctionArgs(parser, data, ref from);
             if (args.Count != 1)
             {
                 return new Result();

@@ -231,7 +231,7 @@ public class Wanted_Content : MonoBehaviour
 		StartCoroutine(co_list_update_items(sorted.Where(smd => smd.period == QmaEnums.SpecialMissionPeriod.Special).ToList(), ts_SpecialContent_, r => is_end_special = r));
 		yield return new WaitUntil(() => is_end_daily && is_end_weekly && is_end_special);
 
-		QmaEnums.TutorialInterruptType help_id = m_bTutorialAtEntry ? QmaEnums.TutorialInterruptType.FirstMission : QmaEnums.TutorialInterruptType.SpecialMission;
+		QmaEnums.TutorialInterruptType help_id = m_bTutorialAtEntry ? QmaEnums.TutorialInterruptType.BeginnerMission : QmaEnums.TutorialInterruptType.Mission;
 		tutorialPopWindowButton_.m_help_id = help_id;
 		if (TutorialPopWindow.isFirstAccess(help_id, true))
 		{

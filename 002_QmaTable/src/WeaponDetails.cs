@@ -158,7 +158,7 @@ public class WeaponDetails : MyPageSceneBase
     private IEnumerator RequestChangeLock()
 	{
 		ResponseCallback response = new ResponseCallback();
-		GameRequest.Weapon.ChangeLock( _weaponData.SerialId, response.Callback, closeCallback: response.CloseCallback );
+		GameRequest.Weapon.ChangeLock( _weaponData.SerialId, response.Callback, _closeFunc: response.CloseCallback );
 		yield return response.CoWaitForFinish();
 
 		if (response.isError)

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Master;
+using static Master;
 using Thumbnail;
 
 /// <summary>
@@ -86,7 +86,7 @@ public class WeaponFragmentsMarge : MyPageSceneBase
 	private WeaponFragmentsMargeMode currentMode = WeaponFragmentsMargeMode.BaseChoiceWait;
 
 	private WeaponList m_weaponList = null;
-	private FragmentsList m_fragmentsList = null;
+	private Thumbnail.FragmentsList m_fragmentsList = null;
 
 	private ulong m_baseSerialId = 0;
 	private QmaWeaponInstanceData m_baseInstanceData = null;
@@ -249,7 +249,7 @@ public class WeaponFragmentsMarge : MyPageSceneBase
 	private void CreateFragmentsList()
 	{
 		// 素材選択ページ作成
-		m_fragmentsList = FragmentsList.Create( m_baseListObj.transform.parent );
+		m_fragmentsList = Thumbnail.FragmentsList.Create( m_baseListObj.transform.parent );
 		m_fragmentsList.SetStackScene( this );
 		m_marqueeList.SetFragmentsList( m_fragmentsList );
 

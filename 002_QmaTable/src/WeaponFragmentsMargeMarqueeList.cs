@@ -2,13 +2,12 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System.Collections;
-using DataHash;
 using Thumbnail;
 using System.Collections.Generic;
 using QmaTableTypes;
-using LoadAsyncCallback;
-using Master;
-using ObjNullChecker;
+using static LoadAsyncCallback;
+using static Master;
+using static ObjNullChecker;
 
 /// <summary>
 /// Slot that lets the player choose a fragment to merge, shows that fragment's skills and displays
@@ -86,7 +85,7 @@ public class WeaponFragmentsMargeMarqueeList : MonoBehaviour
     }
 
 
-    private FragmentsList m_fragmentsList = null;
+    private Thumbnail.FragmentsList m_fragmentsList = null;
 
     private ulong m_setFragmentsID = 0;
     private QmaFragmentsData m_setFragmentsData;
@@ -148,7 +147,7 @@ public class WeaponFragmentsMargeMarqueeList : MonoBehaviour
     /// 武器ラベル選択機の設定
     /// </summary>
     /// <param name="_list">エディタから設定できないのでPageSelecteShopから呼んで下さい。</param>
-    public void SetFragmentsList(FragmentsList _list)
+    public void SetFragmentsList(Thumbnail.FragmentsList _list)
     {
         m_fragmentsList = _list;
     }

@@ -2,11 +2,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
-using DataHash;
 using QmaTableTypes;
 using Thumbnail;
-using Master;
-using ObjNullChecker;
+using static Master;
+using static ObjNullChecker;
 using GameObjectExtensions;
 
 /// <summary>

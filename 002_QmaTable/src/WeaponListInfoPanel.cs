@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// Shows one weapon's details. Each setter stores its value and refreshes its text or object

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using ObjNullChecker;
+using static ObjNullChecker;
 using GameObjectExtensions;
 
 /// <summary>

@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// 武器所持リストのパネル

@@ -5,8 +5,7 @@ using UnityEngine.Events;
 using QMAListView;
 using QmaEnums;
 using QmaTableTypes;
-using MasterAccessor;
-using ObjNullChecker;
+using static ObjNullChecker;
 using GameObjectExtensions;
 
 /// <summary>

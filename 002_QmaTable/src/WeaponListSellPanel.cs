@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// Sell tray: selected weapons fill the icon slots in order from slot 0, and the number of child

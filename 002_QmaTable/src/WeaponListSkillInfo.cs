@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using TMPro;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 /// <summary>
 /// Skill row with a tap event. The Button is added in code if missing, and every child image is

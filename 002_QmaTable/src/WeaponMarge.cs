@@ -1,5 +1,4 @@
-using Master;
-using Packet;
+using static Master;
 using System;
 using System.Collections.Generic;
 using System.Collections;

@@ -1,11 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
 using GameObjectExtensions;
-using ObjNullChecker;
+using static ObjNullChecker;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Ver2;
 using Thumbnail;
 using TMPro;
 

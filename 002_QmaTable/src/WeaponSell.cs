@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using GameObjectExtensions;
-using ObjNullChecker;
+using static ObjNullChecker;
 using Thumbnail;
 
 /// <summary>
@@ -136,7 +136,7 @@ public class WeaponSell : MyPageSceneBase
 			QmaWeaponInstanceData weaponData = WeaponCache.Instance.Find(weaponId);
 			// Unlike onSelect, these checks do not skip a null cache result; every id must be in
 			// the cache.
-			if(weaponData.Detail.rarity < QmaEnums.WeaponRarityType.R3)
+			if(weaponData.Detail.rarity < QmaEnums.Rarity.SuperRare)
 			{
 				continue ;
 			}

@@ -436,7 +436,7 @@ public class WebviewManager : SingletonBehaviour<WebviewManager>
 	/// WebViewウィンドウを閉じる
 	/// </summary>
 	/// <param name="_close"></param>
-	public void CloseWindow(UnityAction _close)
+	public void CloseWindow(UnityAction _close = null)
 	{
 		// Destroying the window is deferred one frame inside checkWindow, so a button's onClick
 		// can safely trigger its own window's removal.

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using TMPro;
 
 using System.Collections.Generic;
-using ObjNullChecker;
+using static ObjNullChecker;
 using GameObjectExtensions;
 
 /// <summary>

@@ -306,7 +306,7 @@ public class Wanted_Node_tokubetukadai : MonoBehaviour
             text_item_.color = cleared_color;
         }
 
-        Thumbnail.Factory.CreateRewardThumbnail(ts_ItemThumbnail_pos_, sr.category_type, sr.category_id, 0, sr.num, isTitleTextEnabled: true);
+        Thumbnail.Factory.CreateRewardThumbnail(ts_ItemThumbnail_pos_, sr.category_type, sr.category_id, 0, sr.num);
 
         if (bReceived)
         {
@@ -389,7 +389,7 @@ public class Wanted_Node_tokubetukadai : MonoBehaviour
         text_item_.text    = RewardUtils.GetRewardName(sr.category_type, sr.category_id)+"×"+sr.num;
 
         ///▼  画像を作る
-        Thumbnail.Factory.CreateRewardThumbnail(ts_ItemThumbnail_pos_, sr.category_type, sr.category_id, 0, sr.num, isTitleTextEnabled: true);
+        Thumbnail.Factory.CreateRewardThumbnail(ts_ItemThumbnail_pos_, sr.category_type, sr.category_id, 0, sr.num);
 
         if (bReceived)
         {

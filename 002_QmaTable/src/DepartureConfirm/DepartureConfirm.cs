@@ -2,13 +2,12 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 using TMPro;
 using System.Collections;
 using System.Collections.Generic;
 using Thumbnail;
-using Quest;
 using QmaEnums;
 
 namespace DepartureConfirm

@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using ObjNullChecker;
+using static ObjNullChecker;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 namespace DungeonResult
 {
@@ -408,7 +408,7 @@ namespace DungeonResult
 			{
 				m_tips = QmaEnums.TipsType.Tutorial003;
 			}
-			else if( m_gameResult.result == QmaEnums.DungeonResult.Success )
+			else if( m_gameResult.result == BattleBase.BattleResult.Clear )
 			{
 				m_tips = QmaEnums.TipsType.BattleEndWin;
 			}
@@ -432,7 +432,7 @@ namespace DungeonResult
 			}
 			else
 			{
-				if( m_gameResult.result == QmaEnums.DungeonResult.Success )
+				if( m_gameResult.result == BattleBase.BattleResult.Clear )
 				{
 					if( m_resultDatas.DungeonPlayType == QmaEnums.DungeonPlayType.Story )
 					{
@@ -750,11 +750,11 @@ namespace DungeonResult
 
 				yield return m_playerCircleInviteWindow.Init
 				(
-					idUser_own           : m_userData.UserId,
-					idCircle_own         : idCircle_own,
-					charaBattleStatuses  : m_gameResult.member,
-					charaInstances       : m_resultDatas.after.party,
-					isCom                : m_gameResult.is_com
+					userId_own           : m_userData.UserId,
+					circleId_own         : idCircle_own,
+					member               : m_gameResult.member,
+					charaDatas           : m_resultDatas.after.party,
+					bAlterCom            : m_gameResult.is_com
 				);
 			}
 			else
@@ -915,7 +915,7 @@ namespace DungeonResult
 			// 初期化が終わったので作るかぁ
 			if( partyObjDisenable == false )
 			{
-				if( m_gameResult.result == QmaEnums.DungeonResult.Success )
+				if( m_gameResult.result == BattleBase.BattleResult.Clear )
 				{
 					m_partyObj.PlayAnimationAllMembers( "enter");
 				}
@@ -1657,7 +1657,7 @@ namespace DungeonResult
 		{
 			// A clear is sent as a result with the MVP flag. Anything else is sent as a retire
 			// with MVP always false.
-			if(playOutput.result == QmaEnums.DungeonResult.Success)
+			if(playOutput.result == BattleBase.BattleResult.Clear)
 			{
 				GameRequest.Dungeon.Result(
 					playOutput.numRoom,

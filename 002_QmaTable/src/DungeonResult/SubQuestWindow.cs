@@ -150,7 +150,7 @@ namespace DungeonResult
 		void AddMainQuest(QmaEnums.ItemCategory itemCategory, uint id,uint num)
 		{
 			// A NONE category adds nothing and leaves the button state unchanged.
-			if (ItemCategory.ITEM_CATEGORY_NONE == itemCategory)
+			if (ItemCategory.All == itemCategory)
 			{
 				return;
 			}

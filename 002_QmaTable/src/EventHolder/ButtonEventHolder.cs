@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 namespace EventHolder
 {

@@ -42,9 +42,7 @@ namespace GameRequest
                     // "circle_id"を持っているかどうかで、成功を判別.
                     // それ以外は失敗と成功を明確に確認して、情報を更新する.
                     bool _cacheUpdate = true;
-                    // This compares against "Circle.Join" with an upper-case C, while Join sends
-                    // "circle.Join", so the ordinal comparison is case-sensitive.
-                    if (_commandName.CompareTo("Circle.Join") == 0)
+                    if (_commandName.CompareTo("circle.Join") == 0)
                     {
                         // 結果番号取得.
                         int _error = int.Parse(_result["result"].ToString());

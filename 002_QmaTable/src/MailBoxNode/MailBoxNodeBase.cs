@@ -1,10 +1,10 @@
-using GameRequest.Mail;
-using ObjNullChecker;
+using static GameRequest.Mail;
+using static ObjNullChecker;
 using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Master;
+using static Master;
 
 namespace MailBoxNode {
     /// <summary>

@@ -3,7 +3,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 namespace QMAListView
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using ObjNullChecker;
+using static ObjNullChecker;
 
 namespace QMAListView
 {

@@ -578,6 +578,7 @@ namespace QmaEnums
 
     public enum CirclePost
     {
+        Invalid   = -1,
         Normal    = 0,
         Leader    = 1,
         SubLeader = 2,
@@ -972,15 +973,18 @@ namespace QmaEnums
         None                 = 0,
         Start                = 10,
         FirstBattle          = 100,
+        ReviveRemainQuiz     = 200,
         MypageToCharadetail  = 500,
         SetFragments         = 600,
         TotalPower           = 700,
         SetWeapon            = 800,
         MypageToWorldmap     = 900,
         SecondBattle         = 1000,
+        ReceiveTitleReward   = 1100,
         MypageToGacha        = 1300,
         InputName            = 1400,
         StartBeginnerMission = 2000,
+        FreeStart            = StartBeginnerMission,
         StartMission         = 9000,
         ClearDungeon1        = 9100,
         ClearDungeon2        = 9200,

@@ -48,6 +48,7 @@ namespace QmaEnums
         Groupwake       = 17,   // グループ分けクイズ
         Choutatou       = 18,   // 超多答クイズ@MEMO 多答の上位版、仕様が違うので別問題として登録
         Choushiwake     = 19,   // 超仕分けクイズ@MEMO 仕分けの上位版、仕様が違うので別問題として登録
+        Choukinjichi    = 20,   // 超近似値クイズ
     };
 
     // クイズタイプ

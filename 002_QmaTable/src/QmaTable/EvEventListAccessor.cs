@@ -1,4 +1,3 @@
-using RapidXml;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -91,9 +91,9 @@ namespace QmaTable
         /// <returns>セリフ.</returns>
         public string Find( NpcArea _area, NpcTiming _timing )
         {
-            // Undefined enum values cast from ints, and the UNKNOWN area, are rejected before
+            // Undefined enum values cast from ints, and the None area, are rejected before
             // lookup and give an empty string.
-            if( !System.Enum.IsDefined( typeof(NpcTiming), _timing ) || !System.Enum.IsDefined( typeof(NpcArea), _area ) || _area == NpcArea.UNKNOWN )
+            if( !System.Enum.IsDefined( typeof(NpcTiming), _timing ) || !System.Enum.IsDefined( typeof(NpcArea), _area ) || _area == NpcArea.None )
             {
                 return string.Empty;
             }

@@ -1,4 +1,3 @@
-using QmaCommon;
 using QmaEnums;
 using QmaTableTypes;
 using System.Collections.Generic;

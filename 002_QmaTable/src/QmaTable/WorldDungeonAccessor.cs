@@ -1,4 +1,3 @@
-using QmaCommon;
 using QmaEnums;
 using QmaTableTypes;
 using System;
@@ -116,7 +115,7 @@ namespace QmaTable
 			{
 				// Duplicates are tolerated: only a warning is logged, and the row earliest in
 				// asset order is returned.
-				QmaDebug.DebugWarning("ダンジョン" + _dungeon_id + "のデータが複数存在しています。最初のデータを返します。");
+				GameLogger.LogWarning("ダンジョン" + _dungeon_id + "のデータが複数存在しています。最初のデータを返します。");
 			}
 
 			return list[0];
@@ -138,7 +137,7 @@ namespace QmaTable
 			if (list.Count == 0)
 			{
 				// Only a warning. An empty list, never null, is still returned.
-				QmaDebug.DebugWarning("ダンジョン未登録のワールドです。world=" + _world_id);
+				GameLogger.LogWarning("ダンジョン未登録のワールドです。world=" + _world_id);
 			}
 
 			// Ascending dungeon_id through a comparison helper, so the result order does not

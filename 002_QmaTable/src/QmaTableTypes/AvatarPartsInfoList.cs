@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using QmaAvatar;
+using static QmaAvatar;
 
 namespace QmaTableTypes {
     /// <summary>

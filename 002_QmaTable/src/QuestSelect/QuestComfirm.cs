@@ -116,7 +116,7 @@ namespace QuestSelect
 					DungeonResult.SubQuestNode missionNode = AddChallange();
 					missionNode.SetTitle( missionData.Detail.title );
 					missionNode.SetComplete( missionData.Clear, false, true );
-					missionNode.SetReward( rewardDetail[0].category_type, rewardDetail[0].category_id, rewardDetail[0].num, rewardDetail[0].exparam1 );
+					missionNode.SetReward( rewardDetail[0].category_type, rewardDetail[0].category_id, rewardDetail[0].num, rewardDetail[0].exparam1, false );
 				}
 			}
 		}

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using ScrollRectExtensions.Extensions;
+using static ScrollRectExtensions.Extensions;
 using System.Collections.Generic;
 using TMPro;
 

@@ -29,7 +29,7 @@ namespace ScrollRectExtensions
 			startPosition = (Vector2)scrollRect.content.position;
 			// Moving the content by the target's offset from the viewport pivot brings the target
 			// onto the viewport pivot.
-			endPosition = (Vector2)scrollRect.content.position - (targetWorldPosition - scrollRect.viewport.position);
+			endPosition = (Vector2)scrollRect.content.position - (Vector2)(targetWorldPosition - scrollRect.viewport.position);
 
 			while( elapsedTime < lastTime ) {
 				// The curve is evaluated with elapsed seconds, so key times are in seconds; the

@@ -1,4 +1,4 @@
-using Master;
+using static Master;
 using QmaEnums;
 using System.Collections.Generic;
 using UnityEngine;
@@ -125,13 +125,11 @@ namespace SpecialDungeon
                         m_parentRewardThumb[i].gameObject.SetActive(true);
 
                         Thumbnail.Factory.CreateRewardThumbnail(
-                            parent: m_parentRewardThumb[i]
-                            , categoryType: _listRewardDetail[i].category_type
-                            , categoryId: _listRewardDetail[i].category_id
-                            , amount: 0
-                            , num: _listRewardDetail[i].num
-                            , isLocked: false
-                            , isButton: true
+                            _parent: m_parentRewardThumb[i]
+                            , _categoryType: _listRewardDetail[i].category_type
+                            , _id: _listRewardDetail[i].category_id
+                            , _ex_id: 0
+                            , _num: _listRewardDetail[i].num
                         );
                     }
 

@@ -5,7 +5,7 @@ namespace SpecialDungeon
     using UnityEngine.UI;
     using TMPro;
 
-	using ObjNullChecker;
+	using static ObjNullChecker;
 	using ScrollRectExtensions;
 
     /// <summary>

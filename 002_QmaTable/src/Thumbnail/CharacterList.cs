@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using ThumbnailToolTip;
 
 using UnityEngine.Events;
 

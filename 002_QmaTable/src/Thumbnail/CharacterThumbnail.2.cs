@@ -476,9 +476,9 @@ namespace Thumbnail
 		{
 			// イラストサイズによってDeferredアセットが必要かを切り替える
 			bool bNeedLoadAsset = false;
-			// Only sizes ordered at or after LimitBreak need the deferred bundle. This depends on
+			// Only sizes ordered at or after Thumbnail need the deferred bundle. This depends on
 			// the declaration order of FragmentsIllustSize.
-			if (ElementIllust.FragmentsIllustSize.LimitBreak <= m_illustSize)
+			if (ElementIllust.FragmentsIllustSize.Thumbnail <= m_illustSize)
 			{
 				bNeedLoadAsset = true;
 			}

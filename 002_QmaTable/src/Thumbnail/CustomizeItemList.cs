@@ -7,7 +7,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-using ThumbnailToolTip;
 
 using UnityEngine.Events;
 

@@ -1,4 +1,4 @@
-using ObjNullChecker;
+using static ObjNullChecker;
 using Qma;
 using System.Text;
 using System.Xml.Serialization;

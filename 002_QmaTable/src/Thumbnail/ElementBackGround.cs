@@ -1,5 +1,4 @@
-using Espresso3;
-using ObjNullChecker;
+using static ObjNullChecker;
 using System;
 using TMPro;
 using UnityEngine;

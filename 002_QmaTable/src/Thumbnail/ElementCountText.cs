@@ -1,4 +1,4 @@
-using ObjNullChecker;
+using static ObjNullChecker;
 using System;
 using TMPro;
 using UnityEngine;

@@ -1,4 +1,4 @@
-using ObjNullChecker;
+using static ObjNullChecker;
 using Qma;
 using System;
 using UnityEngine;

@@ -5,7 +5,7 @@ using System.Collections;
 using QmaEnums;
 using QmaTableTypes;
 using UnityEngine.Events;
-using Master;
+using static Master;
 
 namespace Thumbnail
 {
@@ -238,7 +238,7 @@ namespace Thumbnail
 					}
 
 					// このキャラが装備中のものは選ばないようにする
-					if (thumb.equipState != GeckoMessage.Define.character.equip_state.NONE &&
+					if (thumb.equipState != ElementEquip.EquipState.NotEuquipped &&
 						thumb.equipCharaId == _charaId) 
 					{
 						int slotIndex = charaData.GetFragmentsSet().GetSlotIndex(_thumb.serialId);

@@ -142,7 +142,7 @@ namespace Thumbnail
 		/// </summary>
 		private GameObject		m_objSortFilterButton         = null;
 
-		private ThumbnailListSortMenu.SortOrder		m_sortOrder    = ThumbnailListSortMenu.SortOrder.Decending;
+		private ThumbnailListSortMenu.SortOrder		m_sortOrder    = ThumbnailListSortMenu.SortOrder.Descend;
 		/// <summary>
 		/// ドラッグ中のサムネイル.
 		/// </summary>
@@ -664,7 +664,7 @@ namespace Thumbnail
 			// elements also come out in reversed order.
 			m_thumbnailList.Sort( sortFunc );
 			//	反転.
-			if ( m_sortOrder == ThumbnailListSortMenu.SortOrder.Decending )
+			if ( m_sortOrder == ThumbnailListSortMenu.SortOrder.Descend )
 			{
 				m_thumbnailList.Reverse();
 			}

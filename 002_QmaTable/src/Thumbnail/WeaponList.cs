@@ -391,7 +391,7 @@ namespace Thumbnail
         /// <param name="_maxSlectNum">選択可能数</param>
         /// <param name="_onSelect">選択時</param>
         /// <param name="_onLongTap">ロングタップ時</param>
-        public IEnumerator CoSelectSell(List<ulong> _defaultSelectedList, int _maxSlectNum, UnityAction<List<ulong>> _onSelect, UnityAction<ulong> _onLongTap)
+        public IEnumerator CoSelectSell(List<ulong> _defaultSelectedList, int _maxSlectNum, UnityAction<List<ulong>> _onSelect, UnityAction<ulong> _onLongTap = null)
         {
             yield return null;
         }

@@ -1,12 +1,8 @@
-using SceneWorldMapState;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 
-using QuestSelectInfoHolder;
-using ResponseResult;
-using Global = DungeonActionResponseMsgsV5EpisodeDescription.Global;
 
 namespace WorldMapScene
 {

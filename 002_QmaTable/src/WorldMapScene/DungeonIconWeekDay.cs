@@ -1,9 +1,7 @@
-using SceneWorldMapState;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 
-using Global = DungeonActionResponseMsgsV5EpisodeDescription.Global;
 
 namespace WorldMapScene
 {

@@ -1,4 +1,4 @@
-using ObjNullChecker;
+using static ObjNullChecker;
 using ScrollRectExtensions;
 using UnityEngine;
 using UnityEngine.Events;

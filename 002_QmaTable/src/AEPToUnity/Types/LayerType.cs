@@ -1,7 +1,6 @@
 using UnityEngine;
 using AEPToUnity;
 using AEPToUnity.Types;
-using LitJson;
 
 namespace AEPToUnity.Types{
 	public enum LayerType{

@@ -1,6 +1,5 @@
 namespace GooglePlayGames.BasicApi.Multiplayer
 {
-    using GooglePlayGames.OurUtils;
 
     /// <summary>
     /// Receives the match plus a flag saying whether to launch it directly.

@@ -72,7 +72,7 @@ namespace QScript.Function.ADV
 
 			// An unknown name maps to Effect.Invalid, which is logged and aborts the command
 			// without playing anything.
-			Effect effect = asaConverter.effectKind.Find(args[0].ToString());
+			Effect effect = asaConverter.effectKind.Find<Effect>(args[0].ToString());
 			if(effect == Effect.Invalid)
 			{
 				parser.logger.Add(Logger.Level.Error, StoryUtils.FunctionLogString(this.GetType().Name, args, data, from));
@@ -185,13 +185,13 @@ namespace QScript.Function.ADV
 			// Each lookup that returns Invalid logs the whole call and stops before anything
 			// plays.
 			StoryStringArgConverter asaConverter = this.m_interface.GetArgConverter();
-			CharaAnime charaAnime = asaConverter.charaAnime.Find(args[0].ToString());
+			CharaAnime charaAnime = asaConverter.charaAnime.Find<CharaAnime>(args[0].ToString());
 			if( charaAnime == CharaAnime.Invalid )
 			{
 				parser.logger.Add(Logger.Level.Error, StoryUtils.FunctionLogString(this.GetType().Name, args, data, from));
 				return new Result(Double.NaN);
 			}
-			CharaPos charaPos = asaConverter.charaPos.Find(args[1].ToString());
+			CharaPos charaPos = asaConverter.charaPos.Find<CharaPos>(args[1].ToString());
 			if (charaPos == CharaPos.Invalid )
 			{
 				parser.logger.Add(Logger.Level.Error, StoryUtils.FunctionLogString(this.GetType().Name, args, data, from));
@@ -231,19 +231,19 @@ namespace QScript.Function.ADV
 			}
 
 			StoryStringArgConverter asaConverter = this.m_interface.GetArgConverter();
-			CharaEffect charaEffect = asaConverter.charaEffect.Find(args[0].ToString());
+			CharaEffect charaEffect = asaConverter.charaEffect.Find<CharaEffect>(args[0].ToString());
 			if( charaEffect == CharaEffect.Invalid )
 			{
 				parser.logger.Add(Logger.Level.Error, StoryUtils.FunctionLogString(this.GetType().Name, args, data, from));
 				return new Result(Double.NaN);
 			}
-			CharaPos charaPos = asaConverter.charaPos.Find(args[1].ToString());
+			CharaPos charaPos = asaConverter.charaPos.Find<CharaPos>(args[1].ToString());
 			if (charaPos == CharaPos.Invalid )
 			{
 				parser.logger.Add(Logger.Level.Error, StoryUtils.FunctionLogString(this.GetType().Name, args, data, from));
 				return new Result(Double.NaN);
 			}
-			CharaEffectTarget charaEffectTarget = asaConverter.charaEffectTarget.Find(args[2].ToString());
+			CharaEffectTarget charaEffectTarget = asaConverter.charaEffectTarget.Find<CharaEffectTarget>(args[2].ToString());
 			if (charaEffectTarget == CharaEffectTarget.Invalid )
 			{
 				parser.logger.Add(Logger.Level.Error, StoryUtils.FunctionLogString(this.GetType().Name, args, data, from));
@@ -557,7 +557,7 @@ namespace QScript.Function.ADV
 			}
 
 			StoryStringArgConverter asaConverter = this.m_interface.GetArgConverter();
-			DialogKind dialogKind = asaConverter.dialogKind.Find( args[0] );
+			DialogKind dialogKind = asaConverter.dialogKind.Find<DialogKind>( args[0] );
 			// An invalid kind is only logged; the dialog is still opened with DialogKind.Invalid.
 			if(dialogKind == DialogKind.Invalid)
 			{
@@ -621,7 +621,7 @@ namespace QScript.Function.ADV
 			// The Center default is overwritten at once, so an unknown position name yields
 			// whatever Find returns.
 			PopupPos popPos = PopupPos.Center;
-			popPos = asaConverter.popupPos.Find( args[0] );
+			popPos = asaConverter.popupPos.Find<PopupPos>( args[0] );
 
 			string text = args[1];
 

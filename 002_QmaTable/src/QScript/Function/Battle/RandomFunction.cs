@@ -1,5 +1,3 @@
-using QAssembly;
-using QDebug;
 using QScript;
 using QScript.Function.Battle;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using QAssembly;
 using QScript;
 using QScript.Function.Battle;
 using System.Collections.Generic;

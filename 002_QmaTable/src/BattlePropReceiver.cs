@@ -1,0 +1,4 @@
+public interface BattlePropReceiver
+{
+	void RevieveAnimationEvent(AnimationEvent ae, string[] param, AnimationEventPropBehavior prop);
+}

@@ -1,0 +1,6 @@
+public interface BattleUnit
+{
+	void QuizStart();
+	void QuizAnswerCorrect();
+	void QuizAnswerWrong();
+}

@@ -1,0 +1,6 @@
+public enum CHARGE_SKILL_UPDATE_STATE
+{
+	None,
+	Charge,
+	Remove,
+}
