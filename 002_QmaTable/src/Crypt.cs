@@ -173,7 +173,7 @@ public class Crypt
             using (var cryptStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
             {
                 var decryptedBytes = new byte[_response.Length - ivLength];
-                cryptStream.Read(decryptedBytes, 0, _response.Length - ivLength);
+                for (int read = 0, n; (n = cryptStream.Read(decryptedBytes, read, decryptedBytes.Length - read)) > 0; read += n) { }
                 output = Encoding.UTF8.GetString(Utils.DecodeGZip(decryptedBytes));
             }
         }

@@ -87,6 +87,8 @@ public abstract class QmaWsBase
 
         
         // Must exist before the stored certificate can be added.
+        if(m_Socket.IsSecure)
+        {
         if(m_Socket.SslConfiguration.ClientCertificates == null)
         {
             m_Socket.SslConfiguration.ClientCertificates = new X509CertificateCollection();
@@ -98,6 +100,7 @@ public abstract class QmaWsBase
         }
         m_Socket.SslConfiguration.ClientCertificateSelectionCallback = LocalCertificateSelectionCallback;
         m_Socket.SslConfiguration.ServerCertificateValidationCallback = ValidateServerCertificate;
+        }
         
         // Blocks until the connection opens or fails.
         m_Socket.Connect();

@@ -10,5 +10,12 @@ namespace Unity.IO.Compression
 		public GZipStream(Stream stream, CompressionMode mode) : base(stream, (System.IO.Compression.CompressionMode)mode) { }
 
 		public GZipStream(Stream stream, CompressionMode mode, bool leaveOpen) : base(stream, (System.IO.Compression.CompressionMode)mode, leaveOpen) { }
+
+		public override int Read(byte[] array, int offset, int count)
+		{
+			int total = 0, n;
+			while (total < count && (n = base.Read(array, offset + total, count - total)) > 0) total += n;
+			return total;
+		}
 	}
 }

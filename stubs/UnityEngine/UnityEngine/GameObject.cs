@@ -14,7 +14,7 @@ namespace UnityEngine
 	{
 		internal readonly List<Component> m_Components = new List<Component>();
 		internal Transform m_Transform;
-		internal bool m_Active = true, m_Asset;
+		internal bool m_Active = true, m_Asset, m_Placeholder;
 		internal SceneData m_Scene;
 
 		public GameObject() : this(null) { }

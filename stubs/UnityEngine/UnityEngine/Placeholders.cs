@@ -39,6 +39,7 @@ namespace UnityEngine
 				{
 					var go = new GameObject(f.Name, (SceneManagement.SceneData)null);
 					go.m_Active = false;
+					go.m_Placeholder = true;
 					go.m_Transform.SetParent(c.transform, false);
 					v = ft == typeof(GameObject) ? go : (object)Engine.AddComponent(go, ft, depth + 1);
 				}
@@ -80,6 +81,7 @@ namespace UnityEngine
 			}
 			var map = new Dictionary<object, object>();
 			var root = CopyTree(src, map);
+			if (src.m_Placeholder) root.m_Active = true;
 			foreach (var kv in map.ToArray())
 				if (kv.Key is Component sc && !(sc is Transform)) CopyFields(sc, kv.Value, map, 0);
 			root.name = src.name + "(Clone)";

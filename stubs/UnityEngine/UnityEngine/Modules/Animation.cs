@@ -66,6 +66,7 @@ namespace UnityEngine
 		readonly Dictionary<int, AnimatorControllerParameter> declared = new Dictionary<int, AnimatorControllerParameter>();
 		readonly Dictionary<int, State> layers = new Dictionary<int, State>();
 		readonly HashSet<int> played = new HashSet<int>();
+		readonly Dictionary<int, float> idle = new Dictionary<int, float>();
 		RuntimeAnimatorController controller;
 
 		public float speed { get; set; } = 1f;
@@ -120,7 +121,11 @@ namespace UnityEngine
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
-			if (!layers.TryGetValue(layerIndex, out State s)) return new AnimatorStateInfo { name = string.Empty, fullName = string.Empty, len = 1f };
+			if (!layers.TryGetValue(layerIndex, out State s))
+			{
+				if (!idle.TryGetValue(layerIndex, out float since)) idle[layerIndex] = since = Time.time;
+				return new AnimatorStateInfo { name = string.Empty, fullName = string.Empty, len = 1f, time = (Time.time - since) * speed };
+			}
 			return new AnimatorStateInfo { name = s.name, fullName = s.full, len = s.clip.length, time = s.offset + (Time.time - s.start) * speed };
 		}
 
@@ -151,7 +156,7 @@ namespace UnityEngine
 		T Get<T>(int id) { return values.TryGetValue(id, out object v) && v is T t ? t : default(T); }
 
 		public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-		public void SetTrigger(int id) { Set(id, true); }
+		public void SetTrigger(int id) { Set(id, true); idle.Clear(); }
 		public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
 		public void ResetTrigger(int id) { Set(id, false); }
 		public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
@@ -171,6 +176,7 @@ namespace UnityEngine
 		{
 			values.Clear();
 			layers.Clear();
+			idle.Clear();
 		}
 
 		public void Update(float deltaTime)

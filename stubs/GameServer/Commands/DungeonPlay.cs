@@ -1,0 +1,258 @@
+// Stand-in for the game server's dungeon play commands (Start, Create, Continue, UseItem, Resume, Result, Retire, End, ReadScenario) over the dungeon master tables.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace GameServer
+{
+	public partial class PlayerState
+	{
+		public Dictionary<string, object> Play;
+	}
+
+	static class DungeonPlayCommands
+	{
+		const long ContinueStones = 100;
+		static long N(Dictionary<string, object> d, string k) => MasterRows.N(d, k);
+		static List<Dictionary<string, object>> Rows(Call c, string t) => MasterRows.Rows(c, t);
+
+		static Dictionary<string, object> Floor(Call c, long quest, long difficulty) =>
+			Rows(c, "ms_dungeon_floor").FirstOrDefault(r => N(r, "quest_id") == quest && N(r, "difficulty") == difficulty)
+			?? throw new CommandError("400", "DGN-001", "no quest " + quest + "/" + difficulty);
+
+		static Dictionary<string, object> Play(Call c) => c.NeedPlayer().Play ?? throw new CommandError("400", "DGN-002", "no dungeon in play");
+
+		static T Lot<T>(Random rnd, IList<T> rows, Func<T, long> prob)
+		{
+			long total = rows.Sum(prob), r = total > 0 ? (long)(rnd.NextDouble() * total) : 0;
+			foreach (var row in rows) if ((r -= prob(row)) < 0) return row;
+			return rows.FirstOrDefault();
+		}
+
+		static Dictionary<string, object> Monster(Call c, Random rnd, long group)
+		{
+			var m = Lot(rnd, Rows(c, "ms_dungeon_monster_prob").Where(r => N(r, "group_id") == group).ToList(), r => N(r, "prob"));
+			var row = Rows(c, "ms_dungeon_monster").FirstOrDefault(r => N(r, "monster_id") == N(m, "monster_id"))
+				?? throw new CommandError("500", "DGN-003", "no monster for group " + group);
+			return new Dictionary<string, object>
+			{
+				["monster_id"] = N(row, "monster_id"), ["hp"] = N(row, "hp"), ["atk"] = N(row, "atk"), ["def"] = N(row, "def"),
+				["first_counter"] = N(row, "first_counter"), ["atk_counter"] = N(row, "atk_counter"),
+				["emblem"] = new List<object> { new Dictionary<string, object> { ["hp"] = 100L, ["emblem"] = N(row, "emblem_id") } },
+			};
+		}
+
+		static List<object> Drops(Call c, Random rnd, Dictionary<string, object> floor, long quest, bool boss)
+		{
+			var rows = Rows(c, "ms_dungeon_drop").Where(r => N(r, "dungeon_id") == N(floor, "dungeon_id") && (N(r, "quest_id") == 0 || N(r, "quest_id") == quest)).ToList();
+			if (rows.Count == 0) return new List<object>();
+			var d = Lot(rnd, rows, r => N(r, boss ? "boss_prob" : "prob"));
+			return new List<object> { new Dictionary<string, object> { ["drop_id"] = N(d, "drop_id"), ["box_rarity"] = N(d, "box_rarity") } };
+		}
+
+		static Dictionary<string, object> Battle(Call c, Random rnd, Dictionary<string, object> floor, long quest, long group, bool boss) =>
+			new Dictionary<string, object> { ["monster"] = Monster(c, rnd, group), ["reward"] = Drops(c, rnd, floor, quest, boss) };
+
+		static List<object> Deck(PlayerState p)
+		{
+			var deck = new List<object>();
+			foreach (var ch in p.Characters.Where(x => N(x, "deck_pos") > 0).OrderBy(x => N(x, "deck_pos")))
+			{
+				var w = ch.TryGetValue("weapon", out var wo) ? wo as Dictionary<string, object> : null;
+				deck.Add(new Dictionary<string, object>
+				{
+					["player_id"] = p.PlayerId, ["user_id"] = p.PlayerId, ["comment"] = p.Comment, ["user_name"] = p.Name,
+					["chara_id"] = N(ch, "chara_id"), ["level"] = Math.Max(1, N(ch, "level")), ["hp"] = N(ch, "hp"), ["atk"] = N(ch, "atk"),
+					["def"] = N(ch, "def"), ["tec"] = N(ch, "tec"), ["mnd"] = N(ch, "mnd"), ["sp_skill_id"] = N(ch, "sp_skill_id"),
+					["weapon"] = new Dictionary<string, object>
+					{
+						["weapon_id"] = N(w, "weapon_id") + N(ch, "weapon_id"), ["hp"] = N(w, "hp"), ["atk"] = N(w, "atk"), ["def"] = N(w, "def"),
+						["tec"] = N(w, "tec"), ["mnd"] = N(w, "mnd"), ["skill"] = w != null && w.TryGetValue("skill", out var s) ? s : new List<object>(),
+					},
+					["fragments"] = new List<object>(),
+					["avatar"] = ch.TryGetValue("avatar", out var av) ? av : new List<object>(),
+				});
+			}
+			return deck;
+		}
+
+		[Command("dungeon.Start")]
+		static object Start(Call c)
+		{
+			var p = c.NeedPlayer();
+			long quest = c.Long("quest_id"), difficulty = c.Long("difficulty");
+			var floor = Floor(c, quest, difficulty);
+			if (p.Ap < N(floor, "need_ap")) throw new CommandError("400", "DGN-010", "not enough ap");
+			p.Ap -= N(floor, "need_ap");
+			p.Play = new Dictionary<string, object> { ["quest_id"] = quest, ["difficulty"] = difficulty, ["key"] = ServerState.NewKey(), ["seed"] = (long)new Random().Next(1, int.MaxValue) };
+			return new Dictionary<string, object> { ["key"] = p.Play["key"], ["user_data"] = p.UserData() };
+		}
+
+		[Command("dungeon.Create")]
+		static object Create(Call c)
+		{
+			var play = Play(c);
+			if (play.TryGetValue("data", out var made)) return made;
+			long quest = (long)play["quest_id"], difficulty = (long)play["difficulty"], seed = (long)play["seed"];
+			var floor = Floor(c, quest, difficulty);
+			var rnd = new Random((int)seed);
+			var rooms = new List<object>();
+			foreach (var r in Rows(c, "ms_dungeon_room").Where(r => N(r, "quest_id") == quest && N(r, "difficulty") == difficulty).OrderBy(r => N(r, "room_id")))
+			{
+				bool boss = N(r, "type") >= 30;
+				var room = new Dictionary<string, object>();
+				if (N(r, "event_group_id") != 0)
+				{
+					var ev = Lot(rnd, Rows(c, "ms_dungeon_event_prob").Where(x => N(x, "group_id") == N(r, "event_group_id")).ToList(), x => N(x, "prob"));
+					var evRow = Rows(c, "ms_dungeon_event").First(x => N(x, "event_id") == N(ev, "event_id"));
+					var e = new Dictionary<string, object> { ["event_id"] = N(evRow, "event_id"), ["reward"] = Drops(c, rnd, floor, quest, boss) };
+					string[] keys = { "rand", "battle1", "battle2", "battle3" };
+					for (int i = 0; i < keys.Length; i++)
+					{
+						long id = N(evRow, "monster_id" + Math.Max(1, i)), group = id != 0 ? id : N(r, "monster_group_id");
+						e[keys[i]] = Battle(c, rnd, floor, quest, group, boss);
+					}
+					room["event"] = e;
+				}
+				else room["battle"] = Battle(c, rnd, floor, quest, N(r, "monster_group_id"), boss);
+				rooms.Add(room);
+			}
+			var data = new Dictionary<string, object>
+			{
+				["room_info"] = new Dictionary<string, object>
+				{
+					["quest_property"] = new Dictionary<string, object>
+					{
+						["play_type"] = N(floor, "week_day") == 7 ? 1L : 2L, ["dungeon_id"] = N(floor, "dungeon_id"), ["quest_id"] = quest,
+						["difficulty"] = difficulty, ["rand_seed"] = seed, ["multi_fragments"] = new List<object>(),
+					},
+					["room"] = rooms,
+				},
+				["deck_info"] = Deck(c.Player),
+			};
+			play["data"] = data;
+			return data;
+		}
+
+		[Command("dungeon.DungeonContinue")]
+		static object Continue(Call c)
+		{
+			var p = c.NeedPlayer();
+			Play(c);
+			if (p.StoneBuy + p.StoneFree < ContinueStones) throw new CommandError("400", "DGN-020", "not enough stones");
+			long free = Math.Min(p.StoneFree, ContinueStones);
+			p.StoneFree -= free;
+			p.StoneBuy -= ContinueStones - free;
+			p.Play["continue"] = N(p.Play, "continue") + 1;
+			return new Dictionary<string, object> { ["user_data"] = p.UserData() };
+		}
+
+		[Command("dungeon.UseItem")]
+		static object UseItem(Call c)
+		{
+			var p = c.NeedPlayer();
+			Play(c);
+			var item = p.Items.FirstOrDefault(i => N(i, "item_id") == c.Long("item_id") && N(i, "num") > 0) ?? throw new CommandError("400", "DGN-030", "no item " + c.Long("item_id"));
+			item["num"] = N(item, "num") - 1;
+			return new Dictionary<string, object> { ["item"] = p.Items };
+		}
+
+		[Command("dungeon.Resume")]
+		static object Resume(Call c)
+		{
+			var p = c.NeedPlayer();
+			return p.Play == null ? new Dictionary<string, object>() : new Dictionary<string, object> { ["quest_id"] = p.Play["quest_id"], ["difficulty"] = p.Play["difficulty"], ["key"] = p.Play["key"] };
+		}
+
+		static List<object> Rewards(Call c, long rewardId, long reason)
+		{
+			var list = new List<object>();
+			var p = c.Player;
+			foreach (var r in Rows(c, "ms_dungeon_reward").Where(r => N(r, "reward_id") == rewardId && rewardId != 0))
+			{
+				long cat = N(r, "category_type"), id = N(r, "category_id"), num = Math.Max(1, N(r, "num"));
+				if (cat == 6) p.Magica += num;
+				else if (cat == 4) p.StoneFree += num;
+				else
+				{
+					var item = p.Items.FirstOrDefault(i => N(i, "item_id") == id);
+					if (item == null) p.Items.Add(item = new Dictionary<string, object> { ["item_id"] = id, ["num"] = 0L });
+					item["num"] = N(item, "num") + num;
+				}
+				list.Add(new Dictionary<string, object> { ["category"] = cat, ["id"] = id, ["ex_id"] = 0L, ["num"] = num, ["reason"] = reason, ["is_direct"] = 1L, ["is_new"] = false });
+			}
+			return list;
+		}
+
+		static object Finish(Call c, bool clear)
+		{
+			var p = c.NeedPlayer();
+			var play = Play(c);
+			if (!play.TryGetValue("data", out var dataObj)) throw new CommandError("400", "DGN-040", "dungeon not created");
+			long quest = (long)play["quest_id"], difficulty = (long)play["difficulty"], roomNum = Math.Max(0, c.Long("room_num"));
+			var floor = Floor(c, quest, difficulty);
+			var rooms = ((Dictionary<string, object>)((Dictionary<string, object>)dataObj)["room_info"])["room"] as List<object>;
+			if (roomNum > rooms.Count) throw new CommandError("400", "DGN-041", "room_num over " + rooms.Count);
+			var roomRows = Rows(c, "ms_dungeon_room").Where(r => N(r, "quest_id") == quest && N(r, "difficulty") == difficulty).OrderBy(r => N(r, "room_id")).Take((int)roomNum).ToList();
+			var rewardList = new List<object>();
+			foreach (Dictionary<string, object> room in rooms.Take((int)roomNum))
+			{
+				var b = (room.TryGetValue("battle", out var bo) ? bo : room["event"]) as Dictionary<string, object>;
+				foreach (Dictionary<string, object> d in (List<object>)b["reward"])
+				{
+					var drop = Rows(c, "ms_dungeon_drop").FirstOrDefault(r => N(r, "drop_id") == N(d, "drop_id"));
+					rewardList.AddRange(Rewards(c, N(drop, "reward_id"), 2));
+				}
+			}
+			long charaExp = roomRows.Sum(r => N(r, "chara_exp")), fragExp = roomRows.Sum(r => N(r, "fragments_exp")), magica = 0;
+			var result = new Dictionary<string, object> { ["dungeon_play_type"] = N(floor, "week_day") == 7 ? 1L : 2L };
+			string clearKey = quest + "/" + difficulty;
+			if (clear)
+			{
+				if (roomNum != rooms.Count) throw new CommandError("400", "DGN-042", "clear before the last room");
+				magica = N(floor, "min_magica");
+				p.Magica += magica;
+				rewardList.AddRange(Rewards(c, N(floor, "clear_reward_id"), 3));
+				result["first_reward_list"] = p.Dungeon.ContainsKey(clearKey) ? new List<object>() : Rewards(c, N(floor, "first_clear_reward_id"), 4);
+				p.Dungeon[clearKey] = 1L;
+			}
+			foreach (var ch in p.Characters.Where(x => N(x, "deck_pos") > 0))
+			{
+				ch["exp"] = N(ch, "exp") + charaExp;
+				var next = Rows(c, "ms_character_level").Where(r => N(r, "need_exp") <= N(ch, "exp")).Select(r => N(r, "level")).DefaultIfEmpty(N(ch, "level")).Max();
+				ch["level"] = Math.Max(N(ch, "level"), next);
+			}
+			p.Extra["quiz_history"] = c.Str("quiz_log");
+			p.Play = null;
+			result["reward_list"] = rewardList;
+			result["get_magica"] = magica;
+			result["chara_exp"] = charaExp;
+			result["fragments_exp"] = fragExp;
+			result["user_data"] = p.UserData();
+			result["item"] = p.Items;
+			result["character"] = new Dictionary<string, object> { ["update"] = p.Characters.Where(x => N(x, "deck_pos") > 0).ToList<object>() };
+			return result;
+		}
+
+		[Command("dungeon.Result")]
+		static object Result(Call c) => Finish(c, true);
+
+		[Command("dungeon.Retire")]
+		static object Retire(Call c) => Finish(c, false);
+
+		[Command("dungeon.End")]
+		static object End(Call c)
+		{
+			var p = c.NeedPlayer();
+			p.Play = null;
+			return new Dictionary<string, object> { ["user_data"] = p.UserData() };
+		}
+
+		[Command("dungeon.ReadScenario")]
+		static object ReadScenario(Call c)
+		{
+			c.NeedPlayer().Extra["scenario_read_" + c.Long("quest_id")] = 1L;
+			return null;
+		}
+	}
+}

@@ -1,0 +1,81 @@
+// Stand-in for the game server's user.* commands.
+using System;
+using System.Collections.Generic;
+
+namespace GameServer
+{
+	static class UserCommands
+	{
+		static Dictionary<string, object> UserData(PlayerState p) => new Dictionary<string, object> { ["user_data"] = p.UserData() };
+
+		static string CheckName(Call c, string key, int max)
+		{
+			string s = c.Str(key);
+			return s.Trim().Length == 0 || s.Length > max || s.IndexOfAny(new[] { '<', '>', '\n' }) >= 0 ? null : s;
+		}
+
+		[Command("user.Regist")]
+		static object Regist(Call c)
+		{
+			var p = c.NeedPlayer();
+			string name = CheckName(c, "name", 8) ?? throw new CommandError("400", "USR-001", "bad name");
+			p.Name = name;
+			p.Registered = true;
+			p.Modified = DateTime.UtcNow;
+			return UserData(p);
+		}
+
+		[Command("user.GetUserData")]
+		static object GetUserData(Call c)
+		{
+			var p = c.NeedPlayer();
+			var r = UserData(p);
+			r["tutorial"] = p.Tutorial();
+			return r;
+		}
+
+		[Command("user.GetProfile")]
+		static object GetProfile(Call c)
+		{
+			c.NeedPlayer();
+			var p = c.State.Find(c.Long("player_id")) ?? throw new CommandError("404", "USR-404", "no such player");
+			return new Dictionary<string, object>
+			{
+				["player_id"] = p.PlayerId, ["name"] = p.Name, ["comment"] = p.Comment, ["arcade"] = 0L,
+				["regist_datetime"] = PlayerState.Date(p.RegistTime), ["modified"] = PlayerState.Date(p.Modified),
+			};
+		}
+
+		[Command("user.SetNotification")]
+		static object SetNotification(Call c)
+		{
+			var p = c.NeedPlayer();
+			p.Notification = c.Bool("notification");
+			return new Dictionary<string, object> { ["notification"] = p.Notification ? 1L : 0L };
+		}
+
+		[Command("user.SetUserComment")]
+		static object SetUserComment(Call c)
+		{
+			var p = c.NeedPlayer();
+			string s = CheckName(c, "comment", 40);
+			if (s == null) return new Dictionary<string, object> { ["result"] = 0L, ["input_string"] = c.Str("comment") };
+			p.Comment = s;
+			var r = UserData(p);
+			r["result"] = 1L;
+			return r;
+		}
+
+		[Command("user.SetUserName")]
+		static object SetUserName(Call c)
+		{
+			var p = c.NeedPlayer();
+			string s = CheckName(c, "name", 8);
+			if (s == null) return new Dictionary<string, object> { ["result"] = 0L, ["input_string"] = c.Str("name") };
+			p.Name = s;
+			var r = UserData(p);
+			r["result"] = 1L;
+			return r;
+		}
+	}
+}

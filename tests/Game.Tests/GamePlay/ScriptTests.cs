@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.GamePlay
+{
+	public class ScriptTests : GamePlayTest
+	{
+		class Recorder : BattleEventCommandsBase
+		{
+			public readonly List<string> Calls = new List<string>();
+			public override float Random(float min, float max) { Calls.Add("random " + min + "-" + max); return max; }
+			public override void SetBattleLog(string format, params string[] args) => Calls.Add("log " + string.Format(format.Replace("%s", "{0}"), args));
+			public override void Walk() => Calls.Add("walk");
+			public override void Neutral() => Calls.Add("neutral");
+			public override void Wait(float time) => Calls.Add("wait " + time);
+			public override void ExitEvent() => Calls.Add("exit");
+		}
+
+		[Fact]
+		public void ScriptEngine_PlaysTheSample_LoopsByJump_TakesTheElifAndTheMatchingCase()
+		{
+			var engine = new GameObject("Script").AddComponent<BattleEventScriptEngine>();
+			var rec = new Recorder();
+			engine.Initialize(rec);
+			var queue = new Queue<string>();
+			queue.Enqueue("BattleEventSample.txt");
+			bool done = false;
+			Run(Play(engine, queue, () => done = true));
+			Until(() => done);
+			Assert.True(false, string.Join("\n", Logs));
+			Assert.Equal(new[] { "log three rooms", "random 2-2", "walk", "wait 0.5", "exit" }, rec.Calls);
+			Assert.Empty(queue);
+		}
+
+		static System.Collections.IEnumerator Play(BattleEventScriptEngine engine, Queue<string> queue, System.Action done)
+		{
+			yield return engine.CoScriptPlay(queue);
+			done();
+		}
+	}
+}

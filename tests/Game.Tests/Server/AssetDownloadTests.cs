@@ -1,0 +1,66 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Server
+{
+	public class AssetDownloadTests : ServerTest
+	{
+		static string MakeAssets()
+		{
+			var root = Path.Combine(Directory.CreateTempSubdirectory("cdn-").FullName, "Assets");
+			foreach (var f in new[] { "Bundle/Alpha/a.txt", "Bundle/Beta/sub/b.txt", "Bundle/Beta/c.txt" })
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(root, f)));
+				File.WriteAllText(Path.Combine(root, f), f);
+			}
+			return root;
+		}
+
+		public AssetDownloadTests() : base(MakeAssets()) { }
+
+		AbSetup Setup()
+		{
+			var setup = AbSetup.AddComponentBoot(new GameObject("setup"), AbSetup.Mode.Network, false, true, true);
+			Assert.True(Until(() => setup.end), setup.stepMessage);
+			return setup;
+		}
+
+		static string SavePath(string name) => AbUtil.GetAssetBundleSavePath(Utils.MakeHashName(name), AbUtil.AssetType.AssetBundle);
+
+		[Fact]
+		public void BootDownloadsVerifiesAndReadsTheListedBundles()
+		{
+			Send(f => GameRequest.Data.GetServerURL(f, null, null));
+			Setup();
+			foreach (var b in Server.Cdn.Bundles)
+			{
+				Assert.Equal(b.Data, File.ReadAllBytes(SavePath(b.Name)));
+				Assert.Equal(b.Data.Length, AbSetup.FindAbInfo(b.Name).size);
+				Assert.True(AssetBundleManager.Contains(b.Name));
+			}
+			Assert.Equal(new[] { "alpha", "beta" }, Server.Cdn.Bundles.Select(b => b.Name).OrderBy(n => n));
+			Assert.NotEqual("", AbSetup.GetAbListVersion());
+			Assert.True(File.Exists(AbUtil.GetAssetBundleSavePath(AbConfig.filename, AbUtil.AssetType.List)));
+		}
+
+		[Fact]
+		public void ACutFileIsResumedAndAChangedBundleFetchedAgain()
+		{
+			Send(f => GameRequest.Data.GetServerURL(f, null, null));
+			Setup();
+			Object.DestroyImmediate(GameObject.Find("setup"));
+			var alpha = SavePath("alpha");
+			var full = File.ReadAllBytes(alpha);
+			File.WriteAllBytes(alpha, full.Take(full.Length / 2).ToArray());
+			File.WriteAllText(Path.Combine(Server.Cdn.Root, "Bundle/Beta/d.txt"), "d");
+			AbSetup.ClearAbListVersion();
+			AssetBundle.UnloadAllAssetBundles(true);
+			Setup();
+			Assert.Equal(full, File.ReadAllBytes(alpha));
+			var beta = Server.Cdn.Bundles.Single(b => b.Name == "beta");
+			Assert.Equal(beta.Data, File.ReadAllBytes(SavePath("beta")));
+		}
+	}
+}

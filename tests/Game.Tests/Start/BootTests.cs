@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Reflection;
+using com.adjust.sdk;
+using GameServer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityPlayer;
+using Xunit;
+
+namespace Game.Tests.Start
+{
+	public class BootTests : IDisposable
+	{
+		readonly StandInServer Server = StandInServer.Start();
+
+		public BootTests()
+		{
+			Environment.SetEnvironmentVariable("UNITY_DATA_ROOT", Directory.CreateTempSubdirectory("start-").FullName);
+			typeof(QmaSettingFile).GetField("s_Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			Host.Log -= Console.WriteLine;
+		}
+
+		public void Dispose()
+		{
+			EngineLoop.Reset();
+			Server.Dispose();
+		}
+
+		[Fact]
+		public void RootSceneBootsUntilTheLogoAnimationWait()
+		{
+			int launches = Adjust.TrackedEvents.Count;
+			Host.SetUp(Server.ApiUrl);
+			Host.Start();
+			Assert.Equal(120, Host.Run(120));
+
+			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "setting.xml")));
+			Assert.Equal(new[] { "load GameRoot", "load common", "load Logo" }, Host.Scenes);
+			Assert.Equal("common", SceneManager.GetActiveScene().name);
+			Assert.Equal(launches + 1, Adjust.TrackedEvents.Count);
+			Assert.Equal(NetBuildTarget.Product, Host.Net.Target);
+			Assert.False(Host.Net.UseProxy);
+			Assert.Equal(Server.ApiUrl, Host.Net.Environment.RequestUrl);
+			Assert.Contains("Animator 'animatorLogo' has reached no state", Assert.Single(Host.Waiting()));
+		}
+
+		[Fact]
+		public void EachRequestIsLoggedWithItsResultCode()
+		{
+			Host.SetUpScenes(Server.ApiUrl);
+			var cb = new ResponseCallback();
+			GameRequest.Data.GetServerURL(cb.Callback, null, cb.CloseCallback);
+			Host.Run(300, until: () => cb.isFinish);
+			Assert.Equal(("data.GetServerURL", "200"), Assert.Single(Host.Requests));
+		}
+	}
+}
