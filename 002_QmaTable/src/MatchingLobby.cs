@@ -372,6 +372,7 @@ public class MatchingLobby : MyPageSceneBase
 
     public void OnGameStart()
     {
+        m_bGameStartRequest = true;
     }
 
     /// <summary>

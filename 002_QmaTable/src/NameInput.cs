@@ -241,6 +241,7 @@ public class NameInput : SceneFlowBase
 	private void onTapClose()
 	{
 		SoundPlayer.PlaySe("SD_TEACHER2");
+		doBack();
 	}
 
 	// バック

@@ -117,6 +117,7 @@ public class QMATextHyphenation : UnityEngine.EventSystems.UIBehaviour
                 {
                     formattedMsg.Append(nowChar);
                 }
+                if (i < msg.Length - 1 && msg[i + 1] != '\n') formattedMsg.Append('\n');
                 lineLetterNum = 0;
             }
             else

@@ -594,6 +594,9 @@ public class QmaRequest : RequestManager<QmaRequest> {
 			if(result.ContainsKey(REQ_MSG_EVENT_LIST)){
 				ResponseCacheBase<EventListCache>.Instance.Parse(result[REQ_MSG_EVENT_LIST]);
 			}
+			if(result.ContainsKey("my_page_banner_info")){
+				ResponseCacheBase<MyPageBannerInfoCache>.Instance.Parse(response["result"]);
+			}
 		}
 
 		// Total power is registered after every reply, even one without a result, using whatever

@@ -38,7 +38,7 @@ namespace GameServer
 		public WampSession Session;
 		public string Command;
 		public Dictionary<string, object> Request, Params;
-		public long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+		public long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds() + (State?.ClockOffset ?? 0);
 
 		public object Get(string key) => Params != null && Params.TryGetValue(key, out var v) ? v : null;
 		public string Str(string key, string def = "") => Get(key)?.ToString() ?? def;
@@ -90,6 +90,7 @@ namespace GameServer
 				object result;
 				lock (server.State)
 				{
+					Gate.Check(c);
 					result = f(c);
 					if (result is Dictionary<string, object> r)
 						foreach (var x in extensions[c.Command]) x(c, r);

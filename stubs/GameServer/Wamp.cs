@@ -17,6 +17,7 @@ namespace GameServer
 		public readonly Dictionary<long, WampSession> Subscribers = new Dictionary<long, WampSession>();
 		public Dictionary<string, object> Variables => Vars.values;
 		public IEnumerable<PlayerState> Members => Subscribers.Values.Select(s => s.Player).Distinct();
+		internal string SentMembers = "";
 		public Room(string topic) { Topic = topic; }
 	}
 
@@ -27,6 +28,7 @@ namespace GameServer
 		readonly WebSocketServer ws;
 		readonly StandInServer server;
 		readonly Dictionary<string, Room> rooms = new Dictionary<string, Room>();
+		readonly List<Action> afterResult = new List<Action>();
 		long lastId;
 		public readonly string Url;
 		public event Action<WampSession> SessionClosed;
@@ -52,17 +54,20 @@ namespace GameServer
 
 		public IEnumerable<Room> Rooms => rooms.Values;
 
+		public void AfterResult(Action a) => afterResult.Add(a);
+
 		public void Publish(string topic, IList args, Dictionary<string, object> kw, object var = null)
 		{
 			var room = Room(topic);
 			if (var != null) room.Vars.OfflineControl(var);
 			long pubId = NewId();
-			var details = new Dictionary<string, object>
+			var members = room.Members.Where(p => p != null).Select(p => p.PlayerId).ToList();
+			var details = new Dictionary<string, object> { ["topic"] = topic, ["var"] = room.Variables };
+			if (string.Join(",", members) != room.SentMembers)
 			{
-				["topic"] = topic,
-				["members"] = room.Members.Where(p => p != null).Select(p => (object)new Dictionary<string, object> { ["player_id"] = p.PlayerId }).ToList(),
-				["var"] = room.Variables,
-			};
+				details["members"] = members.Select(id => (object)new Dictionary<string, object> { ["player_id"] = id }).ToList();
+				room.SentMembers = string.Join(",", members);
+			}
 			foreach (var s in room.Subscribers.ToList())
 				s.Value.SendMessage(new List<object> { EVENT, s.Key, pubId, details, args ?? new List<object>(), kw ?? new Dictionary<string, object>() });
 		}
@@ -108,6 +113,8 @@ namespace GameServer
 						}
 						var request = new Dictionary<string, object> { ["command_name"] = proc, ["params"] = m.Count > 5 ? m[5] : null };
 						s.SendMessage(new List<object> { RESULT, id, new Dictionary<string, object>(), new List<object>(), Commands.Run(server, request, s) });
+						foreach (var a in afterResult.ToList()) a();
+						afterResult.Clear();
 						return;
 					case SUBSCRIBE:
 						s.SendMessage(new List<object> { SUBSCRIBED, id, s.Subscribe(m[3] as string) });

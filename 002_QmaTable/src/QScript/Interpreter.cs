@@ -502,6 +502,7 @@ namespace QScript {
 					basis = string.Empty;
 					break;
 				}
+				basis = string.Empty;
 			}
 			return pos;
 		}

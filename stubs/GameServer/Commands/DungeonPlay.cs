@@ -154,15 +154,18 @@ namespace GameServer
 			Play(c);
 			var item = p.Items.FirstOrDefault(i => N(i, "item_id") == c.Long("item_id") && N(i, "num") > 0) ?? throw new CommandError("400", "DGN-030", "no item " + c.Long("item_id"));
 			item["num"] = N(item, "num") - 1;
-			return new Dictionary<string, object> { ["item"] = p.Items };
+			return new Dictionary<string, object> { ["item"] = Items(p) };
 		}
 
 		[Command("dungeon.Resume")]
 		static object Resume(Call c)
 		{
 			var p = c.NeedPlayer();
-			return p.Play == null ? new Dictionary<string, object>() : new Dictionary<string, object> { ["quest_id"] = p.Play["quest_id"], ["difficulty"] = p.Play["difficulty"], ["key"] = p.Play["key"] };
+			if (p.Play == null) throw new CommandError("700", "DGN-050", "no battle to resume");
+			return new Dictionary<string, object> { ["quest_id"] = p.Play["quest_id"], ["difficulty"] = p.Play["difficulty"], ["key"] = p.Play["key"], ["status"] = p.Play.ContainsKey("data") ? 2L : 1L };
 		}
+
+		static Dictionary<string, object> Items(PlayerState p) => new Dictionary<string, object> { ["refresh"] = p.Items.ToList<object>() };
 
 		static List<object> Rewards(Call c, long rewardId, long reason)
 		{
@@ -173,12 +176,7 @@ namespace GameServer
 				long cat = N(r, "category_type"), id = N(r, "category_id"), num = Math.Max(1, N(r, "num"));
 				if (cat == 6) p.Magica += num;
 				else if (cat == 4) p.StoneFree += num;
-				else
-				{
-					var item = p.Items.FirstOrDefault(i => N(i, "item_id") == id);
-					if (item == null) p.Items.Add(item = new Dictionary<string, object> { ["item_id"] = id, ["num"] = 0L });
-					item["num"] = N(item, "num") + num;
-				}
+				else ItemCommands.Add(p, id, num);
 				list.Add(new Dictionary<string, object> { ["category"] = cat, ["id"] = id, ["ex_id"] = 0L, ["num"] = num, ["reason"] = reason, ["is_direct"] = 1L, ["is_new"] = false });
 			}
 			return list;
@@ -229,7 +227,7 @@ namespace GameServer
 			result["chara_exp"] = charaExp;
 			result["fragments_exp"] = fragExp;
 			result["user_data"] = p.UserData();
-			result["item"] = p.Items;
+			result["item"] = Items(p);
 			result["character"] = new Dictionary<string, object> { ["update"] = p.Characters.Where(x => N(x, "deck_pos") > 0).ToList<object>() };
 			return result;
 		}

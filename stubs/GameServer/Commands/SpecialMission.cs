@@ -12,11 +12,24 @@ namespace GameServer
 		public readonly Dictionary<string, long> MissionProgress = new Dictionary<string, long>();
 		public readonly HashSet<string> MissionRewarded = new HashSet<string>();
 		public DateTime LastLoginDay;
+		public readonly List<object> MissionNotices = new List<object>();
 
 		public void CountMission(MissionCondition cond, long n = 1)
 		{
 			foreach (var m in SpecialMissionCommands.Active(this, DateTime.Now).Where(m => m.Condition == (uint)cond))
-				MissionProgress[m.Key] = (MissionProgress.TryGetValue(m.Key, out var v) ? v : 0) + n;
+			{
+				long was = MissionProgress.TryGetValue(m.Key, out var v) ? v : 0;
+				MissionProgress[m.Key] = was + n;
+				if (was < m.Need)
+					MissionNotices.Add(new Dictionary<string, object> { ["type"] = 2L, ["param1"] = (long)m.Id, ["now"] = Math.Min(was + n, m.Need), ["max"] = (long)m.Need });
+			}
+		}
+
+		public Dictionary<string, object> TakeNotices()
+		{
+			var n = new Dictionary<string, object> { ["refresh"] = new List<object>(MissionNotices) };
+			MissionNotices.Clear();
+			return n;
 		}
 
 		public void CountLogin()
@@ -123,7 +136,7 @@ namespace GameServer
 
 		static Dictionary<string, object> Answer(PlayerState p, List<object> rewards)
 		{
-			var a = new Dictionary<string, object> { ["special_mission_list"] = List(p), ["special_mission"] = Update(p), ["user_data"] = p.UserData() };
+			var a = new Dictionary<string, object> { ["special_mission_list"] = List(p), ["special_mission"] = Update(p), ["user_data"] = p.UserData(), ["game_notification"] = p.TakeNotices() };
 			if (rewards != null) a["reward_list"] = rewards;
 			return a;
 		}

@@ -30,7 +30,8 @@ namespace GameServer
 			SpecialMissionCommands.Load(c.Server.Cdn.Root);
 			p.CountLogin();
 			p.CountMission(MissionCondition.MyPage);
-			return new Dictionary<string, object>
+			var r = DungeonListCommands.Lists(c, p);
+			foreach (var kv in new Dictionary<string, object>
 			{
 				["user_data"] = p.UserData(),
 				["special_mission"] = SpecialMissionCommands.Update(p),
@@ -38,7 +39,9 @@ namespace GameServer
 				["mail_box"] = new Dictionary<string, object> { ["vendor_num"] = (long)p.Mails.Count(x => !Flag(x, "read") && !Flag(x, "circle")), ["circle_num"] = (long)p.Mails.Count(x => !Flag(x, "read") && Flag(x, "circle")) },
 				["achievement_badge"] = new Dictionary<string, object> { ["badge_num"] = (long)p.Achievements.Count(x => Flag(x, "receivable")) },
 				["game_flags"] = new Dictionary<string, object> { ["refresh"] = new Dictionary<string, object> { ["call_mypage_api"] = 0L, ["free_gacha_available"] = 0L } },
-			};
+				["game_notification"] = p.TakeNotices(),
+			}) r[kv.Key] = kv.Value;
+			return r;
 		}
 
 		[Command("user.RecoveryAp")]
@@ -55,7 +58,7 @@ namespace GameServer
 			p.ApUpdateTime = now;
 			SpecialMissionCommands.Load(c.Server.Cdn.Root);
 			p.CountMission(MissionCondition.RecoveryAp);
-			return new Dictionary<string, object> { ["user_data"] = p.UserData(), ["special_mission"] = SpecialMissionCommands.Update(p) };
+			return new Dictionary<string, object> { ["user_data"] = p.UserData(), ["special_mission"] = SpecialMissionCommands.Update(p), ["game_notification"] = p.TakeNotices() };
 		}
 	}
 }

@@ -33,6 +33,7 @@ namespace UnityEngine
 					f.SetValue(c, Activator.CreateInstance(ft));
 					continue;
 				}
+				if (ft.IsAbstract && typeof(Component).IsAssignableFrom(ft)) ft = s_Engine.GetTypes().FirstOrDefault(t => !t.IsAbstract && ft.IsAssignableFrom(t)) ?? ft;
 				if (!typeof(Object).IsAssignableFrom(ft) || ft.IsAbstract || !Object.IsNull((Object)f.GetValue(c))) continue;
 				object v = null;
 				if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))

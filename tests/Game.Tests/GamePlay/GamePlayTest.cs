@@ -40,8 +40,10 @@ namespace Game.Tests.GamePlay
 			Server = GameServer.StandInServer.Start(assetsRoot: Assets());
 			UnityPlayer.Host.Log -= Console.WriteLine;
 			UnityPlayer.Host.SetUpScenes(Server.ApiUrl);
-			foreach (var t in new[] { typeof(GlobalCoroutineManager), typeof(FooterMenu), typeof(LoadAsyncCallback), typeof(DeckPreload) })
+			SceneManager.sceneLoaded += OnSceneLoaded;
+			foreach (var t in new[] { typeof(GlobalCoroutineManager), typeof(FooterMenu), typeof(LoadAsyncCallback), typeof(DeckPreload), typeof(SoundPlayer), typeof(GameNotification), typeof(TotalPower) })
 				if (UnityEngine.Object.FindObjectOfType(t) == null) SceneManager.MoveGameObjectToScene(new GameObject(t.Name, t), SceneManager.GetSceneByName("common"));
+			DialogContent(UnityEngine.Object.FindObjectOfType<DialogManager>());
 			Send(f => GameRequest.Data.GetServerURL(f, null, null));
 			Send(f => GameRequest.Account.Regist(f, null, null));
 			Send(f => GameRequest.Account.SignIn(f, null, null));
@@ -52,12 +54,74 @@ namespace Game.Tests.GamePlay
 			if (UnityEngine.Object.FindObjectOfType<AssetBundleManager>() == null) new GameObject("AssetBundleManager").AddComponent<AssetBundleManager>();
 			var setup = AbSetup.AddComponentBoot(new GameObject("AbSetup"), AbSetup.Mode.Network, false, false, false);
 			Until(() => setup.end, 60);
-			QmaTable.AssetsSearchPathTable.Load();
-			Master.Load();
+			BootScene.LoadTable();
+		}
+
+		/// <summary>The dialog prefab's button template and layout, as the prefab holds them.</summary>
+		static void DialogContent(DialogManager manager)
+		{
+			var prefab = Get<Dialog>(manager, "m_prefabDialog");
+			var button = Get<GameObject>(prefab, "m_srcButton");
+			button.AddComponent<UnityEngine.UI.Image>();
+			button.AddComponent<UnityEngine.UI.Button>();
+			new GameObject("Label").AddComponent<TMPro.TextMeshProUGUI>().transform.SetParent(button.transform, false);
+			Get<Transform>(prefab, "m_buttonParent").SetParent(Get<GameObject>(prefab, "m_buttonRoot").transform, false);
+			Get<Transform>(prefab, "m_buttonParent").gameObject.SetActive(true);
+		}
+
+		protected static void ClickDialog(string label)
+		{
+			var dialog = UnityEngine.Object.FindObjectsOfType<Dialog>().Last();
+			dialog.GetComponentsInChildren<UnityEngine.UI.Button>().First(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>()?.text == Master.StringAccessor.Get(label)).onClick.Invoke();
+		}
+
+		/// <summary>What the scene files would hold in the arrays of their components: one blank object per slot.</summary>
+		protected static void FillArrays(Scene s, int size = 4)
+		{
+			foreach (var root in s.GetRootGameObjects())
+				foreach (var c in root.GetComponentsInChildren<MonoBehaviour>(true))
+					for (var t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+						foreach (var f in t.GetFields(Any | BindingFlags.DeclaredOnly))
+						{
+							var et = f.FieldType.IsArray ? f.FieldType.GetElementType() : null;
+							if (et == null || f.IsStatic || !(typeof(Component).IsAssignableFrom(et) || et == typeof(GameObject)) || et.IsAbstract) continue;
+							if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+							var arr = f.GetValue(c) as Array ?? Array.CreateInstance(et, size);
+							for (int i = 0; i < arr.Length; i++)
+								if (arr.GetValue(i) as UnityEngine.Object == null)
+								{
+									var go = new GameObject(f.Name + i);
+									go.transform.SetParent(c.transform, false);
+									arr.SetValue(et == typeof(GameObject) ? go : et == typeof(Transform) ? go.transform : (object)go.AddComponent(et), i);
+								}
+							f.SetValue(c, arr);
+						}
+		}
+
+		static void OnSceneLoaded(Scene s, LoadSceneMode m)
+		{
+			if (s.name == "common" || s.name == "GameRoot") return;
+			if (s.name == "QuizMojipanel" && s.GetRootGameObjects().Length == 0) SceneManager.MoveGameObjectToScene(new GameObject(s.name, typeof(QuizMojiPanel)), s);
+			var root = s.GetRootGameObjects()[0];
+			if (s.name == "GamePlay")
+			{
+				foreach (var t in new[] { typeof(GameSkillGaugeControl), typeof(SkillGramManager), typeof(GamePlayEffect), typeof(GameBgmManager), typeof(BattleVoice), typeof(GamePlayResource), typeof(BuffIcon.GameBuffIconManager), typeof(BattleUnitComManager) })
+					root.AddComponent(t);
+				typeof(GamePlayScene).GetMethod("Awake", Any).Invoke(root.GetComponent<GamePlayScene>(), null);
+			}
+			FillArrays(s);
+			if (s.name == "GamePlayStage")
+				foreach (var p in root.GetComponent<GamePlayStage>().objPlayers) p.AddComponent<BattleUnitPlayer>();
+			foreach (var q in root.GetComponents<QuizBase>())
+			{
+				foreach (var b in new[] { "objCorrectBtn", "objWrongBtn" }) if (Get<GameObject>(q, b).GetComponent<UnityEngine.UI.Button>() == null) Get<GameObject>(q, b).AddComponent<UnityEngine.UI.Button>();
+				foreach (var t in Get<QuizKokuban>(q, "kokuban").GetComponentsInChildren<Transform>(true)) t.gameObject.SetActive(true);
+			}
 		}
 
 		public virtual void Dispose()
 		{
+			SceneManager.sceneLoaded -= OnSceneLoaded;
 			EngineLoop.Reset();
 			Server.Dispose();
 		}
@@ -72,12 +136,12 @@ namespace Game.Tests.GamePlay
 			return answer;
 		}
 
-		protected static void Until(Func<bool> cond, double seconds = 30)
+		protected static void Until(Func<bool> cond, double seconds = 30, bool failOnException = true)
 		{
 			var end = DateTime.UtcNow.AddSeconds(seconds);
 			while (!cond())
 			{
-				Assert.True(DateTime.UtcNow < end && !Logs.Any(l => l.StartsWith("Exception")), "timed out; requests: " + string.Join(",", UnityPlayer.Host.Requests) + "; scenes: " + string.Join(",", UnityPlayer.Host.Scenes) + "; log: " + string.Join("\n", Logs.TakeLast(15)));
+				Assert.True(DateTime.UtcNow < end && !(failOnException && Logs.Any(l => l.StartsWith("Exception"))), "timed out; requests: " + string.Join(",", UnityPlayer.Host.Requests) + "; scenes: " + string.Join(",", UnityPlayer.Host.Scenes) + "; log: " + string.Join("\n", Logs.TakeLast(15)));
 				EngineLoop.Frame();
 			}
 		}

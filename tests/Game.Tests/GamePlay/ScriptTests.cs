@@ -28,7 +28,6 @@ namespace Game.Tests.GamePlay
 			bool done = false;
 			Run(Play(engine, queue, () => done = true));
 			Until(() => done);
-			Assert.True(false, string.Join("\n", Logs));
 			Assert.Equal(new[] { "log three rooms", "random 2-2", "walk", "wait 0.5", "exit" }, rec.Calls);
 			Assert.Empty(queue);
 		}

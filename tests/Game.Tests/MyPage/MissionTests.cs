@@ -1,8 +1,6 @@
-using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -10,11 +8,8 @@ namespace Game.Tests.MyPage
 {
 	public class MissionTests : MyPageTest
 	{
-		readonly List<string> m_Errors = new List<string>();
-
 		public MissionTests()
 		{
-			Application.logMessageReceived += OnLog;
 			SceneContent("Wanted", root =>
 			{
 				root.AddComponent<Wanted_BadgeDateTime>();
@@ -24,19 +19,12 @@ namespace Game.Tests.MyPage
 				prefabs.SetActive(false);
 				var node = new GameObject("Node_tokubetukadai");
 				node.transform.SetParent(prefabs.transform, false);
-				node.AddComponent<Wanted_Node_tokubetukadai>();
+				var go = Get<GameObject>(node.AddComponent<Wanted_Node_tokubetukadai>(), "go_GoButton_");
+				new GameObject("Button").AddComponent<Button>().transform.SetParent(go.transform, false);
 				Set(content, "pf_Node_tokubetukadai_", node);
 				var pages = Get<ScrollRectAdsorb>(content, "ScrollRectAdsorb_").content;
 				foreach (var tab in new[] { "ts_DailyContent_", "ts_WeeklyContent_", "ts_SpecialContent_" }) Get<Transform>(content, tab).SetParent(pages, false);
 			});
-		}
-
-		void OnLog(string c, string st, LogType t) { if (t == LogType.Exception || t == LogType.Error) m_Errors.Add(c + "\n" + st); }
-
-		public override void Dispose()
-		{
-			Application.logMessageReceived -= OnLog;
-			base.Dispose();
 		}
 
 		Wanted_Content OpenMissions()
@@ -75,7 +63,7 @@ namespace Game.Tests.MyPage
 			daily = Nodes(wc, "ts_DailyContent_");
 			Assert.Equal("ログインする", Title(daily.Last()));
 			Assert.False(Get<GameObject>(daily.Last(), "go_GetButton_").activeSelf);
-			Assert.Empty(m_Errors);
+			Assert.Empty(Errors);
 		}
 
 		[Fact]
@@ -98,7 +86,37 @@ namespace Game.Tests.MyPage
 			Assert.False(Get<Button>(wc, "btn_GetRewardInBulk_").interactable);
 			Assert.Equal("2/3", Get<TextMeshProUGUI>(Nodes(wc, "ts_SpecialContent_").Single(), "text_Count_").text);
 			Assert.Equal(1, Count("special_mission.GetMissionList"));
-			Assert.Empty(m_Errors);
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void Missions_BeginnerPeriod_DailyTabHoldsTheFirstMissions_LockedOnesTellWhyOnTap()
+		{
+			SignIn(QmaEnums.TutorialStep.StartMission);
+			Send(f => GameRequest.User.GetMyRoomUpdateInfo(f));
+			var wc = OpenMissions();
+			var daily = Nodes(wc, "ts_DailyContent_");
+			Assert.Equal(new[] { "マイページを訪れる", "最初のダンジョンをクリアする", "依頼の報酬を受け取る" }, daily.Select(Title));
+			Assert.True(Get<GameObject>(daily[0], "go_GetButton_").activeSelf);
+			var locked = Get<GameObject>(daily[1], "go_GoButton_").transform.Find("Button").GetComponent<Button>();
+			Assert.False(locked.interactable);
+			locked.GetComponent<UnityEngine.EventSystems.EventTrigger>().OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
+			Assert.Contains("Clear the first dungeon", Press("Clear the first dungeon", "OK"));
+
+			Click(Get<Button>(daily[0], "btn_GetButton_"));
+			Until(() => Object.FindObjectOfType<RewardDialogPrefab>() != null);
+			Click(Get<Button>(Object.FindObjectOfType<RewardDialogPrefab>(), "close"));
+			Until(() => Nodes(wc, "ts_DailyContent_").Length == 3 && Title(Nodes(wc, "ts_DailyContent_")[2]) == "マイページを訪れる");
+			daily = Nodes(wc, "ts_DailyContent_");
+			Assert.Equal(new[] { "依頼の報酬を受け取る", "最初のダンジョンをクリアする", "マイページを訪れる" }, daily.Select(Title));
+			Assert.Equal("1/1", Get<TextMeshProUGUI>(daily[0], "text_Count_").text);
+			Assert.True(Get<GameObject>(daily[2], "icon_Got_").activeSelf);
+
+			Click(Get<Button>(daily[0], "btn_GetButton_"));
+			Until(() => Object.FindObjectOfType<RewardDialogPrefab>() != null);
+			Assert.Equal((1, 1), (Count("special_mission.GetReward"), Count("special_mission.GetRewardInBulk")));
+			Assert.Equal(1000L, Player.Magica);
+			Assert.Empty(Errors);
 		}
 
 		[Fact]
@@ -117,12 +135,12 @@ namespace Game.Tests.MyPage
 			Assert.NotNull(QmaSettingFile.GetInstance().GetSaveData(Wanted_BadgeDateTime.SaveDataKey_Weekly_));
 			Assert.True(Get<Image>(wc, "image_NewTab_Special_").enabled);
 
-			Object.FindObjectOfType<Wanted>().Exit();
+			Click(Object.FindObjectOfType<Wanted>().m_backButton);
 			Until(() => Object.FindObjectOfType<Wanted_Content>() == null);
 			wc = OpenMissions();
 			Assert.False(Get<GameObject>(Nodes(wc, "ts_WeeklyContent_").Single(), "icon_New_").activeSelf);
 			Assert.True(Get<GameObject>(Nodes(wc, "ts_SpecialContent_").Single(), "icon_New_").activeSelf);
-			Assert.Empty(m_Errors);
+			Assert.Empty(Errors);
 		}
 	}
 }

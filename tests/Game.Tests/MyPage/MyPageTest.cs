@@ -15,6 +15,7 @@ namespace Game.Tests.MyPage
 		protected readonly GameServer.StandInServer Server;
 		protected GameServer.PlayerState Player;
 		readonly Dictionary<string, Action<GameObject>> m_Content = new Dictionary<string, Action<GameObject>>();
+		protected readonly List<string> Errors = new List<string>();
 		const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
 		protected static readonly string Assets = AssetsDir();
@@ -34,11 +35,15 @@ namespace Game.Tests.MyPage
 			UnityPlayer.Host.Log -= Console.WriteLine;
 			UnityPlayer.Host.SetUpScenes(Server.ApiUrl);
 			SceneManager.sceneLoaded += OnSceneLoaded;
+			Application.logMessageReceived += OnLog;
 		}
+
+		void OnLog(string c, string st, LogType t) { if (t == LogType.Exception || t == LogType.Error) Errors.Add(c + "\n" + st); }
 
 		public virtual void Dispose()
 		{
 			SceneManager.sceneLoaded -= OnSceneLoaded;
+			Application.logMessageReceived -= OnLog;
 			EngineLoop.Reset();
 			Server.Dispose();
 		}
@@ -73,13 +78,23 @@ namespace Game.Tests.MyPage
 				foreach (var b in new[] { "home", "party", "labo", "market", "gacha", "mission" })
 					new GameObject("Cursol").transform.SetParent(Get<Button>(footer, b).transform, false);
 			});
-			foreach (var t in new[] { typeof(RewardDialog), typeof(WebviewManager), typeof(LoadAsyncCallback) })
+			foreach (var t in new[] { typeof(RewardDialog), typeof(WebviewManager), typeof(LoadAsyncCallback), typeof(SoundPlayer) })
 				if (UnityEngine.Object.FindObjectOfType(t) == null)
 				{
 					var go = new GameObject(t.Name);
 					SceneManager.MoveGameObjectToScene(go, SceneManager.GetSceneByName("common"));
 					go.AddComponent(t);
 				}
+			if (UnityEngine.Object.FindObjectOfType<GameNotification>() == null)
+			{
+				var holder = new GameObject("GameNotification");
+				SceneManager.MoveGameObjectToScene(holder, SceneManager.GetSceneByName("common"));
+				var toast = Get<GameObject>(holder.AddComponent<GameNotification>(), "prefab");
+				new GameObject("Text").AddComponent<TMPro.TextMeshProUGUI>().transform.SetParent(toast.transform, false);
+				new GameObject("Image_check").transform.SetParent(toast.transform, false);
+				new GameObject("Image_present").transform.SetParent(toast.transform, false);
+				toast.AddComponent<Animator>().runtimeAnimatorController.animationClips = new[] { new AnimationClip { name = "popupMessageAll", length = 2f } };
+			}
 			var prefab = Get<Dialog>(UnityEngine.Object.FindObjectOfType<DialogManager>(), "m_prefabDialog");
 			var button = Get<GameObject>(prefab, "m_srcButton");
 			if (button.GetComponent<Button>() == null)
@@ -95,6 +110,8 @@ namespace Game.Tests.MyPage
 			var op = SceneManager.LoadSceneAsync("SystemTopUI", LoadSceneMode.Additive);
 			Until(() => op.isDone);
 		}
+
+		protected static string[] Toasts() => UnityEngine.Object.FindObjectOfType<GameNotification>().GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text).ToArray();
 
 		protected static HeaderStatus Header => UnityEngine.Object.FindObjectOfType<HeaderStatus>();
 		protected static FooterMenu Footer => SingletonBehaviour<FooterMenu>.Instance;
@@ -136,9 +153,10 @@ namespace Game.Tests.MyPage
 			Dialog d = null;
 			Until(() => (d = UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(x => !x.selected && Texts(x).Contains(words))) != null);
 			var text = Texts(d);
-			d.GetComponentsInChildren<Button>(true).First(b => b.gameObject.activeInHierarchy && b.GetComponentInChildren<TMPro.TMP_Text>(true)?.text == button).onClick.Invoke();
+			d.GetComponentsInChildren<Button>(true).First(b => b.gameObject.activeInHierarchy && b.GetComponentsInChildren<TMPro.TMP_Text>(true).Any(t => t.text == button)).onClick.Invoke();
 			return text;
 		}
+
 		protected static void Click(Button b) => b.onClick.Invoke();
 
 		protected static T Get<T>(object o, string field) => (T)Field(o as Type ?? o.GetType(), field).GetValue(o is Type ? null : o);

@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -7,36 +8,76 @@ namespace Game.Tests.Shops
 {
 	public class GachaTests : ShopsTest
 	{
-		GachaSelect2 OpenGacha(long gems)
+		void OpenGacha(long gems)
 		{
-			Player.StoneFree = gems;
-			SceneActive("GachaSelect2", "m_gachaInfo");
+			Gems(gems);
+			SceneActive("GachaSelect2", "m_gachaInfo", "m_transParent");
 			var gacha = Open<GachaSelect2>("GachaSelect2");
-			Until(() => Object.FindObjectsOfType<GachaDecideButton>().Length == 3);
-			return gacha;
+			Until(() => Object.FindObjectsOfType<GachaDecideButton>().Length == 3 && Sent.Contains("gacha.GetMarquee"));
+			EngineLoop.Run(10);
+			Until(() => Get<System.Collections.IEnumerator>(gacha, "m_coDialog") == null);
 		}
 
 		static Button Decide(string cost) => Object.FindObjectsOfType<GachaDecideButton>().Single(b => Texts(b).Contains(cost)).button;
 
+		static Button Named(Component root, string name) => root.GetComponentsInChildren<Button>(true).First(b => b.name == name);
+
+		GachaResult DrawThroughProduct(string cost, string confirm)
+		{
+			Click(Decide(cost));
+			Press(confirm, "Yes");
+			Request("gacha.Exec");
+			var product = Find<GachaProduct>();
+			EngineLoop.Run(5);
+			Click(Named(product, "m_buttonSkip"));
+			var result = Find<GachaResult>();
+			EngineLoop.Run(10);
+			return result;
+		}
+
 		[Fact]
-		public void ListedDraw_ConfirmedAndPaid_PlaysTheProductThenShowsTheResult()
+		public void TenDraw_ConfirmedAndPaid_PlaysTheProductThenShowsTheTenFragments()
 		{
 			OpenGacha(600);
-			Assert.Contains("gacha.GachaList", Sent);
-			Assert.Contains("gacha.GetMarquee", Sent);
-			Click(Decide("(500 gems)"));
-			var confirm = Press("Summon 10 times for 500 of Gem?", "Yes");
-			Assert.Contains("600 → ", confirm);
-			Request("gacha.Exec");
+			var result = DrawThroughProduct("(500 gems)", "Summon 10 times for 500 of Gem?");
 			Assert.Equal(100, Player.StoneFree);
 			Assert.Equal(10, Player.Fragments.Count);
-			var product = Find<GachaProduct>();
-			System.Console.WriteLine("cache " + ResponseCacheBase<FragmentsCache>.Instance.List.Count + " stones " + ResponseCacheBase<UserDataCache>.Instance.Get().StoneFree);
-			EngineLoop.Run(20);
-			Click(product.GetComponentsInChildren<Button>(true).First(b => b.name == "m_buttonSkip"));
-			var result = Find<GachaResult>();
-			EngineLoop.Run(200);
-			System.Console.WriteLine(string.Join(",", UnityPlayer.Host.Scenes));
+			Assert.Equal(10, ResponseCacheBase<FragmentsCache>.Instance.List.Count);
+			Assert.Equal(10, result.GetComponentsInChildren<Thumbnail.FragmentsThumbnail>(true).Length);
+			Assert.False(Named(result, "m_buttonOnce").gameObject.activeSelf);
+			Assert.Equal(new[] { "load GachaProduct", "unload GachaProduct", "load GachaResult" }, UnityPlayer.Host.Scenes.SkipWhile(s => s != "load GachaProduct"));
+		}
+
+		[Fact]
+		public void DrawAgain_FromTheResult_ConfirmsAndSendsTheSameDrawOnce()
+		{
+			OpenGacha(120);
+			var result = DrawThroughProduct("(50 gems)", "Summon 1 times for 50 of Gem?");
+			Assert.Equal(70, Player.StoneFree);
+			var again = Named(result, "m_buttonOnce");
+			Assert.True(again.gameObject.activeSelf);
+			Click(again);
+			var text = Press("Summon 1 times for 50 of Gem?", "Yes");
+			Assert.Contains("70 → ", text);
+			Request("gacha.Exec");
+			Assert.Equal(20, Player.StoneFree);
+			Assert.Equal(2, Player.Fragments.Count);
+			Assert.Equal(2, Player.GachaHistory.Count);
+		}
+
+		[Fact]
+		public void TooFewGems_LeadsToTheGemShop_WhichIsUnavailableUnpaid_AndNothingIsDrawn()
+		{
+			OpenGacha(30);
+			Click(Decide("(50 gems)"));
+			Press("Not enough gems. Go to the gem shop?", "Yes");
+			Find<ShopGem>();
+			Press("Purchases are not available on this device.", "OK");
+			Until(() => UnityPlayer.Host.Scenes.Contains("unload ShopGem"));
+			Assert.DoesNotContain("gacha.Exec", Sent);
+			Assert.DoesNotContain("billing.GetPurchases", Sent);
+			Assert.Equal(30, Player.StoneFree);
+			Assert.Empty(Player.Fragments);
 		}
 	}
 }

@@ -41,26 +41,45 @@ namespace Game.Tests.Shops
 			Send(f => GameRequest.Tutorial.SetStep(QmaEnums.TutorialStep.End, f));
 			Player = Server.State.Players.Values.Single();
 			var common = SceneManager.GetSceneByName("common").GetRootGameObjects()[0];
-			foreach (var t in new[] { typeof(AssetBundleManager), typeof(GameNotification), typeof(SoundPlayer), typeof(LoadAsyncCallback) })
+			foreach (var t in new[] { typeof(AssetBundleManager), typeof(GameNotification), typeof(SoundPlayer), typeof(LoadAsyncCallback), typeof(RewardDialog), typeof(WebviewManager), typeof(DialogNumber) })
 				if (UnityEngine.Object.FindObjectOfType(t) == null) common.AddComponent(t);
 			var setup = AbSetup.AddComponentBoot(new GameObject("AbSetup"), AbSetup.Mode.Network, false, false, false);
 			Until(() => setup.end, 60);
+			var prefab = Get<Dialog>(UnityEngine.Object.FindObjectOfType<DialogManager>(), "m_prefabDialog");
+			var button = Get<GameObject>(prefab, "m_srcButton");
+			if (button.GetComponent<Button>() == null)
+			{
+				button.AddComponent<Image>();
+				button.AddComponent<Button>();
+				new GameObject("Label").AddComponent<TMPro.TextMeshProUGUI>().transform.SetParent(button.transform, false);
+				Get<Transform>(prefab, "m_buttonParent").SetParent(Get<GameObject>(prefab, "m_buttonRoot").transform, false);
+				Get<Transform>(prefab, "m_buttonParent").gameObject.SetActive(true);
+			}
 			QmaTable.AssetsSearchPathTable.Load();
 			Master.Unload();
 			Master.Load();
+			SceneManager.sceneLoaded += OnSceneLoaded;
+			Fill["SystemTopUI"] = root =>
+			{
+				Get<HeaderStatus>(root.GetComponent<SystemTopUI>(), "m_headerStatus").gameObject.SetActive(true);
+				var footer = root.AddComponent<FooterMenu>();
+				foreach (var b in new[] { "home", "party", "labo", "market", "gacha", "mission" })
+					new GameObject("Cursol").transform.SetParent(Get<Button>(footer, b).transform, false);
+			};
+			var op = SceneManager.LoadSceneAsync("SystemTopUI", LoadSceneMode.Additive);
+			Until(() => op.isDone);
 		}
 
 		readonly Dictionary<string, string[]> m_Active = new Dictionary<string, string[]>();
 
 		/// <summary>The scene file's layout: the named objects under the scene's root are active, as a scene file has them.</summary>
-		protected void SceneActive(string scene, params string[] names)
-		{
-			if (m_Active.Count == 0) SceneManager.sceneLoaded += OnSceneLoaded;
-			m_Active[scene] = names;
-		}
+		protected readonly Dictionary<string, Action<GameObject>> Fill = new Dictionary<string, Action<GameObject>>();
+
+		protected void SceneActive(string scene, params string[] names) => m_Active[scene] = names;
 
 		void OnSceneLoaded(Scene s, LoadSceneMode m)
 		{
+			if (Fill.TryGetValue(s.name, out var fill)) fill(s.GetRootGameObjects()[0]);
 			if (!m_Active.TryGetValue(s.name, out var names)) return;
 			foreach (var t in s.GetRootGameObjects().SelectMany(r => r.GetComponentsInChildren<Transform>(true)).Where(t => names.Contains(t.name)).ToList())
 				t.gameObject.SetActive(true);
@@ -71,6 +90,24 @@ namespace Game.Tests.Shops
 			SceneManager.sceneLoaded -= OnSceneLoaded;
 			EngineLoop.Reset();
 			Server.Dispose();
+		}
+
+		protected static T Get<T>(object o, string field)
+		{
+			for (var t = o.GetType(); t != null; t = t.BaseType)
+			{
+				var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+				if (f != null) return (T)f.GetValue(o);
+			}
+			throw new MissingFieldException(field);
+		}
+
+		/// <summary>Sets the player's gems in the server's database and lets the game read them back with its own request.</summary>
+		protected void Gems(long free, long paid = 0)
+		{
+			Player.StoneFree = free;
+			Player.StoneBuy = paid;
+			Send(f => GameRequest.User.GetUserData(f, null, null));
 		}
 
 		protected static RequestParameter Send(Action<RequestDelegate> request)
@@ -109,9 +146,12 @@ namespace Game.Tests.Shops
 		protected static string Press(string words, string button)
 		{
 			Dialog d = null;
-			Until(() => (d = UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(x => !x.selected && Texts(x).Contains(words))) != null);
+			try { Until(() => (d = UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(x => !x.selected && Texts(x).Contains(words))) != null); }
+			catch (Exception) { throw new Exception("no dialog \"" + words + "\" among: " + string.Join(" / ", UnityEngine.Object.FindObjectsOfType<Dialog>().Select(Texts))); }
 			var text = Texts(d);
-			d.GetComponentsInChildren<Button>(true).First(b => b.gameObject.activeInHierarchy && b.GetComponentInChildren<TMPro.TMP_Text>(true)?.text == button).onClick.Invoke();
+			var b = d.GetComponentsInChildren<Button>(true).FirstOrDefault(x => x.gameObject.activeInHierarchy && x.GetComponentsInChildren<TMPro.TMP_Text>().Any(t => t.text == button));
+			if (b == null) throw new Exception("no button " + button + " among " + string.Join(",", d.GetComponentsInChildren<Button>(true).Select(x => x.name + ":" + x.gameObject.activeInHierarchy + ":" + x.GetComponentInChildren<TMPro.TMP_Text>(true)?.text)));
+			b.onClick.Invoke();
 			return text;
 		}
 

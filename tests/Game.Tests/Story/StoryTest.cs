@@ -39,8 +39,11 @@ namespace Game.Tests.Story
 
 		protected StoryTest()
 		{
+			var assets = Path.GetFullPath(Path.Combine(Here(), "..", "..", "..", "002_QmaTable", "Assets"));
+			foreach (var v in new[] { "GAMESERVER_ASSETS", "UNITY_ASSETS_DIR" }) Environment.SetEnvironmentVariable(v, Environment.GetEnvironmentVariable(v) ?? assets);
 			Environment.SetEnvironmentVariable("UNITY_DATA_ROOT", Directory.CreateTempSubdirectory("story-").FullName);
 			foreach (var t in new[] { typeof(QmaSettingFile), typeof(QmaAccountFile) }) Set(t, "s_Instance", null);
+			Set(typeof(Dialog.Button), "m_bInitialized", false);
 			ResponseCacheBase<TutorialCache>.Clean();
 			ResponseCacheBase<UserDataCache>.Clean();
 			AbSetup.ClearAbListVersion();
@@ -50,7 +53,16 @@ namespace Game.Tests.Story
 			SceneManager.sceneLoaded += OnSceneLoaded;
 			var common = SceneManager.GetSceneByName("common").GetRootGameObjects()[0];
 			common.AddComponent<SoundPlayer>();
+			var prefab = Get<Dialog>(common.GetComponent<DialogManager>(), "m_prefabDialog");
+			var button = Get<GameObject>(prefab, "m_srcButton");
+			button.AddComponent<Image>();
+			button.AddComponent<Button>();
+			new GameObject("Label").AddComponent<TMPro.TextMeshProUGUI>().transform.SetParent(button.transform, false);
+			Get<Transform>(prefab, "m_buttonParent").SetParent(Get<GameObject>(prefab, "m_buttonRoot").transform, false);
+			Get<Transform>(prefab, "m_buttonParent").gameObject.SetActive(true);
 		}
+
+		static string Here([System.Runtime.CompilerServices.CallerFilePath] string file = "") => Path.GetDirectoryName(file);
 
 		public virtual void Dispose()
 		{
@@ -65,6 +77,17 @@ namespace Game.Tests.Story
 		{
 			if (s.name != "Story") return;
 			var story = s.GetRootGameObjects().Select(o => o.GetComponent<global::Story>()).First(x => x != null);
+			var box = Get<StoryMessageBox>(story, "m_messageBox");
+			var text = Get<Text>(box, "m_message");
+			Set(box, "m_textEffect", Serialized(text.gameObject.AddComponent<TextEffect>()));
+			var name = new GameObject("nameText");
+			name.transform.SetParent(box.transform, false);
+			name.AddComponent<TMPro.TextMeshProUGUI>();
+			text.gameObject.SetActive(true);
+			box.gameObject.SetActive(true);
+			var log = Get<StoryBackLog>(story, "m_backLog");
+			log.m_backLogNodeSrc.AddComponent<StoryBackLogNode>();
+			log.gameObject.SetActive(true);
 			var conv = Get<StoryStringArgConverter>(story, "m_stringArgConverter");
 			foreach (var (field, type, pairs) in Words)
 			{
@@ -74,6 +97,15 @@ namespace Game.Tests.Story
 				asset.OnAfterDeserialize();
 				Set(conv, field, asset);
 			}
+		}
+
+		/// <summary>Unity's serializer leaves no [Serializable] class field of a component null.</summary>
+		protected static T Serialized<T>(T c) where T : Component
+		{
+			foreach (var f in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+				if (f.FieldType.IsClass && f.FieldType.IsSerializable && !typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType) && f.GetValue(c) == null && f.FieldType.GetConstructor(Type.EmptyTypes) != null)
+					f.SetValue(c, Activator.CreateInstance(f.FieldType));
+			return c;
 		}
 
 		protected void SignIn(QmaEnums.TutorialStep step = QmaEnums.TutorialStep.End)
@@ -87,7 +119,7 @@ namespace Game.Tests.Story
 			Player = Server.State.Players.Values.Single();
 			var setup = AbSetup.AddComponentBoot(new GameObject("AbSetup"), AbSetup.Mode.Network, false, false, false);
 			Until(() => setup.end, 60);
-			Master.Load();
+			BootScene.LoadTable();
 		}
 
 		/// <summary>Runs a coroutine the way a caller's MonoBehaviour does; returns a flag set when it ends.</summary>

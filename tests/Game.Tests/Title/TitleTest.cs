@@ -28,6 +28,7 @@ namespace Game.Tests.Title
 			foreach (var v in new[] { "GAMESERVER_ASSETS", "UNITY_ASSETS_DIR" }) Environment.SetEnvironmentVariable(v, Environment.GetEnvironmentVariable(v) ?? Assets);
 			Environment.SetEnvironmentVariable("UNITY_DATA_ROOT", DataRoot);
 			foreach (var t in new[] { typeof(QmaSettingFile), typeof(QmaAccountFile) }) Set(t, "s_Instance", null);
+			Set(typeof(AbUtil), "s_AssetBundleSavePathRoot", null);
 			ResponseCacheBase<ServerURLCache>.Clean();
 			ResponseCacheBase<UserDataCache>.Clean();
 			ResponseCacheBase<TutorialCache>.Clean();
@@ -38,16 +39,22 @@ namespace Game.Tests.Title
 			Host.SetUpScenes(Server.ApiUrl);
 			if (Environment.GetEnvironmentVariable("TITLE_TEST_LOG") is string log)
 			{
-				Host.Log += l => File.AppendAllText(log, l + "\n");
-				Application.logMessageReceived += (m, t, ty) => File.AppendAllText(log, ty + ": " + m + "\n" + t + "\n");
+				m_Log = l => File.AppendAllText(log, l + "\n");
+				Host.Log += m_Log;
+				Server.Log += m_Log;
+				Application.logMessageReceived += OnLog;
 			}
 			BootScene.LoadPreset(StringTable());
 			DialogLayout(UnityEngine.Object.FindObjectOfType<DialogManager>());
 			SceneManager.sceneLoaded += OnSceneLoaded;
 		}
 
+		Action<string> m_Log;
+		void OnLog(string m, string t, LogType ty) => m_Log(ty + ": " + m + "\n" + t);
+
 		public virtual void Dispose()
 		{
+			if (m_Log != null) { Host.Log -= m_Log; Application.logMessageReceived -= OnLog; }
 			SceneManager.sceneLoaded -= OnSceneLoaded;
 			EngineLoop.Reset();
 			AssetBundle.UnloadAllAssetBundles(true);
@@ -74,7 +81,7 @@ namespace Game.Tests.Title
 							go.transform.SetParent(c.transform, false);
 							f.SetValue(c, go.AddComponent<TextMeshProUGUI>());
 						}
-			if (s.name == "AssetDownloadFirst") Get<GameObject>(UnityEngine.Object.FindObjectOfType<AssetDownloadFirst>(), "m_ObjNext").AddComponent<Button>();
+			if (s.name == "AssetDownloadFirst" || s.name == "AssetDownloadNext") Get<GameObject>(s.GetRootGameObjects()[0].GetComponent<SceneFlowBase>(), "m_ObjNext").AddComponent<Button>();
 		}
 
 		/// <summary>What the dialog prefab holds: a button with its label, under the button parent.</summary>
@@ -96,18 +103,34 @@ namespace Game.Tests.Title
 			return done();
 		}
 
+		/// <summary>Waits for a download scene's Next button to show, then presses it.</summary>
+		protected static void PressNext<T>() where T : SceneFlowBase
+		{
+			T scene = null;
+			Assert.True(Until(() => (scene = UnityEngine.Object.FindObjectOfType<T>()) != null && Get<GameObject>(scene, "m_ObjNext").activeSelf, 60), typeof(T).Name + " shows no Next");
+			scene.SendMessage("OnNext");
+		}
+
 		protected static Dialog TopDialog() => UnityEngine.Object.FindObjectsOfType<Dialog>().LastOrDefault();
 		protected static string Message(Dialog d) => Get<TextMeshProUGUI>(d, "m_message").text;
 
-		/// <summary>Waits for a dialog whose message is the given string label and presses its button with the given label.</summary>
+		/// <summary>Waits for a dialog whose message or title is the given string label and presses its button with the given label.</summary>
 		protected static void Answer(string message, string button)
 		{
 			Dialog d = null;
 			var text = QmaTable.StringAccessor.GetInstance().Get(message);
-			Assert.True(Until(() => (d = TopDialog()) != null && Message(d) == text), "no dialog " + message + "; top: " + (d ? Message(d) : "none"));
+			Assert.True(Until(() => (d = TopDialog()) != null && (Message(d) == text || Get<TextMeshProUGUI>(d, "m_title").text == text)), "no dialog " + message + "; top: " + (d ? Message(d) : "none"));
 			var label = QmaTable.StringAccessor.GetInstance().Get(button);
 			d.GetComponentsInChildren<Button>().First(b => b.GetComponentInChildren<TextMeshProUGUI>()?.text == label).onClick.Invoke();
 			Assert.True(Until(() => d == null));
+		}
+
+		protected static RequestParameter Send(Action<RequestDelegate> request)
+		{
+			RequestParameter answer = null;
+			request(p => answer = p);
+			Assert.True(Until(() => answer != null), "no answer");
+			return answer;
 		}
 
 		protected IEnumerable<string> Sent => Host.Requests.Select(r => r.command);

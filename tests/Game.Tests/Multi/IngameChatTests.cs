@@ -1,0 +1,94 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests.Multi
+{
+	public class IngameChatTests : Game.Tests.GamePlay.GamePlayTest
+	{
+		QmaWsGameControl Matched()
+		{
+			var rows = new List<object>();
+			for (int i = 0; i < 4; i++)
+			{
+				var row = new Dictionary<string, object> { ["chara_id"] = (long)i, ["level"] = 3L, ["hp"] = 500L, ["atk"] = 100L, ["def"] = 50L, ["tec"] = 100L, ["mnd"] = 10L, ["deck_pos"] = (long)i + 1,
+					["fragments"] = new List<object>(), ["skill"] = new List<object>(), ["weapon"] = new Dictionary<string, object>(), ["avatar"] = new List<object>() };
+				Player.Characters.Add(row);
+				rows.Add(row);
+			}
+			ResponseCacheBase<CharacterCache>.Instance.Parse(new Dictionary<string, object> { ["refresh"] = rows });
+			bool done = false;
+			Run(Co(() => done = true));
+			Until(() => done);
+			return Object.FindObjectOfType<QmaWsGameControl>();
+		}
+
+		System.Collections.IEnumerator Co(System.Action end)
+		{
+			yield return QmaWebsocketObject.CoCreateWebsocket();
+			var channel = QmaWsChannelObject.Create(QmaWebsocketObject.GetWebsocketObject(), "matching channel");
+			var wsgc = QmaWsGameControl.AddModule(channel);
+			Dictionary<string, object> got = null;
+			channel.eventRouter.AddEventCallback((d, a, kw) => { if (kw.ContainsKey("dungeon")) got = kw; });
+			var entry = new CoroutineOutParameter<QmaWsCallControl.CallResult>();
+			yield return channel.eventRouter.CallEntry((QmaEnums.CharaId)0, 10101, entry);
+			foreach (var proc in new[] { "multi.StartGame", "multi.CreateDungeon" })
+				yield return new QmaWsCallControl(channel.socket.connection).Call(proc, new System.Collections.Hashtable());
+			yield return new WaitUntil(() => got != null);
+			wsgc.m_DeckData = got["deck"];
+			wsgc.m_DungeonData = got["dungeon"];
+			wsgc.m_Key = got["key"].ToString();
+			wsgc.m_Seed = int.Parse((((Dictionary<string, object>)((Dictionary<string, object>)got["dungeon"])["room_info"])["quest_property"] as Dictionary<string, object>)["rand_seed"].ToString());
+			wsgc.party = GamePlayUtil.MakeDeckMember((System.Collections.IList)((Dictionary<string, object>)got["deck"])["deck_info"], true);
+			end();
+		}
+
+		/// <summary>What the chat scene file holds: the command page prefab's node layout and the balloon prefab's text.</summary>
+		static void ChatContent(UnityEngine.SceneManagement.Scene s, UnityEngine.SceneManagement.LoadSceneMode m)
+		{
+			if (s.name != "IngameChat") return;
+			var chat = s.GetRootGameObjects()[0].GetComponent<IngameChat>();
+			Transform node = new GameObject("serifNode").transform;
+			node.SetParent(Get<GameObject>(chat, "commandNodePage").transform, false);
+			var button = new GameObject("Button_command", typeof(Button)).transform;
+			button.SetParent(node, false);
+			var fuki = new GameObject("Image_fuki").transform;
+			fuki.SetParent(button, false);
+			new GameObject("serifText", typeof(Text)).transform.SetParent(fuki, false);
+			new GameObject("serif", typeof(Text)).transform.SetParent(Get<GameObject>(chat, "prefabSerif").transform, false);
+			Get<UIPageDot>(chat, "commandPagedot").gameObject.AddComponent<Text>();
+		}
+
+		[Fact]
+		public void ChatLineGoesOutOnTheTagAndShowsABalloonOverTheSpeaker()
+		{
+			UnityEngine.SceneManagement.SceneManager.sceneLoaded += ChatContent;
+			try
+			{
+				var wsgc = Matched();
+				var heard = new List<object>();
+				wsgc.channel.eventRouter.AddTagEventCallback("ingame_chat", (t, d, data) => heard.Add(data["talk_id"]));
+				Run(RootScene.CoStagePlay(false));
+				IngameChat chat = null;
+				Until(() => (chat = Find<IngameChat>()) != null && Get<List<Button>>(chat, "buttonList").Count > 0, 60, false);
+				var buttons = Get<List<Button>>(chat, "buttonList");
+				Assert.Equal(7, buttons.Count);
+				Assert.Equal(2u, Get<uint>(chat, "m_CountCommandPage"));
+				Assert.Equal("ナイス！", buttons[1].transform.Find("Image_fuki/serifText").GetComponent<Text>().text);
+
+				buttons[1].onClick.Invoke();
+				Assert.All(buttons, b => Assert.False(b.interactable));
+				int view = wsgc.party.GetViewIndexFromPlayerId(wsgc.channel.memberList.myId);
+				Until(() => Get<GameObject[]>(chat, "prevChatBallon")[view] != null, 20, false);
+				Assert.Equal(new object[] { 2L }, heard);
+				Assert.Equal("ナイス！", Get<GameObject[]>(chat, "prevChatBallon")[view].GetComponentInChildren<Text>().text);
+				Until(() => buttons.All(b => b.interactable), 20, false);
+				System.IO.File.WriteAllText("/tmp/chat.txt", string.Join("\n==\n", Logs.Where(l => l.Contains("IngameChat")).Distinct().Take(3)));
+				Assert.DoesNotContain(Logs, l => l.Contains("IngameChat"));
+			}
+			finally { UnityEngine.SceneManagement.SceneManager.sceneLoaded -= ChatContent; }
+		}
+	}
+}

@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using System.Linq;
+using Game.Tests.Server;
+
+namespace Game.Tests.Multi
+{
+	public abstract class MultiTest : ServerTest
+	{
+		protected MultiTest() { ResponseCacheBase<CircleInfoCache>.Clean(); }
+
+		protected void Player(string name)
+		{
+			SignIn(name);
+			Send(f => GameRequest.User.GetUserData(f, null, null));
+		}
+
+		protected QmaWsChannelObject Channel(string name = "channel")
+		{
+			Run(QmaWebsocketObject.CoCreateWebsocket());
+			return QmaWsChannelObject.Create(QmaWebsocketObject.GetWebsocketObject(), name);
+		}
+
+		protected GameServer.PlayerState Me => Server.State.Players.Values.Last();
+
+		protected List<string> Seen(string prefix)
+		{
+			var seen = new List<string>();
+			Server.Log += l => { lock (seen) if (l.Contains(prefix)) seen.Add(l); };
+			return seen;
+		}
+	}
+}

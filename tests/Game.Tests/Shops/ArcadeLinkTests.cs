@@ -1,0 +1,46 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests.Shops
+{
+	public class ArcadeLinkTests : ShopsTest
+	{
+		[Fact]
+		public void CodeIssued_RedeemedAtTheArcade_ThenChecked_LinksAndGrantsTheRewardOnce_ThenUnlinks()
+		{
+			var link = Open<ArcadeLink>("ArcadeLink");
+			Request("ac.GetACData");
+			EngineLoop.Run(3);
+			var item = Get<TMPro.TextMeshProUGUI>(link, "m_textItemName");
+			Assert.Contains("Not linked", item.text);
+			Click(Get<Button>(link, "m_ButtonGauge"));
+			Press("Issue a linkage code?", "Yes");
+			Request("ac.GenerateLinkageCode");
+			Until(() => Get<TMPro.TextMeshProUGUI>(link, "m_textMain").text == "Enter this code at the arcade.");
+			string shown = item.text.Split('\n')[0];
+			Assert.Equal(Player.AcCode.ToString("000000000000").Insert(8, " ").Insert(4, " "), shown);
+			Assert.True(GameServer.AcCommands.RedeemAtArcade(Server.State, Player.AcCode, "ARCADE-ALICE", "0042"));
+			Click(Get<Button>(link, "m_ButtonCheck"));
+			Request("ac.GetACData");
+			Press("The link is complete.", "OK");
+			Assert.Contains("ARCADE-ALICE", item.text);
+			Assert.Equal(100, Player.StoneFree);
+			EngineLoop.Run(3);
+			Click(Get<Button>(link, "m_ButtonUnregist"));
+			Press("Unlink your arcade card?", "Yes");
+			Request("ac.UnregistLinkage");
+			EngineLoop.Run(2);
+			Assert.Null(Player.AcName);
+			Assert.Contains("Not linked", item.text);
+		}
+
+		[Fact]
+		public void AnExpiredOrUnknownCode_IsRefusedAtTheArcade()
+		{
+			Assert.False(GameServer.AcCommands.RedeemAtArcade(Server.State, 123456789012, "X", "1"));
+			Assert.Null(Player.AcName);
+		}
+	}
+}
