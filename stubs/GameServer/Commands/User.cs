@@ -1,6 +1,7 @@
 // Stand-in for the game server's user.* commands.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace GameServer
 {
@@ -21,6 +22,14 @@ namespace GameServer
 			string name = CheckName(c, "name", 8) ?? throw new CommandError("400", "USR-001", "bad name");
 			p.Name = name;
 			p.Registered = true;
+			if (p.Characters.Count == 0)
+				foreach (var r in MasterRows.Rows(c, "ms_character").Where(r => MasterRows.N(r, "first_set") == 1).OrderBy(r => MasterRows.N(r, "sort_id")))
+					p.Characters.Add(new Dictionary<string, object>
+					{
+						["chara_id"] = r["chara_id"], ["level"] = 1L, ["exp"] = 0L, ["hp"] = r["min_hp"], ["atk"] = r["min_atk"], ["def"] = r["min_def"], ["tec"] = r["min_tec"],
+						["mnd"] = r["min_mnd"], ["sp_skill_id"] = r["default_sp_skill_id"], ["deck_pos"] = p.Characters.Count < 4 ? p.Characters.Count + 1L : 0L,
+						["fragments"] = new List<object>(), ["weapon"] = new Dictionary<string, object>(), ["avatar"] = new List<object>(), ["skill"] = new List<object>(),
+					});
 			p.Modified = DateTime.UtcNow;
 			return UserData(p);
 		}
@@ -31,6 +40,8 @@ namespace GameServer
 			var p = c.NeedPlayer();
 			var r = UserData(p);
 			r["tutorial"] = p.Tutorial();
+			r["character"] = new Dictionary<string, object> { ["refresh"] = p.Characters.ToList<object>() };
+			r["fragments"] = new Dictionary<string, object> { ["refresh"] = p.Fragments.ToList<object>() };
 			return r;
 		}
 

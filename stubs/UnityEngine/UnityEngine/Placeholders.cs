@@ -24,17 +24,28 @@ namespace UnityEngine
 
 		internal static void Fill(Component c, int depth)
 		{
-			if (depth >= 3 || c is Transform) return;
-			foreach (var f in SerializedFields(c.GetType()))
+			if (c is Transform) return;
+			Fill(c, c, depth);
+		}
+
+		static void Fill(object holder, Component c, int depth)
+		{
+			if (depth >= 3) return;
+			foreach (var f in SerializedFields(holder.GetType()))
 			{
 				var ft = f.FieldType;
-				if (ft.IsClass && !ft.IsAbstract && ft.IsSerializable && ft.Assembly == s_Engine && !typeof(Object).IsAssignableFrom(ft) && f.GetValue(c) == null && ft.GetConstructor(Type.EmptyTypes) != null)
+				var cur = f.GetValue(holder);
+				if (cur != null && ft.IsClass && ft.IsSerializable && ft.Assembly != s_Engine && !typeof(Object).IsAssignableFrom(ft) && !typeof(IEnumerable).IsAssignableFrom(ft))
 				{
-					f.SetValue(c, Activator.CreateInstance(ft));
+					Fill(cur, c, depth + 1);
 					continue;
 				}
-				if (ft.IsAbstract && typeof(Component).IsAssignableFrom(ft)) ft = s_Engine.GetTypes().FirstOrDefault(t => !t.IsAbstract && ft.IsAssignableFrom(t)) ?? ft;
-				if (!typeof(Object).IsAssignableFrom(ft) || ft.IsAbstract || !Object.IsNull((Object)f.GetValue(c))) continue;
+				if (ft.IsClass && !ft.IsAbstract && ft.IsSerializable && ft.Assembly == s_Engine && !typeof(Object).IsAssignableFrom(ft) && cur == null && ft.GetConstructor(Type.EmptyTypes) != null)
+				{
+					f.SetValue(holder, Activator.CreateInstance(ft));
+					continue;
+				}
+				if (!typeof(Object).IsAssignableFrom(ft) || ft.IsAbstract || !Object.IsNull((Object)cur)) continue;
 				object v = null;
 				if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
 				{
@@ -45,7 +56,7 @@ namespace UnityEngine
 					v = ft == typeof(GameObject) ? go : (object)Engine.AddComponent(go, ft, depth + 1);
 				}
 				else v = Blank(ft, f.Name);
-				try { f.SetValue(c, v); } catch (ArgumentException) { }
+				try { f.SetValue(holder, v); } catch (ArgumentException) { }
 			}
 		}
 

@@ -107,6 +107,7 @@ namespace Game.Tests.GamePlay
 			{
 				foreach (var t in new[] { typeof(GameSkillGaugeControl), typeof(SkillGramManager), typeof(GamePlayEffect), typeof(GameBgmManager), typeof(BattleVoice), typeof(GamePlayResource), typeof(BuffIcon.GameBuffIconManager), typeof(BattleUnitComManager) })
 					root.AddComponent(t);
+				root.GetComponent<GamePlayScene>().canvas.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
 				typeof(GamePlayScene).GetMethod("Awake", Any).Invoke(root.GetComponent<GamePlayScene>(), null);
 			}
 			FillArrays(s);

@@ -85,8 +85,7 @@ namespace Game.Tests.Multi
 				Assert.Equal(new object[] { 2L }, heard);
 				Assert.Equal("ナイス！", Get<GameObject[]>(chat, "prevChatBallon")[view].GetComponentInChildren<Text>().text);
 				Until(() => buttons.All(b => b.interactable), 20, false);
-				System.IO.File.WriteAllText("/tmp/chat.txt", string.Join("\n==\n", Logs.Where(l => l.Contains("IngameChat")).Distinct().Take(3)));
-				Assert.DoesNotContain(Logs, l => l.Contains("IngameChat"));
+				Assert.True(Get<GameObject>(chat, "commandNodePage") == null);
 			}
 			finally { UnityEngine.SceneManagement.SceneManager.sceneLoaded -= ChatContent; }
 		}

@@ -157,5 +157,22 @@ namespace Game.Tests.Multi
 			Assert.Equal(new object[] { Player.PlayerId.ToString(), bob.Player.PlayerId.ToString() }, deck.Select(m => ((Dictionary<string, object>)m)["player_id"]));
 			Assert.True(errors.Count == 0, string.Join("\n----\n", errors.Take(3)));
 		}
+	
+		[Fact]
+		public void RefusedEntryShowsTheServersMessageThenReturnsToTheEntry()
+		{
+			var lobby = Lobby();
+			Server.State.Maintenance = new Dictionary<string, object> { ["title"] = "Maintenance", ["body"] = "closed for repairs" };
+			lobby.OnConnect();
+			Dialog dialog = null;
+			Until(() => (dialog = Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => d.GetComponentsInChildren<TMP_Text>(true).Any(t => t.text == "closed for repairs"))) != null);
+			var connect = Get<Button>(lobby, "m_BtnConnect");
+			EngineLoop.Run(200);
+			Assert.False(connect.interactable);
+			dialog.GetComponentsInChildren<Button>(true).First(b => b.gameObject.activeInHierarchy).onClick.Invoke();
+			Until(() => connect.interactable);
+			Assert.False(UnityEngine.SceneManagement.SceneManager.GetSceneByName("MultiWork").IsValid());
+			Assert.Empty(Server.State.MultiRooms);
+		}
 	}
 }

@@ -1,0 +1,60 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests.Shops
+{
+	public class TransitTests : ShopsTest
+	{
+		static TransitSettingWindow OpenSetting()
+		{
+			var transit = SceneManager.GetSceneByName("common").GetRootGameObjects()[0].AddComponent<TransitWindow>();
+			var prefabs = new GameObject("Prefabs");
+			prefabs.SetActive(false);
+			var template = Get<TransitSettingWindow>(transit, "settingWindow");
+			template.transform.SetParent(prefabs.transform, false);
+			template.gameObject.SetActive(true);
+			SingletonBehaviour<TransitWindow>.Instance.OpenSetting(null);
+			var window = Find<TransitSettingWindow>();
+			EngineLoop.Run(2);
+			return window;
+		}
+
+		[Fact]
+		public void IdLink_SignInAtTheProvider_ReturnsToTheAppWithACode_AndTheDataIsLinked()
+		{
+			com.garvetra.intent.Plugin.ClearInitializeUrl();
+			var window = OpenSetting();
+			Click(Get<Button>(window, "garvetraIDButton"));
+			Request("transit.GetGarvetraIdURL");
+			EngineLoop.Run(5);
+			var code = GameServer.TransitCommands.SignInAtIdProvider(Server.State, "alice@id");
+			com.garvetra.intent.Plugin.SetInitializeUrl("jp.garvetra.qmalf://konamiid?code=" + code);
+			Request("transit.AssociateGarvetraId");
+			Press("引継ぎ設定が完了しました", "OK");
+			Assert.Equal("alice@id", Player.IdAccount);
+			Assert.True(ResponseCacheBase<TransitCache>.Instance.CompleteGarvetraId);
+			Assert.Null(com.garvetra.intent.Plugin.GetInitializeUrl());
+		}
+
+		[Fact]
+		public void AnIdHoldingOtherData_AsksBeforeMovingIt()
+		{
+			var other = new GameServer.PlayerState { PlayerId = Server.State.NewId(), Name = "Bob", IdAccount = "bob@id" };
+			Server.State.Players[other.PlayerId] = other;
+			var window = OpenSetting();
+			Click(Get<Button>(window, "garvetraIDButton"));
+			Request("transit.GetGarvetraIdURL");
+			EngineLoop.Run(5);
+			com.garvetra.intent.Plugin.SetInitializeUrl("jp.garvetra.qmalf://konamiid?code=" + GameServer.TransitCommands.SignInAtIdProvider(Server.State, "bob@id"));
+			Request("transit.AssociateGarvetraId");
+			Press("already holds the data of Bob", "Yes");
+			Request("transit.AssociateGarvetraId");
+			Press("引継ぎ設定が完了しました", "OK");
+			Assert.Equal("bob@id", Player.IdAccount);
+			Assert.Null(other.IdAccount);
+		}
+	}
+}
