@@ -1,4 +1,4 @@
-// Stand-in for the Unity player's host: makes scene GameRoot (RootScene), fills GameRoot/common with their objects, steps the player loop.
+// Stand-in for the Unity player's host: starts each launch afresh, makes scene GameRoot (RootScene), fills GameRoot/common/SystemTopUI with their objects, steps the player loop.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +13,8 @@ namespace UnityPlayer
 	{
 		static readonly Type[] s_GameRoot = { typeof(NetEnvironment), typeof(ObservedRequest) };
 		static readonly Type[] s_Common = { typeof(DialogManager), typeof(BackKeyManager), typeof(Loading), typeof(QmaAdjust), typeof(AssetBundleManager), typeof(GlobalCoroutineManager), typeof(DeckPreload), typeof(QMAInApp) };
+		static readonly Type[] s_CommonOwn = { typeof(SoundPlayer), typeof(RewardDialog), typeof(WebviewManager), typeof(LoadAsyncCallback), typeof(GameNotification), typeof(DialogMetisManager), typeof(DialogNumber) };
+		const System.Reflection.BindingFlags Own = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
 		static string s_ApiUrl;
 		static bool s_Quit;
 
@@ -21,9 +23,25 @@ namespace UnityPlayer
 		public static event Action<string> Log = Console.WriteLine;
 		public static NetEnvironment Net { get; private set; }
 
+		/// <summary>What a new launch starts without: the engine's objects, the sounds, the caches and singletons the game keeps in statics, a billing state set by a test.</summary>
+		public static void Reset()
+		{
+			USnd.UsndManager.StopAll(0f);
+			EngineLoop.Reset();
+			foreach (var t in typeof(QmaRequest).Assembly.GetTypes())
+				if (t.BaseType is { IsGenericType: true } b && b.GetGenericTypeDefinition() == typeof(ResponseCacheBase<>) && !t.ContainsGenericParameters) b.GetMethod("Clean").Invoke(null, null);
+			foreach (var (t, f, v) in new (Type, string, object)[] { (typeof(QmaSettingFile), "s_Instance", null), (typeof(QmaAccountFile), "s_Instance", null), (typeof(AbUtil), "s_AssetBundleSavePathRoot", null), (typeof(TotalPowerCapture), "instance", null), (typeof(Dialog.Button), "m_bInitialized", false) })
+				t.GetField(f, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, v);
+			AbSetup.ClearAbListVersion();
+			BootScene.UnloadTable();
+			QmaTable.StringAccessor.Unload();
+			jp.garvetra.android.common.iab.GarvetraIabUnityPlayerActivity.SetCanMakePayment(false);
+			jp.garvetra.android.common.iab.GarvetraIabUnityPlayerActivity.ClearProducts();
+		}
+
 		public static void SetUp(string apiUrl)
 		{
-			EngineLoop.Reset();
+			Reset();
 			s_ApiUrl = apiUrl;
 			s_Quit = false;
 			Net = null;
@@ -33,7 +51,8 @@ namespace UnityPlayer
 			Application.quitting += OnQuit;
 			SceneManager.sceneLoaded += (s, m) =>
 			{
-				if (s.name == "common") Fill(s, s_Common);
+				if (s.name == "common") { Fill(s, s_Common); foreach (var t in s_CommonOwn) SceneManager.MoveGameObjectToScene(new GameObject(t.Name, t), s); }
+				if (s.name == "SystemTopUI") TopUI(s.GetRootGameObjects()[0]);
 				Write("scene loaded: " + s.name, "load " + s.name);
 			};
 			SceneManager.sceneUnloaded += s => Write("scene unloaded: " + s.name, "unload " + s.name);
@@ -42,7 +61,7 @@ namespace UnityPlayer
 		public static void Start()
 		{
 			var root = MakeGameRoot().AddComponent<RootScene>();
-			typeof(RootScene).GetField("stringTableData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(root, StringTable());
+			typeof(RootScene).GetField("stringTableData", Own).SetValue(root, StringTable());
 		}
 
 		public static void SetUpScenes(string apiUrl)
@@ -107,6 +126,14 @@ namespace UnityPlayer
 			Net = root.GetComponent<NetEnvironment>();
 			Net.Environments = Array.ConvertAll((NetBuildTarget[])Enum.GetValues(typeof(NetBuildTarget)), t => new NetEnvironmentKind { Name = t.ToString(), RequestUrl = s_ApiUrl });
 			return root;
+		}
+
+		static void TopUI(GameObject root)
+		{
+			((Component)typeof(SystemTopUI).GetField("m_headerStatus", Own).GetValue(root.GetComponent<SystemTopUI>())).gameObject.SetActive(true);
+			var footer = root.AddComponent<FooterMenu>();
+			foreach (var b in new[] { "home", "party", "labo", "market", "gacha", "mission" })
+				new GameObject("Cursol").transform.SetParent(((Component)typeof(FooterMenu).GetField(b, Own).GetValue(footer)).transform, false);
 		}
 
 		static GameObject Fill(Scene s, Type[] types)

@@ -50,8 +50,20 @@ namespace GameServer
 			return new Dictionary<string, object> { ["reward_list"] = rewards, ["achievement_list"] = List(c, p), ["user_data"] = p.UserData() };
 		}
 
+		static Dictionary<string, object> Platform(Call c, PlayerState p) => new Dictionary<string, object>
+		{
+			["refresh"] = MasterRows.Rows(c, "ms_achievement").Select(a => (object)new Dictionary<string, object>
+			{
+				["achievement_id"] = MasterRows.N(a, "achievement_id"), ["now_count"] = Progress(p, MasterRows.N(a, "type")), ["total_count"] = MasterRows.N(a, "need_num"),
+			}).ToList(),
+		};
+
 		[Command("achievement.GetAchievementList")]
-		static object GetAchievementList(Call c) => new Dictionary<string, object> { ["achievement_list"] = List(c, c.NeedPlayer()) };
+		static object GetAchievementList(Call c)
+		{
+			var p = c.NeedPlayer();
+			return new Dictionary<string, object> { ["achievement_list"] = List(c, p), ["achievement"] = Platform(c, p) };
+		}
 
 		[Command("achievement.GetReward")]
 		static object GetReward(Call c)

@@ -11,20 +11,12 @@ namespace Game.Tests.Core
 	{
 		public DialogTests() => Strings("DIALOG_OK", "OK", "DIALOG_YES", "Yes", "DIALOG_NO", "No", "DIALOG_TITLE_CAUTION", "Caution");
 
-		static void Click(Button b) => b.OnPointerClick(new PointerEventData(null));
+		static new void Click(Button b) => b.OnPointerClick(new PointerEventData(null));
 
 		static Dialog OpenDialog()
 		{
 			var manager = new GameObject("DialogManager").AddComponent<DialogManager>();
-			var prefab = Get<Dialog>(manager, "m_prefabDialog");
-			var button = Get<GameObject>(prefab, "m_srcButton");
-			button.AddComponent<Image>();
-			button.AddComponent<Button>();
-			new GameObject("Label").AddComponent<TextMeshProUGUI>().transform.SetParent(button.transform, false);
-			Get<Transform>(prefab, "m_buttonParent").SetParent(Get<GameObject>(prefab, "m_buttonRoot").transform, false);
-			Get<Transform>(prefab, "m_buttonParent").gameObject.SetActive(true);
-			Get<Button>(prefab, "m_toggleCheck").transform.SetParent(Get<GameObject>(prefab, "m_objRootCheck").transform, false);
-			Get<Button>(prefab, "m_toggleCheck").gameObject.SetActive(true);
+			DialogLayout(manager);
 			var dialog = Dialog.CreateWithoutCanvas();
 			Assert.Same(manager.transform, dialog.transform.parent);
 			dialog.gameObject.SetActive(true);

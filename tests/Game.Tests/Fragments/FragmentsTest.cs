@@ -15,7 +15,7 @@ namespace Game.Tests.Fragments
 		const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 		readonly System.Collections.Generic.Dictionary<string, Action<GameObject>> m_Content = new System.Collections.Generic.Dictionary<string, Action<GameObject>>();
 
-		/// <summary>The title's steps (server urls, account, sign-in, user data), then the boot bundles and master tables.</summary>
+		/// <summary>Server urls, the boot bundles and master tables, then the title's account, sign-in and user data.</summary>
 		protected FragmentsTest()
 		{
 			var assets = Path.GetFullPath(Path.Combine(Here(), "..", "..", "..", "002_QmaTable", "Assets"));
@@ -36,17 +36,17 @@ namespace Game.Tests.Fragments
 			foreach (var t in new[] { typeof(GlobalCoroutineManager), typeof(FooterMenu), typeof(LoadAsyncCallback) })
 				if (UnityEngine.Object.FindObjectOfType(t) == null) SceneManager.MoveGameObjectToScene(new GameObject(t.Name, t), SceneManager.GetSceneByName("common"));
 			Send(f => GameRequest.Data.GetServerURL(f, null, null));
+			if (UnityEngine.Object.FindObjectOfType<AssetBundleManager>() == null) new GameObject("AssetBundleManager").AddComponent<AssetBundleManager>();
+			var setup = AbSetup.AddComponentBoot(new GameObject("AbSetup"), AbSetup.Mode.Network, false, false, false);
+			Until(() => setup.end, 60);
+			QmaTable.AssetsSearchPathTable.Load();
+			Master.Load();
 			Send(f => GameRequest.Account.Regist(f, null, null));
 			Send(f => GameRequest.Account.SignIn(f, null, null));
 			Send(f => GameRequest.User.Regist("Tester", f, null, null));
 			Send(f => GameRequest.Tutorial.SetStep(QmaEnums.TutorialStep.End, f));
 			Send(f => GameRequest.User.GetUserData(f, null, null));
 			Player = Server.State.Players.Values.Single();
-			if (UnityEngine.Object.FindObjectOfType<AssetBundleManager>() == null) new GameObject("AssetBundleManager").AddComponent<AssetBundleManager>();
-			var setup = AbSetup.AddComponentBoot(new GameObject("AbSetup"), AbSetup.Mode.Network, false, false, false);
-			Until(() => setup.end, 60);
-			QmaTable.AssetsSearchPathTable.Load();
-			Master.Load();
 		}
 
 		static string Here([System.Runtime.CompilerServices.CallerFilePath] string file = "") => Path.GetDirectoryName(file);

@@ -72,6 +72,22 @@ namespace Game.Tests.GamePlay
 		}
 
 		[Fact]
+		public void StagePlay_LoadsTheBattleVoicesOfTheFirstSetDeck_ThenWaitsOnTheAvatarModels()
+		{
+			WorldMapScene.Result.questId = 1;
+			WorldMapScene.Result.difficulty = QmaEnums.DungeonDifficulty.Normal;
+			Run(RootScene.CoStagePlay(false));
+			Until(() => UnityPlayer.Host.Scenes.Contains("load GamePlayStage"));
+			Assert.Equal(new[] { "Leon", "Serious", "Kaile", "Lask" }, Find<GamePlayScene>().party.GetArrayFromOrigin().Select(m => m.name));
+			var labels = new[] { "B00", "B01", "B02", "B03" }.Select(c => "VOM_" + c + "_BTL_001").ToList();
+			Until(() => labels.All(USnd.UsndManager.FindLabel));
+			Until(() => new[] { SoundPlayer.CharaId.leon, SoundPlayer.CharaId.serious, SoundPlayer.CharaId.kaile, SoundPlayer.CharaId.lask }.All(c => !SoundPlayer.IsBattleVoiceLoading(c)));
+			for (int i = 0; i < 30; i++) EngineLoop.Frame();
+			Assert.DoesNotContain("load BattleStd", UnityPlayer.Host.Scenes);
+			Assert.Null(Find<QmaAvatarUnit>()?.GetComponentInChildren<QmaAvatarFaceAnimReceiver>());
+		}
+
+		[Fact]
 		public void StagePlay_WithoutEnoughAp_StopsAtTheStartError()
 		{
 			Player.Ap = 2;

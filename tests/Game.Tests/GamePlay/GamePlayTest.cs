@@ -31,6 +31,7 @@ namespace Game.Tests.GamePlay
 			Application.logMessageReceived += OnLog;
 			Environment.SetEnvironmentVariable("UNITY_DATA_ROOT", Directory.CreateTempSubdirectory("gameplay-").FullName);
 			foreach (var t in new[] { typeof(QmaSettingFile), typeof(QmaAccountFile) }) Set(t, "s_Instance", null);
+			Set(typeof(TotalPowerCapture), "instance", null);
 			ResponseCacheBase<TutorialCache>.Clean();
 			ResponseCacheBase<UserDataCache>.Clean();
 			ResponseCacheBase<ItemCache>.Clean();
@@ -49,12 +50,12 @@ namespace Game.Tests.GamePlay
 			Send(f => GameRequest.Account.SignIn(f, null, null));
 			Send(f => GameRequest.User.Regist("Tester", f, null, null));
 			Send(f => GameRequest.Tutorial.SetStep(QmaEnums.TutorialStep.End, f));
-			Send(f => GameRequest.User.GetUserData(f, null, null));
 			Player = Server.State.Players.Values.Single();
 			if (UnityEngine.Object.FindObjectOfType<AssetBundleManager>() == null) new GameObject("AssetBundleManager").AddComponent<AssetBundleManager>();
 			var setup = AbSetup.AddComponentBoot(new GameObject("AbSetup"), AbSetup.Mode.Network, false, false, false);
 			Until(() => setup.end, 60);
 			BootScene.LoadTable();
+			Send(f => GameRequest.User.GetUserData(f, null, null));
 		}
 
 		/// <summary>The dialog prefab's button template and layout, as the prefab holds them.</summary>

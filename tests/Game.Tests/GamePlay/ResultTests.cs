@@ -54,6 +54,30 @@ namespace Game.Tests.GamePlay
 		}
 
 		[Fact]
+		public void NewPlayer_OwnsTheFirstSetCharacters_WhoseDeckTheResultReadsAfterARetire()
+		{
+			var cache = ResponseCacheBase<CharacterCache>.Instance;
+			Assert.Equal(new[] { 0, 1, 2, 3 }, cache.List.Select(c => (int)c.CharaId).OrderBy(i => i));
+			Assert.Equal(new[] { 0, 1, 2, 3 }, cache.Deck.Select(c => (int)c.CharaId));
+			WorldMapScene.Result.questId = 1;
+			WorldMapScene.Result.difficulty = QmaEnums.DungeonDifficulty.Normal;
+			Run(RootScene.CoStagePlay(false));
+			Until(() => UnityPlayer.Host.Scenes.Contains("load GamePlayStage"));
+			Until(() => USnd.UsndManager.FindLabel("VOM_B03_BTL_001"));
+			Find<GamePlayScene>().OnRetireReqest();
+			Dialog first = null, second = null;
+			Until(() => (first = Find<Dialog>()) != null, 10, false);
+			ClickDialog("DIALOG_YES");
+			Until(() => (second = Find<Dialog>()) != null && second != first, 10, false);
+			ClickDialog("DIALOG_YES");
+			Until(() => UnityPlayer.Host.Requests.Contains(("dungeon.Retire", "200")));
+			var datas = Get<object>(Find<DungeonResult.GameResult>(), "m_resultDatas");
+			Until(() => Get<List<QmaCharacterInstanceData>>(Get<object>(datas, "after"), "party").Count == 4);
+			Assert.Equal(new[] { 0, 1, 2, 3 }, Get<List<QmaCharacterInstanceData>>(Get<object>(datas, "before"), "party").Select(c => (int)c.CharaId));
+			Assert.Equal(new[] { 0, 1, 2, 3 }, Get<List<QmaCharacterInstanceData>>(Get<object>(datas, "after"), "party").Select(c => (int)c.CharaId));
+		}
+
+		[Fact]
 		public void Failure_SendsRetire_PaysOnlyTheDropsOfTheRoomsReached()
 		{
 			CreateDungeon();

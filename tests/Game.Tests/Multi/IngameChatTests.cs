@@ -8,6 +8,11 @@ namespace Game.Tests.Multi
 {
 	public class IngameChatTests : Game.Tests.GamePlay.GamePlayTest
 	{
+		/// <summary>Runs before the base set-up: the power that earlier tests captured would start the power animation on the first reply.</summary>
+		readonly object m_Fresh = ForgetPower();
+		static object ForgetPower() { typeof(TotalPowerCapture).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null); return null; }
+
+		/// <summary>What the lobby hands over once matched (its own hand-over sits behind its "finish"/"go" animator waits).</summary>
 		QmaWsGameControl Matched()
 		{
 			var rows = new List<object>();

@@ -16,6 +16,7 @@ namespace Game.Tests.Multi
 		{
 			Application.logMessageReceived += (m, st, t) => { if ((t == LogType.Exception || t == LogType.Error) && !st.Contains("SoundPlayer.LoadVoiceDeferred") && !st.Contains("StatusTable.Init")) errors.Add(m + "\n" + st); };
 			QmaTable.AvatarPartsTable.Load();
+			DialogContent();
 			foreach (var t in new[] { typeof(SoundPlayer), typeof(GlobalCoroutineManager) })
 				if (Object.FindObjectOfType(t) == null) UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(new GameObject(t.Name, t), UnityEngine.SceneManagement.SceneManager.GetSceneByName("common"));
 			ThumbnailContent("GetObjCacheFragments");
@@ -64,6 +65,19 @@ namespace Game.Tests.Multi
 						arr.SetValue(et == typeof(GameObject) ? go : et == typeof(Transform) ? go.transform : go.AddComponent(et == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : et), 0);
 						f.SetValue(c, arr);
 					}
+		}
+
+		/// <summary>The dialog prefab's button template, as the common scene's dialog prefab holds it.</summary>
+		static void DialogContent()
+		{
+			var prefab = Get<Dialog>(Object.FindObjectOfType<DialogManager>(), "m_prefabDialog");
+			var button = Get<GameObject>(prefab, "m_srcButton");
+			if (button.GetComponent<Button>() != null) return;
+			button.AddComponent<Image>();
+			button.AddComponent<Button>();
+			new GameObject("Label").AddComponent<TextMeshProUGUI>().transform.SetParent(button.transform, false);
+			Get<Transform>(prefab, "m_buttonParent").SetParent(Get<GameObject>(prefab, "m_buttonRoot").transform, false);
+			Get<Transform>(prefab, "m_buttonParent").gameObject.SetActive(true);
 		}
 
 		static void Set(object o, string field, object v) => o.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(o, v);

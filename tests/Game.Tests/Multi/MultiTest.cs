@@ -21,12 +21,5 @@ namespace Game.Tests.Multi
 		}
 
 		protected GameServer.PlayerState Me => Server.State.Players.Values.Last();
-
-		protected List<string> Seen(string prefix)
-		{
-			var seen = new List<string>();
-			Server.Log += l => { lock (seen) if (l.Contains(prefix)) seen.Add(l); };
-			return seen;
-		}
 	}
 }

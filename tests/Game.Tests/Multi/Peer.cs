@@ -27,8 +27,8 @@ namespace Game.Tests.Multi
 
 		public void Call(string proc, Dictionary<string, object> kw = null) => Send(48L, ++id, new Dictionary<string, object>(), proc, new List<object>(), kw ?? new Dictionary<string, object>());
 
-		public void Publish(string topic, string tag, Dictionary<string, object> data) =>
-			Send(16L, ++id, new Dictionary<string, object>(), topic, new List<object>(), new Dictionary<string, object> { ["uid"] = Player.PlayerId, ["iid"] = 1L, ["seq"] = id, ["tag"] = tag, ["data"] = data });
+		public void Publish(string topic, string tag, object data, object var = null) =>
+			Send(16L, ++id, var == null ? new Dictionary<string, object>() : new Dictionary<string, object> { ["var"] = var }, topic, new List<object>(), new Dictionary<string, object> { ["uid"] = Player.PlayerId, ["iid"] = 1L, ["seq"] = id, ["tag"] = tag, ["data"] = data });
 
 		public Dictionary<string, object> Result(string key)
 		{

@@ -50,6 +50,22 @@ namespace Game.Tests.Shops
 		}
 
 		[Fact]
+		public void PlatformButton_SignsInToPlayGames_ShowsItsList_AndReachedAchievementsAreReported()
+		{
+			Social.Active = new UnityEngine.SocialPlatforms.Local();
+			OpenPage(1, 0);
+			var local = (UnityEngine.SocialPlatforms.Local)Social.Active;
+			Assert.Equal(100, local.progress["ach_first_fragment"]);
+			Assert.False(local.progress.ContainsKey("ach_three_summons"));
+			Click(Get<Button>(Object.FindObjectOfType<Achievement>(), "m_platformButton"));
+			Assert.True(GooglePlayGames.PlayGamesPlatform.Activated);
+			Assert.Equal(0, local.achievementsUIShown);
+			((UnityEngine.SocialPlatforms.Local.User)Social.localUser).CompleteAuthentication(true);
+			Assert.Equal(1, local.achievementsUIShown);
+			Assert.False(ResponseCacheBase<QMAAchivement>.Instance.GetBlock());
+		}
+
+		[Fact]
 		public void BulkReward_ReceivesEveryReachedAchievement()
 		{
 			var page = OpenPage(10, 3);

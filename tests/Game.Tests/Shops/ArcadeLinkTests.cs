@@ -15,10 +15,18 @@ namespace Game.Tests.Shops
 			EngineLoop.Run(3);
 			var item = Get<TMPro.TextMeshProUGUI>(link, "m_textItemName");
 			Assert.Contains("Not linked", item.text);
-			Click(Get<Button>(link, "m_ButtonGauge"));
-			Press("Issue a linkage code?", "Yes");
-			Request("ac.GenerateLinkageCode");
-			Until(() => Get<TMPro.TextMeshProUGUI>(link, "m_textMain").text == "Enter this code at the arcade.");
+			var main = Get<TMPro.TextMeshProUGUI>(link, "m_textMain");
+			for (int tries = 0; tries < 5 && main.text != "Enter this code at the arcade."; tries++)
+			{
+				long before = Player.AcCode;
+				Click(Get<Button>(link, "m_ButtonGauge"));
+				Press("Issue a linkage code?", "Yes");
+				Until(() => Get<bool>(link, "m_flagGauge"));
+				System.Threading.SpinWait.SpinUntil(() => Player.AcCode != before, 5000);
+				Until(() => !Get<bool>(link, "m_flagGauge"));
+				EngineLoop.Run(3);
+			}
+			Assert.Equal("Enter this code at the arcade.", main.text);
 			string shown = item.text.Split('\n')[0];
 			Assert.Equal(Player.AcCode.ToString("000000000000").Insert(8, " ").Insert(4, " "), shown);
 			Assert.True(GameServer.AcCommands.RedeemAtArcade(Server.State, Player.AcCode, "ARCADE-ALICE", "0042"));

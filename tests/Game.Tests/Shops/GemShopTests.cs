@@ -10,7 +10,17 @@ namespace Game.Tests.Shops
 	{
 		void ShopLayout()
 		{
-			Fill["ShopGem"] = root => Get<GameObject>(root.GetComponent<ShopGem>(), "itemBase").AddComponent<ShopItemButton>();
+			Fill["ShopGem"] = root =>
+			{
+				var shop = root.GetComponent<ShopGem>();
+				var list = new GameObject("List").transform;
+				list.SetParent(root.transform, false);
+				foreach (var f in new[] { "itemBase", "stoneInfoObject", "useRuleObject", "tokuteishouObject" }) Get<GameObject>(shop, f).transform.SetParent(list, false);
+				Get<GameObject>(shop, "itemBase").AddComponent<ShopItemButton>();
+				var history = Get<ShopGemHistory>(shop, "gemHistory");
+				Get<GameObject>(history, "baseNode").AddComponent<ShopGemHistoryItem>();
+				history.gameObject.SetActive(true);
+			};
 			Fill["CheckAge"] = root =>
 			{
 				var clone = Get<GameObject>(root.GetComponent<CheckAge>(), "cloneObject");
@@ -60,6 +70,13 @@ namespace Game.Tests.Shops
 			Assert.Empty(Store.Owned);
 			Assert.Equal(new[] { "billing.Regist", "billing.SetUserAge", "billing.Regist", "billing.Complete" }, Sent.Where(c => c == "billing.Regist" || c == "billing.SetUserAge" || c == "billing.Complete"));
 			Assert.All(Player.Nonces.Values, n => Assert.True((bool)n["used"]));
+
+			Click(Get<Button>(Object.FindObjectOfType<ShopGem>(), "buyHistory"));
+			Request("billing.GetChargeHistory");
+			EngineLoop.Run(2);
+			var rows = Object.FindObjectsOfType<ShopGemHistoryItem>().Where(r => r.gameObject.activeInHierarchy).ToArray();
+			Assert.Single(rows);
+			Assert.Contains("+100 gems", Texts(rows[0]));
 		}
 	}
 }

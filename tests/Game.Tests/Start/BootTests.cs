@@ -1,8 +1,5 @@
-using System;
 using System.IO;
-using System.Reflection;
 using com.adjust.sdk;
-using GameServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityPlayer;
@@ -10,22 +7,9 @@ using Xunit;
 
 namespace Game.Tests.Start
 {
-	public class BootTests : IDisposable
+	public class BootTests : JobTest
 	{
-		readonly StandInServer Server = StandInServer.Start();
-
-		public BootTests()
-		{
-			Environment.SetEnvironmentVariable("UNITY_DATA_ROOT", Directory.CreateTempSubdirectory("start-").FullName);
-			typeof(QmaSettingFile).GetField("s_Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			Host.Log -= Console.WriteLine;
-		}
-
-		public void Dispose()
-		{
-			EngineLoop.Reset();
-			Server.Dispose();
-		}
+		public BootTests() : base(scenes: false) { }
 
 		[Fact]
 		public void RootSceneBootsUntilTheLogoAnimationWait()

@@ -1,0 +1,191 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityPlayer;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class Runner : MonoBehaviour { }
+
+	/// <summary>A fresh data root, the stand-in server in process, GameRoot/common as the start makes them; each test starts and ends with a fresh launch (Host.Reset).</summary>
+	public abstract class JobTest : IDisposable
+	{
+		protected const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+		protected static readonly string Assets = Path.GetFullPath(Path.Combine(Here(), "..", "..", "002_QmaTable", "Assets"));
+		static string Here([System.Runtime.CompilerServices.CallerFilePath] string f = "") => Path.GetDirectoryName(f);
+
+		protected readonly GameServer.StandInServer Server;
+		protected readonly string DataRoot = Directory.CreateTempSubdirectory("job-").FullName;
+		protected GameServer.PlayerState Player;
+		protected readonly List<string> Errors = new List<string>();
+		readonly Dictionary<string, Action<GameObject>> m_Content = new Dictionary<string, Action<GameObject>>();
+
+		protected JobTest(string assetsRoot = null, bool scenes = true)
+		{
+			foreach (var v in new[] { "GAMESERVER_ASSETS", "UNITY_ASSETS_DIR" }) Environment.SetEnvironmentVariable(v, Environment.GetEnvironmentVariable(v) ?? Assets);
+			Environment.SetEnvironmentVariable("UNITY_DATA_ROOT", DataRoot);
+			Host.Reset();
+			Server = GameServer.StandInServer.Start(assetsRoot: assetsRoot);
+			Host.Log -= Console.WriteLine;
+			Application.logMessageReceived += OnLog;
+			if (scenes)
+				try
+				{
+					Host.SetUpScenes(Server.ApiUrl);
+					SceneManager.sceneLoaded += (s, m) => Loaded(s);
+					DialogLayout(Find<DialogManager>());
+					ToastLayout(Find<GameNotification>());
+				}
+				catch { Dispose(); throw; }
+		}
+
+		void OnLog(string c, string st, LogType t) { if (t == LogType.Exception || t == LogType.Error) Errors.Add(c + "\n" + st); }
+
+		public virtual void Dispose()
+		{
+			Application.logMessageReceived -= OnLog;
+			Host.Reset();
+			Server?.Dispose();
+		}
+
+		/// <summary>What the dialog prefab holds: the button template with its label, the button and check rows in place.</summary>
+		protected static void DialogLayout(DialogManager manager)
+		{
+			var prefab = Get<Dialog>(manager, "m_prefabDialog");
+			var button = Get<GameObject>(prefab, "m_srcButton");
+			button.AddComponent<Image>();
+			button.AddComponent<Button>();
+			new GameObject("Label").AddComponent<TextMeshProUGUI>().transform.SetParent(button.transform, false);
+			Get<Transform>(prefab, "m_buttonParent").SetParent(Get<GameObject>(prefab, "m_buttonRoot").transform, false);
+			Get<Transform>(prefab, "m_buttonParent").gameObject.SetActive(true);
+			Get<Button>(prefab, "m_toggleCheck").transform.SetParent(Get<GameObject>(prefab, "m_objRootCheck").transform, false);
+			Get<Button>(prefab, "m_toggleCheck").gameObject.SetActive(true);
+		}
+
+		/// <summary>What the notification prefab holds: its text, icons and popup clip.</summary>
+		static void ToastLayout(GameNotification notification)
+		{
+			var toast = Get<GameObject>(notification, "prefab");
+			new GameObject("Text").AddComponent<TextMeshProUGUI>().transform.SetParent(toast.transform, false);
+			foreach (var n in new[] { "Image_check", "Image_present" }) new GameObject(n).transform.SetParent(toast.transform, false);
+			toast.AddComponent<Animator>().runtimeAnimatorController.animationClips = new[] { new AnimationClip { name = "popupMessageAll", length = 2f } };
+		}
+
+		protected virtual void Loaded(Scene s)
+		{
+			if (m_Content.TryGetValue(s.name, out var fill)) fill(s.GetRootGameObjects().FirstOrDefault(o => o.name == s.name) ?? s.GetRootGameObjects()[0]);
+		}
+
+		/// <summary>What the scene file would hold besides its root component.</summary>
+		protected void SceneContent(string scene, Action<GameObject> fill) => m_Content[scene] = fill;
+
+		/// <summary>The title's steps: server urls, account, sign-in (and a name when given).</summary>
+		protected void Account(string name)
+		{
+			Send(f => GameRequest.Data.GetServerURL(f, null, null));
+			Send(f => GameRequest.Account.Regist(f, null, null));
+			Send(f => GameRequest.Account.SignIn(f, null, null));
+			if (name != null) Send(f => GameRequest.User.Regist(name, f, null, null));
+		}
+
+		/// <summary>Account, tutorial step, (with boot) the boot bundles and master tables, then the user data.</summary>
+		protected void SignIn(QmaEnums.TutorialStep step = QmaEnums.TutorialStep.End, bool boot = true)
+		{
+			Account("Tester");
+			Send(f => GameRequest.Tutorial.SetStep(step, f));
+			Player = Server.State.Players.Values.Single();
+			if (boot)
+			{
+				var setup = AbSetup.AddComponentBoot(new GameObject("AbSetup"), AbSetup.Mode.Network, false, false, false);
+				Until(() => setup.end, 60);
+				BootScene.LoadTable();
+			}
+			Send(f => GameRequest.User.GetUserData(f, null, null));
+		}
+
+		/// <summary>Steps frames until the condition holds; fails past the bound.</summary>
+		protected static bool Until(Func<bool> cond, double seconds = 20)
+		{
+			var end = DateTime.UtcNow.AddSeconds(seconds);
+			while (!cond())
+			{
+				Assert.True(DateTime.UtcNow < end, "timed out; requests: " + string.Join(",", Host.Requests) + "; scenes: " + string.Join(",", Host.Scenes));
+				EngineLoop.Frame();
+			}
+			return true;
+		}
+
+		protected static void Frames(int n) => EngineLoop.Run(n);
+
+		protected static RequestParameter Send(Action<RequestDelegate> request)
+		{
+			RequestParameter answer = null;
+			request(p => answer = p);
+			Until(() => answer != null);
+			return answer;
+		}
+
+		/// <summary>Runs a coroutine the way a caller's MonoBehaviour does; returns a flag set when it ends.</summary>
+		protected static Func<bool> Run(IEnumerator co)
+		{
+			bool done = false;
+			new GameObject("Caller").AddComponent<Runner>().StartCoroutine(Wrap(co, () => done = true));
+			return () => done;
+		}
+
+		static IEnumerator Wrap(IEnumerator co, Action end)
+		{
+			yield return co;
+			end();
+		}
+
+		protected static T Open<T>(string scene) where T : Component
+		{
+			SceneManager.LoadSceneAsync(scene, LoadSceneMode.Additive);
+			return Find<T>();
+		}
+
+		/// <summary>Waits for an object of the type (and match) to be there.</summary>
+		protected static T Find<T>(Func<T, bool> match = null) where T : UnityEngine.Object
+		{
+			T found = null;
+			Until(() => (found = UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(x => match == null || match(x))) != null);
+			return found;
+		}
+
+		protected static IEnumerable<string> Sent => Host.Requests.Select(r => r.command);
+		protected static int Count(string command) => Sent.Count(x => x == command);
+		protected static Dialog TopDialog() => UnityEngine.Object.FindObjectsOfType<Dialog>().LastOrDefault();
+		protected static void Click(Button b) => b.onClick.Invoke();
+		protected static string Texts(Component c) => string.Join("|", c.GetComponentsInChildren<TMP_Text>(true).Select(t => t.text).Concat(c.GetComponentsInChildren<Text>(true).Select(t => t.text)).Where(t => !string.IsNullOrEmpty(t)));
+
+		/// <summary>Waits for an open dialog whose texts contain the words, presses its button of that label, returns its texts.</summary>
+		protected static string Press(string words, string button)
+		{
+			Dialog d = null;
+			try { Until(() => (d = UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(x => !x.selected && Texts(x).Contains(words))) != null); }
+			catch (Exception) { throw new Exception("no dialog \"" + words + "\" among: " + string.Join(" / ", UnityEngine.Object.FindObjectsOfType<Dialog>().Select(Texts))); }
+			var text = Texts(d);
+			var b = d.GetComponentsInChildren<Button>(true).FirstOrDefault(x => x.gameObject.activeInHierarchy && x.GetComponentsInChildren<TMP_Text>().Any(t => t.text == button));
+			Assert.True(b != null, "no button " + button + " among " + string.Join(",", d.GetComponentsInChildren<Button>(true).Select(x => x.name + ":" + x.gameObject.activeInHierarchy + ":" + x.GetComponentInChildren<TMP_Text>(true)?.text)));
+			b.onClick.Invoke();
+			return text;
+		}
+
+		protected static T Get<T>(object o, string field) => (T)Field(o as Type ?? o.GetType(), field).GetValue(o is Type ? null : o);
+		protected static void Set(object o, string field, object value) => Field(o as Type ?? o.GetType(), field).SetValue(o is Type ? null : o, value);
+		static FieldInfo Field(Type t, string name)
+		{
+			for (; t != null; t = t.BaseType) { var f = t.GetField(name, Any | BindingFlags.DeclaredOnly); if (f != null) return f; }
+			throw new MissingFieldException(name);
+		}
+	}
+}
