@@ -109,7 +109,7 @@ public class BattleContinuousQuiz : BattleEventBase
             // CPU戦以外はオンラインでの同時スタートを保証する
             yield return m_WsGameControl.CoSendSyncAndWait(SyncName, null, true, tag =>
             {
-                m_WsGameControl.partyDataQueue.ClearRecvData(QmaWsVarName.RoomEvent.ChoicesMultiTime);
+                m_WsGameControl.partyDataQueue.ClearRecvData("choices_multi_time@" + QmaWsVarName.RoomEvent.ChoicesMultiTime);
             }, true);
         }
 
@@ -282,7 +282,7 @@ public class BattleContinuousQuiz : BattleEventBase
         {
             yield return m_WsGameControl.CoSendSyncAndWait(SyncName, null, true, tag =>
             {
-                m_WsGameControl.partyDataQueue.ClearRecvData(QmaWsVarName.RoomEvent.ChoicesMultiTime);
+                m_WsGameControl.partyDataQueue.ClearRecvData("choices_multi_time@" + QmaWsVarName.RoomEvent.ChoicesMultiTime);
             }, true);
             _syncHandle = SyncPlayersProgressMulti();
             StartCoroutine(_syncHandle);
@@ -321,7 +321,7 @@ public class BattleContinuousQuiz : BattleEventBase
 
             yield return m_WsGameControl.CoSendSyncAndWait(SyncName, null, false, tag =>
             {
-                m_WsGameControl.partyDataQueue.ClearRecvData(QmaWsVarName.RoomEvent.ChoicesMultiTime);
+                m_WsGameControl.partyDataQueue.ClearRecvData("choices_multi_time@" + QmaWsVarName.RoomEvent.ChoicesMultiTime);
             }, true);
             yield return new WaitForSeconds(_syncPlayerDataSpan);
         }

@@ -566,9 +566,8 @@ public class BattleStdCommon : MonoBehaviour
     }
     public bool CalcCritical(int idxMember, ActivationSkillList skillList, MemberParamUpData paramUp)
     {
-        // Tec is unsigned, so a value under 100 wraps before the float cast. Above 100, each 1000
-        // tec adds one percent point to the base of 20.
-        float subtrahend = (float)(CalcMemberTec(idxMember) - 100) * 0.001f;
+        // Above 100, each 1000 tec adds one percent point to the base of 20.
+        float subtrahend = (float)((int)CalcMemberTec(idxMember) - 100) * 0.001f;
         uint tecCritical = 20 + (uint)subtrahend;
         // critical_prob is in tenths of a percent, so 55 adds 5.
         tecCritical += (uint)paramUp.critical_prob / 10;

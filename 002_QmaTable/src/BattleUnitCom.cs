@@ -188,7 +188,7 @@ public class BattleUnitCom : MonoBehaviour, BattleUnit
 	{
 		//90%の確率で正解選択肢を、10%の確率で不正解選択肢を選択する
 		int per = Random.Range(0, 100);
-		// Values 11 to 99 give Correct, which is 89 of 100 rather than 90.
+		// Values 11 to 99 give Choice1, which is 89 of 100 rather than 90.
 		return per > 10 ? EventChoices.ChoiceState.Choice1 : EventChoices.ChoiceState.Choice2;
 	}
 

@@ -45,7 +45,7 @@ public class BattleUnitEnemy2D : MonoBehaviour ,BattleUnit
 	}
 
     /// <summary>
-    /// Keeps the caller's callback subscribed for a fixed wait, 1.0s for 2D bodies and 1.8s
+    /// Keeps the caller's callback subscribed for a fixed wait, 1.0s for Zako bodies and 1.8s
     /// otherwise, instead of watching the animation itself.
     /// </summary>
     public IEnumerator CoAnimEnter(AnimationEvent.EventCallback _cbAnime)

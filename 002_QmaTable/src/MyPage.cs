@@ -1838,7 +1838,7 @@ public class MyPage : MyPageSceneBase
 
 		QmaAvatarGameUnit unit = m_units[_deckIdx];
 		var parameter = unit.LoadWithGameSettingAsync(charaInstanceData.CharaId, charaInstanceData.EquipSet, false, CharaVoiceController.LoadType.Menu);
-		// Keeps waiting while the load state is loading or any earlier state.
+		// Keeps waiting while the load state is DispOk or any earlier state.
 		while (parameter.state <= QmaAvatarUnit.AsyncState.DispOk)
 			yield return null;
 

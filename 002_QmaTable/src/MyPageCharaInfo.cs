@@ -261,7 +261,7 @@ public class MyPageCharaInfo : MonoBehaviour {
 
 	private System.Collections.IEnumerator UoadCheck( GameObject _avatarRoot, QmaAvatarUnit.AsyncParameter _paramter )
 	{
-		// Waits while the state is at or below Loading; any later state, success or not, continues
+		// Waits while the state is at or below DispOk; any later state, success or not, continues
 		// with the reparenting.
 		while( _paramter.state <= QmaAvatarUnit.AsyncState.DispOk )
 		{

@@ -122,7 +122,7 @@ public abstract class QmaWsBase
     }
 
     /// <summary>
-    /// Reports CLOSED before Connect and after Clear.
+    /// Reports Closed before Connect and after Clear.
     /// </summary>
     public virtual WebSocketState state { get { return null == m_Socket ? WebSocketState.Closed : m_Socket.ReadyState; } }
     public ErrorEventArgs error { get { return m_Error; } }

@@ -28,6 +28,9 @@ namespace UnityPlayer
 		{
 			USnd.UsndManager.StopAll(0f);
 			EngineLoop.Reset();
+			foreach (var t in new[] { typeof(SoundPlayer) })
+				foreach (var f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
+					if (f.GetValue(null) is System.Collections.IDictionary d) d.Clear();
 			foreach (var t in typeof(QmaRequest).Assembly.GetTypes())
 				if (t.BaseType is { IsGenericType: true } b && b.GetGenericTypeDefinition() == typeof(ResponseCacheBase<>) && !t.ContainsGenericParameters) b.GetMethod("Clean").Invoke(null, null);
 			foreach (var (t, f, v) in new (Type, string, object)[] { (typeof(QmaSettingFile), "s_Instance", null), (typeof(QmaAccountFile), "s_Instance", null), (typeof(AbUtil), "s_AssetBundleSavePathRoot", null), (typeof(TotalPowerCapture), "instance", null), (typeof(Dialog.Button), "m_bInitialized", false) })

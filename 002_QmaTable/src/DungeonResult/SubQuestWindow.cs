@@ -149,7 +149,7 @@ namespace DungeonResult
 		/// <param name="num"></param>
 		void AddMainQuest(QmaEnums.ItemCategory itemCategory, uint id,uint num)
 		{
-			// A NONE category adds nothing and leaves the button state unchanged.
+			// An All category adds nothing and leaves the button state unchanged.
 			if (ItemCategory.All == itemCategory)
 			{
 				return;

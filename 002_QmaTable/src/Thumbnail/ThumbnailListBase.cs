@@ -660,7 +660,7 @@ namespace Thumbnail
 		}
 		public void SortByFunc( Comparison<ThumbnailBase> sortFunc )
 		{
-			// The comparison sorts ascending. Decending is made by reversing afterwards, so equal
+			// The comparison sorts ascending. Descend is made by reversing afterwards, so equal
 			// elements also come out in reversed order.
 			m_thumbnailList.Sort( sortFunc );
 			//	反転.

@@ -39,7 +39,6 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0, T1> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
-		public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);
 		public void Invoke(T0 a0, T1 a1) { foreach (var c in Calls<UnityAction<T0, T1>>()) c(a0, a1); }
 	}
 
@@ -47,7 +46,6 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0, T1, T2> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0, T1, T2> call) => AddCall(call);
-		public void RemoveListener(UnityAction<T0, T1, T2> call) => RemoveCall(call);
 		public void Invoke(T0 a0, T1 a1, T2 a2) { foreach (var c in Calls<UnityAction<T0, T1, T2>>()) c(a0, a1, a2); }
 	}
 }

@@ -19,7 +19,6 @@ namespace UnityEngine.Networking
 
 		class Reply { public long code; public string error; public Result result; public byte[] body; public Dictionary<string, string> headers; }
 
-		readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		Dictionary<string, string> responseHeaders;
 		Task<Reply> task;
 		CancellationTokenSource cts;
@@ -37,8 +36,6 @@ namespace UnityEngine.Networking
 		public string error { get; private set; }
 		Result res;
 		public Result result { get { Poll(); return done ? res : Result.InProgress; } }
-		public bool isNetworkError { get { return result == Result.ConnectionError; } }
-		public bool isHttpError { get { return result == Result.ProtocolError; } }
 		public bool isDone { get { Poll(); return done; } }
 		public float downloadProgress
 		{
@@ -60,21 +57,11 @@ namespace UnityEngine.Networking
 		}
 
 		public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer()); }
-		public static UnityWebRequest Head(string uri) { return new UnityWebRequest(uri, "HEAD"); }
-		public static UnityWebRequest Put(string uri, byte[] bodyData) { return new UnityWebRequest(uri, "PUT", new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData)); }
 		public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
 		{
 			string body = string.Join("&", formFields.Select(kv => WebUtility.UrlEncode(kv.Key) + "=" + WebUtility.UrlEncode(kv.Value ?? string.Empty)));
 			return new UnityWebRequest(uri, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(body)) { contentType = "application/x-www-form-urlencoded" });
 		}
-
-		public void SetRequestHeader(string name, string value)
-		{
-			if (task != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its request headers cannot be altered");
-			requestHeaders[name] = value;
-		}
-
-		string GetRequestHeader(string name) { return requestHeaders.TryGetValue(name, out var v) ? v : null; }
 
 		public string GetResponseHeader(string name)
 		{
@@ -89,16 +76,15 @@ namespace UnityEngine.Networking
 			cts = new CancellationTokenSource();
 			if (timeout > 0) cts.CancelAfter(timeout * 1000);
 			byte[] body = uploadHandler?.data;
-			string ctype = GetRequestHeader("Content-Type") ?? uploadHandler?.contentType ?? "application/octet-stream";
-			var headers = requestHeaders.ToList();
-			task = Task.Run(() => Fetch(url, method ?? "GET", body, ctype, headers, cts.Token));
+			string ctype = uploadHandler?.contentType ?? "application/octet-stream";
+			task = Task.Run(() => Fetch(url, method ?? "GET", body, ctype, cts.Token));
 			Engine.s_Ops.Add(operation);
 			return operation;
 		}
 
 		public AsyncOperation Send() { return SendWebRequest(); }
 
-		async Task<Reply> Fetch(string u, string verb, byte[] body, string ctype, List<KeyValuePair<string, string>> headers, CancellationToken token)
+		async Task<Reply> Fetch(string u, string verb, byte[] body, string ctype, CancellationToken token)
 		{
 			var r = new Reply { headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) };
 			try
@@ -119,11 +105,6 @@ namespace UnityEngine.Networking
 					{
 						msg.Content = new ByteArrayContent(body);
 						msg.Content.Headers.TryAddWithoutValidation("Content-Type", ctype);
-					}
-					foreach (var h in headers)
-					{
-						if (string.Equals(h.Key, "Content-Type", StringComparison.OrdinalIgnoreCase) || string.Equals(h.Key, "Content-Length", StringComparison.OrdinalIgnoreCase)) continue;
-						if (!msg.Headers.TryAddWithoutValidation(h.Key, h.Value)) msg.Content?.Headers.TryAddWithoutValidation(h.Key, h.Value);
 					}
 					using (var resp = await client.SendAsync(msg, HttpCompletionOption.ResponseHeadersRead, token).ConfigureAwait(false))
 					{

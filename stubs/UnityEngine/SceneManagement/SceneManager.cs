@@ -39,8 +39,6 @@ namespace UnityEngine.SceneManagement
 		public bool isLoaded => m_Data != null && m_Data.m_Loaded;
 		public bool IsValid() => m_Data != null && (m_Data == SceneData.DontDestroy || SceneData.s_Scenes.Contains(m_Data));
 		public GameObject[] GetRootGameObjects() => Data?.m_Roots.Where(g => g).ToArray() ?? new GameObject[0];
-		public static bool operator ==(Scene a, Scene b) => a.m_Data == b.m_Data;
-		public static bool operator !=(Scene a, Scene b) => a.m_Data != b.m_Data;
 		public override bool Equals(object o) => o is Scene s && s.m_Data == m_Data;
 		public override int GetHashCode() => m_Data?.GetHashCode() ?? 0;
 	}

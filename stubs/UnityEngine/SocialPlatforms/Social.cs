@@ -5,13 +5,7 @@ using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine.SocialPlatforms
 {
-	public interface IUserProfile
-	{
-		string userName { get; }
-		string id { get; }
-	}
-
-	public interface ILocalUser : IUserProfile
+	public interface ILocalUser
 	{
 		bool authenticated { get; }
 		void Authenticate(Action<bool> callback);
@@ -28,8 +22,6 @@ namespace UnityEngine.SocialPlatforms
 	{
 		public sealed class User : ILocalUser
 		{
-			public string userName { get; set; } = string.Empty;
-			public string id { get; set; } = string.Empty;
 			public bool authenticated { get; set; }
 			public readonly List<Action<bool>> pending = new List<Action<bool>>();
 			public void Authenticate(Action<bool> callback) { pending.Add(callback); }

@@ -24,7 +24,6 @@ namespace TMPro
 			get { return m_text; }
 			set { value = value ?? ""; if (m_text != value) { m_text = value; SetVerticesDirty(); SetLayoutDirty(); } }
 		}
-		public float fontSize { get { return m_fontSize; } set { if (m_fontSize != value) { m_fontSize = value; SetVerticesDirty(); SetLayoutDirty(); } } }
 		public bool richText { get; set; } = true;
 		public bool enableVertexGradient { get; set; }
 		public VertexGradient colorGradient { get; set; } = new VertexGradient(Color.white);

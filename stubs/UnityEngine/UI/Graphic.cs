@@ -21,9 +21,7 @@ namespace UnityEngine.UI
 		public virtual Color color { get { return m_Color; } set { if (m_Color != value) { m_Color = value; SetVerticesDirty(); } } }
 		public virtual bool raycastTarget { get; set; } = true;
 		public virtual Material material { get { return m_Material; } set { m_Material = value; } }
-		public virtual Texture mainTexture { get { return null; } }
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
-		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 		public CanvasRenderer canvasRenderer { get { return GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>(); } }
 
 		protected override void OnEnable() { base.OnEnable(); SetAllDirty(); }
@@ -42,7 +40,6 @@ namespace UnityEngine.UI
 		}
 
 		public void RegisterDirtyVerticesCallback(UnityAction action) { m_OnDirtyVertsCallback += action; }
-		public void UnregisterDirtyVerticesCallback(UnityAction action) { m_OnDirtyVertsCallback -= action; }
 
 		protected virtual void OnPopulateMesh(VertexHelper vh)
 		{
@@ -79,7 +76,6 @@ namespace UnityEngine.UI
 		internal Sprite overrideSprite { get { return m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; } set { m_OverrideSprite = value; } }
 		public bool preserveAspect { get; set; }
 		public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
-		public override Texture mainTexture { get { var s = overrideSprite; return s != null ? s.texture : null; } }
 
 		public override void SetNativeSize()
 		{
@@ -104,7 +100,6 @@ namespace UnityEngine.UI
 	{
 		[SerializeField] Texture m_Texture;
 		public Texture texture { get { return m_Texture; } set { m_Texture = value; } }
-		public override Texture mainTexture { get { return m_Texture; } }
 		public override void SetNativeSize()
 		{
 			if (m_Texture == null || rectTransform == null) return;

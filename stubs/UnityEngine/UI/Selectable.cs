@@ -37,7 +37,6 @@ namespace UnityEngine.UI
 				DoStateTransition(currentSelectionState, false);
 			}
 		}
-		public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
 		public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
 		public Transition transition { get { return m_Transition; } set { m_Transition = value; DoStateTransition(currentSelectionState, false); } }
 		public AnimationTriggers animationTriggers { get { return m_AnimationTriggers; } set { m_AnimationTriggers = value; } }
@@ -232,7 +231,6 @@ namespace UnityEngine.UI
 		[Serializable] public class OptionData
 		{
 			public string text;
-			public Sprite image;
 			public OptionData(string text) { this.text = text; }
 		}
 		[Serializable] public class DropdownEvent : UnityEvent<int> { }
@@ -276,7 +274,6 @@ namespace UnityEngine.UI
 		[SerializeField] string m_Text = "";
 		bool m_Focused;
 
-		public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
 		public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
 		public int characterLimit { get; set; }
 		public bool isFocused { get { return m_Focused; } }

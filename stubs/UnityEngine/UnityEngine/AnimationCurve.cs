@@ -20,7 +20,6 @@ namespace UnityEngine
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 		public Keyframe[] keys { get => m_Keys.ToArray(); set { m_Keys = new List<Keyframe>(value ?? new Keyframe[0]); m_Keys.Sort((a, b) => a.time.CompareTo(b.time)); } }
 		public int length => m_Keys.Count;
-		public Keyframe this[int i] => m_Keys[i];
 		public float Evaluate(float t)
 		{
 			int n = m_Keys.Count;

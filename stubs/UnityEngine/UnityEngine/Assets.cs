@@ -134,15 +134,6 @@ namespace UnityEngine
 		public static Object[] LoadAll(string path, Type systemTypeInstance) =>
 			AssetFiles.ResolveResources(path, false).Concat(AssetFiles.ResolveResources(path, true))
 				.Select(f => AssetFiles.Load(f, systemTypeInstance, null)).Where(o => o != null).ToArray();
-		public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-		public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-		public static ResourceRequest LoadAsync(string path, Type type)
-		{
-			var r = new ResourceRequest();
-			r.m_Finish = () => r.m_Asset = Load(path, type);
-			Engine.s_Ops.Add(r);
-			return r;
-		}
 		public static AsyncOperation UnloadUnusedAssets()
 		{
 			var op = new AsyncOperation();
@@ -151,12 +142,6 @@ namespace UnityEngine
 		}
 		public static Object[] FindObjectsOfTypeAll(Type type) => Engine.FindObjects(type, true).ToArray();
 		public static T[] FindObjectsOfTypeAll<T>() where T : Object => Engine.FindObjects(typeof(T), true).Cast<T>().ToArray();
-	}
-
-	public class ResourceRequest : AsyncOperation
-	{
-		internal Object m_Asset;
-		public Object asset => m_Asset;
 	}
 
 	public class AssetBundleRequest : AsyncOperation

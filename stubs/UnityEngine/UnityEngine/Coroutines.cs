@@ -68,7 +68,6 @@ namespace UnityEngine
 		internal Action m_Finish;
 		public bool isDone => m_Done;
 		public float progress => m_Done ? 1f : m_Progress;
-		public int priority { get; set; }
 		internal virtual bool CanFinish => true;
 		internal void Finish()
 		{

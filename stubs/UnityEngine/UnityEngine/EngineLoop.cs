@@ -1,4 +1,4 @@
-// Stand-in for Unity's player loop: life cycle, coroutines, invokes, deferred destroys, time.
+// Stand-in for Unity's player loop: life cycle, coroutines, deferred destroys, time.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,7 +18,6 @@ namespace UnityEngine
 			return cond();
 		}
 		public static void Reset() => Engine.Reset();
-		public static void Pause(bool paused) => Application.SetPause(paused);
 	}
 
 	static class Engine
@@ -27,8 +26,6 @@ namespace UnityEngine
 		internal static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
 		internal static readonly List<AsyncOperation> s_Ops = new List<AsyncOperation>();
 		static readonly List<KeyValuePair<Object, double>> s_Destroys = new List<KeyValuePair<Object, double>>();
-		class Inv { public MonoBehaviour mb; public string name; public double at; public float repeat; }
-		static readonly List<Inv> s_Invokes = new List<Inv>();
 		static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
 		static bool s_Initialized;
 
@@ -70,7 +67,6 @@ namespace UnityEngine
 			RunStarts();
 			foreach (var mb in s_Behaviours.ToArray())
 				if (mb.m_Started && mb.isActiveAndEnabled) Call(mb, "Update");
-			RunInvokes();
 			foreach (var c in s_Coroutines.ToArray())
 				if (!c.m_Done && !c.m_EndOfFrame && Ready(c)) { c.m_Wait = null; Step(c); }
 			foreach (var mb in s_Behaviours.ToArray())
@@ -97,11 +93,10 @@ namespace UnityEngine
 			foreach (var s in SceneData.s_Scenes.ToArray()) s.DestroyAll();
 			SceneData.DontDestroy.DestroyAll();
 			SceneData.Clear();
-			s_Behaviours.Clear(); s_Coroutines.Clear(); s_Ops.Clear(); s_Destroys.Clear(); s_Invokes.Clear();
+			s_Behaviours.Clear(); s_Coroutines.Clear(); s_Ops.Clear(); s_Destroys.Clear();
 			Time.Reset();
 			AssetBundle.UnloadAllAssetBundles(true);
 			Application.ResetState();
-			PlayerPrefs.Reload();
 			AssetFiles.ClearCache();
 			SceneManager.ClearHandlers();
 		}
@@ -265,7 +260,6 @@ namespace UnityEngine
 
 		static void Kill(MonoBehaviour mb)
 		{
-			CancelInvoke(mb, null);
 			if (mb.m_Awoken) { s_Behaviours.Remove(mb); Call(mb, "OnDestroy"); }
 			mb.m_Destroyed = true;
 		}
@@ -389,20 +383,6 @@ namespace UnityEngine
 				c.m_Wait = null;
 			}
 			s_Coroutines.Remove(c);
-		}
-
-		internal static void AddInvoke(MonoBehaviour mb, string name, float time, float repeat) =>
-			s_Invokes.Add(new Inv { mb = mb, name = name, at = Time.s_Time + Math.Max(0f, time), repeat = repeat });
-		internal static void CancelInvoke(MonoBehaviour mb, string name) => s_Invokes.RemoveAll(i => i.mb == (object)mb && (name == null || i.name == name));
-		static void RunInvokes()
-		{
-			foreach (var i in s_Invokes.ToArray())
-			{
-				if (i.at > Time.s_Time + 1e-9 || !s_Invokes.Contains(i)) continue;
-				if (i.repeat > 0f) i.at += i.repeat; else s_Invokes.Remove(i);
-				if (Object.IsNull(i.mb)) { s_Invokes.Remove(i); continue; }
-				if (i.mb.isActiveAndEnabled || i.repeat <= 0f) Call(i.mb, i.name);
-			}
 		}
 	}
 }

@@ -101,7 +101,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string n) => Find(n);
 		public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
 	}
 

@@ -22,19 +22,19 @@ namespace Game.Tests.GamePlay
 			return common;
 		}
 
-		static uint Send(BattleStdCommon b, MemberParamUpData up, int emblemBonus = 0)
+		static uint Send(BattleStdCommon b, MemberParamUpData up, int emblemBonus = 0, ActivationSkillList skills = null)
 		{
 			var bonus = new BattleEmblemBonus();
 			bonus.Clear();
 			bonus.AddBonus(b.GetEnemyEmblem(), emblemBonus);
 			up.critical_prob = 1000;
-			var hit = b.CalcSendDamageSingle(0, bonus, new ActivationSkillList(), up);
+			var hit = b.CalcSendDamageSingle(0, bonus, skills ?? new ActivationSkillList(), up);
 			Assert.True(hit.bCritical);
 			return hit.damage;
 		}
 
 		[Fact]
-		public void PartyHit_IsAtkLessDef_ScaledByCriticalAndEmblem_ThenDamageUpsAndEarlyBonus()
+		public void PartyHit_IsAtkLessDef_ScaledByCriticalAndEmblem_ThenDamageUpsAndEarlyBonus_PreemptCappedAtATenthOfMaxHp()
 		{
 			var b = Battle(200, 10, 1000);
 			Assert.Equal(190u * 1280 / 1000, Send(b, new MemberParamUpData()));
@@ -43,6 +43,18 @@ namespace Game.Tests.GamePlay
 			uint crit = 310u * 1280 / 1000, calc = crit + crit * 100 / 1000 + 5;
 			Assert.Equal(calc + calc / 10, Send(b, new MemberParamUpData { atk_per = 500, atk_fix = 20, dmg_per = 100, dmg_fix = 5, ealry_answer_bonus = 0.1f }));
 			Assert.Equal(1u, Send(b, new MemberParamUpData { atk_fix = -195 }));
+			var preempt = new ActivationSkillList();
+			preempt.Add(new BattleSkillInfo { condition = QmaEnums.SkillConditionType.Start, effect_type = QmaEnums.SkillEffectType.Attack });
+			Assert.Equal(300u / 10, Send(b, new MemberParamUpData(), 0, preempt));
+		}
+
+		[Fact]
+		public void Critical_WithTecUnderAHundred_IsTheBaseChance_NotEveryHit()
+		{
+			var b = Battle(200, 10, 1000);
+			foreach (var m in Find<GamePlayScene>().party.GetArrayFromOrigin()) m.tec = 60;
+			int crits = Enumerable.Range(0, 200).Count(_ => b.CalcCritical(0, new ActivationSkillList(), new MemberParamUpData()));
+			Assert.InRange(crits, 1, 100);
 		}
 
 		[Fact]

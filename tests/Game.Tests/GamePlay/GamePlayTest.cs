@@ -32,6 +32,7 @@ namespace Game.Tests.GamePlay
 			Environment.SetEnvironmentVariable("UNITY_DATA_ROOT", Directory.CreateTempSubdirectory("gameplay-").FullName);
 			foreach (var t in new[] { typeof(QmaSettingFile), typeof(QmaAccountFile) }) Set(t, "s_Instance", null);
 			Set(typeof(TotalPowerCapture), "instance", null);
+			Set(typeof(CharaVoiceController), "s_instance", null);
 			ResponseCacheBase<TutorialCache>.Clean();
 			ResponseCacheBase<UserDataCache>.Clean();
 			ResponseCacheBase<ItemCache>.Clean();

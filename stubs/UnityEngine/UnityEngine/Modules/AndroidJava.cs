@@ -120,23 +120,12 @@ namespace UnityEngine
 			return Run(() => m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target, null));
 		}
 
-		void SetValue(string name, object value, bool isStatic)
-		{
-			var m = Field(name, isStatic);
-			object target = isStatic ? null : obj;
-			Type t = m is FieldInfo fi ? fi.FieldType : ((PropertyInfo)m).PropertyType;
-			if (!Adapt(value, t, true, false, out value)) throw new AndroidJavaException("java.lang.IllegalArgumentException: " + type.FullName + "." + name);
-			Run(() => { if (m is FieldInfo f) f.SetValue(target, value); else ((PropertyInfo)m).SetValue(target, value, null); return null; });
-		}
-
 		public void Call(string methodName, params object[] args) { Invoke(methodName, args, false); }
 		public T Call<T>(string methodName, params object[] args) { return To<T>(Invoke(methodName, args, false)); }
 		public void CallStatic(string methodName, params object[] args) { Invoke(methodName, args, true); }
 		public T CallStatic<T>(string methodName, params object[] args) { return To<T>(Invoke(methodName, args, true)); }
 		public T Get<T>(string fieldName) { return To<T>(GetValue(fieldName, false)); }
-		public void Set<T>(string fieldName, T val) { SetValue(fieldName, val, false); }
 		public T GetStatic<T>(string fieldName) { return To<T>(GetValue(fieldName, true)); }
-		public void SetStatic<T>(string fieldName, T val) { SetValue(fieldName, val, true); }
 		public void Dispose() { obj = null; }
 	}
 

@@ -31,7 +31,6 @@ namespace UnityEngine
 	{
 		internal AnimationClip c;
 		public AnimationClip clip { get { return c; } }
-		public float weight { get { return 1f; } }
 	}
 
 	public class AnimationClip : Object
@@ -165,12 +164,8 @@ namespace UnityEngine
 		public bool GetBool(int id) { return Get<bool>(id); }
 		public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
 		public void SetInteger(int id, int value) { Set(id, value); }
-		public int GetInteger(string name) { return Get<int>(StringToHash(name)); }
-		public int GetInteger(int id) { return Get<int>(id); }
 		public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
 		public void SetFloat(int id, float value) { Set(id, value); }
-		public float GetFloat(string name) { return Get<float>(StringToHash(name)); }
-		public float GetFloat(int id) { return Get<float>(id); }
 
 		public void Rebind()
 		{

@@ -21,13 +21,11 @@ namespace UnityEngine
 	public class Texture2D : Texture
 	{
 		internal Color32[] pixels;
-		public TextureFormat format { get; private set; }
 
 		Texture2D() : this(2, 2) { }
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
 		{
-			format = textureFormat;
 			Resize(width, height);
 		}
 
@@ -100,12 +98,11 @@ namespace UnityEngine
 	{
 		public Texture2D texture { get; private set; }
 		public Rect rect { get; private set; }
-		public Vector2 pivot { get; private set; }
 		internal float ppu = 100f;
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
 		{
-			return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), ppu = pixelsPerUnit };
+			return new Sprite { texture = texture, rect = rect, ppu = pixelsPerUnit };
 		}
 	}
 
@@ -190,8 +187,6 @@ namespace UnityEngine
 	public class TextMesh : Component
 	{
 		public string text { get; set; }
-		public Color color { get; set; } = Color.white;
-		public int fontSize { get; set; }
 	}
 
 	public class ParticleSystem : Component
@@ -206,9 +201,7 @@ namespace UnityEngine
 		bool playing;
 		float duration = 5f;
 		public MainModule main { get { return new MainModule(this); } }
-		public bool isPlaying { get { return playing; } }
 		IEnumerable<ParticleSystem> With(bool withChildren) { return withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this }; }
-		public void Play(bool withChildren = true) { foreach (var p in With(withChildren)) p.playing = true; }
 		public void Stop(bool withChildren = true) { foreach (var p in With(withChildren)) p.playing = false; }
 	}
 
