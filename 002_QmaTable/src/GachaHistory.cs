@@ -59,7 +59,7 @@ public class GachaHistory : MonoBehaviour
 
 	private List<HistoryInfo> m_historyList = new List<HistoryInfo>();
 
-	private void start()
+	private void Start()
 	{
 		m_historyList = new List<HistoryInfo>();
 	}

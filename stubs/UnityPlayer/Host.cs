@@ -26,15 +26,19 @@ namespace UnityPlayer
 		/// <summary>What a new launch starts without: the engine's objects, the sounds, the caches and singletons the game keeps in statics, a billing state set by a test.</summary>
 		public static void Reset()
 		{
+			const System.Reflection.BindingFlags Statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
 			USnd.UsndManager.StopAll(0f);
 			EngineLoop.Reset();
-			foreach (var t in new[] { typeof(SoundPlayer) })
-				foreach (var f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
+			foreach (var t in new[] { typeof(USnd.UsndManager), typeof(SoundPlayer) })
+				foreach (var f in t.GetFields(Statics))
 					if (f.GetValue(null) is System.Collections.IDictionary d) d.Clear();
-			foreach (var t in typeof(QmaRequest).Assembly.GetTypes())
-				if (t.BaseType is { IsGenericType: true } b && b.GetGenericTypeDefinition() == typeof(ResponseCacheBase<>) && !t.ContainsGenericParameters) b.GetMethod("Clean").Invoke(null, null);
-			foreach (var (t, f, v) in new (Type, string, object)[] { (typeof(QmaSettingFile), "s_Instance", null), (typeof(QmaAccountFile), "s_Instance", null), (typeof(AbUtil), "s_AssetBundleSavePathRoot", null), (typeof(TotalPowerCapture), "instance", null), (typeof(Dialog.Button), "m_bInitialized", false) })
-				t.GetField(f, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, v);
+			foreach (var t in typeof(QmaRequest).Assembly.GetTypes().Where(t => t.IsClass && !t.ContainsGenericParameters && !typeof(UnityEngine.Object).IsAssignableFrom(t)))
+			{
+				if (t.BaseType is { IsGenericType: true } b && b.GetGenericTypeDefinition() == typeof(ResponseCacheBase<>)) b.GetMethod("Clean").Invoke(null, null);
+				foreach (var f in t.GetFields(Statics).Where(f => f.FieldType == t && !f.IsInitOnly && !f.IsLiteral)) f.SetValue(null, null);
+			}
+			typeof(AbUtil).GetField("s_AssetBundleSavePathRoot", Statics).SetValue(null, null);
+			typeof(Dialog.Button).GetField("m_bInitialized", Statics).SetValue(null, false);
 			AbSetup.ClearAbListVersion();
 			BootScene.UnloadTable();
 			QmaTable.StringAccessor.Unload();

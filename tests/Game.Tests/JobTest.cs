@@ -25,14 +25,21 @@ namespace Game.Tests
 		protected readonly GameServer.StandInServer Server;
 		protected readonly string DataRoot = Directory.CreateTempSubdirectory("job-").FullName;
 		protected GameServer.PlayerState Player;
-		protected readonly List<string> Errors = new List<string>();
-		readonly Dictionary<string, Action<GameObject>> m_Content = new Dictionary<string, Action<GameObject>>();
+		/// <summary>The warnings, errors and exceptions logged in this test.</summary>
+		protected static readonly List<string> Logs = new List<string>();
+		protected static List<string> Errors => Logs.Where(l => l.StartsWith("Error") || l.StartsWith("Exception")).ToList();
+		/// <summary>When set, Until fails as soon as an exception is logged.</summary>
+		protected static bool StopOnException;
+		/// <summary>What a scene file would hold besides its root component, by scene name.</summary>
+		protected readonly Dictionary<string, Action<GameObject>> Fill = new Dictionary<string, Action<GameObject>>();
 
 		protected JobTest(string assetsRoot = null, bool scenes = true)
 		{
 			foreach (var v in new[] { "GAMESERVER_ASSETS", "UNITY_ASSETS_DIR" }) Environment.SetEnvironmentVariable(v, Environment.GetEnvironmentVariable(v) ?? Assets);
 			Environment.SetEnvironmentVariable("UNITY_DATA_ROOT", DataRoot);
 			Host.Reset();
+			Logs.Clear();
+			StopOnException = false;
 			Server = GameServer.StandInServer.Start(assetsRoot: assetsRoot);
 			Host.Log -= Console.WriteLine;
 			Application.logMessageReceived += OnLog;
@@ -47,7 +54,7 @@ namespace Game.Tests
 				catch { Dispose(); throw; }
 		}
 
-		void OnLog(string c, string st, LogType t) { if (t == LogType.Exception || t == LogType.Error) Errors.Add(c + "\n" + st); }
+		static void OnLog(string c, string st, LogType t) { if (t != LogType.Log) Logs.Add(t + ": " + c + "\n" + st); }
 
 		public virtual void Dispose()
 		{
@@ -81,11 +88,16 @@ namespace Game.Tests
 
 		protected virtual void Loaded(Scene s)
 		{
-			if (m_Content.TryGetValue(s.name, out var fill)) fill(s.GetRootGameObjects().FirstOrDefault(o => o.name == s.name) ?? s.GetRootGameObjects()[0]);
+			if (Fill.TryGetValue(s.name, out var fill)) fill(s.GetRootGameObjects().FirstOrDefault(o => o.name == s.name) ?? s.GetRootGameObjects()[0]);
 		}
 
-		/// <summary>What the scene file would hold besides its root component.</summary>
-		protected void SceneContent(string scene, Action<GameObject> fill) => m_Content[scene] = fill;
+		protected void SceneContent(string scene, Action<GameObject> fill) => Fill[scene] = fill;
+
+		protected static void Load(string scene)
+		{
+			var op = SceneManager.LoadSceneAsync(scene, LoadSceneMode.Additive);
+			Until(() => op.isDone);
+		}
 
 		/// <summary>The title's steps: server urls, account, sign-in (and a name when given).</summary>
 		protected void Account(string name)
@@ -111,13 +123,13 @@ namespace Game.Tests
 			Send(f => GameRequest.User.GetUserData(f, null, null));
 		}
 
-		/// <summary>Steps frames until the condition holds; fails past the bound.</summary>
-		protected static bool Until(Func<bool> cond, double seconds = 20)
+		/// <summary>Steps frames until the condition holds; fails past the bound (or on an exception when asked).</summary>
+		protected static bool Until(Func<bool> cond, double seconds = 20, bool? stopOnException = null)
 		{
 			var end = DateTime.UtcNow.AddSeconds(seconds);
 			while (!cond())
 			{
-				Assert.True(DateTime.UtcNow < end, "timed out; requests: " + string.Join(",", Host.Requests) + "; scenes: " + string.Join(",", Host.Scenes));
+				Assert.True(DateTime.UtcNow < end && !((stopOnException ?? StopOnException) && Logs.Any(l => l.StartsWith("Exception"))), "timed out; requests: " + string.Join(",", Host.Requests) + "; scenes: " + string.Join(",", Host.Scenes) + "; log: " + string.Join("\n", Logs.TakeLast(15)));
 				EngineLoop.Frame();
 			}
 			return true;
@@ -179,6 +191,11 @@ namespace Game.Tests
 			b.onClick.Invoke();
 			return text;
 		}
+
+		protected static string DataFile(string name) => Path.Combine(Application.persistentDataPath, name);
+		protected static string SavePath(string name) => AbUtil.GetAssetBundleSavePath(Utils.MakeHashName(name), AbUtil.AssetType.AssetBundle);
+		/// <summary>The save file's singleton read anew from its file.</summary>
+		protected static T Fresh<T>(Func<T> get) { Set(typeof(T), "s_Instance", null); return get(); }
 
 		protected static T Get<T>(object o, string field) => (T)Field(o as Type ?? o.GetType(), field).GetValue(o is Type ? null : o);
 		protected static void Set(object o, string field, object value) => Field(o as Type ?? o.GetType(), field).SetValue(o is Type ? null : o, value);

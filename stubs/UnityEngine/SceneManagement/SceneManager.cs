@@ -75,9 +75,7 @@ namespace UnityEngine.SceneManagement
 			go.MoveToScene(scene.Data);
 		}
 
-		public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
 		public static void LoadScene(string sceneName, LoadSceneMode mode) => Fill(Begin(sceneName), mode);
-		public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
 		{
 			var d = Begin(sceneName);

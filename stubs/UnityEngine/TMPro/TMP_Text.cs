@@ -1,7 +1,5 @@
 // Stand-in for the TextMesh Pro package: TMP_Text and its UI and world-space components.
 using System;
-using System.Globalization;
-using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -29,17 +27,6 @@ namespace TMPro
 		public VertexGradient colorGradient { get; set; } = new VertexGradient(Color.white);
 
 		public void SetText(string sourceText) { text = sourceText; }
-		public void SetText(string sourceText, float arg0) { SetText(sourceText, arg0, 0f, 0f); }
-		public void SetText(string sourceText, float arg0, float arg1) { SetText(sourceText, arg0, arg1, 0f); }
-		public void SetText(string sourceText, float arg0, float arg1, float arg2)
-		{
-			var args = new[] { arg0, arg1, arg2 };
-			text = Regex.Replace(sourceText ?? "", @"\{([0-2])(?::(\d+))?\}", m =>
-			{
-				float v = args[m.Groups[1].Value[0] - '0'];
-				return m.Groups[2].Success ? v.ToString("F" + m.Groups[2].Value, CultureInfo.InvariantCulture) : v.ToString(CultureInfo.InvariantCulture);
-			});
-		}
 
 		public virtual float preferredWidth { get { return Text.Width(m_text, richText, m_fontSize); } }
 		public virtual float preferredHeight { get { return Text.Lines(m_text, richText).Length * m_fontSize; } }

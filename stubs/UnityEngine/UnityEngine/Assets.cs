@@ -140,7 +140,6 @@ namespace UnityEngine
 			Engine.s_Ops.Add(op);
 			return op;
 		}
-		public static Object[] FindObjectsOfTypeAll(Type type) => Engine.FindObjects(type, true).ToArray();
 		public static T[] FindObjectsOfTypeAll<T>() where T : Object => Engine.FindObjects(typeof(T), true).Cast<T>().ToArray();
 	}
 
@@ -184,8 +183,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static AssetBundle LoadFromFile(string path) => LoadFromFile(path, 0, 0);
-		public static AssetBundle LoadFromFile(string path, uint crc) => LoadFromFile(path, crc, 0);
 		public static AssetBundle LoadFromFile(string path, uint crc, ulong offset)
 		{
 			if (!File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
@@ -193,12 +190,8 @@ namespace UnityEngine
 			int off = (int)Math.Min((ulong)all.Length, offset);
 			return Open(Path.GetFullPath(path), Path.GetFileName(path), all.Skip(off).ToArray());
 		}
-		public static AssetBundle LoadFromMemory(byte[] binary) => LoadFromMemory(binary, 0);
 		public static AssetBundle LoadFromMemory(byte[] binary, uint crc) => binary == null ? null : Open(null, "", binary);
-		public static AssetBundleCreateRequest LoadFromFileAsync(string path) => LoadFromFileAsync(path, 0, 0);
-		public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) => LoadFromFileAsync(path, crc, 0);
 		public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc, ulong offset) => Async(() => LoadFromFile(path, crc, offset));
-		public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) => LoadFromMemoryAsync(binary, 0);
 		public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary, uint crc) => Async(() => LoadFromMemory(binary, crc));
 		static AssetBundleCreateRequest Async(Func<AssetBundle> load)
 		{

@@ -1,4 +1,3 @@
-using System.IO;
 using UnityEngine;
 
 namespace Game.Tests.Core
@@ -16,7 +15,5 @@ namespace Game.Tests.Core
 			JsonUtility.FromJsonOverwrite(sb.Append("]}").ToString(), table);
 			QmaTable.StringAccessor.Load(table);
 		}
-
-		protected static string DataFile(string name) => Path.Combine(Application.persistentDataPath, name);
 	}
 }

@@ -10,7 +10,6 @@ namespace Game.Tests.Core
 {
 	public class SaveFileTests : EngineTest
 	{
-		static T Fresh<T>(System.Func<T> get) { Set(typeof(T), "s_Instance", null); return get(); }
 
 		[Fact]
 		public void Account_IsWrittenEncryptedBehindADummyHeader_AndReadBack()

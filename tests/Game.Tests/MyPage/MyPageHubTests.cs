@@ -1,5 +1,9 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -7,44 +11,162 @@ namespace Game.Tests.MyPage
 {
 	public class MyPageHubTests : MyPageTest
 	{
-		static T[] All<T>() where T : Component => Enumerable.Range(0, UnityEngine.SceneManagement.SceneManager.sceneCount).SelectMany(i => UnityEngine.SceneManagement.SceneManager.GetSceneAt(i).GetRootGameObjects()).SelectMany(g => g.GetComponentsInChildren<T>(true)).Where(c => !c.transform.parent || c.transform.parent.gameObject.activeInHierarchy || c.gameObject.activeSelf).ToArray();
-		static string St(global::MyPage p) => Get<FSM.StateMachine>(p, "m_fsm").GetState().name;
-		[Fact]
-		public void Probe()
+		public MyPageHubTests()
 		{
-			SignIn();
+			var common = SceneManager.GetSceneByName("common").GetRootGameObjects()[0];
+			if (SingletonBehaviour<TransitWindow>.Instance == null) common.AddComponent<TransitWindow>();
 			foreach (var f in new[] { "dialogWindowPrefab", "fullScreenPrefab" })
 			{
 				var w = Get<WebviewWindow>(SingletonBehaviour<WebviewManager>.Instance, f);
-				foreach (var c in new Component[] { Get<Toggle>(w, "check"), Get<Button>(w, "closeCorner") }) { var g = new GameObject(c.name + "Root"); g.transform.SetParent(w.transform, false); c.transform.SetParent(g.transform, false); c.gameObject.SetActive(true); }
-				foreach (var b in new[] { "info", "bug" }) new GameObject("Cursol").transform.SetParent(Get<Button>(w, b).transform, false);
+				foreach (var c in new Component[] { Get<Toggle>(w, "check"), Get<Button>(w, "closeCorner") })
+				{
+					var g = new GameObject(c.name + "Root");
+					g.transform.SetParent(w.transform, false);
+					c.transform.SetParent(g.transform, false);
+					c.gameObject.SetActive(true);
+				}
 			}
-			if (SingletonBehaviour<TransitWindow>.Instance == null) UnityEngine.SceneManagement.SceneManager.GetSceneByName("common").GetRootGameObjects()[0].AddComponent<TransitWindow>();
-			Set(typeof(global::MyPage), "m_myPageApiLastCallSuccsessDateTime", new System.DateTime());
-			UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("MyPage", UnityEngine.SceneManagement.LoadSceneMode.Additive);
-			var page = Find<global::MyPage>();
-			try {
-			Until(() => Count("user.GetMyRoomUpdateInfo") > 0);
-			for (int k = 0; k < 8 && St(page) != "Main"; k++)
+			SceneContent("MyPage", root => new GameObject("unit").AddComponent<QmaAvatarGameUnit>().transform.SetParent(root.GetComponent<global::MyPage>().m_avatarUnitCopyObj.transform, false));
+			SceneContent("LoginBonusListType", root =>
 			{
-				EngineLoop.Run(20);
-				System.Console.WriteLine("STATE " + St(page) + " webviews=" + Object.FindObjectsOfType<WebviewWindow>().Length + " metis=" + Object.FindObjectsOfType<DialogMetis>().Length + " transit=" + Object.FindObjectsOfType<TransitSettingWindow>().Length + " dialogs=" + string.Join("/", Object.FindObjectsOfType<Dialog>().Select(Texts)));
-				var w = Object.FindObjectsOfType<WebviewWindow>().FirstOrDefault();
-				if (w != null) { System.Console.WriteLine("WV " + Texts(w)); Click(w.Close); continue; }
-				var m = Object.FindObjectsOfType<DialogMetis>().FirstOrDefault();
-				if (m != null) { System.Console.WriteLine("METIS " + Texts(m)); Click(Get<Button>(m, "close")); continue; }
-				var t = Object.FindObjectsOfType<TransitSettingWindow>().FirstOrDefault();
-				if (t != null) { System.Console.WriteLine("TRANSIT"); t.CloseAction(); continue; }
-			}
-			} catch (System.Exception e) { System.Console.WriteLine("TIMEOUT " + e.Message); }
-			System.Console.WriteLine("STATE " + St(page));
-			foreach (var c in (System.Collections.IList)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_Coroutines", Any).GetValue(null))
-				System.Console.WriteLine("CO " + Get<object>(c, "m_Owner")?.GetType().Name + " " + string.Join(" > ", Get<System.Collections.Generic.Stack<System.Collections.IEnumerator>>(c, "m_Stack").Select(e => e.GetType().Name + "@" + (e.GetType().GetField("<>1__state", Any)?.GetValue(e)))) + " wait=" + Get<object>(c, "m_Wait"));
-			var wm = SingletonBehaviour<WebviewManager>.Instance; var ww = Get<WebviewWindow>(wm, "window");
-			System.Console.WriteLine("WM " + (ww != null) + " " + (ww ? ww.gameObject.activeInHierarchy + " " + ww.gameObject.scene.name + " " + ww.isActiveAndEnabled + " self=" + ww.gameObject.activeSelf + " wm=" + wm.gameObject.activeInHierarchy + " parent=" + ww.transform.parent?.name : ""));
-			System.Console.WriteLine("REQ " + string.Join(",", Sent));
-			System.Console.WriteLine("SCENES " + string.Join(",", UnityPlayer.Host.Scenes));
-			foreach (var e in Errors) System.Console.WriteLine("ERR " + e);
+				var item = Get<GameObject>(root.GetComponent<LoginBonusListType>(), "m_listItemObject").AddComponent<LoginBonusListPrefub>();
+				Get<GameObject>(item, "m_itemObject").AddComponent<Image>();
+			});
+		}
+
+		static string State(global::MyPage page) => Get<FSM.StateMachine>(page, "m_fsm").GetState().name;
+
+		/// <summary>A launch's first visit: the page asks for the room update (its hourly throttle starts afresh).</summary>
+		static global::MyPage Visit()
+		{
+			Set(typeof(global::MyPage), "m_myPageApiLastCallSuccsessDateTime", new DateTime());
+			SceneManager.LoadSceneAsync("MyPage", LoadSceneMode.Additive);
+			return Find<global::MyPage>();
+		}
+
+		static void CloseWebview(string title) => Click(Find<WebviewWindow>(w => Get<TextMeshProUGUI>(w, "title").text == title).Close);
+
+		static string CloseMetis()
+		{
+			var d = Find<DialogMetis>();
+			var text = Texts(d);
+			Click(Get<Button>(d, "close"));
+			return text;
+		}
+
+		static LoginBonusListType LoginBonus()
+		{
+			var lb = Find<LoginBonusListType>();
+			Until(() => Get<List<GameObject>>(lb, "m_bonusItemList").Count > 0);
+			Frames(2);
+			return lb;
+		}
+
+		static void CloseLoginBonus(LoginBonusListType lb)
+		{
+			Click(Get<Button>(lb, "m_nextButton"));
+			Click(Get<Button>(lb, "m_nextButton"));
+			Until(() => !SceneManager.GetSceneByName("LoginBonusListType").IsValid());
+		}
+
+		/// <summary>The remaining start-up events of a day: the account link reminder, then the pickup news.</summary>
+		static void StartUpEvents(global::MyPage page)
+		{
+			Find<TransitSettingWindow>().CloseAction();
+			CloseWebview("オススメ情報");
+			Until(() => State(page) == "Main");
+		}
+
+		static QmaBadge Badge(global::MyPage page, string button) => Get<Dictionary<Button, QmaBadge>>(page, "m_dictBadge")[Get<Button>(page, button)];
+		static int[] Badges(QmaBadge b) => Get<System.Collections.IList>(b, "badgeList").Cast<object>().Select(r => Get<int>(r, "Value")).ToArray();
+
+		[Fact]
+		public void Hub_FirstVisitOfTheDay_UpdatesBadgesAndShowsTheStartUpEvents_MissionsButtonOpensWanted_AndComesBack()
+		{
+			SignIn();
+			Player.Presents.AddRange(new[] { new Dictionary<string, object> { ["received"] = 0L }, new Dictionary<string, object> { ["received"] = 0L } });
+			Player.Mails.Add(new Dictionary<string, object> { ["read"] = 0L, ["circle"] = 1L });
+			var page = Visit();
+			CloseWebview("Beginner missions");
+			Assert.Contains("Login bonus is now open!", CloseMetis());
+			CloseLoginBonus(LoginBonus());
+			StartUpEvents(page);
+
+			Assert.Equal(1, Count("user.GetMyRoomUpdateInfo"));
+			Until(() => Badges(Badge(page, "m_buttonPresent")).Length == 1 && Badges(Badge(page, "m_buttonMailBox")).Length == 1);
+			Assert.Equal(new[] { 2 }, Badges(Badge(page, "m_buttonPresent")));
+			Assert.Equal(new[] { 1 }, Badges(Badge(page, "m_buttonMailBox")));
+			Assert.Equal(new[] { 0 }, Badges(Badge(page, "m_buttonWanted")));
+			Assert.Empty(Badges(Badge(page, "m_buttonWizemansTrial")));
+			Until(() => Toasts().Any(t => t.Contains("ログインする")));
+
+			Click(Get<Button>(page, "m_buttonWanted"));
+			var wanted = Find<Wanted>();
+			Until(() => State(page) == "SubScene");
+			Frames(5);
+			Click(wanted.m_backButton);
+			Until(() => !SceneManager.GetSceneByName("Wanted").IsValid() && State(page) == "Main");
+			Assert.Equal(1, Count("user.GetMyRoomUpdateInfo"));
+			Assert.Equal(new[] { "load MyPage", "load LoginBonusListType", "unload LoginBonusListType", "load Wanted", "unload Wanted" }, UnityPlayer.Host.Scenes.Where(s => s.Contains("MyPage") || s.Contains("LoginBonus") || s.Contains("Wanted")));
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void Badges_UnreadVendorMailShowsNoCount_EvenWithCircleMail_NoPresentsNoBadge()
+		{
+			SignIn();
+			Player.Mails.AddRange(new[] { new Dictionary<string, object> { ["read"] = 0L, ["circle"] = 0L }, new Dictionary<string, object> { ["read"] = 0L, ["circle"] = 1L } });
+			var page = Visit();
+			CloseWebview("Beginner missions");
+			CloseMetis();
+			CloseLoginBonus(LoginBonus());
+			StartUpEvents(page);
+			Until(() => Badges(Badge(page, "m_buttonMailBox")).Length == 1);
+			Frames(5);
+			Assert.Equal(new[] { 0 }, Badges(Badge(page, "m_buttonMailBox")));
+			Assert.Empty(Badges(Badge(page, "m_buttonPresent")));
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void LoginBonus_ShownOncePerDay_WithTheDaysReward_NextDayAdvancesAStep()
+		{
+			SignIn();
+			long gems = Player.StoneFree;
+			var page = Visit();
+			CloseWebview("Beginner missions");
+			CloseMetis();
+			var lb = LoginBonus();
+			Assert.Equal("Daily login bonus", Get<Text>(lb, "m_fukidashiText01").text);
+			Assert.Equal("×50", Get<TextMeshProUGUI>(lb, "m_todayItemNumTextMeshPro").text);
+			var days = Get<List<GameObject>>(lb, "m_bonusItemList").Select(g => g.GetComponent<LoginBonusListPrefub>()).ToArray();
+			Assert.Equal(new[] { "1日目", "2日目", "3日目", "4日目", "5日目" }, days.Select(d => Get<TextMeshProUGUI>(d, "m_dateTextMeshPro").text));
+			Assert.Equal("次はGemをプレゼント！\n必ず手に入れようね！", Get<Text>(lb, "m_fukidashiText03").text);
+			Assert.Equal(gems + 50, Player.StoneFree);
+			Assert.Equal((uint)(gems + 50), ResponseCacheBase<UserDataCache>.Instance.Get().Stone);
+			CloseLoginBonus(lb);
+			StartUpEvents(page);
+
+			SceneManager.UnloadSceneAsync("MyPage");
+			Until(() => !SceneManager.GetSceneByName("MyPage").IsValid());
+			page = Visit();
+			Until(() => Count("user.GetMyRoomUpdateInfo") == 2);
+			Until(() => State(page) == "Main");
+			Assert.Single(UnityPlayer.Host.Scenes, "load LoginBonusListType");
+			Assert.Equal(gems + 50, Player.StoneFree);
+
+			SceneManager.UnloadSceneAsync("MyPage");
+			Until(() => !SceneManager.GetSceneByName("MyPage").IsValid());
+			Player.LoginBonusDay = DateTime.Today.AddDays(-1);
+			page = Visit();
+			lb = LoginBonus();
+			Assert.Equal("×500", Get<TextMeshProUGUI>(lb, "m_todayItemNumTextMeshPro").text);
+			days = Get<List<GameObject>>(lb, "m_bonusItemList").Select(g => g.GetComponent<LoginBonusListPrefub>()).ToArray();
+			Assert.Equal(new[] { true, false, false, false, false }, days.Select(d => Get<GameObject>(d, "m_itemGet").activeSelf));
+			Assert.Equal(500L, Player.Magica);
+			CloseLoginBonus(lb);
+			Until(() => State(page) == "Main");
+			Assert.Empty(Errors);
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using System.Linq;
-using UnityEngine.SceneManagement;
 
 namespace Game.Tests.MyPage
 {
@@ -9,8 +8,7 @@ namespace Game.Tests.MyPage
 		protected new void SignIn(QmaEnums.TutorialStep step = QmaEnums.TutorialStep.End)
 		{
 			base.SignIn(step);
-			var op = SceneManager.LoadSceneAsync("SystemTopUI", LoadSceneMode.Additive);
-			Until(() => op.isDone);
+			Load("SystemTopUI");
 		}
 
 		protected static string[] Toasts() => Find<GameNotification>().GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text).ToArray();

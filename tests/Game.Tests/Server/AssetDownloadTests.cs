@@ -27,7 +27,6 @@ namespace Game.Tests.Server
 			return setup;
 		}
 
-		static string SavePath(string name) => AbUtil.GetAssetBundleSavePath(Utils.MakeHashName(name), AbUtil.AssetType.AssetBundle);
 
 		[Fact]
 		public void BootDownloadsVerifiesAndReadsTheListedBundles()

@@ -17,7 +17,6 @@ namespace Game.Tests.Title
 			Send(f => GameRequest.Data.GetServerURL(f, null, null));
 		}
 
-		static string SavePath(string name) => AbUtil.GetAssetBundleSavePath(Utils.MakeHashName(name), AbUtil.AssetType.AssetBundle);
 		string[] Gets(string name) { lock (m_Cdn) return m_Cdn.Where(l => l.Contains(Utils.MakeHashName(name))).Select(l => l.Substring(l.LastIndexOf("-> ") + 3)).ToArray(); }
 
 		void Boot(bool verifyFull)
@@ -61,9 +60,7 @@ namespace Game.Tests.Title
 			var path = SavePath("table");
 			var good = File.ReadAllBytes(path);
 			var scheduler = new AbDownloadDataScheduler(2, QmaRequest.Instance, AbSetup.Mode.CDN, new List<AbConfig.ABInfo> { AbSetup.FindAbInfo("table") });
-			bool done = false;
-			QmaRequest.Instance.StartCoroutine(Then(scheduler.CoExecute(null), () => done = true));
-			Assert.True(Until(() => done));
+			Until(Run(scheduler.CoExecute(null)));
 			Assert.Equal(QmaRequestStatus.Code.OK, scheduler.statusCode);
 			Assert.Equal(new[] { "200", "304" }, Gets("table"));
 			Assert.Equal(good, File.ReadAllBytes(path));
@@ -85,12 +82,6 @@ namespace Game.Tests.Title
 			Assert.Equal(new[] { "200", "200" }, Gets("table"));
 			Assert.Null(TopDialog());
 			void Init(Scene s, LoadSceneMode m) { if (s.name == "AssetDownloadSilent") Object.FindObjectOfType<AssetDownloadSilent>().InitializeDefrredDownloadMode(new[] { "table" }); }
-		}
-
-		static System.Collections.IEnumerator Then(System.Collections.IEnumerator co, System.Action end)
-		{
-			yield return co;
-			end();
 		}
 	}
 }

@@ -8,8 +8,6 @@ namespace Game.Tests.Title
 {
 	public class SavedFileTests : TitleTest
 	{
-		static string DataFile(string name) => Path.Combine(Application.persistentDataPath, name);
-
 		[Fact]
 		public void BattleResume_IsEncryptedUnderTheBattleKey_AndReadBackOnlyWithIt()
 		{

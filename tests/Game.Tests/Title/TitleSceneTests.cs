@@ -169,17 +169,9 @@ namespace Game.Tests.Title
 		{
 			var env = UnityPlayer.Host.Net.Environment;
 			env.RequestUrl = Server.BaseUrl + "boot";
-			var done = false;
-			QmaRequest.Instance.StartCoroutine(Then(TitleScene.CoGetServerUrl(), () => done = true));
-			Assert.True(Until(() => done));
+			Until(Run(TitleScene.CoGetServerUrl()));
 			Assert.Equal(new[] { "data.GetServerURL", "data.GetServerURL" }, Sent);
 			Assert.Equal((Server.ApiUrl, Server.ApiUrl), (env.RequestUrl, QmaRequest.Instance.SwitchUrl));
-		}
-
-		static System.Collections.IEnumerator Then(System.Collections.IEnumerator co, System.Action end)
-		{
-			yield return co;
-			end();
 		}
 
 		[Fact]
@@ -229,6 +221,5 @@ namespace Game.Tests.Title
 			Assert.Equal(("data.GetServerURL", "503"), UnityPlayer.Host.Requests.Single());
 		}
 
-		static T Fresh<T>(System.Func<T> get) { Set(typeof(T), "s_Instance", null); return get(); }
 	}
 }

@@ -42,13 +42,6 @@ namespace com.garvetra.sys
 
 		public static string GetDeviceName() { return Environment.MachineName; }
 
-		public static string GetModelName()
-		{
-			const string dmi = "/sys/devices/virtual/dmi/id/product_name";
-			string m = File.Exists(dmi) ? File.ReadAllText(dmi).Trim() : "";
-			return m.Length > 0 ? m : Environment.MachineName;
-		}
-
 		static int Kb(string file, string key)
 		{
 			if (!File.Exists(file)) return 0;

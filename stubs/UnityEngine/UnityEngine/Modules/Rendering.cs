@@ -44,7 +44,6 @@ namespace UnityEngine
 					SetPixel(destX + x, destY + y, new Color(0f, 0f, 0f, 0f));
 		}
 		public void Apply() { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
 	}
 
 	public static class ImageConversion
@@ -128,12 +127,9 @@ namespace UnityEngine
 		public void SetFloat(string name, float value) { props[Shader.PropertyToID(name)] = value; }
 		public void SetFloat(int nameID, float value) { props[nameID] = value; }
 		public void SetColor(string name, Color value) { props[Shader.PropertyToID(name)] = value; }
-		public void SetColor(int nameID, Color value) { props[nameID] = value; }
 		public Color GetColor(string name) { return props.TryGetValue(Shader.PropertyToID(name), out object v) && v is Color c ? c : Color.white; }
 		public void SetVector(string name, Vector4 value) { props[Shader.PropertyToID(name)] = value; }
-		public void SetVector(int nameID, Vector4 value) { props[nameID] = value; }
 		public void SetTexture(string name, Texture value) { props[Shader.PropertyToID(name)] = value; }
-		public void SetTexture(int nameID, Texture value) { props[nameID] = value; }
 	}
 
 	public class Mesh : Object { }
