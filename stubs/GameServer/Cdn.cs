@@ -1,4 +1,4 @@
-// Stand-in for the game's asset CDN: ablist.xml and one bundle per folder of Assets/Bundle, each bundle the list of its asset paths.
+// Stand-in for the game's asset CDN: ablist.xml and one bundle per folder of Assets/Bundle (Boot) and per file-holding folder of Assets/BundleDeferred* (Deferred/DeferredDL), each bundle the list of its asset paths.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -34,30 +34,33 @@ namespace GameServer
 		void Build()
 		{
 			var dir = new DirectoryInfo(Path.Combine(Root, "Bundle"));
-			string state = Encrypt + (dir.Exists ? string.Concat(dir.GetFiles("*", SearchOption.AllDirectories).Select(f => f.FullName + f.LastWriteTimeUtc.Ticks + f.Length)) : "");
+			var deferred = Directory.Exists(Root) ? new DirectoryInfo(Root).GetDirectories("BundleDeferred*").OrderBy(d => d.Name, StringComparer.Ordinal).ToList() : new List<DirectoryInfo>();
+			string state = Encrypt + string.Concat(deferred.Prepend(dir).Where(d => d.Exists).SelectMany(d => d.GetFiles("*", SearchOption.AllDirectories)).Select(f => f.FullName + f.LastWriteTimeUtc.Ticks + f.Length));
 			if (state == built) return;
 			built = state;
 			byHash.Clear();
 			var root = new DirectoryInfo(Root).Parent.FullName;
 			var xml = new XElement("ablist");
 			listTime = DateTime.MinValue;
-			if (dir.Exists)
-				foreach (var d in dir.GetDirectories().OrderBy(d => d.Name, StringComparer.Ordinal))
-				{
-					var files = d.GetFiles("*", SearchOption.AllDirectories).Where(f => f.Extension != ".meta").OrderBy(f => f.FullName, StringComparer.Ordinal).ToList();
-					if (files.Count == 0) continue;
-					var b = new Bundle { Name = d.Name.ToLowerInvariant(), Encrypt = Encrypt };
-					b.HashName = Utils.MakeHashName(b.Name);
-					b.Data = Encoding.UTF8.GetBytes(string.Join("\n", files.Select(f => Path.GetRelativePath(root, f.FullName).Replace('\\', '/'))) + "\n");
-					if (b.Encrypt) b.Data = Utils.EncryptAes(b.Data, b.Name, Utils.MakeSalt(b.Name));
-					b.Modified = Seconds(files.Max(f => f.LastWriteTimeUtc));
-					if (b.Modified > listTime) listTime = b.Modified;
-					byHash[b.HashName] = b;
-					var hash = new MemoryStream(b.Data);
-					xml.Add(new XElement("ab", new XElement("name", b.Name), new XElement("crc", Crc32(b.Data)), new XElement("type", b.Type),
-						new XElement("size", b.Data.Length), new XElement("offset", 0), new XElement("hash", Utils.ByteArrayToHexString(Utils.GetStreamHash(hash))),
-						new XElement("encrypt", b.Encrypt ? 1 : 0), new XElement("compress", 0), new XElement("tag", b.Name)));
-				}
+			var sets = (dir.Exists ? dir.GetDirectories().OrderBy(d => d.Name, StringComparer.Ordinal).Select(d => (d, SearchOption.AllDirectories, "Boot")) : Enumerable.Empty<(DirectoryInfo, SearchOption, string)>())
+				.Concat(deferred.SelectMany(t => t.GetDirectories("*", SearchOption.AllDirectories).Prepend(t).OrderBy(d => d.FullName, StringComparer.Ordinal)
+					.Select(d => (d, SearchOption.TopDirectoryOnly, t.Name == "BundleDeferredDL" ? "DeferredDL" : "Deferred"))));
+			foreach (var (d, depth, type) in sets)
+			{
+				var files = d.GetFiles("*", depth).Where(f => f.Extension != ".meta").OrderBy(f => f.FullName, StringComparer.Ordinal).ToList();
+				if (files.Count == 0 || byHash.ContainsKey(Utils.MakeHashName(d.Name.ToLowerInvariant()))) continue;
+				var b = new Bundle { Name = d.Name.ToLowerInvariant(), Encrypt = Encrypt, Type = type };
+				b.HashName = Utils.MakeHashName(b.Name);
+				b.Data = Encoding.UTF8.GetBytes(string.Join("\n", files.Select(f => Path.GetRelativePath(root, f.FullName).Replace('\\', '/'))) + "\n");
+				if (b.Encrypt) b.Data = Utils.EncryptAes(b.Data, b.Name, Utils.MakeSalt(b.Name));
+				b.Modified = Seconds(files.Max(f => f.LastWriteTimeUtc));
+				if (b.Modified > listTime) listTime = b.Modified;
+				byHash[b.HashName] = b;
+				var hash = new MemoryStream(b.Data);
+				xml.Add(new XElement("ab", new XElement("name", b.Name), new XElement("crc", Crc32(b.Data)), new XElement("type", b.Type),
+					new XElement("size", b.Data.Length), new XElement("offset", 0), new XElement("hash", Utils.ByteArrayToHexString(Utils.GetStreamHash(hash))),
+					new XElement("encrypt", b.Encrypt ? 1 : 0), new XElement("compress", 0), new XElement("tag", b.Name)));
+			}
 			if (listTime == DateTime.MinValue) listTime = Seconds(DateTime.UtcNow);
 			xml.Add(new XElement("timestamp", listTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)));
 			var text = Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n" + xml);
