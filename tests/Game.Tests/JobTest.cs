@@ -123,6 +123,20 @@ namespace Game.Tests
 			Send(f => GameRequest.User.GetUserData(f, null, null));
 		}
 
+		/// <summary>Four characters (ids 0-3) at deck places 1-4, in the server's state and in the game's character cache.</summary>
+		protected void Deck()
+		{
+			var rows = new List<object>();
+			for (int i = 0; i < 4; i++)
+			{
+				var row = new Dictionary<string, object> { ["chara_id"] = (long)i, ["level"] = 3L, ["hp"] = 500L, ["atk"] = 100L, ["def"] = 50L, ["tec"] = 100L, ["mnd"] = 10L, ["deck_pos"] = (long)i + 1,
+					["fragments"] = new List<object>(), ["skill"] = new List<object>(), ["weapon"] = new Dictionary<string, object>(), ["avatar"] = new List<object>() };
+				Player.Characters.Add(row);
+				rows.Add(row);
+			}
+			ResponseCacheBase<CharacterCache>.Instance.Parse(new Dictionary<string, object> { ["refresh"] = rows });
+		}
+
 		/// <summary>Steps frames until the condition holds; fails past the bound (or on an exception when asked).</summary>
 		protected static bool Until(Func<bool> cond, double seconds = 20, bool? stopOnException = null)
 		{

@@ -8,8 +8,6 @@ namespace Game.Tests.Fragments
 {
 	public class CharaDetailTests : FragmentsTest
 	{
-		public CharaDetailTests() => SceneManager.MoveGameObjectToScene(new GameObject("SoundPlayer", typeof(SoundPlayer)), SceneManager.GetSceneByName("common"));
-
 		[Fact]
 		public void Profile_ShowsTheChosenCharactersMasterTexts()
 		{

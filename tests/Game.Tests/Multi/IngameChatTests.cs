@@ -15,15 +15,7 @@ namespace Game.Tests.Multi
 		/// <summary>What the lobby hands over once matched (its own hand-over sits behind its "finish"/"go" animator waits).</summary>
 		QmaWsGameControl Matched()
 		{
-			var rows = new List<object>();
-			for (int i = 0; i < 4; i++)
-			{
-				var row = new Dictionary<string, object> { ["chara_id"] = (long)i, ["level"] = 3L, ["hp"] = 500L, ["atk"] = 100L, ["def"] = 50L, ["tec"] = 100L, ["mnd"] = 10L, ["deck_pos"] = (long)i + 1,
-					["fragments"] = new List<object>(), ["skill"] = new List<object>(), ["weapon"] = new Dictionary<string, object>(), ["avatar"] = new List<object>() };
-				Player.Characters.Add(row);
-				rows.Add(row);
-			}
-			ResponseCacheBase<CharacterCache>.Instance.Parse(new Dictionary<string, object> { ["refresh"] = rows });
+			Deck();
 			bool done = false;
 			Run(Co(() => done = true));
 			Until(() => done);

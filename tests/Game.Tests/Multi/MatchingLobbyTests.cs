@@ -9,27 +9,15 @@ namespace Game.Tests.Multi
 {
 	public class MatchingLobbyTests : Game.Tests.Fragments.FragmentsTest
 	{
-		class Opener : MonoBehaviour { }
 		readonly List<string> errors = new List<string>();
 
 		MatchingLobby Lobby()
 		{
 			Application.logMessageReceived += (m, st, t) => { if ((t == LogType.Exception || t == LogType.Error) && !st.Contains("SoundPlayer.LoadVoiceDeferred") && !st.Contains("StatusTable.Init")) errors.Add(m + "\n" + st); };
 			QmaTable.AvatarPartsTable.Load();
-			DialogContent();
-			foreach (var t in new[] { typeof(SoundPlayer), typeof(GlobalCoroutineManager) })
-				if (Object.FindObjectOfType(t) == null) UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(new GameObject(t.Name, t), UnityEngine.SceneManagement.SceneManager.GetSceneByName("common"));
 			ThumbnailContent("GetObjCacheFragments");
 			Fill((GameObject)typeof(Thumbnail.Factory).GetMethod("GetObjCacheFragments", Any).Invoke(null, null));
-			var rows = new List<object>();
-			for (int i = 0; i < 4; i++)
-			{
-				var row = new Dictionary<string, object> { ["chara_id"] = (long)i, ["level"] = 3L, ["hp"] = 500L, ["atk"] = 100L, ["def"] = 50L, ["tec"] = 100L, ["mnd"] = 10L, ["deck_pos"] = (long)i + 1,
-					["fragments"] = new List<object>(), ["skill"] = new List<object>(), ["weapon"] = new Dictionary<string, object>(), ["avatar"] = new List<object>() };
-				Player.Characters.Add(row);
-				rows.Add(row);
-			}
-			ResponseCacheBase<CharacterCache>.Instance.Parse(new Dictionary<string, object> { ["refresh"] = rows });
+			Deck();
 			ResponseCacheBase<AlbumCache>.Instance.Parse(new Dictionary<string, object> { ["refresh"] = new List<object> { new Dictionary<string, object> { ["album_id"] = 10101L, ["fragments_id"] = 10101L,
 				["get_flag"] = 1L, ["level"] = 0L, ["multi_count"] = 0L, ["max_count"] = 10L, ["bonus_type1"] = 0L, ["bonus_total1"] = 0L, ["bonus_all1"] = 0L, ["bonus_type2"] = 0L, ["bonus_total2"] = 0L, ["bonus_all2"] = 0L, ["get_date"] = "2026-01-01 00:00:00" } } });
 			SceneContent("MatchingLobby", root =>
@@ -40,18 +28,14 @@ namespace Game.Tests.Multi
 			});
 			var param = new MatchingLobby.Parameter();
 			param.SetFragmentsChallengeMatching(10101);
-			new GameObject("Opener").AddComponent<Opener>().StartCoroutine(SceneFlowBase.co_scene("MatchingLobby", SceneFlowBase.CoSceneOption.LoadEnd, null, null, param));
-			MatchingLobby found = null;
-			Until(() => (found = Object.FindObjectOfType<MatchingLobby>()) != null);
+			var found = Open<MatchingLobby>("MatchingLobby", param);
 			EngineLoop.Run(60);
 			Assert.True(errors.Count == 0, string.Join("\n----\n", errors.Take(3)));
 			return found;
 		}
 
-		const System.Reflection.BindingFlags Any = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
-
 		/// <summary>What the scene and prefab files hold in the arrays of their components: one blank object per slot.</summary>
-		static void Fill(GameObject root)
+		static new void Fill(GameObject root)
 		{
 			foreach (var c in root.GetComponentsInChildren<MonoBehaviour>(true))
 				for (var t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
@@ -66,22 +50,6 @@ namespace Game.Tests.Multi
 						f.SetValue(c, arr);
 					}
 		}
-
-		/// <summary>The dialog prefab's button template, as the common scene's dialog prefab holds it.</summary>
-		static void DialogContent()
-		{
-			var prefab = Get<Dialog>(Object.FindObjectOfType<DialogManager>(), "m_prefabDialog");
-			var button = Get<GameObject>(prefab, "m_srcButton");
-			if (button.GetComponent<Button>() != null) return;
-			button.AddComponent<Image>();
-			button.AddComponent<Button>();
-			new GameObject("Label").AddComponent<TextMeshProUGUI>().transform.SetParent(button.transform, false);
-			Get<Transform>(prefab, "m_buttonParent").SetParent(Get<GameObject>(prefab, "m_buttonRoot").transform, false);
-			Get<Transform>(prefab, "m_buttonParent").gameObject.SetActive(true);
-		}
-
-		static void Set(object o, string field, object v) => o.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(o, v);
-		static T Get<T>(object o, string field) => (T)o.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(o);
 
 		List<string> Calls()
 		{

@@ -8,7 +8,7 @@ namespace Game.Tests.Multi
 	{
 		protected MultiTest() { ResponseCacheBase<CircleInfoCache>.Clean(); }
 
-		protected void Player(string name)
+		protected new void Player(string name)
 		{
 			SignIn(name);
 			Send(f => GameRequest.User.GetUserData(f, null, null));
