@@ -249,6 +249,7 @@ public class CharaEquip : MyPageSceneBase
         {
             // デフォルトモード
             if(sceneArg.ContainsKey("chara")) { charaId = (QmaEnums.CharaId)sceneArg["chara"]; }
+            if(sceneArg.ContainsKey("party")) { party = (bool)sceneArg["party"]; }
         }
 
         // おすすめ画面を非表示にしておく

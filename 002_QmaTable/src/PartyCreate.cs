@@ -89,6 +89,7 @@ public class PartyCreate : MyPageSceneBase {
 
 		// Must exist before onTapFeatureButton, which writes SelectFeature into it.
 		changeInfo = new ChangeInfo();
+		statusTable.Init();
 		// Builds the owned list before the deck, because preselecting in createDeck fires
 		// onTapDeckThumnail, which touches partyList.
 		onTapFeatureButton( QmaEnums.CharaFeature.Attack, false );

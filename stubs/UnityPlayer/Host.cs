@@ -38,6 +38,7 @@ namespace UnityPlayer
 				foreach (var f in t.GetFields(Statics).Where(f => f.FieldType == t && !f.IsInitOnly && !f.IsLiteral)) f.SetValue(null, null);
 			}
 			typeof(AbUtil).GetField("s_AssetBundleSavePathRoot", Statics).SetValue(null, null);
+			foreach (var f in typeof(Thumbnail.Factory).GetFields(Statics).Where(f => !f.IsLiteral)) f.SetValue(null, null);
 			typeof(Dialog.Button).GetField("m_bInitialized", Statics).SetValue(null, false);
 			AbSetup.ClearAbListVersion();
 			BootScene.UnloadTable();

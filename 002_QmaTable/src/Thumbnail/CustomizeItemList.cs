@@ -183,9 +183,7 @@ namespace Thumbnail
 
 			List<QmaAvatarPartsInstanceData> generateDataList = ResponseCacheBase<AvatarCache>.Instance.List;
 
-			// This predicate returns true only for parts that pass every check, so it removes the
-			// parts meant for display.
-			generateDataList.RemoveAll( (QmaAvatarPartsInstanceData _data) =>
+			generateDataList = generateDataList.FindAll( (QmaAvatarPartsInstanceData _data) =>
 				{
 					if( equippedList.Contains( _data.AvatarId ) )
 					{

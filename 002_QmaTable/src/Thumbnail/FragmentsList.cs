@@ -635,7 +635,9 @@ namespace Thumbnail
 			UnityAction<ulong> _onSelect, 
 			UnityAction<ulong> _onLongTap)
 		{
-			yield return null;
+			Initialize();
+			yield return CoGeneratePossessionsListForWeaponFragmentsCombineSozai();
+			yield return CoSelect(true, (_tapped, _serialIds) => _onSelect(_tapped != null ? _tapped.serialId : 0), _onLongTap);
 		}
 
 		/// <summary>

@@ -906,6 +906,28 @@ namespace Thumbnail
 			m_onExitComplete.Invoke();
 		}
 		/// <summary>
+		/// Shows the list until the exit button, or with _bTapEnds a tap, ends the choice, then hides it and
+		/// hands on the tapped thumbnail (null on exit) and the serials selected at that moment.
+		/// </summary>
+		protected IEnumerator CoSelect( bool _bTapEnds, UnityAction<ThumbnailBase, List<ulong>> _onEnd, UnityAction<ulong> _onLongTap )
+		{
+			bool			bExit	= false;
+			ThumbnailBase	tapped	= null;
+			onTapExit.AddListener( ()=> bExit = true );
+			if (_bTapEnds)
+			{
+				onTap.AddListener( ( ThumbnailBase _thumb )=> { tapped = _thumb; bExit = true; } );
+			}
+			onLongTap.AddListener( ( ThumbnailBase _thumb )=> _onLongTap( _thumb.serialId ) );
+			gameObject.SetActive( true );
+			yield return PlayIn();
+			yield return new WaitUntil( ()=> bExit );
+			List<ulong>	serialIds	= GetSelectedList().ConvertAll( ( ThumbnailBase _thumb )=> _thumb.serialId );
+			yield return PlayOut();
+			gameObject.SetActive( false );
+			_onEnd( tapped, serialIds );
+		}
+		/// <summary>
 		/// 終了完了時のイベントを設定する.
 		/// </summary>
 		/// <param name="_action"></param>

@@ -254,7 +254,9 @@ namespace Thumbnail
         /// <param name="_onLongTap">ロングタップ時</param>
         public IEnumerator CoSelectCombineBase(ulong _defaultSelectSerialId, UnityAction<ulong> _onSelect, UnityAction<ulong> _onLongTap)
         {
-            yield return null;
+            Initialize();
+            GeneratePossessionsListForCombineBase(_defaultSelectSerialId);
+            yield return CoSelect(true, (_tapped, _serialIds) => _onSelect(_serialIds.Count > 0 ? _serialIds[0] : 0), _onLongTap);
         }
 
         /// <summary>
@@ -311,7 +313,10 @@ namespace Thumbnail
         /// <param name="_onLongTap">ロングタップ時</param>
         public IEnumerator CoSelectCombineSozai(ulong _baseSerialId, List<ulong> _defaultSelectedSozaiList, int _maxSlectNum, UnityAction<List<ulong>> _onSelect, UnityAction<ulong> _onLongTap)
         {
-            yield return null;
+            Initialize();
+            SetSelectMaxNum(_maxSlectNum);
+            GeneratePossessionsListForCombineSozai(_baseSerialId, _defaultSelectedSozaiList);
+            yield return CoSelect(false, (_tapped, _serialIds) => _onSelect(_serialIds), _onLongTap);
         }
 
         /// <summary>
@@ -351,7 +356,9 @@ namespace Thumbnail
         /// <param name="_onLongTap">ロングタップ時</param>
         public IEnumerator CoSelectWeaponFragmentsCombineBase(ulong _defaultSelectSerialId, UnityAction<WeaponFragmentsCombineResult> _onSelect, UnityAction<ulong> _onLongTap)
         {
-            yield return null;
+            Initialize();
+            GeneratePossessionsListForWeaponFragmentsCombineBase(_defaultSelectSerialId);
+            yield return CoSelect(true, (_tapped, _serialIds) => _onSelect(new WeaponFragmentsCombineResult { serialId = _tapped != null ? _tapped.serialId : _defaultSelectSerialId, bCancel = _tapped == null }), _onLongTap);
         }
 
         #endregion

@@ -23,6 +23,8 @@ namespace GameServer
 			return r;
 		}
 
+		internal static long Holder(Dictionary<string, object> x) => x.TryGetValue("equip_chara_id", out var v) && v != null ? Convert.ToInt64(v) : -1;
+
 		[Command("character.Equip")]
 		static object Equip(Call c)
 		{
@@ -37,24 +39,24 @@ namespace GameServer
 			var fs = Enumerable.Range(1, 4).Select(i => c.Long("fragments" + i)).ToList();
 			var news = fs.Where(s => s != 0).Select(s => FragmentsCommands.Find(p, s)).ToList();
 			if (news.Select(f => f["serial_id"]).Distinct().Count() != news.Count) throw new CommandError("400", "CHR-002", "the same fragment twice");
-			foreach (var old in p.Weapons.Where(x => MasterRows.N(x, "equip_chara_id") == id || x == w))
+			foreach (var old in p.Weapons.Where(x => Holder(x) == id || x == w))
 			{
-				long holder = MasterRows.N(old, "equip_chara_id");
-				if (holder != 0 && holder != id) { var h = Find(p, holder); h["weapon"] = new Dictionary<string, object>(); charas.Add(h); }
-				old["equip_chara_id"] = 0L;
+				long holder = Holder(old);
+				if (holder >= 0 && holder != id) { var h = Find(p, holder); h["weapon"] = new Dictionary<string, object>(); charas.Add(h); }
+				old["equip_chara_id"] = -1L;
 				weapons.Add(old);
 			}
-			foreach (var old in p.Fragments.Where(x => MasterRows.N(x, "equip_chara_id") == id || news.Contains(x)))
+			foreach (var old in p.Fragments.Where(x => Holder(x) == id || news.Contains(x)))
 			{
-				long holder = MasterRows.N(old, "equip_chara_id");
-				if (holder != 0 && holder != id)
+				long holder = Holder(old);
+				if (holder >= 0 && holder != id)
 				{
 					var h = Find(p, holder);
 					h["fragments"] = ((h.TryGetValue("fragments", out var l) ? l as List<object> : null) ?? new List<object>())
 						.Where(e => MasterRows.N((Dictionary<string, object>)e, "serial_id") != MasterRows.N(old, "serial_id")).ToList();
 					charas.Add(h);
 				}
-				old["equip_chara_id"] = 0L;
+				old["equip_chara_id"] = -1L;
 				frags.Add(old);
 			}
 			if (w != null) w["equip_chara_id"] = id;
@@ -122,6 +124,10 @@ namespace GameServer
 			return s;
 		}
 
+		public static List<object> OpenScenarios(Call c, PlayerState p) =>
+			MasterRows.Rows(c, "ms_fragments").Where(f => MasterRows.N(f, "scenario_id") != 0 && p.Fragments.Any(x => MasterRows.N(x, "fragments_id") == MasterRows.N(f, "fragments_id")))
+				.Select(f => MasterRows.N(f, "scenario_id")).Distinct().Select(id => (object)Scenario(c, p, id)).ToList();
+
 		[Command("character.ReadScenario")]
 		static object ReadScenario(Call c)
 		{
@@ -143,7 +149,7 @@ namespace GameServer
 			var items = new List<object>();
 			foreach (var r in MasterRows.Rows(c, "ms_scenario_reward").Where(r => MasterRows.N(r, "scenario_id") == id))
 			{
-				long num = Math.Max(1, MasterRows.N(r, "exparam1"));
+				long num = MasterRows.N(r, "num");
 				rewards.Add(new Dictionary<string, object> { ["category"] = MasterRows.N(r, "category_type"), ["id"] = MasterRows.N(r, "category_id"), ["num"] = num, ["is_direct"] = 1L });
 				items.Add(ItemCommands.Add(p, MasterRows.N(r, "category_id"), num));
 			}

@@ -68,7 +68,7 @@ namespace GameServer
 		static void CheckFree(Dictionary<string, object> f)
 		{
 			if (MasterRows.N(f, "lock") == 1) throw new CommandError("400", "FRG-002", "fragment " + f["serial_id"] + " is locked");
-			if (MasterRows.N(f, "equip_chara_id") != 0) throw new CommandError("400", "FRG-003", "fragment " + f["serial_id"] + " is equipped");
+			if (CharacterCommands.Holder(f) >= 0) throw new CommandError("400", "FRG-003", "fragment " + f["serial_id"] + " is equipped");
 		}
 
 		static Dictionary<string, object> Serial(Dictionary<string, object> f) => new Dictionary<string, object> { ["serial_id"] = f["serial_id"] };
@@ -118,12 +118,14 @@ namespace GameServer
 			long rank = MasterRows.N(b, "rank");
 			if (rank >= 4) throw new CommandError("400", "FRG-007", "rank is at its cap");
 			var result = new Dictionary<string, object>();
-			long erase = c.Long("erase_serial_id"), item = c.Long("item_id"), num = c.Long("item_num");
+			long erase = c.Long("erase_serial_id"), item = c.Long("item_id"), num = c.Long("item_num"), up = 1, exp = 0;
 			if (erase != 0)
 			{
 				var m = Find(p, erase);
 				CheckFree(m);
 				if (erase == MasterRows.N(b, "serial_id") || MasterRows.N(m, "fragments_id") != MasterRows.N(b, "fragments_id")) throw new CommandError("400", "FRG-008", "material is not the same fragment");
+				up += MasterRows.N(m, "rank");
+				exp = MasterRows.N(m, "exp");
 				p.Fragments.Remove(m);
 				result["fragments"] = new Dictionary<string, object> { ["delete"] = new List<object> { Serial(m) } };
 			}
@@ -133,8 +135,8 @@ namespace GameServer
 				if (ItemCommands.Count(p, item) < num) throw new CommandError("400", "ITM-001", "not enough item " + item);
 				result["item"] = new Dictionary<string, object> { ["update"] = new List<object> { ItemCommands.Add(p, item, -num) } };
 			}
-			b["rank"] = rank + 1;
-			Grow(c, b, 0);
+			b["rank"] = Math.Min(4, rank + up);
+			Grow(c, b, exp);
 			var frags = result.TryGetValue("fragments", out var fr) ? (Dictionary<string, object>)fr : (Dictionary<string, object>)(result["fragments"] = new Dictionary<string, object>());
 			frags["update"] = new List<object> { b };
 			result["user_data"] = p.UserData();

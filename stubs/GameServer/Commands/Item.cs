@@ -17,5 +17,12 @@ namespace GameServer
 			item["num"] = System.Math.Max(0, MasterRows.N(item, "num") + num);
 			return item;
 		}
+
+		[Extend("user.GetUserData")]
+		static void UserDataItems(Call c, Dictionary<string, object> r)
+		{
+			r["item"] = new Dictionary<string, object> { ["refresh"] = c.Player.Items.Cast<object>().ToList() };
+			r["avatar"] = new Dictionary<string, object> { ["refresh"] = (c.Player.Extra.TryGetValue("avatar", out var a) ? a as List<object> : null) ?? new List<object>() };
+		}
 	}
 }

@@ -42,6 +42,7 @@ namespace GameServer
 			r["tutorial"] = p.Tutorial();
 			r["character"] = new Dictionary<string, object> { ["refresh"] = p.Characters.ToList<object>() };
 			r["fragments"] = new Dictionary<string, object> { ["refresh"] = p.Fragments.ToList<object>() };
+			r["scenario"] = new Dictionary<string, object> { ["refresh"] = CharacterCommands.OpenScenarios(c, p) };
 			return r;
 		}
 

@@ -10,11 +10,15 @@ namespace GameServer
 		public static Dictionary<string, object> Find(PlayerState p, long serial) =>
 			p.Weapons.FirstOrDefault(w => MasterRows.N(w, "serial_id") == serial) ?? throw new CommandError("400", "WPN-001", "no weapon " + serial);
 
-		static void CheckFree(Dictionary<string, object> w)
+		static Action<Dictionary<string, object>> CheckFree(PlayerState p) => w =>
 		{
 			if (MasterRows.N(w, "lock") == 1) throw new CommandError("400", "WPN-002", "weapon " + w["serial_id"] + " is locked");
-			if (MasterRows.N(w, "equip_chara_id") != 0) throw new CommandError("400", "WPN-003", "weapon " + w["serial_id"] + " is equipped");
-		}
+			if (p.Characters.Any(ch => ch.TryGetValue("weapon", out var e) && MasterRows.N(e as Dictionary<string, object>, "serial_id") == MasterRows.N(w, "serial_id")))
+				throw new CommandError("400", "WPN-003", "weapon " + w["serial_id"] + " is equipped");
+		};
+
+		[Extend("user.GetUserData")]
+		static void UserDataWeapons(Call c, Dictionary<string, object> r) => r["weapon"] = new Dictionary<string, object> { ["refresh"] = c.Player.Weapons.ToList<object>() };
 
 		static List<object> Serials(IEnumerable<Dictionary<string, object>> list) => list.Select(w => (object)new Dictionary<string, object> { ["serial_id"] = w["serial_id"] }).ToList();
 
@@ -35,7 +39,7 @@ namespace GameServer
 			var ids = c.List("erase_serial_id").Select(o => Convert.ToInt64(o)).ToList();
 			if (ids.Count == 0 || ids.Contains(baseId) || ids.Distinct().Count() != ids.Count) throw new CommandError("400", "WPN-004", "bad materials");
 			var mats = ids.Select(s => Find(p, s)).ToList();
-			mats.ForEach(CheckFree);
+			mats.ForEach(CheckFree(p));
 			long cost = FuseCost(MasterRows.N(b, "level"), mats.Select(m => MasterRows.N(m, "level")));
 			if (p.Magica < cost) throw new CommandError("400", "WPN-005", "not enough magica");
 			p.Magica -= cost;
@@ -57,7 +61,7 @@ namespace GameServer
 			var ids = c.List("serial_id").Select(o => Convert.ToInt64(o)).ToList();
 			if (ids.Count == 0 || ids.Distinct().Count() != ids.Count) throw new CommandError("400", "WPN-006", "bad sell list");
 			var sold = ids.Select(s => Find(p, s)).ToList();
-			sold.ForEach(CheckFree);
+			sold.ForEach(CheckFree(p));
 			long magica = sold.Sum(w => MasterRows.N(MasterRows.Row(c, "ms_weapon", "weapon_id", MasterRows.N(w, "weapon_id")), "sell"));
 			foreach (var w in sold) p.Weapons.Remove(w);
 			p.Magica += magica;
@@ -72,6 +76,8 @@ namespace GameServer
 			return new Dictionary<string, object> { ["lock"] = w["lock"], ["weapon"] = new Dictionary<string, object> { ["update"] = new List<object> { w } } };
 		}
 
+		static readonly long[] SkillCost = { 3000, 5000, 10000, 20000, 40000, 60000 };
+
 		[Command("weapon.AddSkill")]
 		static object AddSkill(Call c)
 		{
@@ -81,8 +87,11 @@ namespace GameServer
 			int pos = c.Int("pos");
 			var skills = w.TryGetValue("skill", out var s) && s is List<object> l ? l : new List<object>();
 			if (pos < 1 || pos > Math.Max(MasterRows.N(w, "max_skill"), 1)) throw new CommandError("400", "WPN-007", "no slot " + pos);
-			if (MasterRows.N(f, "lock") == 1 || MasterRows.N(f, "equip_chara_id") != 0) throw new CommandError("400", "FRG-002", "fragment is locked or equipped");
+			if (MasterRows.N(f, "lock") == 1 || f.TryGetValue("equip_chara_id", out var e) && e != null && Convert.ToInt64(e) >= 0) throw new CommandError("400", "FRG-002", "fragment is locked or equipped");
 			long skill = MasterRows.N(MasterRows.Row(c, "ms_fragments", "fragments_id", MasterRows.N(f, "fragments_id")), "skill_id");
+			long cost = SkillCost[Math.Min(skills.Count, SkillCost.Length - 1)];
+			if (p.Magica < cost) throw new CommandError("400", "WPN-005", "not enough magica");
+			p.Magica -= cost;
 			while (skills.Count < pos) skills.Add(new Dictionary<string, object> { ["skill_id"] = 0L });
 			skills[pos - 1] = new Dictionary<string, object> { ["skill_id"] = skill };
 			w["skill"] = skills;
@@ -91,6 +100,7 @@ namespace GameServer
 			{
 				["weapon"] = new Dictionary<string, object> { ["update"] = new List<object> { w } },
 				["fragments"] = new Dictionary<string, object> { ["delete"] = new List<object> { new Dictionary<string, object> { ["serial_id"] = f["serial_id"] } } },
+				["user_data"] = p.UserData(),
 			};
 		}
 	}

@@ -202,13 +202,16 @@ namespace UnityEngine
 		}
 		public static void UnloadAllAssetBundles(bool unloadAllObjects) { lock (s_Loaded) { foreach (var b in s_Loaded) b.m_Destroyed = true; s_Loaded.Clear(); } }
 
-		public bool Contains(string name) => m_Names.Contains((name ?? "").ToLowerInvariant()) || AssetFiles.ResolveAsset(name) != null;
+		public bool Contains(string name) => m_Names.Contains((name ?? "").ToLowerInvariant()) || AssetFiles.ResolveAsset(name) != null || Supplied(name) != null;
+		static Action<GameObject> Supplied(string name) => EngineLoop.Prefabs.FirstOrDefault(p => (name ?? "").Replace('\\', '/').EndsWith(p.Key, StringComparison.OrdinalIgnoreCase)).Value;
 		public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
 		public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
 		public Object LoadAsset(string name, Type type)
 		{
 			if (m_Destroyed) throw new InvalidOperationException("The AssetBundle has been unloaded");
-			return AssetFiles.Load(AssetFiles.ResolveAsset(name), type, Path.GetFileNameWithoutExtension(name ?? ""));
+			var o = AssetFiles.Load(AssetFiles.ResolveAsset(name), type, Path.GetFileNameWithoutExtension(name ?? ""));
+			if (o is GameObject go) Supplied(name)?.Invoke(go);
+			return o;
 		}
 		public AssetBundleRequest LoadAssetAsync(string name) => LoadAssetAsync(name, typeof(Object));
 		public AssetBundleRequest LoadAssetAsync<T>(string name) => LoadAssetAsync(name, typeof(T));

@@ -17,7 +17,9 @@ namespace UnityEngine
 			for (int i = 0; i < maxFrames; i++) { if (cond()) return true; Engine.Frame(); }
 			return cond();
 		}
-		public static void Reset() => Engine.Reset();
+		public static void Reset() { Added = null; Prefabs.Clear(); Engine.Reset(); }
+		public static Action<Component> Added;
+		public static readonly Dictionary<string, Action<GameObject>> Prefabs = new Dictionary<string, Action<GameObject>>();
 	}
 
 	static class Engine
@@ -170,6 +172,7 @@ namespace UnityEngine
 			var c = CreateComponent(go, type);
 			go.m_Components.Add(c);
 			Placeholders.Fill(c, depth);
+			EngineLoop.Added?.Invoke(c);
 			if (c is MonoBehaviour mb && go.activeInHierarchy) Wake(mb);
 			return c;
 		}
@@ -346,7 +349,7 @@ namespace UnityEngine
 			switch (c.m_Wait)
 			{
 				case WaitForSeconds _: return Time.s_Time + 1e-9 >= c.m_WaitUntil;
-				case CustomYieldInstruction y: return !y.keepWaiting;
+				case CustomYieldInstruction y: try { return !y.keepWaiting; } catch (Exception e) { Report(e); c.m_Done = true; return false; }
 				case Coroutine w: return w.m_Done;
 				case AsyncOperation op: return op.isDone;
 				default: return Time.s_Frame >= c.m_ResumeFrame;
@@ -374,7 +377,7 @@ namespace UnityEngine
 				{
 					case WaitForSeconds w: c.m_WaitUntil = Time.s_Time + w.m_Seconds; return;
 					case WaitForEndOfFrame _: c.m_EndOfFrame = true; return;
-					case CustomYieldInstruction cy: if (cy.keepWaiting) return; break;
+					case CustomYieldInstruction cy: try { if (cy.keepWaiting) return; } catch (Exception e) { Report(e); c.m_Done = true; } break;
 					case Coroutine co: if (!co.m_Done) return; break;
 					case AsyncOperation op: if (!op.isDone) return; break;
 					case IEnumerator e: c.m_Stack.Push(e); break;

@@ -1,0 +1,100 @@
+using System.Collections.Generic;
+using System.Linq;
+using Thumbnail;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Game.Tests.Fragments
+{
+	/// <summary>The enhance and limit break screens: the gauge and status prefabs they instantiate, the thumbnails' elements, lists added by code without prefab references; fragments and items owned through the server.</summary>
+	public abstract class EnhanceTest : FragmentsTest
+	{
+		protected EnhanceTest()
+		{
+			EngineLoop.Prefabs["SceneData/Common/ExpGauge.prefab"] = go => go.AddComponent<QMAGaugeExp>();
+			EngineLoop.Prefabs["SceneData/MyPage/afterStatus.prefab"] = StatusLayout;
+			EngineLoop.Added = c => { if (c is ThumbnailListBase) foreach (var f in new[] { "m_assetSortMenu", "m_assetSortFilterButton", "m_assetCycleButton" }) Set(c, f, null); };
+			EngineLoop.Prefabs["SceneData/Common/Thumbnail/ItemThumbnail.prefab"] = Elements;
+			Elements((GameObject)typeof(Factory).GetMethod("GetObjCacheFragments", Any).Invoke(null, null));
+		}
+
+		/// <summary>What a thumbnail prefab holds: its select, lock, new, disable and alert elements, the select marker's number text.</summary>
+		static void Elements(GameObject prefab)
+		{
+			foreach (var t in new[] { typeof(ElementSelect), typeof(ElementLock), typeof(ElementNew), typeof(ElementDisable), typeof(ElementAlert) })
+				new GameObject(t.Name, t).transform.SetParent(prefab.transform, false);
+			var select = prefab.GetComponentInChildren<ElementSelect>(true);
+			var number = new GameObject("Text Number", typeof(TextMeshProUGUI));
+			number.transform.SetParent(select.transform, false);
+			Set(select, "m_textNumber", new[] { number.GetComponent<TextMeshProUGUI>() });
+		}
+
+		/// <summary>What the status prefab holds: a grid of rows; the stat row, skill row and change row templates with their texts, icon and arrow.</summary>
+		static void StatusLayout(GameObject prefab)
+		{
+			prefab.AddComponent<GridLayoutGroup>();
+			var status = prefab.AddComponent<AfterStatus>();
+			foreach (var (row, parts) in new[] { ("m_paramObj", "Text_name Text_now Text_after icon arrow colon"), ("m_skillObj", "Text_name Text_after arrow"), ("m_changeObj", "Text_name Text_after arrow") })
+				foreach (var name in parts.Split(' '))
+				{
+					var part = name.StartsWith("Text") ? new GameObject(name, typeof(TextMeshProUGUI)) : name == "icon" ? new GameObject(name, typeof(Image)) : new GameObject(name);
+					part.transform.SetParent(Get<GameObject>(status, row).transform, false);
+				}
+		}
+
+		/// <summary>Opens the screen (with the arguments a caller passes) and what its scene file holds: panels shown, the limit break's item row template; once its list is there.</summary>
+		protected T OpenScreen<T>(System.Collections.Hashtable args = null) where T : MyPageSceneBase
+		{
+			SceneContent(typeof(T).Name, root =>
+			{
+				var screen = root.GetComponent<T>();
+				foreach (var f in new[] { "m_baseListRect", "m_combineUI", "m_combineButton", "m_afterStatusRoot", "m_gaugeRoot" }) Get<Component>(screen, f).gameObject.SetActive(true);
+				if (screen is FragmentsComposition) Get<Component>(screen, "m_itemList").gameObject.SetActive(true);
+				else Get<GameObject>(screen, "m_itemTypeObj").AddComponent<FragmentsLimitBreakItemInfo>();
+			});
+			var scene = Open<T>(typeof(T).Name, args);
+			Until(() => Thumbs(scene).Length > 0);
+			Frames(10);
+			return scene;
+		}
+
+		protected static ThumbnailBase[] Thumbs(Component scene) => Get<RectTransform>(scene, "m_baseListRect").GetComponentsInChildren<ThumbnailBase>(true);
+		protected static ThumbnailBase Thumb(Component scene, ulong serial) => Thumbs(scene).Single(t => t.serialId == serial && t.kind == ThumbnailBase.Kind.Fragments);
+		protected static ThumbnailBase ItemThumb(Component scene, uint item) => Thumbs(scene).Single(t => t.itemId == item && t.kind == ThumbnailBase.Kind.Item);
+		protected static bool Interactable(ThumbnailBase t) => Get<LongTapButton>(t, "m_button").interactable;
+
+		/// <summary>A tap on the thumbnail, then the list rebuilt for the next step.</summary>
+		protected static void Tap(ThumbnailBase t)
+		{
+			Click(Get<LongTapButton>(t, "m_button"));
+			Frames(10);
+		}
+
+		protected static ExecutionButton Decide(Component scene) => Get<ExecutionButton>(scene, "m_combineButton");
+
+		/// <summary>The decide button pressed; the confirmation dialog once its buttons are in.</summary>
+		protected static Dialog Confirm(Component scene)
+		{
+			Click(Decide(scene).Button);
+			Frames(3);
+			return TopDialog();
+		}
+		protected static Button DialogButton(string label) => TopDialog().GetComponentsInChildren<Button>().First(b => b.GetComponentsInChildren<TMP_Text>().Any(t => t.text == label));
+
+		protected Dictionary<string, object> Fragment(long serial, long id, long level = 1, long rank = 0, long exp = 0, bool locked = false)
+		{
+			var m = Master.FragmentsAccessor.Find((uint)id);
+			var f = new Dictionary<string, object> { ["serial_id"] = serial, ["fragments_id"] = id, ["level"] = level, ["rank"] = rank, ["exp"] = exp, ["atk"] = (long)m.min_atk, ["def"] = (long)m.min_def, ["lock"] = locked ? 1L : 0L, ["get_date"] = "2026-01-01 00:00:00" };
+			Player.Fragments.Add(f);
+			return f;
+		}
+
+		protected void Item(long id, long num) => Player.Items.Add(new Dictionary<string, object> { ["item_id"] = id, ["num"] = num });
+
+		protected void Refresh()
+		{
+			Send(f => GameRequest.User.GetUserData(f, null, null));
+		}
+	}
+}
