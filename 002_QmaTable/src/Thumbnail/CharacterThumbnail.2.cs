@@ -822,6 +822,7 @@ namespace Thumbnail
 					{
 						selected = false;
 						SetInteractableInner(false);
+						bISel = false;
 						AddAlert(ElementAlert.Alert.Locked);
 					}
 					else

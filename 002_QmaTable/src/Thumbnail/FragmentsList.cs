@@ -637,7 +637,7 @@ namespace Thumbnail
 		{
 			Initialize();
 			yield return CoGeneratePossessionsListForWeaponFragmentsCombineSozai();
-			yield return CoSelect(true, (_tapped, _serialIds) => _onSelect(_tapped != null ? _tapped.serialId : 0), _onLongTap);
+			yield return CoSelect(false, (_tapped, _serialIds) => _onSelect(_serialIds.Count > 0 ? _serialIds[0] : 0), _onLongTap);
 		}
 
 		/// <summary>

@@ -540,6 +540,7 @@ namespace Thumbnail
 					{
 						selected = false;
 						SetInteractableInner(false);
+						interactable = false;
 
 						
 						AddAlert(ElementAlert.Alert.Locked);

@@ -88,7 +88,10 @@ namespace GameServer
 			var skills = w.TryGetValue("skill", out var s) && s is List<object> l ? l : new List<object>();
 			if (pos < 1 || pos > Math.Max(MasterRows.N(w, "max_skill"), 1)) throw new CommandError("400", "WPN-007", "no slot " + pos);
 			if (MasterRows.N(f, "lock") == 1 || f.TryGetValue("equip_chara_id", out var e) && e != null && Convert.ToInt64(e) >= 0) throw new CommandError("400", "FRG-002", "fragment is locked or equipped");
-			long skill = MasterRows.N(MasterRows.Row(c, "ms_fragments", "fragments_id", MasterRows.N(f, "fragments_id")), "skill_id");
+			var slots = MasterRows.Rows(c, "ms_fragments_weapon_slot").Where(r => MasterRows.N(r, "fragments_id") == MasterRows.N(f, "fragments_id")).ToList();
+			long roll = new Random().Next((int)Math.Max(1, slots.Sum(r => MasterRows.N(r, "prob"))));
+			var drawn = slots.FirstOrDefault(r => (roll -= MasterRows.N(r, "prob")) < 0);
+			long skill = drawn != null ? MasterRows.N(drawn, "skill_id") : MasterRows.N(MasterRows.Row(c, "ms_fragments", "fragments_id", MasterRows.N(f, "fragments_id")), "skill_id");
 			long cost = SkillCost[Math.Min(skills.Count, SkillCost.Length - 1)];
 			if (p.Magica < cost) throw new CommandError("400", "WPN-005", "not enough magica");
 			p.Magica -= cost;
