@@ -43,10 +43,24 @@ namespace Game.Tests.Fragments
 			Refresh();
 			Load("SystemTopUI");
 			SceneContent("FragmentsStory", Layout);
+			SceneContent("Story", Game.Tests.Story.StoryTest.Content);
 			var story = Open<FragmentsStory>("FragmentsStory", new Hashtable { ["chara"] = QmaEnums.CharaId.Kaile });
 			Until(() => Get<List<GameObject>>(story, "m_NodeObj") != null);
 			Click(Tabs(story)[tab].GetComponent<Button>());
 			return story;
+		}
+
+		/// <summary>Taps the story's messages on until the Story scene has closed the n-th time; what they showed.</summary>
+		static List<string> PlayThrough(int n)
+		{
+			var shown = new List<string>();
+			Until(() =>
+			{
+				var play = Object.FindObjectOfType<global::Story>();
+				if (play != null && Time.frameCount % 10 == 0) { shown.Add(Get<Text>(Get<StoryMessageBox>(play, "m_messageBox"), "m_message").text); Click(Get<Button>(play, "m_messegeNextButton")); }
+				return UnityPlayer.Host.Scenes.Count(x => x == "unload Story") == n;
+			});
+			return shown;
 		}
 
 		static GameObject[] Tabs(FragmentsStory story) => Get<GameObject[]>(story, "m_tagGroupObjs");
@@ -70,7 +84,7 @@ namespace Game.Tests.Fragments
 			Click(Action(Row(story, "The ribbon's promise"), "Button_saisei"));
 			Until(() => Count("character.ReadScenario") == 1);
 			Assert.Equal(1L, Player.Scenarios.Single()["read"]);
-			Until(() => UnityPlayer.Host.Scenes.Contains("unload Story"));
+			Assert.Contains("このリボン、覚えてる？", PlayThrough(1));
 			Until(() => Shown(Row(story, "The ribbon's promise"), "Button_uketori"));
 			Assert.Equal("The ribbon's promise", Rows(story)[0].GetComponentInChildren<TextMeshProUGUI>().text);
 			Click(Action(Row(story, "The ribbon's promise"), "Button_uketori"));
@@ -85,7 +99,7 @@ namespace Game.Tests.Fragments
 			Assert.False(Shown(read, "Button_saisei"));
 			Assert.False(Badge(story, 2));
 			Click(Action(read, "Button_saisei_clear"));
-			Until(() => UnityPlayer.Host.Scenes.Count(x => x == "unload Story") == 2);
+			PlayThrough(2);
 			Assert.Equal(1, Count("character.ReadScenario"));
 		}
 

@@ -29,7 +29,7 @@ namespace Game.Tests.Story
 		protected StoryTest() { SceneContent("Story", Content); }
 
 		/// <summary>What the Story scene file holds besides its root component: the argument converter's word tables.</summary>
-		static void Content(GameObject root)
+		internal static void Content(GameObject root)
 		{
 			var story = root.GetComponent<global::Story>();
 			var box = Get<StoryMessageBox>(story, "m_messageBox");
