@@ -1,0 +1,162 @@
+using System.Collections.Generic;
+using System.Linq;
+using Game.Tests.Characters;
+using Thumbnail;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests.Fragments
+{
+	/// <summary>My Page with its scene content, the fragment detail opened from the equip screen, the screens its buttons lead to.</summary>
+	public class DetailButtonsTests : CharactersTest
+	{
+		public DetailButtonsTests()
+		{
+			StopOnException = false;
+			foreach (var b in new[] { "home", "party", "labo", "market", "gacha", "mission" }) Child<RectTransform>(Get<Component>(SingletonBehaviour<FooterMenu>.Instance, b), "Cursol");
+			var common = SceneManager.GetSceneByName("common").GetRootGameObjects()[0];
+			if (SingletonBehaviour<TransitWindow>.Instance == null) common.AddComponent<TransitWindow>();
+			foreach (var f in new[] { "dialogWindowPrefab", "fullScreenPrefab" })
+			{
+				var w = Get<WebviewWindow>(SingletonBehaviour<WebviewManager>.Instance, f);
+				foreach (var c in new Component[] { Get<Toggle>(w, "check"), Get<Button>(w, "closeCorner") })
+				{
+					var g = new GameObject(c.name + "Root");
+					g.transform.SetParent(w.transform, false);
+					c.transform.SetParent(g.transform, false);
+					c.gameObject.SetActive(true);
+				}
+			}
+			SceneContent("MyPage", root => new GameObject("unit").AddComponent<QmaAvatarGameUnit>().transform.SetParent(root.GetComponent<global::MyPage>().m_avatarUnitCopyObj.transform, false));
+			SceneContent("LoginBonusListType", root =>
+			{
+				var item = Get<GameObject>(root.GetComponent<LoginBonusListType>(), "m_listItemObject").AddComponent<LoginBonusListPrefub>();
+				Get<GameObject>(item, "m_itemObject").AddComponent<Image>();
+			});
+			SceneContent("FragmentsDetials", root =>
+			{
+				var detail = root.AddComponent<FragmentsDetails>();
+				detail.m_rewardTextObj.AddComponent<FragmentsDetailsRewardPanel>();
+			});
+			EngineLoop.Prefabs["FragmentsThumbnail_L.prefab"] = go => { Elements(go); go.AddComponent<FragmentsThumbnail>(); };
+			EngineLoop.Prefabs["SceneData/Common/ExpGauge.prefab"] = go => go.AddComponent<QMAGaugeExp>();
+			EngineLoop.Prefabs["SceneData/MyPage/afterStatus.prefab"] = StatusLayout;
+			foreach (var t in new[] { "FragmentsComposition", "FragmentsLimitBreak" })
+				SceneContent(t, root =>
+				{
+					var screen = root.GetComponent<MyPageSceneBase>();
+					foreach (var f in new[] { "m_baseListRect", "m_combineUI", "m_combineButton", "m_afterStatusRoot", "m_gaugeRoot" }) Get<Component>(screen, f).gameObject.SetActive(true);
+					if (screen is FragmentsComposition) Get<Component>(screen, "m_itemList").gameObject.SetActive(true);
+					else Get<GameObject>(screen, "m_itemTypeObj").AddComponent<FragmentsLimitBreakItemInfo>();
+				});
+		}
+
+		/// <summary>What a thumbnail prefab holds: its select, lock, new, disable and alert elements, the select marker's number.</summary>
+		static void Elements(GameObject prefab)
+		{
+			foreach (var t in new[] { typeof(ElementSelect), typeof(ElementLock), typeof(ElementNew), typeof(ElementDisable), typeof(ElementAlert) })
+				new GameObject(t.Name, t).transform.SetParent(prefab.transform, false);
+			var select = prefab.GetComponentInChildren<ElementSelect>(true);
+			Set(select, "m_textNumber", new[] { Child<TextMeshProUGUI>(select, "Text Number") });
+		}
+
+		/// <summary>What the status prefab holds: a grid of rows; the stat row, skill row and change row templates with their texts, icon and arrow.</summary>
+		static void StatusLayout(GameObject prefab)
+		{
+			prefab.AddComponent<GridLayoutGroup>();
+			var status = prefab.AddComponent<AfterStatus>();
+			foreach (var (row, parts) in new[] { ("m_paramObj", "Text_name Text_now Text_after icon arrow colon"), ("m_skillObj", "Text_name Text_after arrow"), ("m_changeObj", "Text_name Text_after arrow") })
+				foreach (var name in parts.Split(' '))
+				{
+					var part = name.StartsWith("Text") ? new GameObject(name, typeof(TextMeshProUGUI)) : name == "icon" ? new GameObject(name, typeof(Image)) : new GameObject(name);
+					part.transform.SetParent(Get<GameObject>(status, row).transform, false);
+				}
+		}
+
+		/// <summary>A scene whose file names its root component otherwise (FragmentsDetials holds FragmentsDetails) gets its root object here.</summary>
+		protected override void Loaded(Scene s)
+		{
+			if (s.GetRootGameObjects().Length == 0 && Fill.ContainsKey(s.name)) SceneManager.MoveGameObjectToScene(new GameObject(s.name), s);
+			base.Loaded(s);
+		}
+
+		static string State(global::MyPage page) => Get<FSM.StateMachine>(page, "m_fsm").GetState().name;
+
+		/// <summary>My Page's first visit with its start-up events closed, then its fragments button, the character, the long tap on the equipped fragment.</summary>
+		FragmentsDetails DetailFromEquip(ulong serial)
+		{
+			Set(typeof(global::MyPage), "m_myPageApiLastCallSuccsessDateTime", new System.DateTime());
+			SceneManager.LoadSceneAsync("MyPage", LoadSceneMode.Additive);
+			var page = Find<global::MyPage>();
+			Click(Find<WebviewWindow>(w => Get<TextMeshProUGUI>(w, "title").text == "Beginner missions").Close);
+			Click(Get<Button>(Find<DialogMetis>(), "close"));
+			var lb = Find<LoginBonusListType>();
+			Until(() => Get<List<GameObject>>(lb, "m_bonusItemList").Count > 0);
+			Frames(2);
+			Click(Get<Button>(lb, "m_nextButton"));
+			Click(Get<Button>(lb, "m_nextButton"));
+			Find<TransitSettingWindow>().CloseAction();
+			Click(Find<WebviewWindow>(w => Get<TextMeshProUGUI>(w, "title").text == "オススメ情報").Close);
+			Until(() => State(page) == "Main");
+			Frames(5);
+
+			Click(Get<Button>(page, "m_buttonCharaEquip"));
+			var list = Find<CharaList>();
+			Until(() => Get<RectTransform>(list, "m_listRoot").GetComponentsInChildren<CharacterThumbnail>().Length > 0);
+			Tap(Get<RectTransform>(list, "m_listRoot").GetComponentsInChildren<CharacterThumbnail>().Single(t => t.charaId == QmaEnums.CharaId.Serious));
+			var equip = Find<CharaEquip>();
+			FragmentsThumbnail thumb = null;
+			Until(() => (thumb = Get<RectTransform>(equip, "cardRoot").GetComponentsInChildren<FragmentsThumbnail>().FirstOrDefault(t => t.serialId == serial)) != null);
+			Frames(5);
+			Get<LongTapButton>(thumb, "m_button").onLongTap.Invoke();
+			var detail = Find<FragmentsDetails>();
+			Until(() => Get<Button>(detail, "m_compositionButton").interactable);
+			return detail;
+		}
+
+		/// <summary>A fragment equipped on Serious and another one free; the detail of the equipped one, opened from My Page.</summary>
+		FragmentsDetails Equipped(out ulong serial, out ulong other)
+		{
+			var frag = Fragment(10101);
+			other = (ulong)(long)Fragment(10101)["serial_id"];
+			frag["equip_chara_id"] = 1L;
+			Player.Characters[1]["fragments"] = new List<object> { new Dictionary<string, object> { ["slot"] = 1L, ["serial_id"] = frag["serial_id"] } };
+			Refresh();
+			return DetailFromEquip(serial = (ulong)(long)frag["serial_id"]);
+		}
+
+		/// <summary>My Page has closed the equip screen's stack (detail, equip, list) and opened the screen with the fragment as base, at its materials.</summary>
+		static T Transited<T>(ulong serial) where T : MyPageSceneBase
+		{
+			var scene = Find<T>();
+			Until(() => Get<RectTransform>(scene, "m_baseListRect").GetComponentsInChildren<ThumbnailBase>(true).Length > 0);
+			Assert.Equal(serial, Get<QmaFragmentsData>(scene, "m_baseFragmentsData").SerialId);
+			Assert.Equal(scene.parentScene, Find<global::MyPage>());
+			Assert.Equal("SubScene", State(Find<global::MyPage>()));
+			Assert.Equal(new[] { "load CharaList", "load CharaEquip", "load FragmentsDetials", "unload FragmentsDetials", "unload CharaEquip", "unload CharaList", "load " + typeof(T).Name }, UnityPlayer.Host.Scenes.SkipWhile(x => x != "load CharaList"));
+			Assert.All(Errors, e => Assert.Contains("CoSetZoomFragmentsImage", e));
+			return scene;
+		}
+
+		[Fact]
+		public void Composition_OnTheDetailFromTheEquipScreen_GoesThroughMyPageToEnhanceWithThatBase()
+		{
+			var detail = Equipped(out var serial, out var other);
+			Click(Get<Button>(detail, "m_compositionButton"));
+			var scene = Transited<FragmentsComposition>(serial);
+			Assert.Equal(new[] { other }, Get<RectTransform>(scene, "m_baseListRect").GetComponentsInChildren<FragmentsThumbnail>(true).Select(t => t.serialId));
+		}
+
+		[Fact]
+		public void LimitBreak_OnTheDetailFromTheEquipScreen_GoesThroughMyPageToLimitBreakWithThatBase()
+		{
+			var detail = Equipped(out var serial, out var other);
+			Click(Get<Button>(detail, "m_limitBreakButton"));
+			var scene = Transited<FragmentsLimitBreak>(serial);
+			Assert.Contains(other, Get<RectTransform>(scene, "m_baseListRect").GetComponentsInChildren<FragmentsThumbnail>(true).Select(t => t.serialId));
+		}
+	}
+}
