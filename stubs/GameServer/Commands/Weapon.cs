@@ -87,7 +87,7 @@ namespace GameServer
 			int pos = c.Int("pos");
 			var skills = w.TryGetValue("skill", out var s) && s is List<object> l ? l : new List<object>();
 			if (pos < 1 || pos > Math.Max(MasterRows.N(w, "max_skill"), 1)) throw new CommandError("400", "WPN-007", "no slot " + pos);
-			if (MasterRows.N(f, "lock") == 1 || f.TryGetValue("equip_chara_id", out var e) && e != null && Convert.ToInt64(e) >= 0) throw new CommandError("400", "FRG-002", "fragment is locked or equipped");
+			if (MasterRows.N(f, "lock") == 1 || CharacterCommands.Holder(f) >= 0) throw new CommandError("400", "FRG-002", "fragment is locked or equipped");
 			var slots = MasterRows.Rows(c, "ms_fragments_weapon_slot").Where(r => MasterRows.N(r, "fragments_id") == MasterRows.N(f, "fragments_id")).ToList();
 			long roll = new Random().Next((int)Math.Max(1, slots.Sum(r => MasterRows.N(r, "prob"))));
 			var drawn = slots.FirstOrDefault(r => (roll -= MasterRows.N(r, "prob")) < 0);

@@ -17,25 +17,7 @@ namespace Game.Tests.Fragments
 		{
 			StopOnException = false;
 			foreach (var b in new[] { "home", "party", "labo", "market", "gacha", "mission" }) Child<RectTransform>(Get<Component>(SingletonBehaviour<FooterMenu>.Instance, b), "Cursol");
-			var common = SceneManager.GetSceneByName("common").GetRootGameObjects()[0];
-			if (SingletonBehaviour<TransitWindow>.Instance == null) common.AddComponent<TransitWindow>();
-			foreach (var f in new[] { "dialogWindowPrefab", "fullScreenPrefab" })
-			{
-				var w = Get<WebviewWindow>(SingletonBehaviour<WebviewManager>.Instance, f);
-				foreach (var c in new Component[] { Get<Toggle>(w, "check"), Get<Button>(w, "closeCorner") })
-				{
-					var g = new GameObject(c.name + "Root");
-					g.transform.SetParent(w.transform, false);
-					c.transform.SetParent(g.transform, false);
-					c.gameObject.SetActive(true);
-				}
-			}
-			SceneContent("MyPage", root => new GameObject("unit").AddComponent<QmaAvatarGameUnit>().transform.SetParent(root.GetComponent<global::MyPage>().m_avatarUnitCopyObj.transform, false));
-			SceneContent("LoginBonusListType", root =>
-			{
-				var item = Get<GameObject>(root.GetComponent<LoginBonusListType>(), "m_listItemObject").AddComponent<LoginBonusListPrefub>();
-				Get<GameObject>(item, "m_itemObject").AddComponent<Image>();
-			});
+			MyPage.MyPageHubTests.MyPageLayout(Fill);
 			SceneContent("FragmentsDetials", root =>
 			{
 				var detail = root.AddComponent<FragmentsDetails>();

@@ -82,14 +82,6 @@ namespace Game.Tests.Fragments
 		}
 		protected static Button DialogButton(string label) => TopDialog().GetComponentsInChildren<Button>().First(b => b.GetComponentsInChildren<TMP_Text>().Any(t => t.text == label));
 
-		protected Dictionary<string, object> Fragment(long serial, long id, long level = 1, long rank = 0, long exp = 0, bool locked = false)
-		{
-			var m = Master.FragmentsAccessor.Find((uint)id);
-			var f = new Dictionary<string, object> { ["serial_id"] = serial, ["fragments_id"] = id, ["level"] = level, ["rank"] = rank, ["exp"] = exp, ["atk"] = (long)m.min_atk, ["def"] = (long)m.min_def, ["lock"] = locked ? 1L : 0L, ["get_date"] = "2026-01-01 00:00:00" };
-			Player.Fragments.Add(f);
-			return f;
-		}
-
 		protected void Item(long id, long num) => Player.Items.Add(new Dictionary<string, object> { ["item_id"] = id, ["num"] = num });
 
 		protected void Refresh()

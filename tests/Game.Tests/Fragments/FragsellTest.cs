@@ -52,14 +52,6 @@ namespace Game.Tests.Fragments
 		/// <summary>A tap on a toggle.</summary>
 		protected static void Touch(UnityEngine.UI.Toggle t) => t.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
 
-		/// <summary>A fragment in the server's state; the game reads it with its own user data request.</summary>
-		protected Dictionary<string, object> Fragment(long serial, long id, long level = 1, long rank = 0, bool locked = false)
-		{
-			var f = new Dictionary<string, object> { ["serial_id"] = serial, ["fragments_id"] = id, ["level"] = level, ["rank"] = rank, ["exp"] = 0L, ["atk"] = 100L, ["def"] = 50L, ["lock"] = locked ? 1L : 0L, ["get_date"] = "2026-01-01 00:00:00" };
-			Player.Fragments.Add(f);
-			return f;
-		}
-
 		protected void Refresh() => Send(f => GameRequest.User.GetUserData(f, null, null));
 	}
 }

@@ -16,34 +16,15 @@ namespace Game.Tests.Fragments
 			SceneContent("FragmentsSell2", root =>
 			{
 				var sell = root.GetComponent<FragmentsSell2>();
-				MenuLayout(Get<ThumbnailListSortMenu>(sell, "m_sortMenu"));
+				var menu = Get<ThumbnailListSortMenu>(sell, "m_sortMenu");
+				SortMenuLayout(menu);
+				menu.gameObject.SetActive(true);
 				foreach (var f in new[] { "m_transformCardRoot", "m_rectTransformThumbList" }) Get<Transform>(sell, f).gameObject.SetActive(true);
 			});
 			var scene = Open<FragmentsSell2>("FragmentsSell2");
 			Until(() => Listed(scene).Count > 0);
 			Frames(5);
 			return scene;
-		}
-
-		/// <summary>What the sort menu holds in the scene: its filter, sort and order groups under the manager, the order toggles, the toggle templates.</summary>
-		static void MenuLayout(ThumbnailListSortMenu menu)
-		{
-			var manager = Get<SortFilterManager>(menu, "m_sortFilterManager");
-			manager.gameObject.SetActive(true);
-			foreach (var f in new[] { "m_parentFilters", "m_parentSorts", "m_parentSortOrder" })
-			{
-				var group = Get<Transform>(menu, f);
-				group.SetParent(manager.transform, false);
-				group.gameObject.SetActive(true);
-				Set(group.gameObject.AddComponent<SortFilterGroup>(), "_enableMultiChoice", f == "m_parentFilters");
-			}
-			foreach (var f in new[] { "m_toggleDecend", "m_toggleAcend" })
-			{
-				Get<SortFilterToggle>(menu, f).transform.SetParent(Get<Transform>(menu, "m_parentSortOrder"), false);
-				Get<SortFilterToggle>(menu, f).gameObject.SetActive(true);
-			}
-			foreach (var f in new[] { "m_objFilterToggle", "m_objSortToggle" }) Get<GameObject>(menu, f).AddComponent<SortFilterToggle>();
-			menu.gameObject.SetActive(true);
 		}
 
 		static List<FragmentsThumbnail> Listed(FragmentsSell2 sell) => Get<RectTransform>(sell, "m_rectTransformThumbList").GetComponentsInChildren<FragmentsThumbnail>().ToList();

@@ -33,34 +33,12 @@ namespace Game.Tests.Lists
 			Set(bg, "m_assetSprites", Enumerable.Range(0, 6).Select(i => Sprite.Create(null, default, default)).ToList());
 		}
 
-		/// <summary>What the list prefab holds: its sort/filter button and the sort menu's groups, order toggles and toggle templates.</summary>
+		/// <summary>What the list prefab holds: its sort/filter button and its sort menu.</summary>
 		public static void ListLayout(ThumbnailListBase list)
 		{
 			Get<GameObject>(list, "m_assetSortFilterButton").AddComponent<Button>();
 			Get<Transform>(list, "m_transformSrotFilterButton").gameObject.SetActive(true);
-			var menu = Get<ThumbnailListSortMenu>(list, "m_assetSortMenu");
-			var manager = Get<SortFilterManager>(menu, "m_sortFilterManager");
-			manager.gameObject.SetActive(true);
-			foreach (var name in new[] { "m_parentFilters", "m_parentSorts", "m_parentSortOrder" })
-			{
-				var row = Get<Transform>(menu, name);
-				row.SetParent(manager.transform, false);
-				row.gameObject.SetActive(true);
-				Set(row.gameObject.AddComponent<SortFilterGroup>(), "_enableMultiChoice", name == "m_parentFilters");
-			}
-			foreach (var name in new[] { "m_toggleDecend", "m_toggleAcend" })
-			{
-				var toggle = Get<SortFilterToggle>(menu, name);
-				toggle.transform.SetParent(Get<Transform>(menu, "m_parentSortOrder"), false);
-				toggle.gameObject.SetActive(true);
-			}
-			foreach (var name in new[] { "m_objFilterToggle", "m_objSortToggle" })
-			{
-				var template = Get<GameObject>(menu, name);
-				template.AddComponent<SortFilterToggle>();
-				new GameObject("Label", typeof(TextMeshProUGUI)).transform.SetParent(template.transform, false);
-			}
-			foreach (var name in new[] { "m_buttonOk", "m_buttonCancel" }) Get<Button>(menu, name).gameObject.SetActive(true);
+			SortMenuLayout(Get<ThumbnailListSortMenu>(list, "m_assetSortMenu"));
 		}
 
 		/// <summary>The list test scene, its list area shown.</summary>

@@ -11,7 +11,8 @@ namespace Game.Tests.MyPage
 {
 	public class MyPageHubTests : MyPageTest
 	{
-		public MyPageHubTests()
+		/// <summary>What the common scene, the web view windows, My Page and the login bonus scenes hold for My Page's visits.</summary>
+		internal static void MyPageLayout(System.Collections.Generic.Dictionary<string, Action<GameObject>> fill)
 		{
 			var common = SceneManager.GetSceneByName("common").GetRootGameObjects()[0];
 			if (SingletonBehaviour<TransitWindow>.Instance == null) common.AddComponent<TransitWindow>();
@@ -26,13 +27,15 @@ namespace Game.Tests.MyPage
 					c.gameObject.SetActive(true);
 				}
 			}
-			SceneContent("MyPage", root => new GameObject("unit").AddComponent<QmaAvatarGameUnit>().transform.SetParent(root.GetComponent<global::MyPage>().m_avatarUnitCopyObj.transform, false));
-			SceneContent("LoginBonusListType", root =>
+			fill["MyPage"] = root => new GameObject("unit").AddComponent<QmaAvatarGameUnit>().transform.SetParent(root.GetComponent<global::MyPage>().m_avatarUnitCopyObj.transform, false);
+			fill["LoginBonusListType"] = root =>
 			{
 				var item = Get<GameObject>(root.GetComponent<LoginBonusListType>(), "m_listItemObject").AddComponent<LoginBonusListPrefub>();
 				Get<GameObject>(item, "m_itemObject").AddComponent<Image>();
-			});
+			};
 		}
+
+		public MyPageHubTests() => MyPageLayout(Fill);
 
 		static string State(global::MyPage page) => Get<FSM.StateMachine>(page, "m_fsm").GetState().name;
 

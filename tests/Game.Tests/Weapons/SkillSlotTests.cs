@@ -39,14 +39,6 @@ namespace Game.Tests.Weapons
 			return w;
 		}
 
-		Dictionary<string, object> Fragment(long id, long level = 1, long rank = 0, bool locked = false)
-		{
-			var f = new Dictionary<string, object> { ["serial_id"] = Server.State.NewId(), ["fragments_id"] = id, ["level"] = level, ["rank"] = rank, ["exp"] = 0L, ["atk"] = 100L, ["def"] = 50L,
-				["lock"] = locked ? 1L : 0L, ["get_date"] = "2026-01-01 00:00:00" };
-			Player.Fragments.Add(f);
-			return f;
-		}
-
 		WeaponFragmentsMarge OpenSlots()
 		{
 			Refresh();
@@ -88,8 +80,8 @@ namespace Game.Tests.Weapons
 			Player.Magica = 30000;
 			var w = Slotted(1002, 1001, 0, 0);
 			Weapon(1001);
-			var f = Fragment(10101);
-			var held = Fragment(10101, locked: true);
+			var f = Fragment(Server.State.NewId(), 10101);
+			var held = Fragment(Server.State.NewId(), 10101, locked: true);
 			var screen = OpenSlots();
 			Tap(Get<WeaponThumbnail>(screen, "m_baseWeaponThumb"));
 			Assert.Equal(new[] { Serial(w) }, Shown().Select(t => t.serialId));
@@ -132,7 +124,7 @@ namespace Game.Tests.Weapons
 		{
 			Player.Magica = 30000;
 			var w = Slotted(1002, 0, 0);
-			var f = Fragment(10301, level: 2, rank: 1);
+			var f = Fragment(Server.State.NewId(), 10301, level: 2, rank: 1);
 			var screen = OpenSlots();
 			PickWeapon(screen, w);
 			PickFragment(screen, f);
@@ -162,7 +154,7 @@ namespace Game.Tests.Weapons
 			ScreenInfoInCommon();
 			Player.Magica = 2999;
 			var w = Slotted(1002, 0);
-			var f = Fragment(10101);
+			var f = Fragment(Server.State.NewId(), 10101);
 			var screen = OpenSlots();
 			PickWeapon(screen, w);
 			PickFragment(screen, f);

@@ -24,7 +24,7 @@ namespace Game.Tests.Weapons
 			Set(select, "m_textNumber", new[] { number.GetComponent<TMPro.TextMeshProUGUI>() });
 			EngineLoop.Added = c =>
 			{
-				if (c is ThumbnailListBase list) SortMenuLayout(Get<ThumbnailListSortMenu>(list, "m_assetSortMenu"));
+				if (c is ThumbnailListBase list) { var menu = Get<ThumbnailListSortMenu>(list, "m_assetSortMenu"); SortMenuLayout(menu); menu.gameObject.SetActive(true); }
 				if (c is QmaAvatarWeaponModel model) model.objHandL = model.objHandR = null;
 			};
 		}
@@ -44,20 +44,6 @@ namespace Game.Tests.Weapons
 				["get_date"] = "2026-01-01 00:00:00" };
 			Player.Weapons.Add(w);
 			return w;
-		}
-
-		/// <summary>What a sort menu's prefab holds: active, its filter and sort toggle templates with their labels under active rows.</summary>
-		protected static void SortMenuLayout(ThumbnailListSortMenu menu)
-		{
-			foreach (var name in new[] { "m_parentFilters", "m_parentSorts" }) Get<Transform>(menu, name).gameObject.SetActive(true);
-			foreach (var name in new[] { "m_objFilterToggle", "m_objSortToggle" })
-			{
-				var template = Get<GameObject>(menu, name);
-				if (template.GetComponentInChildren<SortFilterToggle>(true) != null) continue;
-				template.AddComponent<SortFilterToggle>();
-				new GameObject("Label", typeof(TMPro.TextMeshProUGUI)).transform.SetParent(template.transform, false);
-			}
-			menu.gameObject.SetActive(true);
 		}
 
 		/// <summary>A child of that name holding the component (a plain RectTransform when none is asked).</summary>
@@ -94,7 +80,9 @@ namespace Game.Tests.Weapons
 			SceneContent("WeaponSell2", root =>
 			{
 				var sell = root.GetComponent<WeaponSell2>();
-				SortMenuLayout(Get<ThumbnailListSortMenu>(sell, "m_sortMenu"));
+				var menu = Get<ThumbnailListSortMenu>(sell, "m_sortMenu");
+				SortMenuLayout(menu);
+				menu.gameObject.SetActive(true);
 				foreach (var n in new[] { "m_rectTransformThumbList", "m_transformWeaponRoot" }) Get<Transform>(sell, n).gameObject.SetActive(true);
 			});
 			var s = Open<WeaponSell2>("WeaponSell2");
