@@ -216,11 +216,11 @@ public class QMAInApp : SingletonBehaviour<QMAInApp>
 	{
 		List<ItemInfo> unfinishedList = new List<ItemInfo>();
 
-		// When billing is unavailable, the callback gets an empty list and no message. The
-		// inventory query below still runs.
+		// When billing is unavailable, the callback gets an empty list and no message.
 		if (!this.canMakePayment() && _endCallback != null && _endCallback.Target.Equals(null) == false)
 		{
 			_endCallback(string.Empty, unfinishedList);
+			return;
 		}
 
 		try

@@ -43,6 +43,24 @@ namespace Game.Tests.Shops
 		}
 
 		[Fact]
+		public void StoreGoneBeforeTheTap_OneTapRegistersOnce_ThenSaysTheStoreCannotOpen()
+		{
+			Store.SetCanMakePayment(true);
+			Store.OfferProduct("gem_100", "100 gems", "100 gems", 120_000_000, "JPY");
+			ShopLayout();
+			Open<ShopGem>("ShopGem");
+			var item = Find<ShopItemButton>(b => b.name == "gem_100");
+			Until(() => Count("billing.GetPurchases") == 2);
+			Player.Age = 20;
+			Store.SetCanMakePayment(false);
+			Click(item.button);
+			Press("Buy 100 gems for 120 JPY?", "Yes");
+			Press("Purchases are not available on this device.", "OK");
+			Until(() => UnityPlayer.Host.Scenes.Contains("unload ShopGem"));
+			Assert.Equal(1, Count("billing.Regist"));
+		}
+
+		[Fact]
 		public void StoreAllowedByTheTest_AgeGateThenNonceAndReceiptCheck_GrantsTheGemsOnce()
 		{
 			Store.SetCanMakePayment(true);
