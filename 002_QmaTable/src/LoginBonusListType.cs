@@ -265,10 +265,6 @@ public class LoginBonusListType : MyPageSceneBase
 
 		//通算のプレハブを表示
 		m_tuusanDispObject.SetActive( true );
-		//未取得のためnull初期化
-		m_tuusanItemObject = null;
-		m_tuusanItemText01 = null;
-		m_tuusanItemText02 = null;
 	}
 
 	/// <summary>
@@ -509,7 +505,7 @@ public class LoginBonusListType : MyPageSceneBase
 		{
 			//ログインボーナスの報酬を取得
 			QmaTableTypes.LoginBonusRewardDetail rete = new QmaTableTypes.LoginBonusRewardDetail();
-			rete = Master.LoginBonusRewardAccessor.Find( m_loginBonusData.LoginBonusID, 1, 1 );
+			rete = Master.LoginBonusRewardAccessor.Find( m_loginBonusData.LoginBonusID, nextNum, 1 );
 			//リストに格納されているボーナス報酬から次に取得する予定のアイテムのIDを取得
 			uint id = rete.category_id;
 			//報酬IDからマスタより取得する
