@@ -12,8 +12,16 @@ namespace GameServer
 		static long N(Dictionary<string, object> d, string k) => MasterRows.N(d, k);
 		static bool Cleared(PlayerState p, long quest, long difficulty) => p.Dungeon.ContainsKey(quest + "/" + difficulty);
 
-		public static long WeekPlays(PlayerState p, long quest) =>
-			p.Dungeon.TryGetValue("week/" + quest + "/" + DateTime.Now.ToString("yyyyMMdd"), out var v) ? Convert.ToInt64(v) : 0;
+		static string WeekKey(long quest) => "week/" + quest + "/" + DateTime.Now.ToString("yyyyMMdd");
+		static long WeekPlays(PlayerState p, long quest) => p.Dungeon.TryGetValue(WeekKey(quest), out var v) ? Convert.ToInt64(v) : 0;
+		public static void WeekPlayed(PlayerState p, long quest) => p.Dungeon[WeekKey(quest)] = WeekPlays(p, quest) + 1;
+
+		/// <summary>The gems today's next play of a weekday quest costs: none for the first, -1 once the day's plays are used.</summary>
+		public static long WeekNeed(PlayerState p, long quest)
+		{
+			long plays = WeekPlays(p, quest);
+			return plays == 0 ? 0L : plays < WeekPlaysPerDay ? WeekPlayCost : -1L;
+		}
 
 		public static Dictionary<string, object> Lists(Call c, PlayerState p)
 		{
@@ -50,7 +58,7 @@ namespace GameServer
 				var q = new Dictionary<string, object>
 				{
 					["dungeon_id"] = N(quest.First(), "dungeon_id"), ["quest_id"] = quest.Key, ["play_count"] = plays,
-					["need_amount"] = plays == 0 ? 0L : plays < WeekPlaysPerDay ? WeekPlayCost : -1L, ["today"] = day == (long)DateTime.Now.DayOfWeek ? 1L : 0L,
+					["need_amount"] = WeekNeed(p, quest.Key), ["today"] = day == (long)DateTime.Now.DayOfWeek ? 1L : 0L,
 				};
 				foreach (var f in quest) q[Difficulty[N(f, "difficulty")]] = new Dictionary<string, object> { ["clear"] = Cleared(p, quest.Key, N(f, "difficulty")) ? 1L : 0L };
 				week.Add(q);

@@ -82,8 +82,16 @@ namespace GameServer
 			var p = c.NeedPlayer();
 			long quest = c.Long("quest_id"), difficulty = c.Long("difficulty");
 			var floor = Floor(c, quest, difficulty);
+			bool week = N(floor, "week_day") < 7;
+			long gems = week ? DungeonListCommands.WeekNeed(p, quest) : 0;
+			if (gems < 0) throw new CommandError("400", "DGN-011", "weekday quest closed for today");
 			if (p.Ap < N(floor, "need_ap")) throw new CommandError("400", "DGN-010", "not enough ap");
+			if (p.StoneBuy + p.StoneFree < gems) throw new CommandError("400", "DGN-012", "not enough stones");
 			p.Ap -= N(floor, "need_ap");
+			long free = Math.Min(p.StoneFree, gems);
+			p.StoneFree -= free;
+			p.StoneBuy -= gems - free;
+			if (week) DungeonListCommands.WeekPlayed(p, quest);
 			p.Play = new Dictionary<string, object> { ["quest_id"] = quest, ["difficulty"] = difficulty, ["key"] = ServerState.NewKey(), ["seed"] = (long)new Random().Next(1, int.MaxValue) };
 			return new Dictionary<string, object> { ["key"] = p.Play["key"], ["user_data"] = p.UserData() };
 		}

@@ -54,5 +54,27 @@ namespace Game.Tests.MyPage
 
 			Assert.Empty(Errors);
 		}
+
+		[Fact]
+		public void Weekday_FirstPlayIsFree_TheListThenAsksItsGems_WhichTheNextPlayTakes_UntilClosedForTheDay()
+		{
+			SignIn();
+			Player.StoneFree = 100;
+			uint quest = (uint)(1010 + (int)DateTime.Now.DayOfWeek);
+			void Start() => Send(f => GameRequest.Dungeon.Start(quest, QmaEnums.DungeonDifficulty.Normal, f, null, null));
+			Start();
+			Assert.Equal(100, Player.StoneFree);
+			Send(f => GameRequest.User.GetMyRoomUpdateInfo(f));
+			var list = Get<SpecialDungeon.SpecialQuestList>(Open<SpecialDungeon.SpecialDungeonTop>("SpecialDungeonTop"), "m_questList");
+			Until(() => Get<List<SpecialDungeon.SpecialDungeonButton>>(list, "m_buttonList").Count == 7);
+			Assert.Equal("50", Get<TextMeshProUGUI>(list, "m_textCost").text);
+			long gems = Player.StoneFree;
+			Start();
+			Start();
+			Assert.Equal(gems - 100, Player.StoneFree);
+			Assert.Equal((uint)(gems - 100), ResponseCacheBase<UserDataCache>.Instance.Get().Stone);
+			GameRequest.Dungeon.Start(quest, QmaEnums.DungeonDifficulty.Normal, null, null, null);
+			Until(() => UnityPlayer.Host.Requests.Contains(("dungeon.Start", "400")));
+		}
 	}
 }
