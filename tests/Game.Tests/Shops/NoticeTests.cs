@@ -68,6 +68,15 @@ namespace Game.Tests.Shops
 		}
 
 		[Fact]
+		public void HelpPage_OpensUnderTheWebBase()
+		{
+			var manager = WebviewPrefabs.Lay();
+			new TutorialPopWindow().OpenWindow(QmaEnums.TutorialInterruptType.BeginnerMission);
+			Until(() => WebviewPrefabs.Url(manager) != null);
+			Assert.Equal(Server.BaseUrl + "web/tutorial/interrupt.php?id=3", WebviewPrefabs.Url(manager));
+		}
+
+		[Fact]
 		public void Pickup_ClosedUnchecked_ClosesAlone_AndStaysAwayTillTheNextSeparationDate_UnlessItsUrlChanged()
 		{
 			var manager = WebviewPrefabs.Lay();
