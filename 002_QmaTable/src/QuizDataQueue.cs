@@ -216,9 +216,8 @@ public class QuizDataQueue
     private IEnumerator CoGetQuizApi(GameRequest.QuizData qdata, QmaEnums.QuizGenre genre, uint difficulty, uint numQueueQuiz)
     {
         ResponseCallback cbGetQuiz = new ResponseCallback();
-        // The genre argument is ignored on this path, and the request always asks for Nongenre.
         GameRequest.Quiz.GetQuiz(
-            QmaEnums.QuizGenre.Nongenre,
+            genre,
             difficulty,
             numQueueQuiz,
             new RequestDelegate(cbGetQuiz.Callback),

@@ -41,7 +41,7 @@ namespace GameServer
 					{
 						["1"] = new Dictionary<string, object>
 						{
-							["layout_group_id"] = group.Key, ["info_id"] = group.Key, ["prob_page_url"] = "html/gacha_prob_" + group.Key,
+							["layout_group_id"] = group.Key, ["info_id"] = group.Key, ["prob_page_url"] = "/html/gacha_prob_" + group.Key,
 							["start_time"] = PlayerState.Date(now.AddDays(-1)), ["end_time"] = PlayerState.Date(now.AddYears(5)),
 							["gacha_list"] = group.Select(g => (object)new Dictionary<string, object>
 							{

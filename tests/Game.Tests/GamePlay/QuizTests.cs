@@ -10,12 +10,12 @@ namespace Game.Tests.GamePlay
 	{
 		XmlNode m_Node;
 
-		QuizBase OpenQuiz(uint target = 0)
+		QuizBase OpenQuiz(uint target = 0, QmaEnums.QuizGenre genre = QmaEnums.QuizGenre.Nongenre)
 		{
 			var queue = new QuizDataQueue(null);
 			var output = new CoroutineOutParameter<XmlNode>();
 			bool got = false;
-			Run(Get(target == 0 ? queue.CoGetQuiz(1, QmaEnums.QuizGenre.Nongenre, output) : queue.CoGetTargetQuiz(target, output), () => got = true));
+			Run(Get(target == 0 ? queue.CoGetQuiz(1, genre, output) : queue.CoGetTargetQuiz(target, output), () => got = true));
 			Until(() => got);
 			m_Node = output.output;
 			QuizSearch.Instance.Initialize(m_Node);
@@ -59,6 +59,13 @@ namespace Game.Tests.GamePlay
 			Until(() => maru.enabled);
 			Until(() => quiz.GetTimeCount() < 19f);
 			Assert.False(quiz.IsTimeUp());
+		}
+
+		[Fact]
+		public void AGenreAskedOverTheApi_GetsAQuizOfThatGenre()
+		{
+			var quiz = OpenQuiz(genre: QmaEnums.QuizGenre.Geinou);
+			Assert.Equal(QmaEnums.QuizGenre.Geinou, quiz.GetGenre());
 		}
 
 		[Fact]

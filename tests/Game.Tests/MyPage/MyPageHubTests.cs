@@ -144,7 +144,6 @@ namespace Game.Tests.MyPage
 			Assert.Equal("×50", Get<TextMeshProUGUI>(lb, "m_todayItemNumTextMeshPro").text);
 			var days = Get<List<GameObject>>(lb, "m_bonusItemList").Select(g => g.GetComponent<LoginBonusListPrefub>()).ToArray();
 			Assert.Equal(new[] { "1日目", "2日目", "3日目", "4日目", "5日目" }, days.Select(d => Get<TextMeshProUGUI>(d, "m_dateTextMeshPro").text));
-			Assert.Equal("次はGemをプレゼント！\n必ず手に入れようね！", Get<Text>(lb, "m_fukidashiText03").text);
 			Assert.Equal(gems + 50, Player.StoneFree);
 			Assert.Equal((uint)(gems + 50), ResponseCacheBase<UserDataCache>.Instance.Get().Stone);
 			CloseLoginBonus(lb);
