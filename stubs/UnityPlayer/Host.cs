@@ -1,4 +1,4 @@
-// Stand-in for the Unity player's host: starts each launch afresh, makes scene GameRoot (RootScene), fills GameRoot/common/SystemTopUI with their objects, steps the player loop.
+// Stand-in for the Unity player's host: starts each launch afresh, makes scene GameRoot (RootScene), says which game classes the roots of common and the other scenes hold, steps the player loop.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,9 +12,43 @@ namespace UnityPlayer
 	public static class Host
 	{
 		static readonly Type[] s_GameRoot = { typeof(NetEnvironment), typeof(ObservedRequest) };
-		static readonly Type[] s_Common = { typeof(DialogManager), typeof(BackKeyManager), typeof(Loading), typeof(QmaAdjust), typeof(AssetBundleManager), typeof(GlobalCoroutineManager), typeof(DeckPreload), typeof(QMAInApp) };
-		static readonly Type[] s_CommonOwn = { typeof(SoundPlayer), typeof(RewardDialog), typeof(WebviewManager), typeof(LoadAsyncCallback), typeof(GameNotification), typeof(DialogMetisManager), typeof(DialogNumber) };
+		static readonly Type[] s_Common = { typeof(DialogManager), typeof(BackKeyManager), typeof(Loading), typeof(QmaAdjust), typeof(AssetBundleManager), typeof(GlobalCoroutineManager), typeof(DeckPreload), typeof(QMAInApp), typeof(QMAInput) };
+		/// <summary>The objects of `common` that hold what they make under themselves, one each.</summary>
+		static readonly Type[] s_CommonOwn = { typeof(SoundPlayer), typeof(RewardDialog), typeof(WebviewManager), typeof(LoadAsyncCallback), typeof(GameNotification), typeof(DialogMetisManager), typeof(DialogNumber),
+			typeof(DialogNonManager), typeof(TransitWindow), typeof(ScreenInfo), typeof(TotalPower), typeof(NewStudent), typeof(OpenCharacterMessage) };
+		/// <summary>The game's classes on a scene's root where its scene file holds other classes than the one named like the scene (the scene manager stand-in's name rule);
+		/// the stage holds the hit-stop and treasure-ball managers that GamePlayScene.Start and BattleBase.Awake find once it is loaded.</summary>
+		static readonly Dictionary<string, Type[]> s_Roots = new Dictionary<string, Type[]>
+		{
+			["SystemTopUI"] = new[] { typeof(SystemTopUI), typeof(FooterMenu) },
+			["WorldMap"] = new[] { typeof(WorldMapScene.WorldMapMain) },
+			["FragmentsDetials"] = new[] { typeof(FragmentsDetails) },
+			["WeaponDetail"] = new[] { typeof(WeaponDetails) },
+			["ArcadeLinkage"] = new[] { typeof(ArcadeLink) },
+			["Wanted"] = new[] { typeof(Wanted), typeof(Wanted_BadgeDateTime), typeof(Wanted_Acquired), typeof(Wanted_Content) },
+			["QuizMojipanel"] = new[] { typeof(QuizMojiPanel) },
+			["GamePlay"] = new[] { typeof(GamePlayScene), typeof(GameSkillGaugeControl), typeof(SkillGramManager), typeof(GamePlayEffect), typeof(GameBgmManager), typeof(BattleVoice), typeof(GamePlayResource), typeof(BuffIcon.GameBuffIconManager), typeof(BattleUnitComManager) },
+			["GamePlayStage"] = new[] { typeof(GamePlayStage), typeof(GameStopManager), typeof(TreasureBallManager) },
+			["BattleStd"] = new[] { typeof(BattleStd), typeof(BattleStdCommon) },
+			["BattleTarai"] = new[] { typeof(BattleTarai), typeof(BattleStdCommon) },
+			["BattleTakarabako"] = new[] { typeof(BattleTakarabako), typeof(BattleStdCommon) },
+			["BattleLance"] = new[] { typeof(BattleLance), typeof(BattleStdCommon) },
+			["BattleArrow"] = new[] { typeof(BattleArrow), typeof(BattleStdCommon) },
+			["BattlePickpocket"] = new[] { typeof(BattlePickpocket), typeof(BattleStdCommon) },
+			["BattleBonusEnemy"] = new[] { typeof(BattleBonusEnemy), typeof(BattleStdCommon) },
+			["BattleSawtooth"] = new[] { typeof(BattleSawtooth), typeof(BattleStdCommon) },
+			["BattleCustomizeEvent"] = new[] { typeof(BattleCustomizeEvent), typeof(BattleStdCommon) },
+		};
 		const System.Reflection.BindingFlags Own = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+		const System.Reflection.BindingFlags Statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+		static readonly Type[] s_Types = new[] { typeof(QmaRequest).Assembly, typeof(USnd.UsndManager).Assembly }.SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters).ToArray();
+		static readonly System.Reflection.MethodInfo[] s_StartUp = s_Types.SelectMany(t => t.GetMethods(Statics)).Where(m => m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute), false)).ToArray();
+		static Type[] s_Launched;
+
+		/// <summary>The game's and its plugins' types that hold statics, with the generic classes they derive from (SingletonBehaviour&lt;T&gt;, ResponseCacheBase&lt;T&gt;); not TutorialPopWindow, whose initializer reads the string table that a launch loads later, so it keeps what it read first.</summary>
+		static Type[] Launched() => s_Launched ??= s_Types.Where(t => !t.Name.StartsWith("<PrivateImplementationDetails>") && t != typeof(TutorialPopWindow)).SelectMany(Bases)
+			.Where(t => !t.ContainsGenericParameters && (t.TypeInitializer != null || t.GetFields(Statics).Any(f => !f.IsLiteral))).Distinct().ToArray();
+
 		static string s_ApiUrl;
 		static bool s_Quit;
 
@@ -23,28 +57,39 @@ namespace UnityPlayer
 		public static event Action<string> Log = Console.WriteLine;
 		public static NetEnvironment Net { get; private set; }
 
-		/// <summary>What a new launch starts without: the engine's objects, the sounds, the caches and singletons the game keeps in statics, a billing state set by a test.</summary>
+		/// <summary>What a new launch starts from: no objects (the scenes taken down from the last loaded, so each screen goes before the `common` it uses), every static of the game and its plugins at its initial value, the start-up methods run, no sound playing, a billing state set by a test gone.</summary>
 		public static void Reset()
 		{
-			const System.Reflection.BindingFlags Statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
 			USnd.UsndManager.StopAll(0f);
+			for (int i = SceneManager.sceneCount - 1; i >= 0; i--)
+				foreach (var g in SceneManager.GetSceneAt(i).GetRootGameObjects()) UnityEngine.Object.DestroyImmediate(g);
 			EngineLoop.Reset();
-			foreach (var t in new[] { typeof(USnd.UsndManager), typeof(SoundPlayer) })
-				foreach (var f in t.GetFields(Statics))
-					if (f.GetValue(null) is System.Collections.IDictionary d) d.Clear();
-			foreach (var t in typeof(QmaRequest).Assembly.GetTypes().Where(t => t.IsClass && !t.ContainsGenericParameters && !typeof(UnityEngine.Object).IsAssignableFrom(t)))
+			foreach (var t in Launched())
 			{
-				if (t.BaseType is { IsGenericType: true } b && b.GetGenericTypeDefinition() == typeof(ResponseCacheBase<>)) b.GetMethod("Clean").Invoke(null, null);
-				foreach (var f in t.GetFields(Statics).Where(f => f.FieldType == t && !f.IsInitOnly && !f.IsLiteral)) f.SetValue(null, null);
+				foreach (var f in t.GetFields(Statics).Where(f => !f.IsLiteral && !f.IsInitOnly)) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+				if (t.TypeInitializer != null) Initializer(t)();
 			}
-			typeof(AbUtil).GetField("s_AssetBundleSavePathRoot", Statics).SetValue(null, null);
-			foreach (var f in typeof(Thumbnail.Factory).GetFields(Statics).Where(f => !f.IsLiteral)) f.SetValue(null, null);
-			typeof(Dialog.Button).GetField("m_bInitialized", Statics).SetValue(null, false);
-			AbSetup.ClearAbListVersion();
-			BootScene.UnloadTable();
-			QmaTable.StringAccessor.Unload();
+			foreach (var m in s_StartUp) m.Invoke(null, null);
 			jp.garvetra.android.common.iab.GarvetraIabUnityPlayerActivity.SetCanMakePayment(false);
 			jp.garvetra.android.common.iab.GarvetraIabUnityPlayerActivity.ClearProducts();
+		}
+
+		static IEnumerable<Type> Bases(Type t)
+		{
+			for (; t != null && t.Assembly != typeof(UnityEngine.Object).Assembly && t != typeof(object); t = t.BaseType) yield return t;
+		}
+
+		static readonly Dictionary<Type, Action> s_Initializers = new Dictionary<Type, Action>();
+
+		/// <summary>The type's static initializer, run again as a new process would run it.</summary>
+		static Action Initializer(Type t)
+		{
+			if (s_Initializers.TryGetValue(t, out var run)) return run;
+			var m = new System.Reflection.Emit.DynamicMethod("launch", null, Type.EmptyTypes, t.Module, true);
+			var il = m.GetILGenerator();
+			il.Emit(System.Reflection.Emit.OpCodes.Call, t.TypeInitializer);
+			il.Emit(System.Reflection.Emit.OpCodes.Ret);
+			return s_Initializers[t] = (Action)m.CreateDelegate(typeof(Action));
 		}
 
 		public static void SetUp(string apiUrl)
@@ -57,12 +102,13 @@ namespace UnityPlayer
 			Requests.Clear();
 			Application.quitting -= OnQuit;
 			Application.quitting += OnQuit;
-			SceneManager.sceneLoaded += (s, m) =>
+			SceneManager.Roots = Roots;
+			SceneManager.Laying = s =>
 			{
-				if (s.name == "common") { Fill(s, s_Common); foreach (var t in s_CommonOwn) SceneManager.MoveGameObjectToScene(new GameObject(t.Name, t), s); }
+				if (s.name == "common") Common(s.GetRootGameObjects());
 				if (s.name == "SystemTopUI") TopUI(s.GetRootGameObjects()[0]);
-				Write("scene loaded: " + s.name, "load " + s.name);
 			};
+			SceneManager.sceneLoaded += (s, m) => Write("scene loaded: " + s.name, "load " + s.name);
 			SceneManager.sceneUnloaded += s => Write("scene unloaded: " + s.name, "unload " + s.name);
 		}
 
@@ -136,10 +182,34 @@ namespace UnityPlayer
 			return root;
 		}
 
+		/// <summary>The classes on the roots of a scene that the host fills or whose scene file holds more than the name rule gives; BattleStdMulti joins BattleStd in a multiplayer game (QmaWsGameControl present, as BattleBase.multiMode tells).</summary>
+		static Type[][] Roots(string scene)
+		{
+			if (scene == "common") return new[] { s_Common }.Concat(s_CommonOwn.Select(t => new[] { t })).ToArray();
+			if (!s_Roots.TryGetValue(scene, out var root)) return null;
+			if (scene == "BattleStd" && UnityEngine.Object.FindObjectOfType<QmaWsGameControl>() != null) root = root.Append(typeof(BattleStdMulti)).ToArray();
+			return new[] { root };
+		}
+
+		/// <summary>What the common scene holds inside its objects that the code finds by name: the screen wipe's image, the tips' texts and image, the circle wipe's Animator; the pop-up message root shown;
+		/// the count-up that TotalPower's prefab field points at, with its rise and fall texts.</summary>
+		static void Common(GameObject[] roots)
+		{
+			var info = roots.Select(g => g.GetComponent<ScreenInfo>()).Single(c => c != null);
+			var count = ((GameObject)typeof(TotalPower).GetField("prefab", Own).GetValue(roots.Select(g => g.GetComponent<TotalPower>()).Single(c => c != null))).AddComponent<TotalPowerPrefab>();
+			foreach (var f in new[] { "upObject", "downObject" }) ((GameObject)typeof(TotalPowerPrefab).GetField(f, Own).GetValue(count)).AddComponent<TMPro.TextMeshProUGUI>();
+			new GameObject("Image", typeof(UnityEngine.UI.Image)).transform.SetParent(info.objWipe.transform, false);
+			var tips = (GameObject)typeof(ScreenInfo).GetField("wipeTips", Own).GetValue(info);
+			foreach (var n in new[] { "Text_title", "Text_detail" }) new GameObject(n, typeof(TMPro.TextMeshProUGUI)).transform.SetParent(tips.transform, false);
+			new GameObject("tips_image_00", typeof(UnityEngine.UI.Image)).transform.SetParent(tips.transform, false);
+			((GameObject)typeof(ScreenInfo).GetField("wipeCircle", Own).GetValue(info)).AddComponent<Animator>();
+			info.objPopupMessageRoot.gameObject.SetActive(true);
+		}
+
 		static void TopUI(GameObject root)
 		{
 			((Component)typeof(SystemTopUI).GetField("m_headerStatus", Own).GetValue(root.GetComponent<SystemTopUI>())).gameObject.SetActive(true);
-			var footer = root.AddComponent<FooterMenu>();
+			var footer = root.GetComponent<FooterMenu>();
 			foreach (var b in new[] { "home", "party", "labo", "market", "gacha", "mission" })
 				new GameObject("Cursol").transform.SetParent(((Component)typeof(FooterMenu).GetField(b, Own).GetValue(footer)).transform, false);
 		}

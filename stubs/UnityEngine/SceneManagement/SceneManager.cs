@@ -1,4 +1,4 @@
-// Stand-in for Unity's scene manager: scenes made by name, whose root object holds the game's scene MonoBehaviour.
+// Stand-in for Unity's scene manager: scenes made by name, whose root objects hold the game's classes the host names for the scene, or its scene MonoBehaviour by the name rule.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,8 +48,12 @@ namespace UnityEngine.SceneManagement
 		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 		public static event UnityAction<Scene> sceneUnloaded;
 		static readonly Dictionary<string, Type> s_Types = new Dictionary<string, Type>();
+		/// <summary>The host's word on what a scene file holds, by scene name: the game's classes on each root object (the first is named like the scene, each other after its first class); null keeps the name rule.</summary>
+		public static Func<string, Type[][]> Roots;
+		/// <summary>Called when a loaded scene's roots hold their classes, before any of them wakes: where the host lays out what the scene file holds inside them.</summary>
+		public static Action<Scene> Laying;
 
-		internal static void ClearHandlers() { sceneLoaded = null; sceneUnloaded = null; }
+		internal static void ClearHandlers() { sceneLoaded = null; sceneUnloaded = null; Roots = null; Laying = null; }
 
 		public static int sceneCount => SceneData.s_Scenes.Count;
 		public static Scene GetActiveScene() => new Scene(SceneData.Active);
@@ -101,8 +105,15 @@ namespace UnityEngine.SceneManagement
 			d.m_Loaded = true;
 			var act = SceneData.s_Active;
 			if (mode == LoadSceneMode.Single || act == null || !act.m_Loaded || act.m_Name == "Untitled" && act.m_Roots.Count == 0) SceneData.s_Active = d;
-			var type = SceneType(d.m_Name);
-			if (type != null) Engine.AddComponent(new GameObject(d.m_Name, d), type, 0);
+			var roots = Roots?.Invoke(d.m_Name) ?? (SceneType(d.m_Name) is Type type ? new[] { new[] { type } } : new Type[0][]);
+			var made = roots.Select((types, i) => new GameObject(i == 0 ? d.m_Name : types[0].Name, d)).ToArray();
+			for (int i = 0; i < roots.Length; i++)
+			{
+				made[i].SetActive(false);
+				foreach (var t in roots[i]) Engine.AddComponent(made[i], t, 0);
+			}
+			Laying?.Invoke(new Scene(d));
+			foreach (var go in made) go.SetActive(true);
 			Time.s_LevelLoad = Time.s_Time;
 			sceneLoaded?.Invoke(new Scene(d), mode);
 		}

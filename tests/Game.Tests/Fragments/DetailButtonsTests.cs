@@ -20,8 +20,7 @@ namespace Game.Tests.Fragments
 			MyPage.MyPageHubTests.MyPageLayout(Fill);
 			SceneContent("FragmentsDetials", root =>
 			{
-				var detail = root.AddComponent<FragmentsDetails>();
-				detail.m_rewardTextObj.AddComponent<FragmentsDetailsRewardPanel>();
+				root.GetComponent<FragmentsDetails>().m_rewardTextObj.AddComponent<FragmentsDetailsRewardPanel>();
 			});
 			EngineLoop.Prefabs["FragmentsThumbnail_L.prefab"] = go => { Elements(go); go.AddComponent<FragmentsThumbnail>(); };
 			EngineLoop.Prefabs["SceneData/Common/ExpGauge.prefab"] = go => go.AddComponent<QMAGaugeExp>();
@@ -56,13 +55,6 @@ namespace Game.Tests.Fragments
 					var part = name.StartsWith("Text") ? new GameObject(name, typeof(TextMeshProUGUI)) : name == "icon" ? new GameObject(name, typeof(Image)) : new GameObject(name);
 					part.transform.SetParent(Get<GameObject>(status, row).transform, false);
 				}
-		}
-
-		/// <summary>A scene whose file names its root component otherwise (FragmentsDetials holds FragmentsDetails) gets its root object here.</summary>
-		protected override void Loaded(Scene s)
-		{
-			if (s.GetRootGameObjects().Length == 0 && Fill.ContainsKey(s.name)) SceneManager.MoveGameObjectToScene(new GameObject(s.name), s);
-			base.Loaded(s);
 		}
 
 		static string State(global::MyPage page) => Get<FSM.StateMachine>(page, "m_fsm").GetState().name;

@@ -32,17 +32,10 @@ namespace Game.Tests.Fragments
 			Set(select, "m_textNumber", new[] { number.GetComponent<TextMeshProUGUI>() });
 		}
 
-		/// <summary>A scene whose file names its root component otherwise (FragmentsDetials holds FragmentsDetails) gets its root object here.</summary>
-		protected override void Loaded(Scene s)
-		{
-			if (s.GetRootGameObjects().Length == 0 && Fill.ContainsKey(s.name)) SceneManager.MoveGameObjectToScene(new GameObject(s.name), s);
-			base.Loaded(s);
-		}
-
-		/// <summary>What the detail scene file holds: its root component, the reward panel on the panel template, the lock toggle in the lock row.</summary>
+		/// <summary>What the detail scene file holds: the reward panel on the panel template, the lock toggle in the lock row.</summary>
 		protected void DetailScene() => SceneContent("FragmentsDetials", root =>
 		{
-			var detail = root.AddComponent<FragmentsDetails>();
+			var detail = root.GetComponent<FragmentsDetails>();
 			detail.m_rewardTextObj.AddComponent<FragmentsDetailsRewardPanel>();
 			var toggle = Get<UnityEngine.UI.Toggle>(detail, "m_lockToggle");
 			toggle.transform.SetParent(Get<GameObject>(detail, "m_lockObj").transform, false);

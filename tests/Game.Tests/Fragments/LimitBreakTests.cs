@@ -42,7 +42,7 @@ namespace Game.Tests.Fragments
 
 			Click(Get<Button>(result, "_exitButton"));
 			Until(() => !result);
-			Frames(10);
+			Frames(40);
 			Assert.Empty(Thumbs(scene));
 			Assert.True(Get<GameObject>(scene, "m_noneObj").activeSelf);
 			Assert.Equal("25", After(scene));
@@ -97,7 +97,7 @@ namespace Game.Tests.Fragments
 
 			Click(Get<Button>(result, "_exitButton"));
 			Until(() => !result);
-			Frames(10);
+			Frames(40);
 			Assert.Equal(new ulong[] { 3, 4 }, Thumbs(scene).Select(t => t.serialId).OrderBy(s => s));
 			Assert.Null(Get<QmaFragmentsData>(scene, "m_baseFragmentsData"));
 			Assert.Empty(Errors);

@@ -15,7 +15,8 @@ namespace Game.Tests.GamePlay
 			Until(() => Find<GamePlayStage>()?.GetBattlePlayerFromOriginIndex(3) != null);
 			var scene = Find<GamePlayScene>();
 			var room = Get<QmaDungeonRoomInstanceData>(scene, "m_RoomInfo").GetRoom(3).Battle;
-			var common = new UnityEngine.GameObject("BattleStd").AddComponent<BattleStdCommon>();
+			Load("BattleStd");
+			var common = Find<BattleStdCommon>();
 			common.SetMonsterSettings(new List<BattleMonsterData> { new BattleMonsterData(room.Monster, room.RewardList, 1) }, new System.Random(1));
 			Set(scene.enemyStatus, "textHp", scene.enemyStatus.gameObject.AddComponent<TMPro.TextMeshProUGUI>());
 			scene.enemyStatus.InitHp(room.Monster.Hp, room.Monster.Hp);

@@ -6,15 +6,20 @@ using UnityEngine.SceneManagement;
 
 namespace Game.Tests.GamePlay
 {
-	/// <summary>Signed in with the boot bundles and tables loaded; Until fails on a logged exception.</summary>
+	/// <summary>Signed in with the boot bundles and tables loaded and the header and footer scene up; the GamePlay scene file's canvas scaler laid out before the scene wakes; Until fails on a logged exception.</summary>
 	public abstract class GamePlayTest : JobTest
 	{
 		protected GamePlayTest()
 		{
 			StopOnException = true;
-			foreach (var t in new[] { typeof(FooterMenu), typeof(TotalPower) })
-				SceneManager.MoveGameObjectToScene(new GameObject(t.Name, t), SceneManager.GetSceneByName("common"));
+			var host = SceneManager.Laying;
+			SceneManager.Laying = s =>
+			{
+				host?.Invoke(s);
+				if (s.name == "GamePlay") s.GetRootGameObjects()[0].GetComponent<GamePlayScene>().canvas.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
+			};
 			SignIn();
+			Load("SystemTopUI");
 		}
 
 		protected static new void Until(Func<bool> cond, double seconds = 30, bool failOnException = true) => JobTest.Until(cond, seconds, failOnException);
@@ -50,15 +55,7 @@ namespace Game.Tests.GamePlay
 
 		protected override void Loaded(Scene s)
 		{
-			if (s.name == "QuizMojipanel" && s.GetRootGameObjects().Length == 0) SceneManager.MoveGameObjectToScene(new GameObject(s.name, typeof(QuizMojiPanel)), s);
 			var root = s.GetRootGameObjects()[0];
-			if (s.name == "GamePlay")
-			{
-				foreach (var t in new[] { typeof(GameSkillGaugeControl), typeof(SkillGramManager), typeof(GamePlayEffect), typeof(GameBgmManager), typeof(BattleVoice), typeof(GamePlayResource), typeof(BuffIcon.GameBuffIconManager), typeof(BattleUnitComManager) })
-					root.AddComponent(t);
-				root.GetComponent<GamePlayScene>().canvas.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
-				typeof(GamePlayScene).GetMethod("Awake", Any).Invoke(root.GetComponent<GamePlayScene>(), null);
-			}
 			FillArrays(s);
 			if (s.name == "GamePlayStage")
 				foreach (var p in root.GetComponent<GamePlayStage>().objPlayers) p.AddComponent<BattleUnitPlayer>();

@@ -1,6 +1,5 @@
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests.Lists
@@ -10,12 +9,9 @@ namespace Game.Tests.Lists
 		[Fact]
 		public void ARaisedDeckPower_PlaysTheCountUpFromTheLastValue_AndTheSameValuePlaysNothing()
 		{
-			var power = new GameObject("TotalPower", typeof(TotalPower)).GetComponent<TotalPower>();
-			SceneManager.MoveGameObjectToScene(power.gameObject, SceneManager.GetSceneByName("common"));
+			var power = SingletonBehaviour<TotalPower>.Instance;
 			var prefab = Get<GameObject>(power, "prefab");
-			var layout = prefab.AddComponent<TotalPowerPrefab>();
-			foreach (var n in new[] { "upObject", "downObject" }) Get<GameObject>(layout, n).AddComponent<TextMeshProUGUI>();
-			Get<Animator>(layout, "animator").runtimeAnimatorController.animationClips = new[] { new AnimationClip { name = "Prefab_Mahouryoku_1", length = 2f } };
+			Get<Animator>(prefab.GetComponent<TotalPowerPrefab>(), "animator").runtimeAnimatorController.animationClips = new[] { new AnimationClip { name = "Prefab_Mahouryoku_1", length = 2f } };
 			Refresh();
 			var before = ResponseCacheUtil.GetTotalPower();
 			Frames(2);

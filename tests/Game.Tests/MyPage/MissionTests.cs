@@ -8,23 +8,21 @@ namespace Game.Tests.MyPage
 {
 	public class MissionTests : MyPageTest
 	{
-		public MissionTests()
+		public MissionTests() => SceneContent("Wanted", WantedLayout);
+
+		/// <summary>What the missions scene holds: the mission node template, the three tab pages in the scroller.</summary>
+		internal static void WantedLayout(GameObject root)
 		{
-			SceneContent("Wanted", root =>
-			{
-				root.AddComponent<Wanted_BadgeDateTime>();
-				root.AddComponent<Wanted_Acquired>();
-				var content = root.AddComponent<Wanted_Content>();
-				var prefabs = new GameObject("prefabs");
-				prefabs.SetActive(false);
-				var node = new GameObject("Node_tokubetukadai");
-				node.transform.SetParent(prefabs.transform, false);
-				var go = Get<GameObject>(node.AddComponent<Wanted_Node_tokubetukadai>(), "go_GoButton_");
-				new GameObject("Button").AddComponent<Button>().transform.SetParent(go.transform, false);
-				Set(content, "pf_Node_tokubetukadai_", node);
-				var pages = Get<ScrollRectAdsorb>(content, "ScrollRectAdsorb_").content;
-				foreach (var tab in new[] { "ts_DailyContent_", "ts_WeeklyContent_", "ts_SpecialContent_" }) Get<Transform>(content, tab).SetParent(pages, false);
-			});
+			var content = root.GetComponent<Wanted_Content>();
+			var prefabs = new GameObject("prefabs");
+			prefabs.SetActive(false);
+			var node = new GameObject("Node_tokubetukadai");
+			node.transform.SetParent(prefabs.transform, false);
+			var go = Get<GameObject>(node.AddComponent<Wanted_Node_tokubetukadai>(), "go_GoButton_");
+			new GameObject("Button").AddComponent<Button>().transform.SetParent(go.transform, false);
+			Set(content, "pf_Node_tokubetukadai_", node);
+			var pages = Get<ScrollRectAdsorb>(content, "ScrollRectAdsorb_").content;
+			foreach (var tab in new[] { "ts_DailyContent_", "ts_WeeklyContent_", "ts_SpecialContent_" }) Get<Transform>(content, tab).SetParent(pages, false);
 		}
 
 		Wanted_Content OpenMissions()

@@ -11,11 +11,9 @@ namespace Game.Tests.MyPage
 {
 	public class MyPageHubTests : MyPageTest
 	{
-		/// <summary>What the common scene, the web view windows, My Page and the login bonus scenes hold for My Page's visits.</summary>
+		/// <summary>What the web view windows, My Page, the login bonus and missions scenes hold for My Page's visits.</summary>
 		internal static void MyPageLayout(System.Collections.Generic.Dictionary<string, Action<GameObject>> fill)
 		{
-			var common = SceneManager.GetSceneByName("common").GetRootGameObjects()[0];
-			if (SingletonBehaviour<TransitWindow>.Instance == null) common.AddComponent<TransitWindow>();
 			foreach (var f in new[] { "dialogWindowPrefab", "fullScreenPrefab" })
 			{
 				var w = Get<WebviewWindow>(SingletonBehaviour<WebviewManager>.Instance, f);
@@ -28,6 +26,7 @@ namespace Game.Tests.MyPage
 				}
 			}
 			fill["MyPage"] = root => new GameObject("unit").AddComponent<QmaAvatarGameUnit>().transform.SetParent(root.GetComponent<global::MyPage>().m_avatarUnitCopyObj.transform, false);
+			fill["Wanted"] = MissionTests.WantedLayout;
 			fill["LoginBonusListType"] = root =>
 			{
 				var item = Get<GameObject>(root.GetComponent<LoginBonusListType>(), "m_listItemObject").AddComponent<LoginBonusListPrefub>();
@@ -112,6 +111,25 @@ namespace Game.Tests.MyPage
 			Assert.Equal(1, Count("user.GetMyRoomUpdateInfo"));
 			Assert.Equal(new[] { "load MyPage", "load LoginBonusListType", "unload LoginBonusListType", "load Wanted", "unload Wanted" }, UnityPlayer.Host.Scenes.Where(s => s.Contains("MyPage") || s.Contains("LoginBonus") || s.Contains("Wanted")));
 			Assert.Empty(Errors);
+		}
+
+		/// <summary>The quest select prefab (Syuppatu.prefab) is not shipped: the map's Start stops where it makes it.</summary>
+		[Fact]
+		public void WorldMapButton_OpensTheMapStackedOnMyPage_UpToItsQuestSelectPrefab()
+		{
+			SignIn();
+			var page = Visit();
+			CloseWebview("Beginner missions");
+			CloseMetis();
+			CloseLoginBonus(LoginBonus());
+			StartUpEvents(page);
+			Click(Get<Button>(page, "m_buttonWorldMap"));
+			var map = Find<WorldMapScene.WorldMapMain>();
+			Until(() => Errors.Count > 0 && State(page) == "SubScene");
+			Assert.Equal("WorldMap", map.gameObject.scene.name);
+			Assert.Same(page, map.parentScene);
+			Assert.Equal("Start", Get<FSM.StateMachine>(map, "m_fsm").GetState().name);
+			Assert.Contains("QuestSelect.Create", Errors[0]);
 		}
 
 		[Fact]

@@ -10,7 +10,7 @@ namespace Game.Tests.Shops
 		[Fact]
 		public void CodeIssued_RedeemedAtTheArcade_ThenChecked_LinksAndGrantsTheRewardOnce_ThenUnlinks()
 		{
-			var link = Open<ArcadeLink>("ArcadeLink");
+			var link = Open<ArcadeLink>("ArcadeLinkage");
 			Request("ac.GetACData");
 			EngineLoop.Run(3);
 			var item = Get<TMPro.TextMeshProUGUI>(link, "m_textItemName");

@@ -28,6 +28,7 @@ namespace Game.Tests.Shops
 			Press(confirm, "Yes");
 			Request("gacha.Exec");
 			var product = Find<GachaProduct>();
+			Until(() => ScreenInfo.IsWipeSync());
 			EngineLoop.Run(5);
 			Click(Named(product, "m_buttonSkip"));
 			var result = Find<GachaResult>();

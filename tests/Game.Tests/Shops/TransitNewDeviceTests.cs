@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -17,7 +16,6 @@ namespace Game.Tests.Shops
 			var webview = SingletonBehaviour<WebviewManager>.Instance;
 			if (m_Title == null)
 			{
-				if (SingletonBehaviour<TransitWindow>.Instance == null) SceneManager.GetSceneByName("common").GetRootGameObjects()[0].AddComponent<TransitWindow>();
 				var prefabs = new GameObject("Prefabs");
 				prefabs.SetActive(false);
 				var confirm = Get<TransitConfirmWindow>(SingletonBehaviour<TransitWindow>.Instance, "confirmWindow");

@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -10,7 +9,7 @@ namespace Game.Tests.Shops
 	{
 		static TransitSettingWindow OpenSetting()
 		{
-			var transit = SceneManager.GetSceneByName("common").GetRootGameObjects()[0].AddComponent<TransitWindow>();
+			var transit = SingletonBehaviour<TransitWindow>.Instance;
 			var prefabs = new GameObject("Prefabs");
 			prefabs.SetActive(false);
 			var template = Get<TransitSettingWindow>(transit, "settingWindow");

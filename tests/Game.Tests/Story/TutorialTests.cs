@@ -34,10 +34,8 @@ namespace Game.Tests.Story
 			var prefab = new GameObject("NewStudentAnim");
 			prefab.SetActive(false);
 			prefab.AddComponent<Animator>().runtimeAnimatorController.animationClips = new[] { new AnimationClip { name = "NewStudent", length = 1.5f } };
-			var host = new GameObject("NewStudent");
-			host.SetActive(false);
-			Set(host.AddComponent<NewStudent>(), "prefab", prefab);
-			host.SetActive(true);
+			var host = SingletonBehaviour<NewStudent>.Instance;
+			Set(host, "prefab", prefab);
 			bool done = false;
 			SingletonBehaviour<NewStudent>.Instance.Create(() => done = true);
 			Frames(1);

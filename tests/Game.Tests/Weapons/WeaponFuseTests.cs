@@ -29,17 +29,10 @@ namespace Game.Tests.Weapons
 		/// <summary>Waits for the list to slide out and hand on the choice.</summary>
 		protected static void Closed() => Until(() => Object.FindObjectOfType<ThumbnailListBase>() == null);
 
-		/// <summary>What the common scene holds for pop-up messages: the screen info with its wipe image and message root shown, the message prefab's component.</summary>
+		/// <summary>What the pop-up messages of the common scene's ScreenInfo need: the message prefab's component.</summary>
 		protected static void ScreenInfoInCommon()
 		{
 			EngineLoop.Prefabs["SceneData/Common/popupMessage.prefab"] = go => go.AddComponent<PopupMessage>();
-			var o = new GameObject("ScreenInfo");
-			o.SetActive(false);
-			var info = o.AddComponent<ScreenInfo>();
-			new GameObject("Image", typeof(Image)).transform.SetParent(info.objWipe.transform, false);
-			info.objPopupMessageRoot.gameObject.SetActive(true);
-			UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(o, UnityEngine.SceneManagement.SceneManager.GetSceneByName("common"));
-			o.SetActive(true);
 		}
 
 		protected static string Popup() => Get<Text>(Find<PopupMessage>(), "m_textMessage").text;
