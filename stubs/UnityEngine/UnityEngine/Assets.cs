@@ -1,4 +1,4 @@
-// Stand-in for Unity's Resources, AssetBundle and TextAsset: assets read from 002_QmaTable/Assets (UNITY_ASSETS_DIR), else blank placeholders.
+// Stand-in for Unity's Resources, AssetBundle and TextAsset: assets read from 002_QmaTable/Assets (UNITY_ASSETS_DIR), prefabs through PrefabFile, else blank placeholders.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -49,7 +49,7 @@ namespace UnityEngine
 
 		static string s_CacheRoot;
 		static string[] s_Cache;
-		internal static void ClearCache() { lock (TextExt) s_CacheRoot = null; }
+		internal static void ClearCache() { lock (TextExt) s_CacheRoot = null; PrefabFile.ClearCache(); }
 		internal static IEnumerable<string> All()
 		{
 			var root = Root;
@@ -106,11 +106,17 @@ namespace UnityEngine
 				return Engine.NewScriptableObject(type, so => { so.name = name; if (json.TrimStart().StartsWith("{")) JsonUtility.FromJsonOverwrite(json, so); });
 			}
 			if (type == typeof(Object)) return null;
+			if (ext == ".prefab" && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+			{
+				var root = PrefabFile.Read(file);
+				return type == typeof(GameObject) ? root : (Object)root.GetComponent(type);
+			}
 			if (type == typeof(GameObject)) return Prefab(name);
-			if (typeof(Component).IsAssignableFrom(type)) { var go = Prefab(name); return go.GetComponent(type) ?? (type.IsAbstract ? null : go.AddComponent(type)); }
+			if (typeof(Component).IsAssignableFrom(type)) { var go = Prefab(name); return go.GetComponent(type) ?? (type.IsAbstract ? null : Engine.AddComponent(go, type, 0)); }
 			return Placeholders.Blank(type, name);
 		}
 
+		/// <summary>A prefab that no file holds: an object named after it with the game's class of that name (or name + Scene).</summary>
 		internal static GameObject Prefab(string name)
 		{
 			var go = new GameObject(name, (SceneManagement.SceneData)null) { m_Asset = true };
@@ -202,16 +208,13 @@ namespace UnityEngine
 		}
 		public static void UnloadAllAssetBundles(bool unloadAllObjects) { lock (s_Loaded) { foreach (var b in s_Loaded) b.m_Destroyed = true; s_Loaded.Clear(); } }
 
-		public bool Contains(string name) => m_Names.Contains((name ?? "").ToLowerInvariant()) || AssetFiles.ResolveAsset(name) != null || Supplied(name) != null;
-		static Action<GameObject> Supplied(string name) => EngineLoop.Prefabs.FirstOrDefault(p => (name ?? "").Replace('\\', '/').EndsWith(p.Key, StringComparison.OrdinalIgnoreCase)).Value;
+		public bool Contains(string name) => m_Names.Contains((name ?? "").ToLowerInvariant()) || AssetFiles.ResolveAsset(name) != null;
 		public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
 		public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
 		public Object LoadAsset(string name, Type type)
 		{
 			if (m_Destroyed) throw new InvalidOperationException("The AssetBundle has been unloaded");
-			var o = AssetFiles.Load(AssetFiles.ResolveAsset(name), type, Path.GetFileNameWithoutExtension(name ?? ""));
-			if (o is GameObject go) Supplied(name)?.Invoke(go);
-			return o;
+			return AssetFiles.Load(AssetFiles.ResolveAsset(name), type, Path.GetFileNameWithoutExtension(name ?? ""));
 		}
 		public AssetBundleRequest LoadAssetAsync(string name) => LoadAssetAsync(name, typeof(Object));
 		public AssetBundleRequest LoadAssetAsync<T>(string name) => LoadAssetAsync(name, typeof(T));

@@ -17,9 +17,7 @@ namespace UnityEngine
 			for (int i = 0; i < maxFrames; i++) { if (cond()) return true; Engine.Frame(); }
 			return cond();
 		}
-		public static void Reset() { Added = null; Prefabs.Clear(); Engine.Reset(); }
-		public static Action<Component> Added;
-		public static readonly Dictionary<string, Action<GameObject>> Prefabs = new Dictionary<string, Action<GameObject>>();
+		public static void Reset() => Engine.Reset();
 	}
 
 	static class Engine
@@ -161,18 +159,18 @@ namespace UnityEngine
 			finally { Component.s_Owner = null; }
 		}
 
-		internal static Component AddComponent(GameObject go, Type type, int depth)
+		/// <summary>Adds the component; with fill, its serialized Object fields get placeholders as a scene or prefab file would fill them.</summary>
+		internal static Component AddComponent(GameObject go, Type type, int depth, bool fill = true)
 		{
 			if (Object.IsNull(go)) throw new NullReferenceException();
 			if (typeof(Transform).IsAssignableFrom(type)) return go.m_Transform;
 			if (type.IsAbstract || !typeof(Component).IsAssignableFrom(type)) { Debug.LogError("AddComponent: cannot add " + type); return null; }
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (var rt in rc.m_Types)
-					if (rt != null && !rt.IsAbstract && go.GetComponent(rt) == null) AddComponent(go, rt, depth);
+					if (rt != null && !rt.IsAbstract && go.GetComponent(rt) == null) AddComponent(go, rt, depth, fill);
 			var c = CreateComponent(go, type);
 			go.m_Components.Add(c);
-			Placeholders.Fill(c, depth);
-			EngineLoop.Added?.Invoke(c);
+			if (fill) Placeholders.Fill(c, depth);
 			if (c is MonoBehaviour mb && go.activeInHierarchy) Wake(mb);
 			return c;
 		}

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -19,9 +20,11 @@ namespace UnityEngine
 
 		public GameObject() : this(null) { }
 		public GameObject(string name) : this(name, SceneData.Active) { }
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		public GameObject(string name, params Type[] components) : this(name)
 		{
-			foreach (var t in components) AddComponent(t);
+			bool fill = Fills(Assembly.GetCallingAssembly());
+			foreach (var t in components) Engine.AddComponent(this, t, 0, fill);
 		}
 		internal GameObject(string name, SceneData scene)
 		{
@@ -59,8 +62,12 @@ namespace UnityEngine
 			s?.m_Roots.Add(this);
 		}
 
-		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-		public Component AddComponent(Type componentType) => Engine.AddComponent(this, componentType, 0);
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public T AddComponent<T>() where T : Component => (T)Engine.AddComponent(this, typeof(T), 0, Fills(Assembly.GetCallingAssembly()));
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Component AddComponent(Type componentType) => Engine.AddComponent(this, componentType, 0, Fills(Assembly.GetCallingAssembly()));
+		/// <summary>A component that the game's code adds keeps null fields, as in Unity; one added by the host or a test stands for scene content and gets placeholders.</summary>
+		static bool Fills(Assembly caller) => caller.GetName().Name != "Assembly-CSharp";
 
 		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
 		public Component GetComponent(Type type) => m_Components.FirstOrDefault(c => !IsNull(c) && type.IsInstanceOfType(c));

@@ -17,19 +17,6 @@ namespace Game.Tests.Characters
 			SceneContent("CharaEquip", root => EquipLayout(root.GetComponent<CharaEquip>()));
 			SceneContent("PartyCreate", root => PartyLayout(root.GetComponent<PartyCreate>()));
 			SceneContent("CharaList", root => Get<RectTransform>(root.GetComponent<CharaList>(), "m_listRoot").gameObject.SetActive(true));
-			EngineLoop.Added = c => { if (c is Thumbnail.ThumbnailListBase) foreach (var f in new[] { "m_assetSortMenu", "m_assetSortFilterButton", "m_assetCycleButton" }) Set(c, f, null); };
-			foreach (var t in new[] { "Character", "Fragments", "CustomizeItem", "Weapon" }) EngineLoop.Prefabs["SceneData/Common/Thumbnail/" + t + "Thumbnail.prefab"] = ThumbnailElements;
-		}
-
-		/// <summary>What a thumbnail prefab holds: its select (with its number), lock, new, disable and alert elements; a weapon's background with its frames.</summary>
-		static void ThumbnailElements(GameObject prefab)
-		{
-			if (prefab.GetComponent<Thumbnail.WeaponThumbnail>() != null)
-				Set(Child<Thumbnail.ElementWeaponBackGround>(prefab.transform, "bg"), "m_assetSprites", Enumerable.Range(0, 6).Select(i => Sprite.Create(null, default, default)).ToList());
-			foreach (var t in new[] { typeof(Thumbnail.ElementSelect), typeof(Thumbnail.ElementLock), typeof(Thumbnail.ElementNew), typeof(Thumbnail.ElementDisable), typeof(Thumbnail.ElementAlert) })
-				new GameObject(t.Name, t).transform.SetParent(prefab.transform, false);
-			var select = prefab.GetComponentInChildren<Thumbnail.ElementSelect>(true);
-			Set(select, "m_textNumber", new[] { Child<TextMeshProUGUI>(select, "Text Number") });
 		}
 
 		/// <summary>A fragment the player owns, in the server's state.</summary>

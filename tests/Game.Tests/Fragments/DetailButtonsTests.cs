@@ -23,9 +23,6 @@ namespace Game.Tests.Fragments
 				var detail = root.AddComponent<FragmentsDetails>();
 				detail.m_rewardTextObj.AddComponent<FragmentsDetailsRewardPanel>();
 			});
-			EngineLoop.Prefabs["FragmentsThumbnail_L.prefab"] = go => { Elements(go); go.AddComponent<FragmentsThumbnail>(); };
-			EngineLoop.Prefabs["SceneData/Common/ExpGauge.prefab"] = go => go.AddComponent<QMAGaugeExp>();
-			EngineLoop.Prefabs["SceneData/MyPage/afterStatus.prefab"] = StatusLayout;
 			foreach (var t in new[] { "FragmentsComposition", "FragmentsLimitBreak" })
 				SceneContent(t, root =>
 				{
@@ -34,28 +31,6 @@ namespace Game.Tests.Fragments
 					if (screen is FragmentsComposition) Get<Component>(screen, "m_itemList").gameObject.SetActive(true);
 					else Get<GameObject>(screen, "m_itemTypeObj").AddComponent<FragmentsLimitBreakItemInfo>();
 				});
-		}
-
-		/// <summary>What a thumbnail prefab holds: its select, lock, new, disable and alert elements, the select marker's number.</summary>
-		static void Elements(GameObject prefab)
-		{
-			foreach (var t in new[] { typeof(ElementSelect), typeof(ElementLock), typeof(ElementNew), typeof(ElementDisable), typeof(ElementAlert) })
-				new GameObject(t.Name, t).transform.SetParent(prefab.transform, false);
-			var select = prefab.GetComponentInChildren<ElementSelect>(true);
-			Set(select, "m_textNumber", new[] { Child<TextMeshProUGUI>(select, "Text Number") });
-		}
-
-		/// <summary>What the status prefab holds: a grid of rows; the stat row, skill row and change row templates with their texts, icon and arrow.</summary>
-		static void StatusLayout(GameObject prefab)
-		{
-			prefab.AddComponent<GridLayoutGroup>();
-			var status = prefab.AddComponent<AfterStatus>();
-			foreach (var (row, parts) in new[] { ("m_paramObj", "Text_name Text_now Text_after icon arrow colon"), ("m_skillObj", "Text_name Text_after arrow"), ("m_changeObj", "Text_name Text_after arrow") })
-				foreach (var name in parts.Split(' '))
-				{
-					var part = name.StartsWith("Text") ? new GameObject(name, typeof(TextMeshProUGUI)) : name == "icon" ? new GameObject(name, typeof(Image)) : new GameObject(name);
-					part.transform.SetParent(Get<GameObject>(status, row).transform, false);
-				}
 		}
 
 		/// <summary>A scene whose file names its root component otherwise (FragmentsDetials holds FragmentsDetails) gets its root object here.</summary>

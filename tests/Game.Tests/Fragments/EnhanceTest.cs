@@ -7,42 +7,9 @@ using UnityEngine.UI;
 
 namespace Game.Tests.Fragments
 {
-	/// <summary>The enhance and limit break screens: the gauge and status prefabs they instantiate, the thumbnails' elements, lists added by code without prefab references; fragments and items owned through the server.</summary>
+	/// <summary>The enhance and limit break screens; fragments and items owned through the server.</summary>
 	public abstract class EnhanceTest : FragmentsTest
 	{
-		protected EnhanceTest()
-		{
-			EngineLoop.Prefabs["SceneData/Common/ExpGauge.prefab"] = go => go.AddComponent<QMAGaugeExp>();
-			EngineLoop.Prefabs["SceneData/MyPage/afterStatus.prefab"] = StatusLayout;
-			EngineLoop.Added = c => { if (c is ThumbnailListBase) foreach (var f in new[] { "m_assetSortMenu", "m_assetSortFilterButton", "m_assetCycleButton" }) Set(c, f, null); };
-			EngineLoop.Prefabs["SceneData/Common/Thumbnail/ItemThumbnail.prefab"] = Elements;
-			Elements((GameObject)typeof(Factory).GetMethod("GetObjCacheFragments", Any).Invoke(null, null));
-		}
-
-		/// <summary>What a thumbnail prefab holds: its select, lock, new, disable and alert elements, the select marker's number text.</summary>
-		static void Elements(GameObject prefab)
-		{
-			foreach (var t in new[] { typeof(ElementSelect), typeof(ElementLock), typeof(ElementNew), typeof(ElementDisable), typeof(ElementAlert) })
-				new GameObject(t.Name, t).transform.SetParent(prefab.transform, false);
-			var select = prefab.GetComponentInChildren<ElementSelect>(true);
-			var number = new GameObject("Text Number", typeof(TextMeshProUGUI));
-			number.transform.SetParent(select.transform, false);
-			Set(select, "m_textNumber", new[] { number.GetComponent<TextMeshProUGUI>() });
-		}
-
-		/// <summary>What the status prefab holds: a grid of rows; the stat row, skill row and change row templates with their texts, icon and arrow.</summary>
-		static void StatusLayout(GameObject prefab)
-		{
-			prefab.AddComponent<GridLayoutGroup>();
-			var status = prefab.AddComponent<AfterStatus>();
-			foreach (var (row, parts) in new[] { ("m_paramObj", "Text_name Text_now Text_after icon arrow colon"), ("m_skillObj", "Text_name Text_after arrow"), ("m_changeObj", "Text_name Text_after arrow") })
-				foreach (var name in parts.Split(' '))
-				{
-					var part = name.StartsWith("Text") ? new GameObject(name, typeof(TextMeshProUGUI)) : name == "icon" ? new GameObject(name, typeof(Image)) : new GameObject(name);
-					part.transform.SetParent(Get<GameObject>(status, row).transform, false);
-				}
-		}
-
 		/// <summary>Opens the screen (with the arguments a caller passes) and what its scene file holds: panels shown, the limit break's item row template; once its list is there.</summary>
 		protected T OpenScreen<T>(System.Collections.Hashtable args = null) where T : MyPageSceneBase
 		{

@@ -1,35 +1,14 @@
-using System.Collections.Generic;
-using Thumbnail;
-using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
 namespace Game.Tests.Fragments
 {
-	/// <summary>The fragment thumbnails' elements; lists that code adds hold no prefab references, as in Unity; fragments owned through the server.</summary>
+	/// <summary>Fragments owned through the server.</summary>
 	public abstract class FragsellTest : FragmentsTest
 	{
 		protected FragsellTest()
 		{
 			StopOnException = true;
-			EngineLoop.Added = c => { if (c is ThumbnailListBase) foreach (var f in new[] { "m_assetSortMenu", "m_assetSortFilterButton", "m_assetCycleButton" }) Set(c, f, null); };
-			ThumbnailContent("GetObjCacheFragments");
-			Number((GameObject)typeof(Factory).GetMethod("GetObjCacheFragments", Any).Invoke(null, null));
-			EngineLoop.Prefabs["FragmentsThumbnail_L.prefab"] = go =>
-			{
-				foreach (var t in new[] { typeof(ElementSelect), typeof(ElementLock), typeof(ElementNew), typeof(ElementDisable) }) new GameObject(t.Name, t).transform.SetParent(go.transform, false);
-				Number(go);
-				go.AddComponent<FragmentsThumbnail>();
-			};
-		}
-
-		/// <summary>The select element's order number text.</summary>
-		static void Number(GameObject prefab)
-		{
-			var select = prefab.GetComponentInChildren<ElementSelect>(true);
-			var number = new GameObject("Text Number", typeof(TextMeshProUGUI));
-			number.transform.SetParent(select.transform, false);
-			Set(select, "m_textNumber", new[] { number.GetComponent<TextMeshProUGUI>() });
 		}
 
 		/// <summary>A scene whose file names its root component otherwise (FragmentsDetials holds FragmentsDetails) gets its root object here.</summary>

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using QmaEnums;
 using Thumbnail;
-using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.Lists
@@ -15,12 +14,6 @@ namespace Game.Tests.Lists
 			Player.Extra["avatar"] = new[] { 201L, 101L, 102L, 301L }.Select(id => (object)new Dictionary<string, object> { ["avatar_id"] = id, ["kind"] = id / 100 == 1 ? 1L : id / 100 == 2 ? 4L : 2L, ["get_date"] = "2026-01-01 00:00:00" }).ToList();
 			Player.Characters[0]["avatar"] = new List<object> { new Dictionary<string, object> { ["set_pos"] = (long)AvatarPos.Head, ["avatar_id"] = 101L } };
 			Refresh();
-			EngineLoop.Prefabs["CustomizeItemThumbnail.prefab"] = go =>
-			{
-				var select = new GameObject("Select", typeof(ElementSelect)).GetComponent<ElementSelect>();
-				select.transform.SetParent(go.transform, false);
-				Set(select, "m_textNumber", new[] { new GameObject("Text Number").AddComponent<TMPro.TextMeshProUGUI>() });
-			};
 			SceneContent("ThumbnailListTest", root => Set(root.GetComponent<ThumbnailListTest>(), "m_avatarPoses", new[] { AvatarPos.Head, AvatarPos.Body }));
 			var scene = Scene();
 			scene.CreateKisekaeEquipTest();

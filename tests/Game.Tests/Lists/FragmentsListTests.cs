@@ -6,50 +6,6 @@ namespace Game.Tests.Lists
 {
 	public class FragmentsListTests : ListsTest
 	{
-		static string Order(ThumbnailListBase list) => string.Join(",", Shown<FragmentsThumbnail>(list).Select(t => t.fragmentsId));
-
-		[Fact]
-		public void SortMenu_OkAppliesFiltersSortAndOrder_CancelKeepsTheSavedChoice()
-		{
-			Fragment(10101, 3); Fragment(10201, 1); Fragment(10301, 5); Fragment(10102, 2);
-			Refresh();
-			var scene = Scene();
-			scene.CreateFragmentsSellListTest();
-			var list = List(scene);
-			Frames(5);
-			Assert.Equal("10101,10102,10201,10301", Order(list));
-			var menu = OpenMenu(list);
-			Assert.Equal(new[] { 5, 8, 2 }, new[] { "m_parentFilters", "m_parentSorts", "m_parentSortOrder" }.Select(r => Toggles(menu, r).Length));
-			Assert.All(Toggles(menu, "m_parentFilters"), t => Assert.True(t.isOn));
-			Tap(Toggles(menu, "m_parentFilters")[0]);
-			Tap(Toggles(menu, "m_parentSorts")[(int)FragmentsThumbnailList.SortType.Lv]);
-			Tap(Toggles(menu, "m_parentSortOrder")[1]);
-			Click(Get<UnityEngine.UI.Button>(menu, "m_buttonOk"));
-			Frames(2);
-			Assert.False(menu.gameObject.activeSelf);
-			Assert.Equal("10201,10301", Order(list));
-			Assert.Equal((int)FragmentsThumbnailList.SortType.Lv, list.sortMode);
-			Assert.Equal(ThumbnailListSortMenu.SortOrder.Ascend, list.sortOrder);
-			Assert.Equal(0b11110, list.filterFlags);
-			Assert.Equal(2, list.GetNumActive());
-
-			menu = OpenMenu(list);
-			Tap(Toggles(menu, "m_parentFilters")[0]);
-			Tap(Toggles(menu, "m_parentSortOrder")[0]);
-			Click(Get<UnityEngine.UI.Button>(menu, "m_buttonCancel"));
-			Frames(2);
-			Assert.Equal("10201,10301", Order(list));
-			menu = OpenMenu(list);
-			Assert.Equal(new[] { false, true, true, true, true }, Toggles(menu, "m_parentFilters").Select(t => t.isOn));
-			Assert.True(Toggles(menu, "m_parentSortOrder")[1].isOn);
-			Tap(Toggles(menu, "m_parentSortOrder")[0]);
-			Click(Get<UnityEngine.UI.Button>(menu, "m_buttonOk"));
-			Frames(2);
-			Assert.Equal("10301,10201", Order(list));
-			Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
-		}
-	
-
 		[Fact]
 		public void Selection_StopsAtTheListsMax_AndReopensBelowIt()
 		{

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Thumbnail;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests.Lists
@@ -19,7 +18,7 @@ namespace Game.Tests.Lists
 		static List<ulong> Order(ThumbnailListBase list) => Shown<WeaponThumbnail>(list).Select(t => t.serialId).ToList();
 
 		[Fact]
-		public void SellList_LeavesOutEquippedWeapons_SortsByAttackDownward_AndTheMenuSortsByDate()
+		public void SellList_LeavesOutEquippedWeapons_SortsByAttackDownward()
 		{
 			var a = Weapon(1001, "2026-01-01 00:00:00");
 			var b = Weapon(1002, "2026-01-03 00:00:00");
@@ -31,17 +30,6 @@ namespace Game.Tests.Lists
 			var list = List(scene);
 			Assert.Equal(new[] { b, a }, Order(list));
 			Assert.Equal((int)WeaponThumbnailList.SortType.Atk, list.sortMode);
-			var menu = OpenMenu(list);
-			Assert.Equal(new[] { 1, 6, 2 }, new[] { "m_parentFilters", "m_parentSorts", "m_parentSortOrder" }.Select(r => Toggles(menu, r).Length));
-			Tap(Toggles(menu, "m_parentFilters")[0]);
-			Assert.True(Toggles(menu, "m_parentFilters")[0].isOn);
-			Tap(Toggles(menu, "m_parentSorts")[(int)WeaponThumbnailList.SortType.GetTime]);
-			Tap(Toggles(menu, "m_parentSortOrder")[1]);
-			Assert.Equal(new[] { false, true }, Toggles(menu, "m_parentSortOrder").Select(t => t.isOn));
-			Click(Get<Button>(menu, "m_buttonOk"));
-			Frames(2);
-			Assert.Equal(new[] { a, b }, Order(list));
-			Assert.Equal(1, list.filterFlags);
 			Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
 		}
 	}

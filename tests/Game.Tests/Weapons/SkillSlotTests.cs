@@ -8,22 +8,11 @@ using Xunit;
 
 namespace Game.Tests.Weapons
 {
-	/// <summary>The skill slot screen: the fragment list's prefab holds the thumbnail list (its name also names the older list view), the slot button prefab its slot part;
-	/// the fragment thumbnails' number text; the scene file shows the button, the fragment panel and the slot row.</summary>
+	/// <summary>The skill slot screen; the scene file shows the button, the fragment panel and the slot row.</summary>
 	public class SkillSlotTests : WeaponPickTest
 	{
 		public SkillSlotTests()
 		{
-			EngineLoop.Prefabs["SceneData/Common/ThumbnailList/FragmentsList.prefab"] = go =>
-			{
-				Object.DestroyImmediate(go.GetComponent<global::FragmentsList>());
-				go.AddComponent<Thumbnail.FragmentsList>();
-			};
-			EngineLoop.Prefabs["SceneData/MyPage/DeathblowSlot.prefab"] = _ => { };
-			EngineLoop.Prefabs["SceneData/MyPage/DeathblowSlot_button.prefab"] = go => go.AddComponent<WeaponSlotParts>();
-			ThumbnailContent("GetObjCacheFragments");
-			var select = ((GameObject)typeof(Factory).GetMethod("GetObjCacheFragments", Any).Invoke(null, null)).GetComponentInChildren<ElementSelect>(true);
-			Set(select, "m_textNumber", new[] { Child(select, "Text Number", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>() });
 			SceneContent("WeaponFragmentsMarge", root =>
 			{
 				var screen = root.GetComponent<WeaponFragmentsMarge>();

@@ -7,11 +7,9 @@ using Xunit;
 
 namespace Game.Tests.Weapons
 {
-	/// <summary>Screens that pick from the thumbnail lists their code makes from the list prefabs (the stand-in gives a prefab the component of its name).</summary>
+	/// <summary>Screens that pick from the thumbnail lists their code makes from the list prefabs.</summary>
 	public abstract class WeaponPickTest : WeaponsTest
 	{
-		protected WeaponPickTest() => EngineLoop.Prefabs["SceneData/Common/ThumbnailList/WeaponList.prefab"] = _ => { };
-
 		protected static void Tap(ThumbnailBase t) => Click(Get<LongTapButton>(t, "m_button"));
 		protected static bool Enabled(ThumbnailBase t) => Get<LongTapButton>(t, "m_button").interactable;
 		protected static Button DialogButton(string label) => TopDialog().GetComponentsInChildren<Button>().First(b => b.GetComponentsInChildren<TMPro.TMP_Text>().Any(t => t.text == label));
@@ -29,10 +27,9 @@ namespace Game.Tests.Weapons
 		/// <summary>Waits for the list to slide out and hand on the choice.</summary>
 		protected static void Closed() => Until(() => Object.FindObjectOfType<ThumbnailListBase>() == null);
 
-		/// <summary>What the common scene holds for pop-up messages: the screen info with its wipe image and message root shown, the message prefab's component.</summary>
+		/// <summary>What the common scene holds for pop-up messages: the screen info with its wipe image and message root shown.</summary>
 		protected static void ScreenInfoInCommon()
 		{
-			EngineLoop.Prefabs["SceneData/Common/popupMessage.prefab"] = go => go.AddComponent<PopupMessage>();
 			var o = new GameObject("ScreenInfo");
 			o.SetActive(false);
 			var info = o.AddComponent<ScreenInfo>();

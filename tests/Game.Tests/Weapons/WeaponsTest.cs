@@ -7,28 +7,9 @@ using UnityEngine.UI;
 
 namespace Game.Tests.Weapons
 {
-	/// <summary>Signed in with the tables loaded; the weapon thumbnail prefab and the lists' sort menus hold their elements; a weapon model added at run time
-	/// starts without hand models, as the engine leaves its fields; weapons seeded in the server's state.</summary>
+	/// <summary>Signed in with the tables loaded; weapons seeded in the server's state.</summary>
 	public abstract class WeaponsTest : Fragments.FragmentsTest
 	{
-		protected WeaponsTest()
-		{
-			ThumbnailContent("GetObjCacheWeapon");
-			var prefab = (GameObject)typeof(Factory).GetMethod("GetObjCacheWeapon", Any).Invoke(null, null);
-			var bg = new GameObject("bg", typeof(ElementWeaponBackGround)).GetComponent<ElementWeaponBackGround>();
-			bg.transform.SetParent(prefab.transform, false);
-			Set(bg, "m_assetSprites", Enumerable.Range(0, 6).Select(i => Sprite.Create(null, default, default)).ToList());
-			var select = prefab.GetComponentInChildren<ElementSelect>(true);
-			var number = new GameObject("Text Number", typeof(TMPro.TextMeshProUGUI));
-			number.transform.SetParent(select.transform, false);
-			Set(select, "m_textNumber", new[] { number.GetComponent<TMPro.TextMeshProUGUI>() });
-			EngineLoop.Added = c =>
-			{
-				if (c is ThumbnailListBase list) { var menu = Get<ThumbnailListSortMenu>(list, "m_assetSortMenu"); SortMenuLayout(menu); menu.gameObject.SetActive(true); }
-				if (c is QmaAvatarWeaponModel model) model.objHandL = model.objHandR = null;
-			};
-		}
-
 		/// <summary>The detail scene file holds the WeaponDetails screen (the scene is named WeaponDetail).</summary>
 		protected override void Loaded(Scene s)
 		{
