@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Hashing;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -52,12 +53,13 @@ namespace GameServer
 				var b = new Bundle { Name = d.Name.ToLowerInvariant(), Encrypt = Encrypt, Type = type };
 				b.HashName = Utils.MakeHashName(b.Name);
 				b.Data = Encoding.UTF8.GetBytes(string.Join("\n", files.Select(f => Path.GetRelativePath(root, f.FullName).Replace('\\', '/'))) + "\n");
+				uint crc = Crc32.HashToUInt32(b.Data);
 				if (b.Encrypt) b.Data = Utils.EncryptAes(b.Data, b.Name, Utils.MakeSalt(b.Name));
 				b.Modified = Seconds(files.Max(f => f.LastWriteTimeUtc));
 				if (b.Modified > listTime) listTime = b.Modified;
 				byHash[b.HashName] = b;
 				var hash = new MemoryStream(b.Data);
-				xml.Add(new XElement("ab", new XElement("name", b.Name), new XElement("crc", Crc32(b.Data)), new XElement("type", b.Type),
+				xml.Add(new XElement("ab", new XElement("name", b.Name), new XElement("crc", crc), new XElement("type", b.Type),
 					new XElement("size", b.Data.Length), new XElement("offset", 0), new XElement("hash", Utils.ByteArrayToHexString(Utils.GetStreamHash(hash))),
 					new XElement("encrypt", b.Encrypt ? 1 : 0), new XElement("compress", 0), new XElement("tag", b.Name)));
 			}
@@ -68,17 +70,6 @@ namespace GameServer
 		}
 
 		static DateTime Seconds(DateTime t) => new DateTime(t.Ticks - t.Ticks % TimeSpan.TicksPerSecond, DateTimeKind.Utc);
-
-		static uint Crc32(byte[] data)
-		{
-			uint crc = 0xFFFFFFFF;
-			foreach (var b in data)
-			{
-				crc ^= b;
-				for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xEDB88320u & (uint)-(int)(crc & 1));
-			}
-			return ~crc;
-		}
 
 		public void Serve(HttpListenerContext ctx, string path)
 		{

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Resources, AssetBundle and TextAsset: assets read from 002_QmaTable/Assets (UNITY_ASSETS_DIR), prefabs through PrefabFile, else blank placeholders.
+// Stand-in for Unity's Resources, AssetBundle and TextAsset: assets read from 002_QmaTable/Assets (UNITY_ASSETS_DIR), prefabs through PrefabFile, else blank placeholders; bundles checked by their CRC-32.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -194,9 +194,18 @@ namespace UnityEngine
 			if (!File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
 			var all = File.ReadAllBytes(path);
 			int off = (int)Math.Min((ulong)all.Length, offset);
-			return Open(Path.GetFullPath(path), Path.GetFileName(path), all.Skip(off).ToArray());
+			var data = all.Skip(off).ToArray();
+			return CrcMatches(data, crc, path) ? Open(Path.GetFullPath(path), Path.GetFileName(path), data) : null;
 		}
-		public static AssetBundle LoadFromMemory(byte[] binary, uint crc) => binary == null ? null : Open(null, "", binary);
+		public static AssetBundle LoadFromMemory(byte[] binary, uint crc) => binary == null || !CrcMatches(binary, crc, "<memory>") ? null : Open(null, "", binary);
+		/// <summary>crc 0 asks for no check, as in Unity.</summary>
+		static bool CrcMatches(byte[] data, uint crc, string what)
+		{
+			uint got = crc == 0 ? 0 : System.IO.Hashing.Crc32.HashToUInt32(data);
+			if (got == crc) return true;
+			Debug.LogError("CRC Mismatch. Provided " + crc.ToString("x") + ", calculated " + got.ToString("x") + " from data. Will not load AssetBundle '" + what + "'");
+			return false;
+		}
 		public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc, ulong offset) => Async(() => LoadFromFile(path, crc, offset));
 		public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary, uint crc) => Async(() => LoadFromMemory(binary, crc));
 		static AssetBundleCreateRequest Async(Func<AssetBundle> load)

@@ -61,5 +61,26 @@ namespace Game.Tests.Server
 			var beta = Server.Cdn.Bundles.Single(b => b.Name == "beta");
 			Assert.Equal(beta.Data, File.ReadAllBytes(SavePath("beta")));
 		}
+
+		[Fact]
+		public void ABundleCorruptedInItsMiddle_FailsItsCrcOnTheNextLaunch_AndTheReadErrorDialogAbortsTheSetup()
+		{
+			for (int i = 0; i < 8; i++) File.WriteAllText(Path.Combine(Server.Cdn.Root, "Bundle/Alpha/a" + i + ".txt"), "a");
+			Send(f => GameRequest.Data.GetServerURL(f, null, null));
+			Setup();
+			var alpha = SavePath("alpha");
+			var bytes = File.ReadAllBytes(alpha);
+			bytes[bytes.Length / 2] ^= 0x5A;
+			File.WriteAllBytes(alpha, bytes);
+			UnityPlayer.Host.SetUpScenes(Server.ApiUrl);
+			DialogLayout(Find<DialogManager>());
+			Send(f => GameRequest.Data.GetServerURL(f, null, null));
+			var setup = AbSetup.AddComponentBoot(new GameObject("setup"), AbSetup.Mode.Network, false, false, false);
+			Press(QmaRequestStatus.GetStatusMessage(QmaRequestStatus.Code.StorageError), "OK");
+			Assert.False(AssetBundleManager.Contains("alpha"));
+			Assert.True(AssetBundleManager.Contains("beta"));
+			Until(() => Get<bool>(setup, "m_bAbort"));
+			Assert.False(setup.end);
+		}
 	}
 }
