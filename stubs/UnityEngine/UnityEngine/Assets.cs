@@ -1,4 +1,4 @@
-// Stand-in for Unity's Resources, AssetBundle and TextAsset: assets read from 002_QmaTable/Assets (UNITY_ASSETS_DIR), else blank placeholders.
+// Stand-in for Unity's Resources, AssetBundle and TextAsset: assets read from 002_QmaTable/Assets (UNITY_ASSETS_DIR), prefabs through PrefabFile, else blank placeholders; bundles checked by their CRC-32.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -49,7 +49,7 @@ namespace UnityEngine
 
 		static string s_CacheRoot;
 		static string[] s_Cache;
-		internal static void ClearCache() { lock (TextExt) s_CacheRoot = null; }
+		internal static void ClearCache() { lock (TextExt) s_CacheRoot = null; PrefabFile.ClearCache(); }
 		internal static IEnumerable<string> All()
 		{
 			var root = Root;
@@ -106,11 +106,17 @@ namespace UnityEngine
 				return Engine.NewScriptableObject(type, so => { so.name = name; if (json.TrimStart().StartsWith("{")) JsonUtility.FromJsonOverwrite(json, so); });
 			}
 			if (type == typeof(Object)) return null;
+			if (ext == ".prefab" && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+			{
+				var root = PrefabFile.Read(file);
+				return type == typeof(GameObject) ? root : (Object)root.GetComponent(type);
+			}
 			if (type == typeof(GameObject)) return Prefab(name);
-			if (typeof(Component).IsAssignableFrom(type)) { var go = Prefab(name); return go.GetComponent(type) ?? (type.IsAbstract ? null : go.AddComponent(type)); }
+			if (typeof(Component).IsAssignableFrom(type)) { var go = Prefab(name); return go.GetComponent(type) ?? (type.IsAbstract ? null : Engine.AddComponent(go, type, 0)); }
 			return Placeholders.Blank(type, name);
 		}
 
+		/// <summary>A prefab that no file holds: an object named after it with the game's class of that name (or name + Scene).</summary>
 		internal static GameObject Prefab(string name)
 		{
 			var go = new GameObject(name, (SceneManagement.SceneData)null) { m_Asset = true };
@@ -188,9 +194,18 @@ namespace UnityEngine
 			if (!File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
 			var all = File.ReadAllBytes(path);
 			int off = (int)Math.Min((ulong)all.Length, offset);
-			return Open(Path.GetFullPath(path), Path.GetFileName(path), all.Skip(off).ToArray());
+			var data = all.Skip(off).ToArray();
+			return CrcMatches(data, crc, path) ? Open(Path.GetFullPath(path), Path.GetFileName(path), data) : null;
 		}
-		public static AssetBundle LoadFromMemory(byte[] binary, uint crc) => binary == null ? null : Open(null, "", binary);
+		public static AssetBundle LoadFromMemory(byte[] binary, uint crc) => binary == null || !CrcMatches(binary, crc, "<memory>") ? null : Open(null, "", binary);
+		/// <summary>crc 0 asks for no check, as in Unity.</summary>
+		static bool CrcMatches(byte[] data, uint crc, string what)
+		{
+			uint got = crc == 0 ? 0 : System.IO.Hashing.Crc32.HashToUInt32(data);
+			if (got == crc) return true;
+			Debug.LogError("CRC Mismatch. Provided " + crc.ToString("x") + ", calculated " + got.ToString("x") + " from data. Will not load AssetBundle '" + what + "'");
+			return false;
+		}
 		public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc, ulong offset) => Async(() => LoadFromFile(path, crc, offset));
 		public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary, uint crc) => Async(() => LoadFromMemory(binary, crc));
 		static AssetBundleCreateRequest Async(Func<AssetBundle> load)
@@ -202,16 +217,13 @@ namespace UnityEngine
 		}
 		public static void UnloadAllAssetBundles(bool unloadAllObjects) { lock (s_Loaded) { foreach (var b in s_Loaded) b.m_Destroyed = true; s_Loaded.Clear(); } }
 
-		public bool Contains(string name) => m_Names.Contains((name ?? "").ToLowerInvariant()) || AssetFiles.ResolveAsset(name) != null || Supplied(name) != null;
-		static Action<GameObject> Supplied(string name) => EngineLoop.Prefabs.FirstOrDefault(p => (name ?? "").Replace('\\', '/').EndsWith(p.Key, StringComparison.OrdinalIgnoreCase)).Value;
+		public bool Contains(string name) => m_Names.Contains((name ?? "").ToLowerInvariant()) || AssetFiles.ResolveAsset(name) != null;
 		public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
 		public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
 		public Object LoadAsset(string name, Type type)
 		{
 			if (m_Destroyed) throw new InvalidOperationException("The AssetBundle has been unloaded");
-			var o = AssetFiles.Load(AssetFiles.ResolveAsset(name), type, Path.GetFileNameWithoutExtension(name ?? ""));
-			if (o is GameObject go) Supplied(name)?.Invoke(go);
-			return o;
+			return AssetFiles.Load(AssetFiles.ResolveAsset(name), type, Path.GetFileNameWithoutExtension(name ?? ""));
 		}
 		public AssetBundleRequest LoadAssetAsync(string name) => LoadAssetAsync(name, typeof(Object));
 		public AssetBundleRequest LoadAssetAsync<T>(string name) => LoadAssetAsync(name, typeof(T));

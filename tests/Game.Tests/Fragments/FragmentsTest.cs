@@ -13,14 +13,6 @@ namespace Game.Tests.Fragments
 			SignIn();
 		}
 
-		/// <summary>The thumbnail prefab's element children, on the prefab the factory keeps.</summary>
-		protected static void ThumbnailContent(string cacheGetter)
-		{
-			var prefab = (GameObject)typeof(Thumbnail.Factory).GetMethod(cacheGetter, Any).Invoke(null, null);
-			foreach (var t in new[] { typeof(Thumbnail.ElementSelect), typeof(Thumbnail.ElementLock), typeof(Thumbnail.ElementNew), typeof(Thumbnail.ElementDisable) })
-				if (prefab.GetComponentInChildren(t, true) == null) new GameObject(t.Name, t).transform.SetParent(prefab.transform, false);
-		}
-
 		/// <summary>A fragment the player owns, in the server's state (its master's starting attack and defence); the game reads it with its own user data request.</summary>
 		protected Dictionary<string, object> Fragment(long serial, long id, long level = 1, long rank = 0, long exp = 0, bool locked = false)
 		{

@@ -15,7 +15,6 @@ namespace Game.Tests.Multi
 		{
 			Application.logMessageReceived += (m, st, t) => { if ((t == LogType.Exception || t == LogType.Error) && !st.Contains("SoundPlayer.LoadVoiceDeferred") && !st.Contains("StatusTable.Init")) errors.Add(m + "\n" + st); };
 			QmaTable.AvatarPartsTable.Load();
-			ThumbnailContent("GetObjCacheFragments");
 			Fill((GameObject)typeof(Thumbnail.Factory).GetMethod("GetObjCacheFragments", Any).Invoke(null, null));
 			Deck();
 			ResponseCacheBase<AlbumCache>.Instance.Parse(new Dictionary<string, object> { ["refresh"] = new List<object> { new Dictionary<string, object> { ["album_id"] = 10101L, ["fragments_id"] = 10101L,

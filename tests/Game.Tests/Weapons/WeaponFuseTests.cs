@@ -7,11 +7,9 @@ using Xunit;
 
 namespace Game.Tests.Weapons
 {
-	/// <summary>Screens that pick from the thumbnail lists their code makes from the list prefabs (the stand-in gives a prefab the component of its name).</summary>
+	/// <summary>Screens that pick from the thumbnail lists their code makes from the list prefabs.</summary>
 	public abstract class WeaponPickTest : WeaponsTest
 	{
-		protected WeaponPickTest() => EngineLoop.Prefabs["SceneData/Common/ThumbnailList/WeaponList.prefab"] = _ => { };
-
 		protected static void Tap(ThumbnailBase t) => Click(Get<LongTapButton>(t, "m_button"));
 		protected static bool Enabled(ThumbnailBase t) => Get<LongTapButton>(t, "m_button").interactable;
 		protected static Button DialogButton(string label) => TopDialog().GetComponentsInChildren<Button>().First(b => b.GetComponentsInChildren<TMPro.TMP_Text>().Any(t => t.text == label));
@@ -28,12 +26,6 @@ namespace Game.Tests.Weapons
 		protected static void Exit() => Click(Get<Button>(Object.FindObjectOfType<ThumbnailListBase>(), "m_buttonExit"));
 		/// <summary>Waits for the list to slide out and hand on the choice.</summary>
 		protected static void Closed() => Until(() => Object.FindObjectOfType<ThumbnailListBase>() == null);
-
-		/// <summary>What the pop-up messages of the common scene's ScreenInfo need: the message prefab's component.</summary>
-		protected static void ScreenInfoInCommon()
-		{
-			EngineLoop.Prefabs["SceneData/Common/popupMessage.prefab"] = go => go.AddComponent<PopupMessage>();
-		}
 
 		protected static string Popup() => Get<Text>(Find<PopupMessage>(), "m_textMessage").text;
 	}
@@ -178,7 +170,6 @@ namespace Game.Tests.Weapons
 		[Fact]
 		public void Fuse_WithoutEnoughMagica_WarnsTheServerRefusesAndTheScreenLeaves()
 		{
-			ScreenInfoInCommon();
 			Player.Magica = 400;
 			var b = Weapon(1001);
 			var m = Weapon(1001);
