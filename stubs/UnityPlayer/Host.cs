@@ -39,6 +39,11 @@ namespace UnityPlayer
 			["BattleSawtooth"] = new[] { typeof(BattleSawtooth), typeof(BattleStdCommon) },
 			["BattleCustomizeEvent"] = new[] { typeof(BattleCustomizeEvent), typeof(BattleStdCommon) },
 		};
+		/// <summary>The assets that a scene file points its objects' fields at: class, field (a field's member after a dot) and the asset's path under Assets/.</summary>
+		static readonly Dictionary<(Type type, string field), string> s_Assets = new Dictionary<(Type, string), string>
+		{
+			[(typeof(DialogManager), "m_prefabDialog")] = "Assets/Prefabs/Dialog.prefab",
+		};
 		const System.Reflection.BindingFlags Own = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
 		const System.Reflection.BindingFlags Statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
 		static readonly Type[] s_Types = new[] { typeof(QmaRequest).Assembly, typeof(USnd.UsndManager).Assembly }.SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters).ToArray();
@@ -107,6 +112,7 @@ namespace UnityPlayer
 			{
 				if (s.name == "common") Common(s.GetRootGameObjects());
 				if (s.name == "SystemTopUI") TopUI(s.GetRootGameObjects()[0]);
+				Point(s);
 			};
 			SceneManager.sceneLoaded += (s, m) => Write("scene loaded: " + s.name, "load " + s.name);
 			SceneManager.sceneUnloaded += s => Write("scene unloaded: " + s.name, "unload " + s.name);
@@ -204,6 +210,33 @@ namespace UnityPlayer
 			new GameObject("tips_image_00", typeof(UnityEngine.UI.Image)).transform.SetParent(tips.transform, false);
 			((GameObject)typeof(ScreenInfo).GetField("wipeCircle", Own).GetValue(info)).AddComponent<Animator>();
 			info.objPopupMessageRoot.gameObject.SetActive(true);
+		}
+
+		/// <summary>Points the fields of the scene's objects at the assets that its scene file names (s_Assets), in place of their blank placeholders.</summary>
+		static void Point(Scene s)
+		{
+			foreach (var c in s.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<Component>(true)))
+				foreach (var kv in s_Assets.Where(kv => kv.Key.type.IsInstanceOfType(c)))
+				{
+					object holder = c;
+					var names = kv.Key.field.Split('.');
+					for (int i = 0; i < names.Length - 1; i++) holder = Member(holder.GetType(), names[i]).get(holder);
+					var (get, set, type) = Member(holder.GetType(), names[names.Length - 1]);
+					var blank = get(holder) as GameObject ?? (get(holder) as Component)?.gameObject;
+					if (blank != null && blank.transform.parent == ((Component)holder).transform && blank.name == names[names.Length - 1]) UnityEngine.Object.DestroyImmediate(blank);
+					set(holder, EngineLoop.LoadAsset(kv.Value, type));
+				}
+		}
+
+		static (Func<object, object> get, Action<object, object> set, Type type) Member(Type t, string name)
+		{
+			const System.Reflection.BindingFlags Any = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+			for (; t != null; t = t.BaseType)
+			{
+				if (t.GetField(name, Any | System.Reflection.BindingFlags.DeclaredOnly) is { } f) return (f.GetValue, f.SetValue, f.FieldType);
+				if (t.GetProperty(name, Any | System.Reflection.BindingFlags.DeclaredOnly) is { } p) return (p.GetValue, p.SetValue, p.PropertyType);
+			}
+			throw new MissingMemberException(name);
 		}
 
 		static void TopUI(GameObject root)

@@ -48,7 +48,6 @@ namespace Game.Tests
 				{
 					Host.SetUpScenes(Server.ApiUrl);
 					SceneManager.sceneLoaded += (s, m) => Loaded(s);
-					DialogLayout(Find<DialogManager>());
 					ToastLayout(Find<GameNotification>());
 				}
 				catch { Dispose(); throw; }
@@ -61,20 +60,6 @@ namespace Game.Tests
 			Application.logMessageReceived -= OnLog;
 			Host.Reset();
 			Server?.Dispose();
-		}
-
-		/// <summary>What the dialog prefab holds: the button template with its label, the button and check rows in place.</summary>
-		protected static void DialogLayout(DialogManager manager)
-		{
-			var prefab = Get<Dialog>(manager, "m_prefabDialog");
-			var button = Get<GameObject>(prefab, "m_srcButton");
-			button.AddComponent<Image>();
-			button.AddComponent<Button>();
-			new GameObject("Label").AddComponent<TextMeshProUGUI>().transform.SetParent(button.transform, false);
-			Get<Transform>(prefab, "m_buttonParent").SetParent(Get<GameObject>(prefab, "m_buttonRoot").transform, false);
-			Get<Transform>(prefab, "m_buttonParent").gameObject.SetActive(true);
-			Get<Button>(prefab, "m_toggleCheck").transform.SetParent(Get<GameObject>(prefab, "m_objRootCheck").transform, false);
-			Get<Button>(prefab, "m_toggleCheck").gameObject.SetActive(true);
 		}
 
 		/// <summary>What the notification prefab holds: its text, icons and popup clip.</summary>

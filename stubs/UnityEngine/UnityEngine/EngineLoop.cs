@@ -18,6 +18,8 @@ namespace UnityEngine
 			return cond();
 		}
 		public static void Reset() => Engine.Reset();
+		/// <summary>The asset at that path under Assets/ as the given type, read as a scene file's reference to it is (a prefab from its file).</summary>
+		public static Object LoadAsset(string path, Type type) => AssetFiles.Load(AssetFiles.ResolveAsset(path), type, null);
 	}
 
 	static class Engine

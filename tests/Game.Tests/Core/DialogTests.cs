@@ -16,7 +16,7 @@ namespace Game.Tests.Core
 		static Dialog OpenDialog()
 		{
 			var manager = new GameObject("DialogManager").AddComponent<DialogManager>();
-			DialogLayout(manager);
+			Set(manager, "m_prefabDialog", EngineLoop.LoadAsset("Assets/Prefabs/Dialog.prefab", typeof(Dialog)));
 			var dialog = Dialog.CreateWithoutCanvas();
 			Assert.Same(manager.transform, dialog.transform.parent);
 			dialog.gameObject.SetActive(true);

@@ -73,7 +73,6 @@ namespace Game.Tests.Server
 			bytes[bytes.Length / 2] ^= 0x5A;
 			File.WriteAllBytes(alpha, bytes);
 			UnityPlayer.Host.SetUpScenes(Server.ApiUrl);
-			DialogLayout(Find<DialogManager>());
 			Send(f => GameRequest.Data.GetServerURL(f, null, null));
 			var setup = AbSetup.AddComponentBoot(new GameObject("setup"), AbSetup.Mode.Network, false, false, false);
 			Press(QmaRequestStatus.GetStatusMessage(QmaRequestStatus.Code.StorageError), "OK");
