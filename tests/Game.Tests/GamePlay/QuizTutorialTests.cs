@@ -35,6 +35,18 @@ namespace Game.Tests.GamePlay
 				Path(body, b + "/Button_Next/Image_sumi").gameObject.SetActive(false);
 			}
 			Path(root, "Button_Back").gameObject.AddComponent<Button>();
+			Path(root, "Canvas/AspectRatioKeeper/QuizTutorial/ImageBG");
+			Path(root, "Canvas/Footter");
+		}
+
+		QuizTutorialScene OpenMenu()
+		{
+			SceneManager.sceneLoaded += Layout;
+			var op = SceneManager.LoadSceneAsync("QuizTutorial", LoadSceneMode.Additive);
+			Until(() => op.isDone);
+			var scene = Find<QuizTutorialScene>();
+			Until(() => Get<System.Collections.IList>(scene, "m_buttonlist") != null);
+			return scene;
 		}
 
 		[Fact]
@@ -42,17 +54,49 @@ namespace Game.Tests.GamePlay
 		{
 			Send(f => GameRequest.QuizTutorial.Clear((uint)QmaEnums.QuizType.Ox, f, null, f));
 			Assert.True(QuizTutorialCache.Instance.IsClear(QmaEnums.QuizType.Ox));
-			SceneManager.sceneLoaded += Layout;
 			try
 			{
-				var op = SceneManager.LoadSceneAsync("QuizTutorial", LoadSceneMode.Additive);
-				Until(() => op.isDone);
-				var scene = Find<QuizTutorialScene>();
-				Until(() => Get<System.Collections.IList>(scene, "m_buttonlist") != null);
+				var scene = OpenMenu();
 				var body = scene.transform.Find("Canvas/AspectRatioKeeper/QuizTutorial/image_frame/Body");
 				Assert.True(body.Find(Buttons[0] + "/Button_Next/Image_sumi").gameObject.activeSelf);
 				Assert.All(Buttons.Skip(1), b => Assert.False(body.Find(b + "/Button_Next/Image_sumi").gameObject.activeSelf));
 				Assert.Equal(new[] { "quiz_tutorial.Clear" }, Sent.Where(c => c.StartsWith("quiz_tutorial")));
+			}
+			finally { SceneManager.sceneLoaded -= Layout; }
+		}
+
+		/// <summary>
+		/// Each button hands the tutorial file's quiz of its type to the quiz search and opens its scene. How far each
+		/// goes today (reach): 2 = the question shows and the clock runs; 1 = the scene loads and its Start stops at a
+		/// prefab layout (Narabekae's buttons, Mojipanel's answer panel, Slot's reels, Senmusubi's choice buttons);
+		/// 0 = Choutatou's load callback finds no root named "QuizChoutatou" (QuizTutorialScene.cs:268).
+		/// </summary>
+		[Theory]
+		[InlineData(0, "QuizOX", 1, 2)]
+		[InlineData(1, "Quiz4taku", 2, 2)]
+		[InlineData(2, "QuizRensou", 3, 2)]
+		[InlineData(3, "QuizNarabekae", 4, 1)]
+		[InlineData(4, "QuizMojipanel", 5, 1)]
+		[InlineData(5, "QuizSlot", 6, 1)]
+		[InlineData(6, "QuizSenmusubi", 7, 1)]
+		[InlineData(7, "QuizJunbannate", 8, 2)]
+		[InlineData(8, "QuizChoutatou2", 9, 0)]
+		public void EachButton_PlaysTheTutorialQuizOfItsType(int button, string sceneName, int quizId, int reach)
+		{
+			StopOnException = false;
+			EngineLoop.Prefabs["SceneData/Quiz/QuizTutorial.prefab"] = go => Object.DestroyImmediate(go.GetComponent<QuizTutorialScene>());
+			try
+			{
+				var scene = OpenMenu();
+				Click(scene.transform.Find("Canvas/AspectRatioKeeper/QuizTutorial/image_frame/Body/" + Buttons[button] + "/Button_Next/Button").GetComponent<Button>());
+				Assert.Equal(quizId, QuizSearch.Instance.GetQuizID());
+				if (reach == 0) return;
+				Until(() => UnityPlayer.Host.Scenes.Contains("load " + sceneName));
+				if (reach == 1) return;
+				var quiz = Find<QuizBase>();
+				Until(() => quiz.GetTimeCount() < 19.5f);
+				Assert.Equal(quizId, quiz.GetQuizID());
+				Assert.Empty(Errors);
 			}
 			finally { SceneManager.sceneLoaded -= Layout; }
 		}
