@@ -150,5 +150,18 @@ namespace Game.Tests.Story
 			Assert.Equal("ルキアとの長い長い長い長い長い長い長い長いお話です", string.Concat(lines));
 			TapUntil(m_Done);
 		}
+
+		[Fact]
+		public void TheLostLetterFragmentStoryPlaysItsScript()
+		{
+			SignIn();
+			Open(new global::Story.Args { characterScenarilDetail = Master.CharacterScenarioAccessor.Find(20202) });
+			Until(() => Message != "");
+			Assert.Equal("カイル", Box.GetName());
+			Assert.Equal("手紙をなくしちゃったんだ", Message);
+			TapUntil(() => Log.Count == 2);
+			Assert.Equal("一緒に探してくれる？", Message);
+			TapUntil(m_Done);
+		}
 	}
 }

@@ -20,5 +20,15 @@ namespace Game.Tests.Story
 			Assert.NotEqual(AudioDefine.INSTANCE_ID_ERROR, SoundPlayer.PlayVoice("MTS_SYS_001"));
 			Assert.Empty(Errors);
 		}
+
+		[Fact]
+		public void Taiga_LoadsMenuAndBattleVoices_SoTheNewStudentMessageCanGoOn()
+		{
+			SignIn();
+			CharaVoiceController.GetInstance().Load(QmaEnums.CharaId.Taiga, CharaVoiceController.LoadType.Menu | CharaVoiceController.LoadType.Battle);
+			Assert.True(Until(() => !SoundPlayer.IsMenuVoiceLoading(C.taiga) && !SoundPlayer.IsBattleVoiceLoading(C.taiga)));
+			Assert.Contains("VOM_B05_CHA_001", UsndManager.GetAudioClipNameLoadId(SoundPlayer.MenuLoadingVoice + (int)C.taiga));
+			Assert.Empty(Errors);
+		}
 	}
 }
