@@ -84,7 +84,6 @@ namespace Game.Tests.GamePlay
 		public void EachButton_PlaysTheTutorialQuizOfItsType(int button, string sceneName, int quizId, int reach)
 		{
 			StopOnException = false;
-			EngineLoop.Prefabs["SceneData/Quiz/QuizTutorial.prefab"] = go => Object.DestroyImmediate(go.GetComponent<QuizTutorialScene>());
 			try
 			{
 				var scene = OpenMenu();
