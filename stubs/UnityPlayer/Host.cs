@@ -43,6 +43,16 @@ namespace UnityPlayer
 		static readonly Dictionary<(Type type, string field), string> s_Assets = new Dictionary<(Type, string), string>
 		{
 			[(typeof(DialogManager), "m_prefabDialog")] = "Assets/Prefabs/Dialog.prefab",
+			[(typeof(GameNotification), "prefab")] = "Assets/Prefabs/GameNotification.prefab",
+			[(typeof(TotalPower), "prefab")] = "Assets/Prefabs/TotalPowerPrefab.prefab",
+			[(typeof(WebviewManager), "dialogWindowPrefab")] = "Assets/Prefabs/WebviewWindow.prefab",
+			[(typeof(WebviewManager), "fullScreenPrefab")] = "Assets/Prefabs/WebviewWindow.prefab",
+			[(typeof(TransitWindow), "settingWindow")] = "Assets/Prefabs/TransitSettingWindow.prefab",
+			[(typeof(TransitWindow), "confirmWindow")] = "Assets/Prefabs/TransitConfirmWindow.prefab",
+			[(typeof(IngameChat), "prefabSerif")] = "Assets/Prefabs/IngameChatSerif.prefab",
+			[(typeof(Wanted_Content), "pf_Node_tokubetukadai_")] = "Assets/Prefabs/Node_tokubetukadai.prefab",
+			[(typeof(SpecialDungeon.SpecialQuestList), "m_objQuestButton")] = "Assets/Prefabs/SpecialDungeonButton.prefab",
+			[(typeof(LoginBonusListType), "m_listItemObject")] = "Assets/Prefabs/LoginBonusListPrefub.prefab",
 		};
 		const System.Reflection.BindingFlags Own = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
 		const System.Reflection.BindingFlags Statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
@@ -197,13 +207,10 @@ namespace UnityPlayer
 			return new[] { root };
 		}
 
-		/// <summary>What the common scene holds inside its objects that the code finds by name: the screen wipe's image, the tips' texts and image, the circle wipe's Animator; the pop-up message root shown;
-		/// the count-up that TotalPower's prefab field points at, with its rise and fall texts.</summary>
+		/// <summary>What the common scene holds inside its objects that the code finds by name: the screen wipe's image, the tips' texts and image, the circle wipe's Animator; the pop-up message root shown.</summary>
 		static void Common(GameObject[] roots)
 		{
 			var info = roots.Select(g => g.GetComponent<ScreenInfo>()).Single(c => c != null);
-			var count = ((GameObject)typeof(TotalPower).GetField("prefab", Own).GetValue(roots.Select(g => g.GetComponent<TotalPower>()).Single(c => c != null))).AddComponent<TotalPowerPrefab>();
-			foreach (var f in new[] { "upObject", "downObject" }) ((GameObject)typeof(TotalPowerPrefab).GetField(f, Own).GetValue(count)).AddComponent<TMPro.TextMeshProUGUI>();
 			new GameObject("Image", typeof(UnityEngine.UI.Image)).transform.SetParent(info.objWipe.transform, false);
 			var tips = (GameObject)typeof(ScreenInfo).GetField("wipeTips", Own).GetValue(info);
 			foreach (var n in new[] { "Text_title", "Text_detail" }) new GameObject(n, typeof(TMPro.TextMeshProUGUI)).transform.SetParent(tips.transform, false);

@@ -48,7 +48,7 @@ namespace Game.Tests
 				{
 					Host.SetUpScenes(Server.ApiUrl);
 					SceneManager.sceneLoaded += (s, m) => Loaded(s);
-					ToastLayout(Find<GameNotification>());
+					Get<GameObject>(Find<GameNotification>(), "prefab").GetComponent<Animator>().runtimeAnimatorController.animationClips = new[] { new AnimationClip { name = "popupMessageAll", length = 2f } };
 				}
 				catch { Dispose(); throw; }
 		}
@@ -60,15 +60,6 @@ namespace Game.Tests
 			Application.logMessageReceived -= OnLog;
 			Host.Reset();
 			Server?.Dispose();
-		}
-
-		/// <summary>What the notification prefab holds: its text, icons and popup clip.</summary>
-		static void ToastLayout(GameNotification notification)
-		{
-			var toast = Get<GameObject>(notification, "prefab");
-			new GameObject("Text").AddComponent<TextMeshProUGUI>().transform.SetParent(toast.transform, false);
-			foreach (var n in new[] { "Image_check", "Image_present" }) new GameObject(n).transform.SetParent(toast.transform, false);
-			toast.AddComponent<Animator>().runtimeAnimatorController.animationClips = new[] { new AnimationClip { name = "popupMessageAll", length = 2f } };
 		}
 
 		protected virtual void Loaded(Scene s)

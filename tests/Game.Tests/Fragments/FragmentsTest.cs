@@ -1,16 +1,15 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 namespace Game.Tests.Fragments
 {
-	/// <summary>Signed in with the boot bundles and tables loaded, the footer in common.</summary>
+	/// <summary>Signed in with the boot bundles and tables loaded, the header and footer scene up.</summary>
 	public abstract class FragmentsTest : JobTest
 	{
 		protected FragmentsTest()
 		{
-			SceneManager.MoveGameObjectToScene(new GameObject("FooterMenu", typeof(FooterMenu)), SceneManager.GetSceneByName("common"));
 			SignIn();
+			Load("SystemTopUI");
 		}
 
 		/// <summary>A fragment the player owns, in the server's state (its master's starting attack and defence); the game reads it with its own user data request.</summary>

@@ -10,8 +10,6 @@ namespace Game.Tests.Lists
 		public void ARaisedDeckPower_PlaysTheCountUpFromTheLastValue_AndTheSameValuePlaysNothing()
 		{
 			var power = SingletonBehaviour<TotalPower>.Instance;
-			var prefab = Get<GameObject>(power, "prefab");
-			Get<Animator>(prefab.GetComponent<TotalPowerPrefab>(), "animator").runtimeAnimatorController.animationClips = new[] { new AnimationClip { name = "Prefab_Mahouryoku_1", length = 2f } };
 			Refresh();
 			var before = ResponseCacheUtil.GetTotalPower();
 			Frames(2);

@@ -42,7 +42,7 @@ namespace Game.Tests.Multi
 			end();
 		}
 
-		/// <summary>What the chat scene file holds: the command page prefab's node layout and the balloon prefab's text.</summary>
+		/// <summary>What the chat scene file holds: the command page template's node layout, the page dots' text.</summary>
 		static void ChatContent(UnityEngine.SceneManagement.Scene s, UnityEngine.SceneManagement.LoadSceneMode m)
 		{
 			if (s.name != "IngameChat") return;
@@ -54,7 +54,6 @@ namespace Game.Tests.Multi
 			var fuki = new GameObject("Image_fuki").transform;
 			fuki.SetParent(button, false);
 			new GameObject("serifText", typeof(Text)).transform.SetParent(fuki, false);
-			new GameObject("serif", typeof(Text)).transform.SetParent(Get<GameObject>(chat, "prefabSerif").transform, false);
 			Get<UIPageDot>(chat, "commandPagedot").gameObject.AddComponent<Text>();
 		}
 

@@ -12,13 +12,11 @@ namespace Game.Tests.MyPage
 		public LoginBonusTests()
 		{
 			MyPageHubTests.MyPageLayout(Fill);
-			var row = Fill["LoginBonusListType"];
-			Fill["LoginBonusListType"] = root =>
+			SceneContent("LoginBonusListType", root =>
 			{
-				row(root);
 				var total = Get<GameObject>(root.GetComponent<LoginBonusListType>(), "m_tuusanItemObject").AddComponent<LoginBonusListPrefub>();
 				Get<GameObject>(total, "m_itemObject").AddComponent<Image>();
-			};
+			});
 			SignIn();
 		}
 

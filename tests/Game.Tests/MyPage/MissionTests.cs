@@ -10,17 +10,10 @@ namespace Game.Tests.MyPage
 	{
 		public MissionTests() => SceneContent("Wanted", WantedLayout);
 
-		/// <summary>What the missions scene holds: the mission node template, the three tab pages in the scroller.</summary>
+		/// <summary>What the missions scene holds: the three tab pages in the scroller.</summary>
 		internal static void WantedLayout(GameObject root)
 		{
 			var content = root.GetComponent<Wanted_Content>();
-			var prefabs = new GameObject("prefabs");
-			prefabs.SetActive(false);
-			var node = new GameObject("Node_tokubetukadai");
-			node.transform.SetParent(prefabs.transform, false);
-			var go = Get<GameObject>(node.AddComponent<Wanted_Node_tokubetukadai>(), "go_GoButton_");
-			new GameObject("Button").AddComponent<Button>().transform.SetParent(go.transform, false);
-			Set(content, "pf_Node_tokubetukadai_", node);
 			var pages = Get<ScrollRectAdsorb>(content, "ScrollRectAdsorb_").content;
 			foreach (var tab in new[] { "ts_DailyContent_", "ts_WeeklyContent_", "ts_SpecialContent_" }) Get<Transform>(content, tab).SetParent(pages, false);
 		}

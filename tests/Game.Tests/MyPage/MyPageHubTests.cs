@@ -11,27 +11,11 @@ namespace Game.Tests.MyPage
 {
 	public class MyPageHubTests : MyPageTest
 	{
-		/// <summary>What the web view windows, My Page, the login bonus and missions scenes hold for My Page's visits.</summary>
+		/// <summary>What the My Page scene holds: the avatar unit in its copy object.</summary>
 		internal static void MyPageLayout(System.Collections.Generic.Dictionary<string, Action<GameObject>> fill)
 		{
-			foreach (var f in new[] { "dialogWindowPrefab", "fullScreenPrefab" })
-			{
-				var w = Get<WebviewWindow>(SingletonBehaviour<WebviewManager>.Instance, f);
-				foreach (var c in new Component[] { Get<Toggle>(w, "check"), Get<Button>(w, "closeCorner") })
-				{
-					var g = new GameObject(c.name + "Root");
-					g.transform.SetParent(w.transform, false);
-					c.transform.SetParent(g.transform, false);
-					c.gameObject.SetActive(true);
-				}
-			}
 			fill["MyPage"] = root => new GameObject("unit").AddComponent<QmaAvatarGameUnit>().transform.SetParent(root.GetComponent<global::MyPage>().m_avatarUnitCopyObj.transform, false);
 			fill["Wanted"] = MissionTests.WantedLayout;
-			fill["LoginBonusListType"] = root =>
-			{
-				var item = Get<GameObject>(root.GetComponent<LoginBonusListType>(), "m_listItemObject").AddComponent<LoginBonusListPrefub>();
-				Get<GameObject>(item, "m_itemObject").AddComponent<Image>();
-			};
 		}
 
 		public MyPageHubTests() => MyPageLayout(Fill);

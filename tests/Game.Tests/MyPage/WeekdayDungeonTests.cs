@@ -20,12 +20,6 @@ namespace Game.Tests.MyPage
 				Set(list, "m_buttonDayOfWeek", Enumerable.Range(0, 7).Select(i => Child("day" + i).AddComponent<Button>()).ToArray());
 				Set(list, "m_objWeekCursor", Enumerable.Range(0, 7).Select(i => Child("cursor" + i)).ToArray());
 				Set(list, "m_objWeekText", Enumerable.Range(0, 7).Select(i => Child("today" + i)).ToArray());
-				var prefabs = new GameObject("prefabs");
-				prefabs.SetActive(false);
-				var button = new GameObject("SpecialDungeonButton");
-				button.transform.SetParent(prefabs.transform, false);
-				Set(button.AddComponent<SpecialDungeon.SpecialDungeonButton>(), "m_parentRewardThumb", new Transform[0]);
-				Set(list, "m_objQuestButton", button);
 				list.gameObject.SetActive(true);
 			});
 		}

@@ -16,12 +16,6 @@ namespace Game.Tests.Shops
 			var webview = SingletonBehaviour<WebviewManager>.Instance;
 			if (m_Title == null)
 			{
-				var prefabs = new GameObject("Prefabs");
-				prefabs.SetActive(false);
-				var confirm = Get<TransitConfirmWindow>(SingletonBehaviour<TransitWindow>.Instance, "confirmWindow");
-				confirm.transform.SetParent(prefabs.transform, false);
-				confirm.gameObject.SetActive(true);
-				WebviewPrefabs.Lay();
 				Fill["Title"] = root => Get<TransitStartWindow>(root.GetComponent<TitleScene>(), "m_TransitStartWindow").gameObject.AddComponent<Animator>();
 				m_Title = Open<TitleScene>("Title");
 				QmaSettingFile.GetInstance().SetSaveData("probe", "kept");
@@ -31,7 +25,7 @@ namespace Game.Tests.Shops
 			var start = Find<TransitStartWindow>();
 			EngineLoop.Run(2);
 			Click(Get<Button>(start, "transitGarvetraIdButton"));
-			Until(() => WebviewPrefabs.Url(webview) != null);
+			Until(() => Webviews.Url(webview) != null);
 			EngineLoop.Run(5);
 			com.garvetra.intent.Plugin.SetInitializeUrl("jp.garvetra.qmalf://konamiid?code=" + GameServer.TransitCommands.SignInAtIdProvider(Server.State, account));
 			return webview;
@@ -48,7 +42,7 @@ namespace Game.Tests.Shops
 			var confirm = Find<TransitConfirmWindow>(w => w.gameObject.activeInHierarchy);
 			Assert.Equal("Bob", Get<TMPro.TextMeshProUGUI>(confirm, "playerName").text);
 			Assert.Null(com.garvetra.intent.Plugin.GetInitializeUrl());
-			Assert.Null(WebviewPrefabs.Window(webview));
+			Assert.Null(Webviews.Window(webview));
 			Click(Get<Button>(confirm, "ok"));
 			Press("引継ぎが完了しました", "OK");
 			Until(() => ShownId == "ID:" + bob.PlayerId);

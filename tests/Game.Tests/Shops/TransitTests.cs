@@ -9,12 +9,6 @@ namespace Game.Tests.Shops
 	{
 		static TransitSettingWindow OpenSetting()
 		{
-			var transit = SingletonBehaviour<TransitWindow>.Instance;
-			var prefabs = new GameObject("Prefabs");
-			prefabs.SetActive(false);
-			var template = Get<TransitSettingWindow>(transit, "settingWindow");
-			template.transform.SetParent(prefabs.transform, false);
-			template.gameObject.SetActive(true);
 			SingletonBehaviour<TransitWindow>.Instance.OpenSetting(null);
 			var window = Find<TransitSettingWindow>();
 			EngineLoop.Run(2);
