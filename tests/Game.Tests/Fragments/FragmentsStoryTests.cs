@@ -41,7 +41,6 @@ namespace Game.Tests.Fragments
 		FragmentsStory OpenStory(int tab)
 		{
 			Refresh();
-			Load("SystemTopUI");
 			SceneContent("FragmentsStory", Layout);
 			SceneContent("Story", Game.Tests.Story.StoryTest.Content);
 			var story = Open<FragmentsStory>("FragmentsStory", new Hashtable { ["chara"] = QmaEnums.CharaId.Kaile });

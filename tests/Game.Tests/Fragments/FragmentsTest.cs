@@ -21,32 +21,13 @@ namespace Game.Tests.Fragments
 			return f;
 		}
 
-		/// <summary>What a sort menu's prefab holds: its filter, sort and order groups under the manager, the order toggles, the toggle templates with their labels, OK and Cancel.</summary>
-		protected static void SortMenuLayout(Thumbnail.ThumbnailListSortMenu menu)
+		/// <summary>The screen's copy of the sort menu prefab, as its scene file holds it.</summary>
+		protected static Thumbnail.ThumbnailListSortMenu SortMenu(Component screen)
 		{
-			var manager = Get<SortFilterManager>(menu, "m_sortFilterManager");
-			if (manager.GetComponentInChildren<SortFilterGroup>(true) != null) return;
-			manager.gameObject.SetActive(true);
-			foreach (var name in new[] { "m_parentFilters", "m_parentSorts", "m_parentSortOrder" })
-			{
-				var row = Get<Transform>(menu, name);
-				row.SetParent(manager.transform, false);
-				row.gameObject.SetActive(true);
-				Set(row.gameObject.AddComponent<SortFilterGroup>(), "_enableMultiChoice", name == "m_parentFilters");
-			}
-			foreach (var name in new[] { "m_toggleDecend", "m_toggleAcend" })
-			{
-				var toggle = Get<SortFilterToggle>(menu, name);
-				toggle.transform.SetParent(Get<Transform>(menu, "m_parentSortOrder"), false);
-				toggle.gameObject.SetActive(true);
-			}
-			foreach (var name in new[] { "m_objFilterToggle", "m_objSortToggle" })
-			{
-				var template = Get<GameObject>(menu, name);
-				template.AddComponent<SortFilterToggle>();
-				new GameObject("Label", typeof(TMPro.TextMeshProUGUI)).transform.SetParent(template.transform, false);
-			}
-			foreach (var name in new[] { "m_buttonOk", "m_buttonCancel" }) Get<UnityEngine.UI.Button>(menu, name).gameObject.SetActive(true);
+			var prefab = EngineLoop.LoadAsset("Assets/Bundle/Common/SceneData/Common/ThumbnailList/SortMenu.prefab", typeof(Thumbnail.ThumbnailListSortMenu));
+			var menu = (Thumbnail.ThumbnailListSortMenu)Object.Instantiate(prefab, screen.transform, false);
+			Set(screen, "m_sortMenu", menu);
+			return menu;
 		}
 
 		/// <summary>Opens a scene the way SceneStackBase pushes one: loaded additively, its argument handed to the scene's SceneFlowBase.</summary>

@@ -16,9 +16,7 @@ namespace Game.Tests.Fragments
 			SceneContent("FragmentsSell2", root =>
 			{
 				var sell = root.GetComponent<FragmentsSell2>();
-				var menu = Get<ThumbnailListSortMenu>(sell, "m_sortMenu");
-				SortMenuLayout(menu);
-				menu.gameObject.SetActive(true);
+				SortMenu(sell).gameObject.SetActive(true);
 				foreach (var f in new[] { "m_transformCardRoot", "m_rectTransformThumbList" }) Get<Transform>(sell, f).gameObject.SetActive(true);
 			});
 			var scene = Open<FragmentsSell2>("FragmentsSell2");

@@ -15,7 +15,6 @@ namespace Game.Tests.Multi
 		{
 			Application.logMessageReceived += (m, st, t) => { if ((t == LogType.Exception || t == LogType.Error) && !st.Contains("SoundPlayer.LoadVoiceDeferred") && !st.Contains("StatusTable.Init")) errors.Add(m + "\n" + st); };
 			QmaTable.AvatarPartsTable.Load();
-			Fill((GameObject)typeof(Thumbnail.Factory).GetMethod("GetObjCacheFragments", Any).Invoke(null, null));
 			Deck();
 			ResponseCacheBase<AlbumCache>.Instance.Parse(new Dictionary<string, object> { ["refresh"] = new List<object> { new Dictionary<string, object> { ["album_id"] = 10101L, ["fragments_id"] = 10101L,
 				["get_flag"] = 1L, ["level"] = 0L, ["multi_count"] = 0L, ["max_count"] = 10L, ["bonus_type1"] = 0L, ["bonus_total1"] = 0L, ["bonus_all1"] = 0L, ["bonus_type2"] = 0L, ["bonus_total2"] = 0L, ["bonus_all2"] = 0L, ["get_date"] = "2026-01-01 00:00:00" } } });

@@ -54,9 +54,7 @@ namespace Game.Tests.Weapons
 			SceneContent("WeaponSell2", root =>
 			{
 				var sell = root.GetComponent<WeaponSell2>();
-				var menu = Get<ThumbnailListSortMenu>(sell, "m_sortMenu");
-				SortMenuLayout(menu);
-				menu.gameObject.SetActive(true);
+				SortMenu(sell).gameObject.SetActive(true);
 				foreach (var n in new[] { "m_rectTransformThumbList", "m_transformWeaponRoot" }) Get<Transform>(sell, n).gameObject.SetActive(true);
 			});
 			var s = Open<WeaponSell2>("WeaponSell2");
