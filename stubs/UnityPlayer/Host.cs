@@ -43,6 +43,8 @@ namespace UnityPlayer
 		static readonly Dictionary<(Type type, string field), string> s_Assets = new Dictionary<(Type, string), string>
 		{
 			[(typeof(DialogManager), "m_prefabDialog")] = "Assets/Prefabs/Dialog.prefab",
+			[(typeof(LogoScene), "animatorLogo.runtimeAnimatorController")] = "Assets/Animations/Logo.controller",
+			[(typeof(MatchingLobby), "m_AnimLayoutControll.runtimeAnimatorController")] = "Assets/Animations/MatchingLobby.controller",
 		};
 		const System.Reflection.BindingFlags Own = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
 		const System.Reflection.BindingFlags Statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
@@ -162,7 +164,7 @@ namespace UnityPlayer
 				var flow = roots.SelectMany(g => g.GetComponents<SceneFlowBase>()).FirstOrDefault();
 				yield return "waits in scene " + s.name + (flow ? " (" + flow.GetType().Name + ")" : "") + string.Concat(roots.SelectMany(g => g.GetComponentsInChildren<Animator>(true))
 					.Where(a => a.GetCurrentAnimatorClipInfo(0).Length == 0)
-					.Select(a => "; Animator '" + a.name + "' has reached no state: its states come from an animation asset, which only the engine plays"));
+					.Select(a => "; Animator '" + a.name + "' has no controller and has reached no state"));
 			}
 		}
 

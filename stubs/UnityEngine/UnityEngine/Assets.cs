@@ -105,6 +105,7 @@ namespace UnityEngine
 				var json = File.ReadAllText(file);
 				return Engine.NewScriptableObject(type, so => { so.name = name; if (json.TrimStart().StartsWith("{")) JsonUtility.FromJsonOverwrite(json, so); });
 			}
+			if (file != null && ext == ".controller" && type == typeof(RuntimeAnimatorController)) return ControllerFile.Read(file, name);
 			if (type == typeof(Object)) return null;
 			if (ext == ".prefab" && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
 			{

@@ -64,7 +64,7 @@ namespace Game.Tests.Multi
 		}
 
 		[Fact]
-		public void AloneTheHostIsFilledWithComputersAndTheDungeonArrives()
+		public void AloneTheHostIsFilledWithComputersAndTheDungeonArrives_ThenTheLobbyHandsOverToStagePlay()
 		{
 			var lobby = Lobby();
 			var calls = Calls();
@@ -76,6 +76,8 @@ namespace Game.Tests.Multi
 			var party = GamePlayUtil.MakeDeckMember((System.Collections.IList)deck, true);
 			Assert.Equal(new[] { "Tester", "ダミー2", "ダミー3", "ダミー4" }, Enumerable.Range(0, 4).Select(i => party.GetStatusFromView(i).name).OrderBy(n => n));
 			Assert.Equal(3L, ((Dictionary<string, object>)((Dictionary<string, object>)((Dictionary<string, object>)Room("dungeonData"))["room_info"])["quest_property"])["play_type"]);
+			Until(() => global::MyPage.nextScene == global::MyPage.NextScene.StagePlay);
+			Assert.NotNull(Object.FindObjectOfType<QmaWsGameControl>().party);
 			Assert.True(errors.Count == 0, string.Join("\n----\n", errors.Take(3)));
 		}
 	

@@ -12,21 +12,22 @@ namespace Game.Tests.Start
 		public BootTests() : base(scenes: false) { }
 
 		[Fact]
-		public void RootSceneBootsUntilTheLogoAnimationWait()
+		public void RootSceneBootsThroughTheLogoAnimationToTheTitle()
 		{
 			int launches = Adjust.TrackedEvents.Count;
 			Host.SetUp(Server.ApiUrl);
 			Host.Start();
-			Assert.Equal(120, Host.Run(120));
+			Host.Run(600, until: () => Host.Scenes.Contains("load Title"));
 
 			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "setting.xml")));
-			Assert.Equal(new[] { "load GameRoot", "load common", "load Logo" }, Host.Scenes);
-			Assert.Equal("common", SceneManager.GetActiveScene().name);
+			Assert.Equal(new[] { "load GameRoot", "load common", "load Logo", "unload Logo", "load Title" }, Host.Scenes);
+			Assert.Equal(Application.version, QmaSettingFile.GetInstance().GetSaveData("konamilogo_skip_ver"));
 			Assert.Equal(launches + 1, Adjust.TrackedEvents.Count);
 			Assert.Equal(NetBuildTarget.Product, Host.Net.Target);
 			Assert.False(Host.Net.UseProxy);
 			Assert.Equal(Server.ApiUrl, Host.Net.Environment.RequestUrl);
-			Assert.Contains("Animator 'animatorLogo' has reached no state", Assert.Single(Host.Waiting()));
+			Host.Run(120);
+			Assert.Equal("waits in scene Title (TitleScene)", Assert.Single(Host.Waiting()));
 		}
 
 		[Fact]
