@@ -7,6 +7,14 @@ namespace Game.Tests.Fragments
 {
 	public class EnhanceTests : EnhanceTest
 	{
+		/// <summary>The result scene's Animator on its root, which Awake has turned off, and its exit button off until the animation's OnAnimStart.</summary>
+		public EnhanceTests() => SceneContent("FragmentsMargeResult", root =>
+		{
+			var result = root.GetComponent<FragmentsMargeResult>();
+			SceneAnimator.OnRoot(result, "m_animator", "Assets/Animations/FragmentsMargeResult.controller", enabled: false);
+			Get<Button>(result, "m_button").enabled = false;
+		});
+
 		[Fact]
 		public void Enhance_BaseThenMaterial_CompositesOnTheServerShowsTheResultAndKeepsTheBase()
 		{
@@ -36,6 +44,8 @@ namespace Game.Tests.Fragments
 			Assert.Null(ResponseCacheBase<FragmentsCache>.Instance.Find(3));
 			Frames(10);
 			Assert.Contains(exp == 240 ? "Power|70|▲3|ATK|40|▲2|DEF|30|▲1" : "Power|70|▲7|ATK|40|▲4|DEF|30|▲3", Texts(result));
+			Until(() => Get<Button>(result, "m_button").enabled);
+			Assert.Matches(exp == 240 ? "^LV　2\nATK　＋4　DEF　＋3\n$" : "^LV　3\nATK　＋[0-9]+　DEF　＋[0-9]+\n$", Get<Text>(result, "m_textMessage").text);
 			Assert.Empty(Errors);
 		}
 

@@ -18,6 +18,7 @@ namespace Game.Tests.Weapons
 				var screen = root.GetComponent<WeaponFragmentsMarge>();
 				foreach (var f in new[] { "m_buttonLevelUp", "m_marqueeList", "m_slotRoot" }) Get<Component>(screen, f).gameObject.SetActive(true);
 			});
+			SceneContent("WeaponFragmentsMargeResult", root => SceneAnimator.OnRoot(root.GetComponent<WeaponFragmentsMargeResult>(), "m_animator", "Assets/Animations/FragmentsCombine.controller"));
 		}
 
 		/// <summary>A weapon whose slots hold these skills (0 an empty slot).</summary>
@@ -105,6 +106,8 @@ namespace Game.Tests.Weapons
 			Assert.Equal(10000u, ResponseCacheBase<UserDataCache>.Instance.Get().Magica);
 			Assert.Equal(2, Get<int>(result, "m_slotNumber"));
 			Assert.Equal(new uint[] { 1001, 1001, 0 }, Get<QmaWeaponInstanceData>(result, "m_weaponDataMargeAfter").Skill);
+			Until(() => Get<Text>(result, "m_textMessage").text != "");
+			Assert.StartsWith("Oak Staff　ATK：120　DEF：0　TEC：0\nQuick Wit　\n", Get<Text>(result, "m_textMessage").text);
 			Assert.Empty(Errors);
 		}
 

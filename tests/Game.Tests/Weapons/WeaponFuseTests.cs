@@ -33,11 +33,15 @@ namespace Game.Tests.Weapons
 	/// <summary>The fuse screen; its scene file shows the fuse button and the material slots.</summary>
 	public class WeaponFuseTests : WeaponPickTest
 	{
-		public WeaponFuseTests() => SceneContent("WeaponMarge", root =>
+		public WeaponFuseTests()
 		{
-			var fuse = root.GetComponent<WeaponMarge>();
-			foreach (var f in new[] { "m_buttonLevelUp", "m_materialRoot" }) Get<Component>(fuse, f).gameObject.SetActive(true);
-		});
+			SceneContent("WeaponMarge", root =>
+			{
+				var fuse = root.GetComponent<WeaponMarge>();
+				foreach (var f in new[] { "m_buttonLevelUp", "m_materialRoot" }) Get<Component>(fuse, f).gameObject.SetActive(true);
+			});
+			SceneContent("WeaponMargeResult", root => SceneAnimator.OnRoot(root.GetComponent<WeaponMargeResult>(), "m_animator", "Assets/Animations/FragmentsCombine.controller"));
+		}
 
 		WeaponMarge OpenFuse()
 		{
@@ -101,6 +105,9 @@ namespace Game.Tests.Weapons
 			Assert.Equal(998u, ResponseCacheBase<UserDataCache>.Instance.Get().Magica);
 			Assert.Equal(2u, Get<QmaWeaponInstanceData>(result, "m_weaponDataMargeAfter").level);
 			Assert.Equal(2, Get<List<QmaTableTypes.WeaponDetail>>(result, "m_sozaiWeapons").Count);
+			Until(() => Get<Text>(result, "m_textPlusMessage").text != "");
+			Assert.Equal("Practice Sword　ATK：120　DEF：0　TEC：0　|＋2", Get<Text>(result, "m_textMessage").text + "|" + Get<Text>(result, "m_textPlusMessage").text);
+			Assert.Equal(2, Get<Transform>(result, "m_transformSozaiRoot").GetComponentsInChildren<WeaponListMixAnimSozai>(true).Length);
 			Assert.Empty(Errors);
 		}
 
