@@ -33,7 +33,7 @@ namespace Game.Tests.Story
 		{
 			var prefab = new GameObject("NewStudentAnim");
 			prefab.SetActive(false);
-			prefab.AddComponent<Animator>().runtimeAnimatorController.animationClips = new[] { new AnimationClip { name = "NewStudent", length = 1.5f } };
+			prefab.AddComponent<Animator>().runtimeAnimatorController = (RuntimeAnimatorController)EngineLoop.LoadAsset("Assets/Prefabs/NewStudent.controller", typeof(RuntimeAnimatorController));
 			var host = SingletonBehaviour<NewStudent>.Instance;
 			Set(host, "prefab", prefab);
 			bool done = false;

@@ -195,8 +195,12 @@ namespace UnityEngine
 			return layers.TryGetValue(layerIndex, out State s) ? new[] { new AnimatorClipInfo { c = s.clip } } : new AnimatorClipInfo[0];
 		}
 
-		public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
-		public int GetNextAnimatorClipInfoCount(int layerIndex) { return 0; }
+		public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex)
+		{
+			var t = layerIndex == 0 && run?.cur != null ? Next(run.cur) : null;
+			return t != null ? new[] { new AnimatorClipInfo { c = Clip(t.to) } } : new AnimatorClipInfo[0];
+		}
+		public int GetNextAnimatorClipInfoCount(int layerIndex) { return GetNextAnimatorClipInfo(layerIndex).Length; }
 
 		/// <summary>The controller's state machine behaviours, one instance each for this Animator.</summary>
 		IEnumerable<StateMachineBehaviour> Behaviours(string state = null)
@@ -273,7 +277,8 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>One frame of the controller: a transition whose conditions hold, the time, the events it passes, the behaviours' update, a transition at the state's exit time.
+		/// <summary>One frame of the controller: the transition whose conditions (and exit time) hold, the time, the events it passes, the behaviours' update. A transition is taken
+		/// on the frame after the one that met it, so its state is seen at its end, as in Unity's blend; meanwhile it counts as the next clip.
 		/// It plays while it is enabled on an active object (a placeholder, standing for the scene's object that its field names, while its holder is); stopped, it goes back to its default state and parameters, as Unity's does.</summary>
 		void Step(float dt)
 		{
@@ -291,29 +296,21 @@ namespace UnityEngine
 				Enter(File.defaultState, 0f);
 			}
 			var p = run.cur;
-			var t = Next(p, false);
+			var t = Next(p);
 			if (t != null) { Take(t); p = run.cur; }
 			p.time += dt * (p.data?.speed ?? 1f);
 			Send(p);
 			if (run.cur != p || m_Destroyed) return;
 			foreach (var b in Behaviours(p.name)) b.OnStateUpdate(this, Info(p), 0);
-			if (run.cur != p || m_Destroyed) return;
-			t = Next(p, true);
-			if (t != null) Take(t);
 		}
 
-		ControllerFile.Transition Next(Playing p, bool atExit)
+		ControllerFile.Transition Next(Playing p)
 		{
-			if (!atExit)
-				foreach (var t in File.any)
-					if (t.exitTime < 0 && (t.to != p.name || t.conditions.Any(c => Trigger(c))) && t.conditions.All(Holds)) return t;
+			foreach (var t in File.any)
+				if ((t.to != p.name || t.conditions.Any(c => Trigger(c))) && t.conditions.All(Holds)) return t;
 			if (p.data == null) return null;
 			foreach (var t in p.data.transitions)
-			{
-				if (atExit != t.exitTime >= 0) continue;
-				if (atExit && (p.clip.length > 0 ? p.time / p.clip.length : 1f) < t.exitTime) continue;
-				if (t.conditions.All(Holds)) return t;
-			}
+				if ((t.exitTime < 0 || (p.clip.length > 0 ? p.time / p.clip.length : 1f) >= t.exitTime) && t.conditions.All(Holds)) return t;
 			return null;
 		}
 
