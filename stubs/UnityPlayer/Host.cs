@@ -45,6 +45,7 @@ namespace UnityPlayer
 			[(typeof(DialogManager), "m_prefabDialog")] = "Assets/Prefabs/Dialog.prefab",
 			[(typeof(LogoScene), "animatorLogo.runtimeAnimatorController")] = "Assets/Animations/Logo.controller",
 			[(typeof(MatchingLobby), "m_AnimLayoutControll.runtimeAnimatorController")] = "Assets/Animations/MatchingLobby.controller",
+			[(typeof(GachaProduct), "m_animatorGacha.runtimeAnimatorController")] = "Assets/Animations/GachaProduct.controller",
 		};
 		const System.Reflection.BindingFlags Own = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
 		const System.Reflection.BindingFlags Statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;

@@ -29,7 +29,8 @@ namespace Game.Tests.Shops
 			Request("gacha.Exec");
 			var product = Find<GachaProduct>();
 			Until(() => ScreenInfo.IsWipeSync());
-			EngineLoop.Run(5);
+			var first = Get<System.Collections.Generic.List<GameObject>>(product, "m_GachaNowList")[0];
+			Until(() => !first.activeSelf);
 			Click(Named(product, "m_buttonSkip"));
 			var result = Find<GachaResult>();
 			EngineLoop.Run(10);
