@@ -59,7 +59,6 @@ namespace UnityEngine
 		public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 	}
 
-
 	public class Animator : Behaviour
 	{
 		class State { public string name, full; public float start, offset; public AnimationClip clip; }
