@@ -53,6 +53,11 @@ namespace UnityPlayer
 			[(typeof(Wanted_Content), "pf_Node_tokubetukadai_")] = "Assets/Prefabs/Node_tokubetukadai.prefab",
 			[(typeof(SpecialDungeon.SpecialQuestList), "m_objQuestButton")] = "Assets/Prefabs/SpecialDungeonButton.prefab",
 			[(typeof(LoginBonusListType), "m_listItemObject")] = "Assets/Prefabs/LoginBonusListPrefub.prefab",
+			[(typeof(NewStudent), "prefab")] = "Assets/Prefabs/NewStudent.prefab",
+			[(typeof(RewardDialogPrefab), "animator.runtimeAnimatorController")] = "Assets/Prefabs/RewardDialog.controller",
+			[(typeof(LogoScene), "animatorLogo.runtimeAnimatorController")] = "Assets/Animations/Logo.controller",
+			[(typeof(MatchingLobby), "m_AnimLayoutControll.runtimeAnimatorController")] = "Assets/Animations/MatchingLobby.controller",
+			[(typeof(GachaProduct), "m_animatorGacha.runtimeAnimatorController")] = "Assets/Animations/GachaProduct.controller",
 		};
 		const System.Reflection.BindingFlags Own = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
 		const System.Reflection.BindingFlags Statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
@@ -172,7 +177,7 @@ namespace UnityPlayer
 				var flow = roots.SelectMany(g => g.GetComponents<SceneFlowBase>()).FirstOrDefault();
 				yield return "waits in scene " + s.name + (flow ? " (" + flow.GetType().Name + ")" : "") + string.Concat(roots.SelectMany(g => g.GetComponentsInChildren<Animator>(true))
 					.Where(a => a.GetCurrentAnimatorClipInfo(0).Length == 0)
-					.Select(a => "; Animator '" + a.name + "' has reached no state: its states come from an animation asset, which only the engine plays"));
+					.Select(a => "; Animator '" + a.name + "' has no controller and has reached no state"));
 			}
 		}
 

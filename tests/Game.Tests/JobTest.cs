@@ -48,7 +48,6 @@ namespace Game.Tests
 				{
 					Host.SetUpScenes(Server.ApiUrl);
 					SceneManager.sceneLoaded += (s, m) => Loaded(s);
-					Get<GameObject>(Find<GameNotification>(), "prefab").GetComponent<Animator>().runtimeAnimatorController.animationClips = new[] { new AnimationClip { name = "popupMessageAll", length = 2f } };
 				}
 				catch { Dispose(); throw; }
 		}

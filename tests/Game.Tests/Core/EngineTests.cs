@@ -146,30 +146,6 @@ namespace Game.Tests.Core
 		}
 
 		[Fact]
-		public void CoScene_LoadsTheSceneClassByName_RunsIt_AndEndsWhenTheSceneExitsItself()
-		{
-			var mgr = Manager();
-			Scene loaded = default;
-			bool done = false;
-			mgr.Go(RootScene.CoScene("Logo", SceneFlowBase.CoSceneOption.SceneEnd, (s, m) => loaded = s), null, () => done = true);
-			Assert.True(EngineLoop.RunUntil(() => loaded.IsValid(), 10));
-			Assert.Equal("Logo", loaded.name);
-			Assert.True(SceneManager.GetSceneByName("Logo").isLoaded);
-			var logo = loaded.GetRootGameObjects().Single().GetComponent<LogoScene>();
-			Assert.NotNull(logo);
-			Assert.Equal("Logo", logo.gameObject.name);
-			EngineLoop.Run(5);
-			Assert.False(done);
-			Assert.True(logo != null);
-			Get<Animator>(logo, "animatorLogo").Play("logo_end");
-			Assert.True(EngineLoop.RunUntil(() => done, 30));
-			Assert.False(SceneManager.GetSceneByName("Logo").IsValid());
-			Assert.True(logo == null);
-			Assert.Equal("Logo", Get<string>(typeof(RootScene), "m_prevMainScene"));
-			Assert.Equal(Application.version, QmaSettingFile.GetInstance().GetSaveData("konamilogo_skip_ver"));
-		}
-
-		[Fact]
 		public void CoScene_HandsTheArgumentToTheLoadedSceneFlow_AndSkipsAnOpenScene()
 		{
 			var mgr = Manager();

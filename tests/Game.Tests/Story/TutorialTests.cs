@@ -31,15 +31,11 @@ namespace Game.Tests.Story
 		[Fact]
 		public void NewStudentPlaysItsAnimationOnceThenCallsBack()
 		{
-			var prefab = new GameObject("NewStudentAnim");
-			prefab.SetActive(false);
-			prefab.AddComponent<Animator>().runtimeAnimatorController.animationClips = new[] { new AnimationClip { name = "NewStudent", length = 1.5f } };
 			var host = SingletonBehaviour<NewStudent>.Instance;
-			Set(host, "prefab", prefab);
 			bool done = false;
 			SingletonBehaviour<NewStudent>.Instance.Create(() => done = true);
 			Frames(1);
-			Assert.Equal("NewStudentAnim", host.transform.GetChild(0).name);
+			Assert.Equal("NewStudent", host.transform.GetChild(0).name);
 			Frames(60);
 			Assert.False(done);
 			Until(() => done);
