@@ -1,0 +1,70 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityPlayer;
+using WorldMapScene;
+using Xunit;
+
+namespace Game.Tests.MyPage
+{
+	public class WorldMapTests : MyPageTest
+	{
+		/// <summary>What the WorldMap scene holds: the quest select's parent, and the map under the scroll's world root with the icon of the first world's dungeon (its sprite named as the dungeon's icon).</summary>
+		public WorldMapTests() => SceneContent("WorldMap", root =>
+		{
+			var main = root.GetComponent<WorldMapMain>();
+			Get<Transform>(main, "m_parentQuestSelect").gameObject.SetActive(true);
+			var scroll = Get<WorldMapScroll>(main, "m_worldMapScroll");
+			scroll.gameObject.SetActive(true);
+			var world = Get<Transform>(scroll, "m_transformWorldRoot");
+			world.gameObject.SetActive(true);
+			var map = new GameObject("WorldMap");
+			map.transform.SetParent(world, false);
+			var icon = new GameObject("dungeon_001");
+			icon.transform.SetParent(map.transform, false);
+			var normal = icon.AddComponent<DungeonIconNormal>();
+			Get<Image>(normal, "m_imageDungeonIcon").sprite = new Sprite { name = "dungeon_001" };
+			Set(map.AddComponent<WorldMap>(), "m_normalDungeonIcons", new[] { normal });
+		});
+
+		static string State(WorldMapMain map) => Get<FSM.StateMachine>(map, "m_fsm").GetState().name;
+
+		/// <summary>1-1 cleared (so its story has played): the map first tells of the opened difficulties and its help page.</summary>
+		[Fact]
+		public void QuestSelect_ADungeonIconListsItsQuests_AQuestOpensTheDeparture_WhoseYesStartsTheQuest()
+		{
+			SignIn();
+			Player.Dungeon["1/1"] = 1L;
+			Send(f => GameRequest.User.GetMyRoomUpdateInfo(f));
+			var map = Open<WorldMapMain>("WorldMap");
+			Click(Get<Button>(Find<DialogMetis>(), "close"));
+			Click(Find<WebviewWindow>().Close);
+			Until(() => State(map) == "SelectDungeon");
+
+			Click(Get<Button>(Object.FindObjectOfType<DungeonIconNormal>(), "m_buttonSelect"));
+			var select = Find<QuestSelect.QuestSelect>();
+			Until(() => select.IsOpened());
+			var quest = Object.FindObjectsOfType<QuestSelect.QuestButton>().Single();
+			Assert.Equal("1-1", Get<TMPro.TextMeshProUGUI>(quest, "m_textFloorName").text);
+			Click(Get<Button>(quest, "m_button"));
+
+			var confirm = select.DepartureConfirm;
+			Until(() => State(map) == "QuestComfirm" && Get<Animator>(confirm, "m_animator").GetCurrentAnimatorStateInfo(0).normalizedTime >= 1);
+			Frames(1);
+			Assert.Equal("1-1", Get<TMPro.TextMeshProUGUI>(confirm.TransformStoryQuestPos.GetComponentInChildren<QuestSelect.QuestButton>(), "m_textFloorName").text);
+			Click(Get<Button>(confirm, "m_buttonOk"));
+			Press("Depart on this quest?", "Yes");
+			Until(() => !SceneManager.GetSceneByName("WorldMap").IsValid());
+			Assert.Equal(global::MyPage.NextScene.StagePlay, global::MyPage.nextScene);
+			Assert.Equal((1u, QmaEnums.DungeonDifficulty.Normal), (Result.questId, Result.difficulty));
+			Assert.Empty(Errors);
+
+			long ap = Player.Ap;
+			Run(RootScene.CoStagePlay(false));
+			Until(() => Host.Scenes.Contains("load GamePlayStage"));
+			Assert.Equal(new[] { "dungeon.Start", "dungeon.Create" }, Sent.Where(c => c.StartsWith("dungeon.")));
+			Assert.Equal(ap - 5, Player.Ap);
+		}
+	}
+}
