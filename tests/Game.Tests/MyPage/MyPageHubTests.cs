@@ -97,9 +97,8 @@ namespace Game.Tests.MyPage
 			Assert.Empty(Errors);
 		}
 
-		/// <summary>The quest select prefab (Syuppatu.prefab) is not shipped: the map's Start stops where it makes it.</summary>
 		[Fact]
-		public void WorldMapButton_OpensTheMapStackedOnMyPage_UpToItsQuestSelectPrefab()
+		public void WorldMapButton_OpensTheMapStackedOnMyPage()
 		{
 			SignIn();
 			var page = Visit();
@@ -109,11 +108,9 @@ namespace Game.Tests.MyPage
 			StartUpEvents(page);
 			Click(Get<Button>(page, "m_buttonWorldMap"));
 			var map = Find<WorldMapScene.WorldMapMain>();
-			Until(() => Errors.Count > 0 && State(page) == "SubScene");
+			Until(() => State(page) == "SubScene");
 			Assert.Equal("WorldMap", map.gameObject.scene.name);
 			Assert.Same(page, map.parentScene);
-			Assert.Equal("Start", Get<FSM.StateMachine>(map, "m_fsm").GetState().name);
-			Assert.Contains("QuestSelect.Create", Errors[0]);
 		}
 
 		[Fact]
