@@ -20,6 +20,24 @@ namespace Game.Tests.Characters
 		static FragmentsThumbnail[] Listed(CharaEquip scene, string root) => Get<RectTransform>(scene, root).GetComponentsInChildren<FragmentsThumbnail>();
 		static ulong Serial(Dictionary<string, object> f) => (ulong)(long)f["serial_id"];
 
+		static QmaAvatarGameUnit Model(CharaEquip scene) => Get<GameObject>(scene, "avatarRoot").GetComponentInChildren<QmaAvatarGameUnit>();
+
+		/// <summary>The member's avatar model loads (skeleton_*.prefab): the opening wipe clears and the deck arrows open; the right arrow brings the next member's model.</summary>
+		[Fact]
+		public void Model_LoadsAndClearsTheWipe_ThenTheDeckArrowTurnsToTheNextMember()
+		{
+			var scene = Open(QmaEnums.CharaId.Leon);
+			var right = Get<Button>(scene, "deckChangeButtonR");
+			Until(() => right.interactable);
+			Assert.Equal(QmaEnums.CharaId.Leon, Model(scene).idChara);
+			Assert.NotNull(Model(scene).GetMainAnimator().GetComponent<QmaAvatarFaceAnimReceiver>());
+			Until(() => !Get<Image>(Find<ScreenInfo>(), "m_ImgWipe").gameObject.activeSelf);
+			Click(right);
+			Until(() => right.interactable && Model(scene)?.idChara == QmaEnums.CharaId.Serious);
+			Assert.NotNull(Model(scene).GetMainAnimator());
+			Assert.Empty(Errors);
+		}
+
 		[Fact]
 		public void Equip_PutsTheChosenFragmentInTheSlot()
 		{

@@ -71,8 +71,18 @@ namespace Game.Tests.GamePlay
 			Assert.Equal(BattleBase.BattleResult.Failed, Get<GamePlaySceneOutput>(Find<DungeonResult.GameResult>(), "m_gameResult").result);
 		}
 
+		/// <summary>What the stage scene holds: each player slot's unit id.</summary>
+		protected override void Loaded(UnityEngine.SceneManagement.Scene s)
+		{
+			base.Loaded(s);
+			if (s.name != "GamePlayStage") return;
+			var players = s.GetRootGameObjects()[0].GetComponent<GamePlayStage>().objPlayers;
+			for (int i = 0; i < players.Length; i++) players[i].GetComponent<BattleUnitPlayer>().m_UnitId = i;
+		}
+
+		/// <summary>The stage loads the deck's battle voices and its four avatar models (skeleton_*.prefab), then hands each model's Animators to the hit-stop manager.</summary>
 		[Fact]
-		public void StagePlay_LoadsTheBattleVoicesOfTheFirstSetDeck_ThenWaitsOnTheAvatarModels()
+		public void StagePlay_LoadsTheBattleVoicesAndTheAvatarModelsOfTheFirstSetDeck()
 		{
 			WorldMapScene.Result.questId = 1;
 			WorldMapScene.Result.difficulty = QmaEnums.DungeonDifficulty.Normal;
@@ -82,9 +92,11 @@ namespace Game.Tests.GamePlay
 			var labels = new[] { "B00", "B01", "B02", "B03" }.Select(c => "VOM_" + c + "_BTL_001").ToList();
 			Until(() => labels.All(USnd.UsndManager.FindLabel));
 			Until(() => new[] { SoundPlayer.CharaId.leon, SoundPlayer.CharaId.serious, SoundPlayer.CharaId.kaile, SoundPlayer.CharaId.lask }.All(c => !SoundPlayer.IsBattleVoiceLoading(c)));
-			for (int i = 0; i < 30; i++) EngineLoop.Frame();
+			var stop = Find<GameStopManager>();
+			Until(() => Get<System.Collections.IDictionary>(stop, "m_WorkList").Count == 4, 20, false);
+			var stage = Find<GamePlayStage>();
+			Assert.All(Enumerable.Range(0, 4), i => Assert.NotNull(stage.GetBattlePlayerFromViewIndex(i).GetMainAnimator().GetComponent<QmaAvatarFaceAnimReceiver>()));
 			Assert.DoesNotContain("load BattleStd", UnityPlayer.Host.Scenes);
-			Assert.Null(Find<QmaAvatarUnit>()?.GetComponentInChildren<QmaAvatarFaceAnimReceiver>());
 		}
 
 		[Fact]
