@@ -39,7 +39,8 @@ namespace UnityPlayer
 			["BattleSawtooth"] = new[] { typeof(BattleSawtooth), typeof(BattleStdCommon) },
 			["BattleCustomizeEvent"] = new[] { typeof(BattleCustomizeEvent), typeof(BattleStdCommon) },
 		};
-		/// <summary>The assets that a scene file points its objects' fields at: class, field (a field's member after a dot) and the asset's path under Assets/.</summary>
+		/// <summary>The assets that a scene file points its objects' fields at: class, field (a field's member after a dot) and the asset's path under Assets/;
+		/// an Animator field given a controller is the Animator on the holder's own object, where its clips' events reach the holder.</summary>
 		static readonly Dictionary<(Type type, string field), string> s_Assets = new Dictionary<(Type, string), string>
 		{
 			[(typeof(DialogManager), "m_prefabDialog")] = "Assets/Prefabs/Dialog.prefab",
@@ -236,7 +237,14 @@ namespace UnityPlayer
 					var (get, set, type) = Member(holder.GetType(), names[names.Length - 1]);
 					var blank = get(holder) as GameObject ?? (get(holder) as Component)?.gameObject;
 					if (blank != null && blank.transform.parent == ((Component)holder).transform && blank.name == names[names.Length - 1]) UnityEngine.Object.DestroyImmediate(blank);
-					set(holder, EngineLoop.LoadAsset(kv.Value, type));
+					var asset = EngineLoop.LoadAsset(kv.Value, type == typeof(Animator) ? typeof(RuntimeAnimatorController) : type);
+					if (type == typeof(Animator))
+					{
+						var own = ((Component)holder).GetComponent<Animator>() ?? ((Component)holder).gameObject.AddComponent<Animator>();
+						own.runtimeAnimatorController = (RuntimeAnimatorController)asset;
+						asset = own;
+					}
+					set(holder, asset);
 				}
 		}
 

@@ -40,7 +40,7 @@ namespace UnityEngine
 					Fill(cur, c, depth + 1);
 					continue;
 				}
-				if (ft.IsClass && !ft.IsAbstract && ft.IsSerializable && ft.Assembly == s_Engine && !typeof(Object).IsAssignableFrom(ft) && cur == null && ft.GetConstructor(Type.EmptyTypes) != null)
+				if (ft.IsClass && !ft.IsAbstract && ft.IsSerializable && !typeof(IEnumerable).IsAssignableFrom(ft) && !typeof(Object).IsAssignableFrom(ft) && cur == null && ft.GetConstructor(Type.EmptyTypes) != null)
 				{
 					f.SetValue(holder, Activator.CreateInstance(ft));
 					continue;

@@ -7,15 +7,6 @@ namespace Game.Tests.Characters
 {
 	public class AvatarTests : GamePlay.GamePlayTest
 	{
-		/// <summary>What the stage scene holds: each player slot's unit id.</summary>
-		protected override void Loaded(UnityEngine.SceneManagement.Scene s)
-		{
-			base.Loaded(s);
-			if (s.name != "GamePlayStage") return;
-			var players = s.GetRootGameObjects()[0].GetComponent<GamePlayStage>().objPlayers;
-			for (int i = 0; i < players.Length; i++) players[i].GetComponent<BattleUnitPlayer>().m_UnitId = i;
-		}
-
 		/// <summary>A cap and a cloak make the load wait for the character's hair parts (x_head_def): the stage's load still finishes, with the cap on its joint and the plain hair shown.</summary>
 		[Fact]
 		public void AMemberWearingACapAndACloak_FinishesItsLoad_WithThePlainHairShown()

@@ -71,15 +71,6 @@ namespace Game.Tests.GamePlay
 			Assert.Equal(BattleBase.BattleResult.Failed, Get<GamePlaySceneOutput>(Find<DungeonResult.GameResult>(), "m_gameResult").result);
 		}
 
-		/// <summary>What the stage scene holds: each player slot's unit id.</summary>
-		protected override void Loaded(UnityEngine.SceneManagement.Scene s)
-		{
-			base.Loaded(s);
-			if (s.name != "GamePlayStage") return;
-			var players = s.GetRootGameObjects()[0].GetComponent<GamePlayStage>().objPlayers;
-			for (int i = 0; i < players.Length; i++) players[i].GetComponent<BattleUnitPlayer>().m_UnitId = i;
-		}
-
 		/// <summary>The stage loads the deck's battle voices and its four avatar models (skeleton_*.prefab), then hands each model's Animators to the hit-stop manager.</summary>
 		[Fact]
 		public void StagePlay_LoadsTheBattleVoicesAndTheAvatarModelsOfTheFirstSetDeck()

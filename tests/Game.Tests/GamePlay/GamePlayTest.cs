@@ -58,7 +58,7 @@ namespace Game.Tests.GamePlay
 			var root = s.GetRootGameObjects()[0];
 			FillArrays(s);
 			if (s.name == "GamePlayStage")
-				foreach (var p in root.GetComponent<GamePlayStage>().objPlayers) p.AddComponent<BattleUnitPlayer>();
+				foreach (var p in root.GetComponent<GamePlayStage>().objPlayers) p.AddComponent<BattleUnitPlayer>().m_UnitId = System.Array.IndexOf(root.GetComponent<GamePlayStage>().objPlayers, p);
 			foreach (var q in root.GetComponents<QuizBase>())
 			{
 				foreach (var b in new[] { "objCorrectBtn", "objWrongBtn" }) if (Get<GameObject>(q, b).GetComponent<UnityEngine.UI.Button>() == null) Get<GameObject>(q, b).AddComponent<UnityEngine.UI.Button>();

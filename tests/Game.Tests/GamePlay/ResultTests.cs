@@ -70,9 +70,9 @@ namespace Game.Tests.GamePlay
 			ClickDialog("DIALOG_YES");
 			Until(() => (second = Find<Dialog>()) != null && second != first, 10, false);
 			ClickDialog("DIALOG_YES");
-			Until(() => UnityPlayer.Host.Requests.Contains(("dungeon.Retire", "200")));
+			Until(() => UnityPlayer.Host.Requests.Contains(("dungeon.Retire", "200")), 10, false);
 			var datas = Get<object>(Find<DungeonResult.GameResult>(), "m_resultDatas");
-			Until(() => Get<List<QmaCharacterInstanceData>>(Get<object>(datas, "after"), "party").Count == 4);
+			Until(() => Get<List<QmaCharacterInstanceData>>(Get<object>(datas, "after"), "party").Count == 4, 10, false);
 			Assert.Equal(new[] { 0, 1, 2, 3 }, Get<List<QmaCharacterInstanceData>>(Get<object>(datas, "before"), "party").Select(c => (int)c.CharaId));
 			Assert.Equal(new[] { 0, 1, 2, 3 }, Get<List<QmaCharacterInstanceData>>(Get<object>(datas, "after"), "party").Select(c => (int)c.CharaId));
 		}

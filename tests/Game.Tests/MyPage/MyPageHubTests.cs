@@ -14,7 +14,12 @@ namespace Game.Tests.MyPage
 		/// <summary>What the My Page scene holds: the avatar unit in its copy object.</summary>
 		internal static void MyPageLayout(System.Collections.Generic.Dictionary<string, Action<GameObject>> fill)
 		{
-			fill["MyPage"] = root => new GameObject("unit").AddComponent<QmaAvatarGameUnit>().transform.SetParent(root.GetComponent<global::MyPage>().m_avatarUnitCopyObj.transform, false);
+			fill["MyPage"] = root =>
+			{
+				var unit = new GameObject("unit").AddComponent<QmaAvatarGameUnit>();
+				unit.transform.SetParent(root.GetComponent<global::MyPage>().m_avatarUnitCopyObj.transform, false);
+				new GameObject("shadow", typeof(UnitShadow), typeof(SpriteRenderer)).transform.SetParent(unit.transform, false);
+			};
 			fill["Wanted"] = MissionTests.WantedLayout;
 		}
 

@@ -34,7 +34,7 @@ namespace Game.Tests.Story
 			var story = root.GetComponent<global::Story>();
 			var box = Get<StoryMessageBox>(story, "m_messageBox");
 			var text = Get<Text>(box, "m_message");
-			Set(box, "m_textEffect", Serialized(text.gameObject.AddComponent<TextEffect>()));
+			Set(box, "m_textEffect", text.gameObject.AddComponent<TextEffect>());
 			var name = new GameObject("nameText");
 			name.transform.SetParent(box.transform, false);
 			name.AddComponent<TMPro.TextMeshProUGUI>();
@@ -52,15 +52,6 @@ namespace Game.Tests.Story
 				asset.OnAfterDeserialize();
 				Set(conv, field, asset);
 			}
-		}
-
-		/// <summary>Unity's serializer leaves no [Serializable] class field of a component null.</summary>
-		protected static T Serialized<T>(T c) where T : Component
-		{
-			foreach (var f in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-				if (f.FieldType.IsClass && f.FieldType.IsSerializable && !typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType) && f.GetValue(c) == null && f.FieldType.GetConstructor(Type.EmptyTypes) != null)
-					f.SetValue(c, Activator.CreateInstance(f.FieldType));
-			return c;
 		}
 	}
 }

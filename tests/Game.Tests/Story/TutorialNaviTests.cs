@@ -8,16 +8,7 @@ namespace Game.Tests.Story
 {
 	public class TutorialNaviTests : Game.Tests.MyPage.MyPageTest
 	{
-		public TutorialNaviTests()
-		{
-			Game.Tests.MyPage.MyPageHubTests.MyPageLayout(Fill);
-			var page = Fill["MyPage"];
-			Fill["MyPage"] = root =>
-			{
-				page(root);
-				new GameObject("shadow", typeof(UnitShadow), typeof(SpriteRenderer)).transform.SetParent(root.GetComponent<global::MyPage>().m_avatarUnitCopyObj.transform.Find("unit"), false);
-			};
-		}
+		public TutorialNaviTests() => Game.Tests.MyPage.MyPageHubTests.MyPageLayout(Fill);
 
 		/// <summary>A tap as QMAInput reads it: a touch that begins, then ends where it began.</summary>
 		static void Tap()
