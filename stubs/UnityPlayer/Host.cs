@@ -78,10 +78,11 @@ namespace UnityPlayer
 		public static event Action<string> Log = Console.WriteLine;
 		public static NetEnvironment Net { get; private set; }
 
-		/// <summary>What a new launch starts from: no objects (the scenes taken down from the last loaded, so each screen goes before the `common` it uses), every static of the game and its plugins at its initial value, the start-up methods run, no sound playing, a billing state set by a test gone.</summary>
+		/// <summary>What a new launch starts from: no objects (what outlives its scene first, then the scenes taken down from the last loaded, so each screen goes before the `common` it uses), every static of the game and its plugins at its initial value, the start-up methods run, no sound playing, a billing state set by a test gone.</summary>
 		public static void Reset()
 		{
 			USnd.UsndManager.StopAll(0f);
+			foreach (var g in Resources.FindObjectsOfTypeAll<GameObject>().Where(g => g.transform.parent == null && g.scene.name == "DontDestroyOnLoad")) UnityEngine.Object.DestroyImmediate(g);
 			for (int i = SceneManager.sceneCount - 1; i >= 0; i--)
 				foreach (var g in SceneManager.GetSceneAt(i).GetRootGameObjects()) UnityEngine.Object.DestroyImmediate(g);
 			EngineLoop.Reset();

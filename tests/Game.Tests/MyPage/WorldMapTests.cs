@@ -21,14 +21,58 @@ namespace Game.Tests.MyPage
 			world.gameObject.SetActive(true);
 			var map = new GameObject("WorldMap");
 			map.transform.SetParent(world, false);
-			var icon = new GameObject("dungeon_001");
-			icon.transform.SetParent(map.transform, false);
-			var normal = icon.AddComponent<DungeonIconNormal>();
-			Get<Image>(normal, "m_imageDungeonIcon").sprite = new Sprite { name = "dungeon_001" };
-			Set(map.AddComponent<WorldMap>(), "m_normalDungeonIcons", new[] { normal });
+			Set(map.AddComponent<WorldMap>(), "m_normalDungeonIcons", new[] { "dungeon_001", "dungeon_10010" }.Select(name =>
+			{
+				var icon = new GameObject(name);
+				icon.transform.SetParent(map.transform, false);
+				var normal = icon.AddComponent<DungeonIconNormal>();
+				Get<Image>(normal, "m_imageDungeonIcon").sprite = new Sprite { name = name };
+				Get<Button>(normal, "m_buttonSelect").gameObject.AddComponent<Animator>();
+				return normal;
+			}).ToArray());
 		});
 
+		static void Tap()
+		{
+			foreach (var phase in new[] { TouchPhase.Began, TouchPhase.Ended })
+			{
+				Input.touches = new[] { new Touch { fingerId = 0, phase = phase } };
+				Frames(1);
+			}
+			Input.touches = null;
+			Frames(1);
+		}
+
 		static string State(WorldMapMain map) => Get<FSM.StateMachine>(map, "m_fsm").GetState().name;
+
+		/// <summary>At the map step the navigator's scripts play the tutorial board's cuts: 801 opens the quest list, 805 the tutorial quest's departure, 809 (after a tap on the board) starts it.</summary>
+		[Fact]
+		public void AtTheMapStep_TheTutorialBoardPlaysItsCuts_FromTheQuestListToTheTutorialQuestsDeparture()
+		{
+			SignIn(QmaEnums.TutorialStep.MypageToWorldmap);
+			Send(f => GameRequest.User.GetMyRoomUpdateInfo(f));
+			var map = Open<WorldMapMain>("WorldMap");
+			Click(Get<Button>(Find<DialogMetis>(), "close"));
+			var played = new System.Collections.Generic.List<string>();
+			Until(() =>
+			{
+				Tap();
+				var state = Get<Animator>(Find<TutorialBoard>(), "m_animatorCut").GetCurrentAnimatorStateInfo(0);
+				foreach (var n in new[] { "cut_801", "cut_805", "cut_809" })
+					if (state.IsName(n) && !played.Contains(n)) played.Add(n);
+				return played.Contains("cut_809");
+			}, 30);
+			Assert.Equal(new[] { "cut_801", "cut_805", "cut_809" }, played);
+			Assert.True(Find<QuestSelect.QuestSelect>().DepartureConfirm.gameObject.activeInHierarchy);
+			Assert.DoesNotContain("load Story", Host.Scenes);
+			Until(() =>
+			{
+				Click(Get<Button>(Find<TutorialBoard>(), "m_button"));
+				return !SceneManager.GetSceneByName("WorldMap").IsValid();
+			});
+			Assert.Equal(global::MyPage.NextScene.StagePlay, global::MyPage.nextScene);
+			Assert.Equal(1u, Result.questId);
+		}
 
 		/// <summary>1-1 cleared (so its story has played): the map first tells of the opened difficulties and its help page.</summary>
 		[Fact]
