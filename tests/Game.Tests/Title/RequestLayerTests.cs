@@ -19,7 +19,7 @@ namespace Game.Tests.Title
 			Assert.True(Until(() => (d = TopDialog()) != null, 60));
 			Assert.StartsWith("Could not connect to the server. (10", Message(d));
 			Assert.Null(answer);
-			using var again = GameServer.StandInServer.Start(port: port);
+			using var again = GameServer.StandInServer.Start(port: port, socketPort: GameServer.StandInServer.FreePort());
 			d.GetComponentsInChildren<Button>().First(b => b.GetComponentInChildren<TextMeshProUGUI>().text == "Retry").onClick.Invoke();
 			Assert.True(Until(() => answer != null));
 			Assert.False(QmaRequest.IsErrorResponse(answer));
