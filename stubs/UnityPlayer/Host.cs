@@ -55,6 +55,18 @@ namespace UnityPlayer
 			[(typeof(SpecialDungeon.SpecialQuestList), "m_objQuestButton")] = "Assets/Prefabs/SpecialDungeonButton.prefab",
 			[(typeof(LoginBonusListType), "m_listItemObject")] = "Assets/Prefabs/LoginBonusListPrefub.prefab",
 			[(typeof(NewStudent), "prefab")] = "Assets/Prefabs/NewStudent.prefab",
+			[(typeof(Story), "m_stringArgConverter.m_enumDataBaloonType")] = "Assets/Bundle/Common/SceneData/Tutorial/BaloonType.asset",
+			[(typeof(Story), "m_stringArgConverter.m_enumDataCharaPos")] = "Assets/Story/CharaPos.asset",
+			[(typeof(Story), "m_stringArgConverter.m_enumDataFacePatternKind")] = "Assets/Story/FacePattern.asset",
+			[(typeof(Story), "m_stringArgConverter.m_enumDataCharaAnime")] = "Assets/Story/CharaAnime.asset",
+			[(typeof(Story), "m_stringArgConverter.m_enumDataModeKind")] = "Assets/Story/DispMode.asset",
+			[(typeof(Story), "m_stringArgConverter.m_enumDataStageEffectKind")] = "Assets/Story/Effect.asset",
+			[(typeof(Story), "m_stringArgConverter.m_enumDataCharaEffectKind")] = "Assets/Story/CharaEffect.asset",
+			[(typeof(Story), "m_stringArgConverter.m_enumDataCharaEffectTarget")] = "Assets/Story/CharaEffectTarget.asset",
+			[(typeof(Story), "m_stringArgConverter.m_enumDataDialogKind")] = "Assets/Story/DialogKind.asset",
+			[(typeof(Story), "m_stringArgConverter.m_enumDataPopupPos")] = "Assets/Story/PopupPos.asset",
+			[(typeof(Story), "m_stringArgConverter.m_enumDataMessageWindowPos")] = "Assets/Story/MessageWindowPos.asset",
+			[(typeof(Story), "m_stringArgConverter.m_enumDataTextSize")] = "Assets/Bundle/Common/SceneData/Tutorial/TextSize.asset",
 			[(typeof(RewardDialogPrefab), "animator.runtimeAnimatorController")] = "Assets/Prefabs/RewardDialog.controller",
 			[(typeof(LogoScene), "animatorLogo.runtimeAnimatorController")] = "Assets/Animations/Logo.controller",
 			[(typeof(MatchingLobby), "m_AnimLayoutControll.runtimeAnimatorController")] = "Assets/Animations/MatchingLobby.controller",
@@ -237,7 +249,7 @@ namespace UnityPlayer
 					for (int i = 0; i < names.Length - 1; i++) holder = Member(holder.GetType(), names[i]).get(holder);
 					var (get, set, type) = Member(holder.GetType(), names[names.Length - 1]);
 					var blank = get(holder) as GameObject ?? (get(holder) as Component)?.gameObject;
-					if (blank != null && blank.transform.parent == ((Component)holder).transform && blank.name == names[names.Length - 1]) UnityEngine.Object.DestroyImmediate(blank);
+					if (blank != null && holder is Component h && blank.transform.parent == h.transform && blank.name == names[names.Length - 1]) UnityEngine.Object.DestroyImmediate(blank);
 					var asset = EngineLoop.LoadAsset(kv.Value, type == typeof(Animator) ? typeof(RuntimeAnimatorController) : type);
 					if (type == typeof(Animator))
 					{
