@@ -127,6 +127,7 @@ namespace GameServer
 					case 5: ItemCommands.Add(p, id, num); break;
 					case 6: p.Magica += num; break;
 					case 7: p.Kiseki += num; break;
+					case 9: p.Characters.Add(UserCommands.Character(MasterRows.Rows(c, "ms_character").First(r => MasterRows.N(r, "chara_id") == id), p)); break;
 					default: throw new CommandError("700", "PRS-002", "presents of category " + cat + " cannot be received here");
 				}
 				p.Presents.Remove(x);
@@ -137,6 +138,7 @@ namespace GameServer
 			r["reward_list"] = rewards;
 			r["user_data"] = p.UserData();
 			r["item"] = new Dictionary<string, object> { ["refresh"] = p.Items.Cast<object>().ToList() };
+			r["character"] = new Dictionary<string, object> { ["refresh"] = p.Characters.ToList<object>() };
 			if (fragments.Count > 0) r["fragments"] = new Dictionary<string, object> { ["add"] = fragments };
 			return r;
 		}

@@ -24,15 +24,18 @@ namespace GameServer
 			p.Registered = true;
 			if (p.Characters.Count == 0)
 				foreach (var r in MasterRows.Rows(c, "ms_character").Where(r => MasterRows.N(r, "first_set") == 1).OrderBy(r => MasterRows.N(r, "sort_id")))
-					p.Characters.Add(new Dictionary<string, object>
-					{
-						["chara_id"] = r["chara_id"], ["level"] = 1L, ["exp"] = 0L, ["hp"] = r["min_hp"], ["atk"] = r["min_atk"], ["def"] = r["min_def"], ["tec"] = r["min_tec"],
-						["mnd"] = r["min_mnd"], ["sp_skill_id"] = r["default_sp_skill_id"], ["deck_pos"] = p.Characters.Count < 4 ? p.Characters.Count + 1L : 0L,
-						["fragments"] = new List<object>(), ["weapon"] = new Dictionary<string, object>(), ["avatar"] = new List<object>(), ["skill"] = new List<object>(),
-					});
+					p.Characters.Add(Character(r, p));
 			p.Modified = DateTime.UtcNow;
 			return UserData(p);
 		}
+
+		/// <summary>A character as the player first has it: its master row's starting stats, in the deck while it has room.</summary>
+		internal static Dictionary<string, object> Character(Dictionary<string, object> r, PlayerState p) => new Dictionary<string, object>
+		{
+			["chara_id"] = r["chara_id"], ["level"] = 1L, ["exp"] = 0L, ["hp"] = r["min_hp"], ["atk"] = r["min_atk"], ["def"] = r["min_def"], ["tec"] = r["min_tec"],
+			["mnd"] = r["min_mnd"], ["sp_skill_id"] = r["default_sp_skill_id"], ["deck_pos"] = p.Characters.Count < 4 ? p.Characters.Count + 1L : 0L,
+			["fragments"] = new List<object>(), ["weapon"] = new Dictionary<string, object>(), ["avatar"] = new List<object>(), ["skill"] = new List<object>(),
+		};
 
 		[Command("user.GetUserData")]
 		static object GetUserData(Call c)
