@@ -73,7 +73,7 @@ namespace UnityEngine
 			throw new InvalidDataException(file + ": " + c.GetType().Name + " has no member " + member);
 		}
 
-		static object Value(object v, Type t, Dictionary<int, GameObject> objects)
+		internal static object Value(object v, Type t, Dictionary<int, GameObject> objects)
 		{
 			var et = t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
 			if (et != null)
@@ -83,7 +83,7 @@ namespace UnityEngine
 				for (int i = 0; i < items.Count; i++) if (list is Array a) a.SetValue(items[i], i); else list.Add(items[i]);
 				return list;
 			}
-			if (v is Dictionary<string, object> r && r.TryGetValue("fileID", out var id))
+			if (v is Dictionary<string, object> r && r.TryGetValue("fileID", out var id) && objects != null)
 			{
 				if (!objects.TryGetValue(int.Parse((string)id), out var go)) return null;
 				return t.IsAssignableFrom(typeof(GameObject)) ? go : (object)go.GetComponent(t);
@@ -95,7 +95,10 @@ namespace UnityEngine
 			return t == typeof(string) ? s : Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
 		}
 
-		static List<(int, Dictionary<string, object>)> Parse(string[] all)
+		static List<(int, Dictionary<string, object>)> Parse(string[] all) => Documents(all).Select(d => (d.id, (Dictionary<string, object>)d.doc["GameObject"])).ToList();
+
+		/// <summary>The file's documents, each by its id: a map from the document's kind (GameObject, AnimatorState, ...) to its fields.</summary>
+		internal static List<(int id, Dictionary<string, object> doc)> Documents(IEnumerable<string> all)
 		{
 			var docs = new List<(int, Dictionary<string, object>)>();
 			var lines = all.Where(l => l.Trim().Length > 0 && !l.StartsWith("%") && !l.TrimStart().StartsWith("#")).ToList();
@@ -106,10 +109,10 @@ namespace UnityEngine
 				int end = lines.FindIndex(i, l => l.StartsWith("---"));
 				if (end < 0) end = lines.Count;
 				var body = lines.GetRange(i, end - i);
-				int at = 0;
-				var doc = (Dictionary<string, object>)Block(body, ref at, Indent(body[0]));
-				docs.Add((id, (Dictionary<string, object>)doc["GameObject"]));
 				i = end;
+				if (body.Count == 0) continue;
+				int at = 0;
+				docs.Add((id, (Dictionary<string, object>)Block(body, ref at, Indent(body[0]))));
 			}
 			return docs;
 		}
@@ -147,9 +150,12 @@ namespace UnityEngine
 			{
 				var parts = new List<string>();
 				int depth = 0, from = 1;
+				char quote = '\0';
 				for (int k = 1; k < v.Length - 1; k++)
 				{
-					if (v[k] == '[' || v[k] == '{') depth++;
+					if (quote != '\0') { if (v[k] == quote) quote = '\0'; }
+					else if (v[k] == '\'' || v[k] == '"') quote = v[k];
+					else if (v[k] == '[' || v[k] == '{') depth++;
 					else if (v[k] == ']' || v[k] == '}') depth--;
 					else if (v[k] == ',' && depth == 0) { parts.Add(v.Substring(from, k - from).Trim()); from = k + 1; }
 				}

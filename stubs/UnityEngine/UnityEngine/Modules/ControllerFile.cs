@@ -70,16 +70,8 @@ namespace UnityEngine
 		static ControllerFile Parse(string file)
 		{
 			var c = new ControllerFile();
-			var lines = File.ReadAllLines(file).Where(l => l.Trim().Length > 0 && !l.StartsWith("%") && !l.TrimStart().StartsWith("#")).ToList();
-			for (int i = 0; i < lines.Count;)
+			foreach (var (_, doc) in PrefabFile.Documents(File.ReadAllLines(file)))
 			{
-				int end = lines.FindIndex(i + 1, l => l.StartsWith("---"));
-				if (end < 0) end = lines.Count;
-				var body = lines.GetRange(i + 1, end - i - 1);
-				i = end;
-				if (body.Count == 0) continue;
-				int at = 0;
-				var doc = (Dictionary<string, object>)Block(body, ref at, Indent(body[0]));
 				if (doc.TryGetValue("AnimatorController", out var ac)) ReadController(c, (Dictionary<string, object>)ac ?? new Dictionary<string, object>());
 				else if (doc.TryGetValue("AnimatorState", out var st)) c.states.Add(ReadState((Dictionary<string, object>)st, file));
 				else throw new InvalidDataException(file + ": a document is neither AnimatorController nor AnimatorState");
@@ -151,7 +143,7 @@ namespace UnityEngine
 			foreach (var kv in b.fields)
 			{
 				var f = Field(b.type, kv.Key) ?? throw new InvalidDataException(b.type.Name + " has no field " + kv.Key);
-				f.SetValue(so, Value(kv.Value, f.FieldType));
+				f.SetValue(so, PrefabFile.Value(kv.Value, f.FieldType, null));
 			}
 		})).ToArray();
 
@@ -162,73 +154,8 @@ namespace UnityEngine
 			return null;
 		}
 
-		static object Value(object v, Type t)
-		{
-			if (t.IsArray)
-			{
-				var items = v as List<object> ?? new List<object> { v };
-				var a = Array.CreateInstance(t.GetElementType(), items.Count);
-				for (int i = 0; i < items.Count; i++) a.SetValue(Value(items[i], t.GetElementType()), i);
-				return a;
-			}
-			var s = (string)v;
-			if (t.IsEnum) return Enum.Parse(t, s);
-			if (t == typeof(bool)) return s == "1" || s == "true";
-			return t == typeof(string) ? s : Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
-		}
-
 		static string Str(Dictionary<string, object> d, string key) => d.TryGetValue(key, out var v) ? v as string : null;
 		static List<object> List(Dictionary<string, object> d, string key) => d.TryGetValue(key, out var v) && v is List<object> l ? l : new List<object>();
 		static float Num(string s) => float.Parse(s, CultureInfo.InvariantCulture);
-
-		static int Indent(string l) => l.Length - l.TrimStart(' ').Length;
-		static bool Item(string l, int ind) => Indent(l) == ind && l[ind] == '-';
-
-		static object Block(List<string> ls, ref int i, int ind)
-		{
-			if (Item(ls[i], ind))
-			{
-				var list = new List<object>();
-				while (i < ls.Count && Item(ls[i], ind))
-				{
-					var rest = ls[i].Substring(ind + 1).TrimStart();
-					if (rest.StartsWith("{") || rest.StartsWith("[") || !rest.EndsWith(":") && !rest.Contains(": ")) { list.Add(Flow(rest)); i++; }
-					else { int col = ls[i].Length - rest.Length; ls[i] = new string(' ', col) + rest; list.Add(Block(ls, ref i, col)); }
-				}
-				return list;
-			}
-			var map = new Dictionary<string, object>();
-			while (i < ls.Count && Indent(ls[i]) == ind && !Item(ls[i], ind))
-			{
-				var line = ls[i++].Trim();
-				int c = line.IndexOf(':');
-				string key = line.Substring(0, c), v = line.Substring(c + 1).Trim();
-				map[key] = v.Length > 0 ? Flow(v) : i < ls.Count && (Indent(ls[i]) > ind || Item(ls[i], ind)) ? Block(ls, ref i, Indent(ls[i])) : null;
-			}
-			return map;
-		}
-
-		static object Flow(string v)
-		{
-			if (v.StartsWith("[") || v.StartsWith("{"))
-			{
-				var parts = new List<string>();
-				int depth = 0, from = 1;
-				char quote = '\0';
-				for (int k = 1; k < v.Length - 1; k++)
-				{
-					if (quote != '\0') { if (v[k] == quote) quote = '\0'; }
-					else if (v[k] == '\'' || v[k] == '"') quote = v[k];
-					else if (v[k] == '[' || v[k] == '{') depth++;
-					else if (v[k] == ']' || v[k] == '}') depth--;
-					else if (v[k] == ',' && depth == 0) { parts.Add(v.Substring(from, k - from).Trim()); from = k + 1; }
-				}
-				var last = v.Substring(from, v.Length - 1 - from).Trim();
-				if (last.Length > 0) parts.Add(last);
-				if (v[0] == '[') return parts.Select(Flow).ToList();
-				return parts.ToDictionary(p => p.Substring(0, p.IndexOf(':')).Trim(), p => Flow(p.Substring(p.IndexOf(':') + 1).Trim()));
-			}
-			return v.Length >= 2 && (v[0] == '\'' || v[0] == '"') && v[v.Length - 1] == v[0] ? v.Substring(1, v.Length - 2) : v;
-		}
 	}
 }
