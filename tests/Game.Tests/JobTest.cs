@@ -126,6 +126,18 @@ namespace Game.Tests
 
 		protected static void Frames(int n) => EngineLoop.Run(n);
 
+		/// <summary>A tap as QMAInput reads it: a touch that begins, then ends where it began.</summary>
+		protected static void Tap()
+		{
+			foreach (var phase in new[] { TouchPhase.Began, TouchPhase.Ended })
+			{
+				Input.touches = new[] { new Touch { fingerId = 0, phase = phase } };
+				Frames(1);
+			}
+			Input.touches = null;
+			Frames(1);
+		}
+
 		protected static RequestParameter Send(Action<RequestDelegate> request)
 		{
 			RequestParameter answer = null;

@@ -32,17 +32,6 @@ namespace Game.Tests.MyPage
 			}).ToArray());
 		});
 
-		static void Tap()
-		{
-			foreach (var phase in new[] { TouchPhase.Began, TouchPhase.Ended })
-			{
-				Input.touches = new[] { new Touch { fingerId = 0, phase = phase } };
-				Frames(1);
-			}
-			Input.touches = null;
-			Frames(1);
-		}
-
 		static string State(WorldMapMain map) => Get<FSM.StateMachine>(map, "m_fsm").GetState().name;
 
 		/// <summary>At the map step the navigator's scripts play the tutorial board's cuts: 801 opens the quest list, 805 the tutorial quest's departure, 809 (after a tap on the board) starts it.</summary>

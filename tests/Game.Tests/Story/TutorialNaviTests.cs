@@ -10,18 +10,6 @@ namespace Game.Tests.Story
 	{
 		public TutorialNaviTests() => Game.Tests.MyPage.MyPageHubTests.MyPageLayout(Fill);
 
-		/// <summary>A tap as QMAInput reads it: a touch that begins, then ends where it began.</summary>
-		static void Tap()
-		{
-			foreach (var phase in new[] { TouchPhase.Began, TouchPhase.Ended })
-			{
-				Input.touches = new[] { new Touch { fingerId = 0, phase = phase } };
-				Frames(1);
-			}
-			Input.touches = null;
-			Frames(1);
-		}
-
 		/// <summary>At the map step my page builds the deck's avatars, then the navigator plays Tutorial8_0 a message a tap, and its last cut opens the world map.</summary>
 		[Fact]
 		public void AtTheMapStep_MyPagesTutorialScript_PlaysItsMessagesTapByTap_ThenOpensTheWorldMap()
