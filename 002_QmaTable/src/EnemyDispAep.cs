@@ -449,7 +449,7 @@ public class EnemyDispAep : EnemyDispBase
 		{
 			if( null == mField ) continue;
 
-			AnimationEvent[] ev = mField.GetComponentsInChildren<AnimationEvent>();
+			AnimationEvent[] ev = mField.GetComponentsInChildren<AnimationEvent>(true);
 			for( var i=0; i<ev.Length; i++ )
 			{
 				ev[i].AddEventCallback(_cb);

@@ -1,4 +1,4 @@
-// Stand-in for the game's asset CDN: ablist.xml and one bundle per folder of Assets/Bundle (Boot) and per file-holding folder of Assets/BundleDeferred* (Deferred/DeferredDL), each bundle the list of its asset paths.
+// Stand-in for the game's asset CDN: ablist.xml and one bundle per folder of Assets/Bundle (Boot) and per folder of Assets/BundleDeferred* (Deferred/DeferredDL; the files below it, the first folder of a name), each bundle the list of its asset paths.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -44,8 +44,8 @@ namespace GameServer
 			var xml = new XElement("ablist");
 			listTime = DateTime.MinValue;
 			var sets = (dir.Exists ? dir.GetDirectories().OrderBy(d => d.Name, StringComparer.Ordinal).Select(d => (d, SearchOption.AllDirectories, "Boot")) : Enumerable.Empty<(DirectoryInfo, SearchOption, string)>())
-				.Concat(deferred.SelectMany(t => t.GetDirectories("*", SearchOption.AllDirectories).Prepend(t).OrderBy(d => d.FullName, StringComparer.Ordinal)
-					.Select(d => (d, SearchOption.TopDirectoryOnly, t.Name == "BundleDeferredDL" ? "DeferredDL" : "Deferred"))));
+				.Concat(deferred.SelectMany(t => t.GetDirectories("*", SearchOption.AllDirectories).OrderBy(d => d.FullName, StringComparer.Ordinal).Select(d => (d, SearchOption.AllDirectories)).Prepend((t, SearchOption.TopDirectoryOnly))
+					.Select(d => (d.Item1, d.Item2, t.Name == "BundleDeferredDL" ? "DeferredDL" : "Deferred"))));
 			foreach (var (d, depth, type) in sets)
 			{
 				var files = d.GetFiles("*", depth).Where(f => f.Extension != ".meta").OrderBy(f => f.FullName, StringComparer.Ordinal).ToList();

@@ -17,7 +17,7 @@ namespace UnityPlayer
 		static readonly Type[] s_CommonOwn = { typeof(SoundPlayer), typeof(RewardDialog), typeof(WebviewManager), typeof(LoadAsyncCallback), typeof(GameNotification), typeof(DialogMetisManager), typeof(DialogNumber),
 			typeof(DialogNonManager), typeof(TransitWindow), typeof(ScreenInfo), typeof(TotalPower), typeof(NewStudent), typeof(OpenCharacterMessage) };
 		/// <summary>The game's classes on a scene's root where its scene file holds other classes than the one named like the scene (the scene manager stand-in's name rule);
-		/// the stage holds the hit-stop and treasure-ball managers that GamePlayScene.Start and BattleBase.Awake find once it is loaded.</summary>
+		/// GamePlay holds the treasure-ball manager that its reward-item manager finds in Start, the stage the hit-stop manager that GamePlayScene.Start finds once it is loaded.</summary>
 		static readonly Dictionary<string, Type[]> s_Roots = new Dictionary<string, Type[]>
 		{
 			["SystemTopUI"] = new[] { typeof(SystemTopUI), typeof(FooterMenu) },
@@ -27,8 +27,8 @@ namespace UnityPlayer
 			["ArcadeLinkage"] = new[] { typeof(ArcadeLink) },
 			["Wanted"] = new[] { typeof(Wanted), typeof(Wanted_BadgeDateTime), typeof(Wanted_Acquired), typeof(Wanted_Content) },
 			["QuizMojipanel"] = new[] { typeof(QuizMojiPanel) },
-			["GamePlay"] = new[] { typeof(GamePlayScene), typeof(GameSkillGaugeControl), typeof(SkillGramManager), typeof(GamePlayEffect), typeof(GameBgmManager), typeof(BattleVoice), typeof(GamePlayResource), typeof(BuffIcon.GameBuffIconManager), typeof(BattleUnitComManager) },
-			["GamePlayStage"] = new[] { typeof(GamePlayStage), typeof(GameStopManager), typeof(TreasureBallManager) },
+			["GamePlay"] = new[] { typeof(GamePlayScene), typeof(GameSkillGaugeControl), typeof(SkillGramManager), typeof(GamePlayEffect), typeof(GameBgmManager), typeof(BattleVoice), typeof(GamePlayResource), typeof(BuffIcon.GameBuffIconManager), typeof(BattleUnitComManager), typeof(TreasureBallManager) },
+			["GamePlayStage"] = new[] { typeof(GamePlayStage), typeof(GameStopManager) },
 			["BattleStd"] = new[] { typeof(BattleStd), typeof(BattleStdCommon) },
 			["BattleTarai"] = new[] { typeof(BattleTarai), typeof(BattleStdCommon) },
 			["BattleTakarabako"] = new[] { typeof(BattleTakarabako), typeof(BattleStdCommon) },
@@ -59,6 +59,9 @@ namespace UnityPlayer
 			[(typeof(LogoScene), "animatorLogo.runtimeAnimatorController")] = "Assets/Animations/Logo.controller",
 			[(typeof(MatchingLobby), "m_AnimLayoutControll.runtimeAnimatorController")] = "Assets/Animations/MatchingLobby.controller",
 			[(typeof(GachaProduct), "m_animatorGacha.runtimeAnimatorController")] = "Assets/Animations/GachaProduct.controller",
+			[(typeof(GameRoomNumber), "animator")] = "Assets/Animations/Battle/RoomNumber.controller",
+			[(typeof(GameWipe), "anim")] = "Assets/Animations/Battle/GameWipe.controller",
+			[(typeof(BattleStdCommon), "prefabEnemyBody")] = "Assets/Prefabs/EnemyBody.prefab",
 		};
 		const System.Reflection.BindingFlags Own = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
 		const System.Reflection.BindingFlags Statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;

@@ -16,7 +16,12 @@ namespace Game.Tests.GamePlay
 			SceneManager.Laying = s =>
 			{
 				host?.Invoke(s);
-				if (s.name == "GamePlay") s.GetRootGameObjects()[0].GetComponent<GamePlayScene>().canvas.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
+				if (!(s.name == "GamePlay" || s.name == "GamePlayStage" || s.name == "BattleStd")) return;
+				var root = s.GetRootGameObjects()[0];
+				var hidden = root.GetComponents<MonoBehaviour>().SelectMany(c => c.GetType().GetFields(Any)).Where(f => f.IsDefined(typeof(HideInInspector), true)).Select(f => f.Name).ToList();
+				foreach (Transform t in root.transform) t.gameObject.SetActive(!hidden.Contains(t.name));
+				if (s.name == "GamePlay") GamePlayContent(root);
+				if (s.name == "GamePlayStage") StageContent(root.GetComponent<GamePlayStage>());
 			};
 			SignIn();
 			Load("SystemTopUI");
@@ -30,7 +35,7 @@ namespace Game.Tests.GamePlay
 			dialog.GetComponentsInChildren<UnityEngine.UI.Button>().First(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>()?.text == Master.StringAccessor.Get(label)).onClick.Invoke();
 		}
 
-		/// <summary>What the scene files would hold in the arrays of their components: one blank object per slot.</summary>
+		/// <summary>What the scene files would hold in the arrays of their components: one blank object (or sprite) per slot.</summary>
 		protected static void FillArrays(Scene s, int size = 4)
 		{
 			foreach (var root in s.GetRootGameObjects())
@@ -39,11 +44,12 @@ namespace Game.Tests.GamePlay
 						foreach (var f in t.GetFields(Any | BindingFlags.DeclaredOnly))
 						{
 							var et = f.FieldType.IsArray ? f.FieldType.GetElementType() : null;
-							if (et == null || f.IsStatic || !(typeof(Component).IsAssignableFrom(et) || et == typeof(GameObject)) || et.IsAbstract) continue;
+							if (et == null || f.IsStatic || !(typeof(Component).IsAssignableFrom(et) || et == typeof(GameObject) || et == typeof(Sprite)) || et.IsAbstract) continue;
 							if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
 							var arr = f.GetValue(c) as Array ?? Array.CreateInstance(et, size);
 							for (int i = 0; i < arr.Length; i++)
-								if (arr.GetValue(i) as UnityEngine.Object == null)
+								if (et == typeof(Sprite)) arr.SetValue(Activator.CreateInstance(et, true), i);
+								else if (arr.GetValue(i) as UnityEngine.Object == null)
 								{
 									var go = new GameObject(f.Name + i);
 									go.transform.SetParent(c.transform, false);
@@ -58,12 +64,56 @@ namespace Game.Tests.GamePlay
 			var root = s.GetRootGameObjects()[0];
 			FillArrays(s);
 			if (s.name == "GamePlayStage")
-				foreach (var p in root.GetComponent<GamePlayStage>().objPlayers) p.AddComponent<BattleUnitPlayer>().m_UnitId = System.Array.IndexOf(root.GetComponent<GamePlayStage>().objPlayers, p);
+				foreach (var p in root.GetComponent<GamePlayStage>().objPlayers) p.AddComponent<BattleUnitPlayer>().m_UnitId = System.Array.IndexOf(root.GetComponent<GamePlayStage>().objPlayers, p) + 1;
 			foreach (var q in root.GetComponents<QuizBase>())
 			{
 				foreach (var b in new[] { "objCorrectBtn", "objWrongBtn" }) if (Get<GameObject>(q, b).GetComponent<UnityEngine.UI.Button>() == null) Get<GameObject>(q, b).AddComponent<UnityEngine.UI.Button>();
 				foreach (var t in Get<QuizKokuban>(q, "kokuban").GetComponentsInChildren<Transform>(true)) t.gameObject.SetActive(true);
 			}
+		}
+
+		/// <summary>The GamePlay scene's inner objects that its code reads: the canvas scaler, the avatar snapshot rig up, the HP and attack-timer texts, the effects' Animators, the judge marks (an instance of their prefab), the skill cut-in's card and name.</summary>
+		static void GamePlayContent(GameObject root)
+		{
+			root.GetComponent<GamePlayScene>().canvas.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
+			var snap = Get<SnapshotController>(root.GetComponent<GameSkillGaugeControl>(), "m_Snapshot");
+			Get<QmaAvatarSnapshot>(snap, "snapshot").gameObject.SetActive(true);
+			var scene = root.GetComponent<GamePlayScene>();
+			foreach (var status in new[] { scene.playerStatus, scene.enemyStatus }) Set(status, "textHp", Lay<TMPro.TextMeshProUGUI>(status.transform, "Text_hp"));
+			Set(scene.enemyAttackTimer, "textTimer", Lay<TMPro.TextMeshProUGUI>(scene.enemyAttackTimer.transform, "Text_timer"));
+			foreach (var f in new[] { "m_ObjStatEffect", "m_ObjSuccess", "m_ObjFailed", "m_ObjWin", "m_ObjLose", "m_ObjActiveSkillCutin" }) Get<GameObject>(root.GetComponent<GamePlayEffect>(), f).AddComponent<Animator>();
+			Get<GameObject>(scene, "dungeonClearEffect").AddComponent<Animator>();
+			var effect = root.GetComponent<GamePlayEffect>();
+			Set(effect, "m_ObjJudge", UnityEngine.Object.Instantiate((QuizJudge)EngineLoop.LoadAsset("Assets/Bundle/Common/SceneData/Quiz/Effect/q_judgment/prefabs/Judge3D.prefab", typeof(QuizJudge)), effect.transform));
+			var cutin = Get<GameObject>(effect, "m_ObjActiveSkillCutin").transform;
+			Lay<Transform>(cutin, "all_pos/card");
+			Lay<TMPro.TextMeshProUGUI>(cutin, "all_pos/Image/Text_skill");
+		}
+
+		/// <summary>The stage scene's camera, on, with one framing for each of its modes.</summary>
+		static void StageContent(GamePlayStage stage)
+		{
+			var field = typeof(GamePlayCamera).GetField("m_Parameter", Any);
+			var modes = Array.CreateInstance(field.FieldType.GetElementType(), Enum.GetValues(typeof(GamePlayCamera.CameraMode)).Length);
+			for (int i = 0; i < modes.Length; i++)
+			{
+				var p = modes.GetValue(i);
+				foreach (var (name, v) in new[] { ("size", 5f), ("cameraHMin", 0.5f), ("cameraHMax", 2f), ("cameraHKeep", 0.5f) }) p.GetType().GetField(name).SetValue(p, v);
+				modes.SetValue(p, i);
+			}
+			field.SetValue(stage.stageCamera, modes);
+		}
+
+		/// <summary>An object at the path under the parent (made where missing), with the component.</summary>
+		protected static T Lay<T>(Transform parent, string path) where T : Component
+		{
+			foreach (var name in path.Split('/'))
+			{
+				var next = parent.Find(name);
+				if (next == null) { next = new GameObject(name).transform; next.SetParent(parent, false); }
+				parent = next;
+			}
+			return parent.GetComponent<T>() ?? parent.gameObject.AddComponent<T>();
 		}
 
 		protected static new T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();

@@ -96,7 +96,7 @@ namespace UnityEngine
 	public class Sprite : Object
 	{
 		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
+		public Rect rect { get; private set; } = new Rect(0f, 0f, 100f, 100f);
 		internal float ppu = 100f;
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
