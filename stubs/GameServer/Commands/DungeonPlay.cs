@@ -53,7 +53,11 @@ namespace GameServer
 		static Dictionary<string, object> Battle(Call c, Random rnd, Dictionary<string, object> floor, long quest, long group, bool boss) =>
 			new Dictionary<string, object> { ["monster"] = Monster(c, rnd, group), ["reward"] = Drops(c, rnd, floor, quest, boss) };
 
-		static List<object> Deck(PlayerState p)
+		/// <summary>The weapon a deck member fights with: the one worn, else the character's default weapon (bare hands, serial 0).</summary>
+		internal static long WeaponId(Call c, Dictionary<string, object> ch, Dictionary<string, object> w) =>
+			N(w, "weapon_id") != 0 ? N(w, "weapon_id") : N(MasterRows.Rows(c, "ms_character").FirstOrDefault(r => N(r, "chara_id") == N(ch, "chara_id")), "default_weapon_id");
+
+		static List<object> Deck(Call c, PlayerState p)
 		{
 			var deck = new List<object>();
 			foreach (var ch in p.Characters.Where(x => N(x, "deck_pos") > 0).OrderBy(x => N(x, "deck_pos")))
@@ -66,7 +70,7 @@ namespace GameServer
 					["def"] = N(ch, "def"), ["tec"] = N(ch, "tec"), ["mnd"] = N(ch, "mnd"), ["sp_skill_id"] = N(ch, "sp_skill_id"),
 					["weapon"] = new Dictionary<string, object>
 					{
-						["weapon_id"] = N(w, "weapon_id") + N(ch, "weapon_id"), ["hp"] = N(w, "hp"), ["atk"] = N(w, "atk"), ["def"] = N(w, "def"),
+						["weapon_id"] = WeaponId(c, ch, w), ["hp"] = N(w, "hp"), ["atk"] = N(w, "atk"), ["def"] = N(w, "def"),
 						["tec"] = N(w, "tec"), ["mnd"] = N(w, "mnd"), ["skill"] = w != null && w.TryGetValue("skill", out var s) ? s : new List<object>(),
 					},
 					["fragments"] = new List<object>(),
@@ -136,7 +140,7 @@ namespace GameServer
 					},
 					["room"] = rooms,
 				},
-				["deck_info"] = Deck(c.Player),
+				["deck_info"] = Deck(c, c.Player),
 			};
 			play["data"] = data;
 			return data;

@@ -127,7 +127,7 @@ namespace GameServer
 			return new Dictionary<string, object> { ["result"] = 1L };
 		}
 
-		static Dictionary<string, object> Member(PlayerState p, long charaId)
+		static Dictionary<string, object> Member(Call c, PlayerState p, long charaId)
 		{
 			var ch = p.Characters.FirstOrDefault(x => N(x, "chara_id") == charaId) ?? new Dictionary<string, object>();
 			var w = ch.TryGetValue("weapon", out var wo) ? wo as Dictionary<string, object> : null;
@@ -138,7 +138,7 @@ namespace GameServer
 				["tec"] = N(ch, "tec"), ["mnd"] = N(ch, "mnd"), ["sp_skill_id"] = N(ch, "sp_skill_id"),
 				["weapon"] = new Dictionary<string, object>
 				{
-					["weapon_id"] = N(w, "weapon_id") + N(ch, "weapon_id"), ["hp"] = N(w, "hp"), ["atk"] = N(w, "atk"), ["def"] = N(w, "def"),
+					["weapon_id"] = DungeonPlayCommands.WeaponId(c, ch, w), ["hp"] = N(w, "hp"), ["atk"] = N(w, "atk"), ["def"] = N(w, "def"),
 					["tec"] = N(w, "tec"), ["mnd"] = N(w, "mnd"), ["skill"] = w != null && w.TryGetValue("skill", out var s) ? s : new List<object>(),
 				},
 				["fragments"] = new List<object>(),
@@ -167,7 +167,7 @@ namespace GameServer
 				while (rooms.Count < 5) rooms.Insert(0, rooms[0]);
 				r.Key = (string)host.Play["key"];
 				foreach (var m in r.Members) if (m.Player != host) m.Player.Play = host.Play;
-				r.Deck = new Dictionary<string, object> { ["deck_info"] = r.Members.Select(m => (object)Member(m.Player, m.CharaId)).ToList() };
+				r.Deck = new Dictionary<string, object> { ["deck_info"] = r.Members.Select(m => (object)Member(c, m.Player, m.CharaId)).ToList() };
 				r.Status = 4;
 			}
 			Send(c, r, new Dictionary<string, object> { ["dungeon"] = r.Dungeon, ["deck"] = r.Deck, ["key"] = r.Key });

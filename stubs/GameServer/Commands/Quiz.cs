@@ -40,10 +40,11 @@ namespace GameServer
 		static object GetQuiz(Call c)
 		{
 			var p = c.NeedPlayer();
-			long genre = c.Long("genre"), num = Math.Max(0, c.Long("num"));
+			long genre = c.Long("genre"), difficulty = c.Long("difficulty"), num = Math.Max(0, c.Long("num"));
 			var all = Bank(c);
 			var pool = all.Where(q => genre == 0 || Convert.ToInt64(q["genre"]) == genre).ToList();
 			if (pool.Count == 0) pool = all;
+			if (pool.Any(q => Convert.ToInt64(q["difficult"]) == difficulty)) pool = pool.Where(q => Convert.ToInt64(q["difficult"]) == difficulty).ToList();
 			long next = p.Extra.TryGetValue("quiz_next", out var o) ? (long)o : 0;
 			var picked = new List<Dictionary<string, object>>();
 			for (long i = 0; i < num && pool.Count > 0; i++) picked.Add(pool[(int)((next + i) % pool.Count)]);

@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests.GamePlay
@@ -13,22 +15,82 @@ namespace Game.Tests.GamePlay
 			Run(RootScene.CoStagePlay(false));
 		}
 
-		/// <summary>From departure: the stage's background (bg_forest) and the first room's number show, the party runs in, the room's Slime (e001) enters and an OX quiz is asked in its scene.</summary>
+		static QuizOX Asked()
+		{
+			QuizOX quiz = null;
+			Until(() => (quiz = Find<QuizOX>()) != null && Get<Button>(quiz, "btnMaru").enabled, 60);
+			return quiz;
+		}
+
+		/// <summary>Answers the OX quiz the room asks (101 ○, 102 ×) with its ○ or × button, right or wrong, and waits for its scene to close.</summary>
+		static void Answer(bool right)
+		{
+			var quiz = Asked();
+			if ((Get<System.Xml.XmlNode>(quiz, "nodeQuiz").SelectSingleNode("answer").InnerText == "1") == right) quiz.SetMaru(); else quiz.SetBatsu();
+			Until(() => Find<QuizOX>() == null, 60);
+		}
+
+		/// <summary>Quest 1 from departure: the background and room number show, the Slime enters and an OX quiz is asked; a wrong answer brings its counter (the party loses the enemy-hit rule's damage while the attack motion plays, at its hit event),
+		/// a right one the party's attack (the hit lands while the avatar's attack state plays, at its event), which defeats it; the next room; the boss Golem loses the party-hit rule's damage (atk − def, or its critical, with the early-answer bonus) per right answer until it falls; the result shows the clear, the rewards,
+		/// the experience and the party, and its OK button ends the quest.</summary>
 		[Fact]
-		public void Quest_ShowsTheStageAndRoomNumber_ThenTheRoomsMonsterEnters_AndAQuizIsAsked()
+		public void Quest_FromDeparture_FightsEachRoomsMonster_AndIsClearedToTheResult()
 		{
 			Depart();
-			QuizOX quiz = null;
-			Until(() => (quiz = Find<QuizOX>()) != null);
+			Asked();
+			var scene = Find<GamePlayScene>();
 			var stage = Find<GamePlayStage>();
 			Assert.Equal("bg_forest_A(Clone)", Get<GameStageBg>(stage.stageBg, "m_BgCur").name);
 			Assert.Equal("1 / 3", Get<TMPro.TextMeshProUGUI>(stage.roomNumber, "textRoomCnt").text);
 			var common = Find<BattleStdCommon>();
 			Assert.Equal("Slime", common.currentMonster.detail.name);
 			Assert.Equal(EnemyBody.Anime.Loop, common.enemy.GetCurrentAnime());
-			Assert.Equal(100u, Find<GamePlayScene>().enemyStatus.currentHp);
-			Assert.Contains("quiz.GetQuiz", Sent);
-			Assert.Equal(101, quiz.GetQuizID());
+			uint full = scene.playerStatus.maxHp, counter = common.CalcReceiveDamgeSingle(new MemberParamUpData(), null).damage;
+
+			Answer(false);
+			Until(() => scene.playerStatus.currentHp < full);
+			Assert.Equal(EnemyBody.Anime.Attack, common.enemy.GetCurrentAnime());
+			Asked();
+			Assert.Equal(full - counter, scene.playerStatus.currentHp);
+			Assert.Equal(100u, scene.enemyStatus.currentHp);
+
+			Answer(true);
+			Until(() => scene.enemyStatus.currentHp < 100);
+			Assert.True(stage.GetBattlePlayerFromOriginIndex(0).GetMainAnimator().GetCurrentAnimatorStateInfo(0).IsName("attack"));
+			Until(() => Get<TMPro.TextMeshProUGUI>(stage.roomNumber, "textRoomCnt").text == "2 / 3");
+			Answer(true);
+			Until(() => Find<BattleStdCommon>()?.currentMonster.detail.name == "Golem" && Find<QuizOX>() != null, 60);
+			common = Find<BattleStdCommon>();
+			while (!UnityPlayer.Host.Scenes.Contains("load GameResult"))
+			{
+				uint hp = scene.enemyStatus.currentHp;
+				int attacker = scene.idxAttackPlayerCur, hit = (int)scene.party.GetStatusFromOrigin(attacker).atk - 10;
+				Answer(true);
+				Until(() => scene.enemyStatus.currentHp < hp);
+				float early = Get<float>(Find<BattleStd>(), "m_earlyAnswerBonus");
+				Assert.Contains(hp - scene.enemyStatus.currentHp, new[] { hit, hit * common.CalcCriticalScale(attacker) / 1000 }.Select(x => (uint)(int)(x + x * early)).Append(hp));
+				Until(() => Find<QuizOX>() != null || UnityPlayer.Host.Scenes.Contains("load GameResult"), 60);
+			}
+
+			var result = Find<DungeonResult.GameResult>();
+			var output = Get<GamePlaySceneOutput>(result, "m_gameResult");
+			Assert.Equal(BattleBase.BattleResult.Clear, output.result);
+			Assert.Equal((3u, 1u), (output.numRoom, output.countWrong));
+			var party = Get<PartyObject>(result, "m_partyObj");
+			Until(() => party.IsCreated() && party.GetComponentsInChildren<PartyMemberObject>().Length == 4);
+			while (!Get<GameObject>(result, "m_objButtonOk").activeInHierarchy)
+			{
+				Frames(30);
+				Click(Get<Button>(result, "m_buttonTapNext"));
+			}
+			Assert.Equal(3, Get<RectTransform>(Get<DungeonResult.RewardWindow>(result, "m_rewardWindow"), "m_transformScrollContent").GetComponentsInChildren<DungeonResult.RewardBox>().Length);
+			Assert.Equal(50u, Get<uint>(Get<DungeonResult.ExpWindow>(result, "m_expWindow"), "m_addExp"));
+			while (!UnityPlayer.Host.Scenes.Contains("unload GameResult"))
+			{
+				Click(Get<Button>(result, "m_buttonOk"));
+				Frames(30);
+			}
+			Until(() => UnityPlayer.Host.Requests.Contains(("dungeon.End", "200")));
 		}
 	}
 }

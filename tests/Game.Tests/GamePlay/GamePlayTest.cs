@@ -16,10 +16,10 @@ namespace Game.Tests.GamePlay
 			SceneManager.Laying = s =>
 			{
 				host?.Invoke(s);
+				if (s.name == "GameResult") ResultContent(s.GetRootGameObjects()[0].GetComponent<DungeonResult.GameResult>());
 				if (!(s.name == "GamePlay" || s.name == "GamePlayStage" || s.name == "BattleStd")) return;
 				var root = s.GetRootGameObjects()[0];
-				var hidden = root.GetComponents<MonoBehaviour>().SelectMany(c => c.GetType().GetFields(Any)).Where(f => f.IsDefined(typeof(HideInInspector), true)).Select(f => f.Name).ToList();
-				foreach (Transform t in root.transform) t.gameObject.SetActive(!hidden.Contains(t.name));
+				On(root.transform);
 				if (s.name == "GamePlay") GamePlayContent(root);
 				if (s.name == "GamePlayStage") StageContent(root.GetComponent<GamePlayStage>());
 			};
@@ -69,20 +69,30 @@ namespace Game.Tests.GamePlay
 			{
 				foreach (var b in new[] { "objCorrectBtn", "objWrongBtn" }) if (Get<GameObject>(q, b).GetComponent<UnityEngine.UI.Button>() == null) Get<GameObject>(q, b).AddComponent<UnityEngine.UI.Button>();
 				foreach (var t in Get<QuizKokuban>(q, "kokuban").GetComponentsInChildren<Transform>(true)) t.gameObject.SetActive(true);
+				foreach (var f in new[] { "magicCircleParent", "judgeEffectParent" }) Get<Transform>(q, f).gameObject.SetActive(true);
 			}
 		}
 
-		/// <summary>The GamePlay scene's inner objects that its code reads: the canvas scaler, the avatar snapshot rig up, the HP and attack-timer texts, the effects' Animators, the judge marks (an instance of their prefab), the skill cut-in's card and name.</summary>
+		/// <summary>The objects on the scene root are on, as its file holds them; not those of fields hidden from the inspector, which the file leaves empty.</summary>
+		static void On(Transform root)
+		{
+			var hidden = root.GetComponents<MonoBehaviour>().SelectMany(c => c.GetType().GetFields(Any)).Where(f => f.IsDefined(typeof(HideInInspector), true)).Select(f => f.Name).ToList();
+			foreach (Transform c in root) c.gameObject.SetActive(!hidden.Contains(c.name));
+		}
+
+		/// <summary>The GamePlay scene's inner objects that its code reads: the canvas scaler, the avatar snapshot rig up, the HP and attack-timer texts, the effects' Animators, the judge marks (an instance of their prefab), the reward boxes' prefab and parent, the skill cut-in's card and name.</summary>
 		static void GamePlayContent(GameObject root)
 		{
 			root.GetComponent<GamePlayScene>().canvas.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
-			var snap = Get<SnapshotController>(root.GetComponent<GameSkillGaugeControl>(), "m_Snapshot");
-			Get<QmaAvatarSnapshot>(snap, "snapshot").gameObject.SetActive(true);
 			var scene = root.GetComponent<GamePlayScene>();
 			foreach (var status in new[] { scene.playerStatus, scene.enemyStatus }) Set(status, "textHp", Lay<TMPro.TextMeshProUGUI>(status.transform, "Text_hp"));
 			Set(scene.enemyAttackTimer, "textTimer", Lay<TMPro.TextMeshProUGUI>(scene.enemyAttackTimer.transform, "Text_timer"));
 			foreach (var f in new[] { "m_ObjStatEffect", "m_ObjSuccess", "m_ObjFailed", "m_ObjWin", "m_ObjLose", "m_ObjActiveSkillCutin" }) Get<GameObject>(root.GetComponent<GamePlayEffect>(), f).AddComponent<Animator>();
 			Get<GameObject>(scene, "dungeonClearEffect").AddComponent<Animator>();
+			var box = (GameObject)EngineLoop.LoadAsset("Assets/Prefabs/TreasureBox.prefab", typeof(GameObject));
+			Set(scene.rewardItemManager, "_objRewardModel", new[] { box, box, box, box });
+			scene.rewardItemManager.attach.gameObject.SetActive(true);
+			Get<QmaAvatarSnapshot>(Get<SnapshotController>(root.GetComponent<GameSkillGaugeControl>(), "m_Snapshot"), "snapshot").gameObject.SetActive(true);
 			var effect = root.GetComponent<GamePlayEffect>();
 			Set(effect, "m_ObjJudge", UnityEngine.Object.Instantiate((QuizJudge)EngineLoop.LoadAsset("Assets/Bundle/Common/SceneData/Quiz/Effect/q_judgment/prefabs/Judge3D.prefab", typeof(QuizJudge)), effect.transform));
 			var cutin = Get<GameObject>(effect, "m_ObjActiveSkillCutin").transform;
@@ -102,6 +112,29 @@ namespace Game.Tests.GamePlay
 				modes.SetValue(p, i);
 			}
 			field.SetValue(stage.stageCamera, modes);
+		}
+
+		/// <summary>The result scene's pages (quest record, missions, rewards, experience, circle invite, special task) in its scroll view; the reward boxes' and the experience panels' parents, on, and the panel template's gauge (an instance of its prefab); the party stand, on, with its member template's avatar.</summary>
+		static void ResultContent(DungeonResult.GameResult result)
+		{
+			var party = Get<PartyObject>(result, "m_partyObj");
+			party.gameObject.SetActive(true);
+			Get<PartyMemberObject>(party, "m_srcAvatar").unit.gameObject.SetActive(true);
+			var scroll = Get<ScrollRectAdsorbEx>(result, "m_scrollRectAdsorb");
+			var pages = scroll.ScrollView.content;
+			scroll.gameObject.SetActive(true);
+			pages.gameObject.SetActive(true);
+			foreach (var f in new[] { "m_questRecordWindow", "m_subQuestWindow", "m_rewardWindow", "m_expWindow", "m_playerCircleInviteWindow", "m_specialTaskWindow" })
+			{
+				var page = Get<Component>(result, f).transform;
+				page.SetParent(pages, false);
+				page.gameObject.SetActive(true);
+			}
+			Get<RectTransform>(Get<DungeonResult.RewardWindow>(result, "m_rewardWindow"), "m_transformScrollContent").gameObject.SetActive(true);
+			var exp = Get<DungeonResult.ExpWindow>(result, "m_expWindow");
+			Get<RectTransform>(exp, "m_transformCharaPanelRoot").gameObject.SetActive(true);
+			var panel = Get<DungeonResult.ExpCharaPanel>(exp, "m_objSrcExpCharaPanel");
+			Set(panel, "m_gaugeExp", UnityEngine.Object.Instantiate((QMAGaugeExp)EngineLoop.LoadAsset("Assets/Bundle/Common/SceneData/Common/ExpGauge.prefab", typeof(QMAGaugeExp)), panel.transform));
 		}
 
 		/// <summary>An object at the path under the parent (made where missing), with the component.</summary>

@@ -13,14 +13,6 @@ namespace Game.Tests.GamePlay
 			done();
 		}
 
-		/// <summary>What the quiz scene holds: the magic circle's and the judge marks' parents, shown.</summary>
-		protected override void Loaded(Scene s)
-		{
-			base.Loaded(s);
-			foreach (var q in s.GetRootGameObjects()[0].GetComponents<QuizBase>())
-				foreach (var f in new[] { "magicCircleParent", "judgeEffectParent" }) Get<Transform>(q, f).gameObject.SetActive(true);
-		}
-
 		/// <summary>An OX quiz (101: "The sun rises in the east.", ○) answered with its ○ or × button: the magic circle shows where it was pressed, the judge marks play the verdict, the quiz ends.</summary>
 		[Theory]
 		[InlineData(true, QuizBase.JUDGE.CORRECT)]
