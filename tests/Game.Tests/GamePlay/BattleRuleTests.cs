@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
@@ -12,15 +11,8 @@ namespace Game.Tests.GamePlay
 			WorldMapScene.Result.questId = 1;
 			WorldMapScene.Result.difficulty = QmaEnums.DungeonDifficulty.Normal;
 			Run(RootScene.CoStagePlay(false));
-			Until(() => Find<GamePlayStage>()?.GetBattlePlayerFromOriginIndex(3) != null);
-			var scene = Find<GamePlayScene>();
-			var room = Get<QmaDungeonRoomInstanceData>(scene, "m_RoomInfo").GetRoom(3).Battle;
-			Load("BattleStd");
-			var common = Find<BattleStdCommon>();
-			common.SetMonsterSettings(new List<BattleMonsterData> { new BattleMonsterData(room.Monster, room.RewardList, 1) }, new System.Random(1));
-			Set(scene.enemyStatus, "textHp", scene.enemyStatus.gameObject.AddComponent<TMPro.TextMeshProUGUI>());
-			scene.enemyStatus.InitHp(room.Monster.Hp, room.Monster.Hp);
-			return common;
+			Until(() => Find<QuizOX>() != null);
+			return Find<BattleStdCommon>();
 		}
 
 		static uint Send(BattleStdCommon b, MemberParamUpData up, int emblemBonus = 0, ActivationSkillList skills = null)
@@ -38,15 +30,15 @@ namespace Game.Tests.GamePlay
 		public void PartyHit_IsAtkLessDef_ScaledByCriticalAndEmblem_ThenDamageUpsAndEarlyBonus_PreemptCappedAtATenthOfMaxHp()
 		{
 			var b = Battle(200, 10, 1000);
-			Assert.Equal(190u * 1280 / 1000, Send(b, new MemberParamUpData()));
+			Assert.Equal(195u * 1280 / 1000, Send(b, new MemberParamUpData()));
 			Assert.Equal(200u * 1280 / 1000, Send(b, new MemberParamUpData { def_ignore = true }));
-			Assert.Equal(190u * 1280 / 1000 * 1500 / 1000, Send(b, new MemberParamUpData(), 500));
-			uint crit = 310u * 1280 / 1000, calc = crit + crit * 100 / 1000 + 5;
+			Assert.Equal(195u * 1280 / 1000 * 1500 / 1000, Send(b, new MemberParamUpData(), 500));
+			uint crit = 315u * 1280 / 1000, calc = crit + crit * 100 / 1000 + 5;
 			Assert.Equal(calc + calc / 10, Send(b, new MemberParamUpData { atk_per = 500, atk_fix = 20, dmg_per = 100, dmg_fix = 5, ealry_answer_bonus = 0.1f }));
 			Assert.Equal(1u, Send(b, new MemberParamUpData { atk_fix = -195 }));
 			var preempt = new ActivationSkillList();
 			preempt.Add(new BattleSkillInfo { condition = QmaEnums.SkillConditionType.Start, effect_type = QmaEnums.SkillEffectType.Attack });
-			Assert.Equal(300u / 10, Send(b, new MemberParamUpData(), 0, preempt));
+			Assert.Equal(100u / 10, Send(b, new MemberParamUpData(), 0, preempt));
 		}
 
 		[Fact]
@@ -63,14 +55,14 @@ namespace Game.Tests.GamePlay
 		{
 			var b = Battle(200, 10, 1);
 			var hit = b.CalcReceiveDamgeSingle(new MemberParamUpData(), null);
-			Assert.Equal(80u - 40, hit.damage);
+			Assert.Equal(50u - 40, hit.damage);
 			Assert.False(hit.guts);
-			hit = b.CalcReceiveDamgeSingle(new MemberParamUpData { damage_block_per = 500, damage_reflect_per = 5, guts = true }, null);
-			Assert.Equal(20u, hit.damage);
+			hit = b.CalcReceiveDamgeSingle(new MemberParamUpData { damage_block_per = 500, damage_reflect_per = 20, guts = true }, null);
+			Assert.Equal(5u, hit.damage);
 			Assert.Equal(1u, hit.reflect_damage);
 			Assert.True(hit.guts);
 			foreach (var m in Find<GamePlayScene>().party.GetArrayFromOrigin()) m.def = 100;
-			Assert.Equal(80u * 5 / 100, b.CalcReceiveDamgeSingle(new MemberParamUpData(), null).damage);
+			Assert.Equal(50u * 5 / 100, b.CalcReceiveDamgeSingle(new MemberParamUpData(), null).damage);
 		}
 
 		[Fact]

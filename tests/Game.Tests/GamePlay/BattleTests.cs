@@ -92,5 +92,27 @@ namespace Game.Tests.GamePlay
 			}
 			Until(() => UnityPlayer.Host.Requests.Contains(("dungeon.End", "200")));
 		}
+
+		/// <summary>A party of 40 HP without defence falls to the Slime's counter: the continue dialog offers to continue; with 50 gems it says 100 are needed; once the player has 150 it asks to use 100,
+		/// the server takes them and the party's HP is full again, and the battle goes on with the next quiz.</summary>
+		[Fact]
+		public void PartyDefeated_ContinueAsksForGems_TooFew_ThenEnough_RefillsHpAndTheBattleGoesOn()
+		{
+			foreach (var ch in Player.Characters) { ch["hp"] = 10L; ch["def"] = 0L; }
+			Player.StoneFree = 50;
+			Depart();
+			Answer(false);
+			Press(Master.StringAccessor.Get("DIALOG_BATTLE_CONTINUE_ASK1_MESSAGE"), "Continue");
+			Assert.Equal(0u, Find<GamePlayScene>().playerStatus.currentHp);
+			Press("100 gems are needed to continue. You have 50.", "No");
+			Player.StoneFree = 150;
+			Send(f => GameRequest.User.GetUserData(f, null, null));
+			Press(Master.StringAccessor.Get("DIALOG_BATTLE_CONTINUE_ASK1_MESSAGE"), "Continue");
+			Press("Use 100 gems to continue? (You have 150.)", "Use");
+			Asked();
+			Assert.Contains(("dungeon.DungeonContinue", "200"), UnityPlayer.Host.Requests);
+			Assert.Equal(50, Player.StoneFree);
+			Assert.Equal(40u, Find<GamePlayScene>().playerStatus.currentHp);
+		}
 	}
 }

@@ -87,7 +87,6 @@ namespace Game.Tests.GamePlay
 			Until(() => Get<System.Collections.IDictionary>(stop, "m_WorkList").Count == 4, 20, false);
 			var stage = Find<GamePlayStage>();
 			Assert.All(Enumerable.Range(0, 4), i => Assert.NotNull(stage.GetBattlePlayerFromViewIndex(i).GetMainAnimator().GetComponent<QmaAvatarFaceAnimReceiver>()));
-			Assert.DoesNotContain("load BattleStd", UnityPlayer.Host.Scenes);
 		}
 
 		[Fact]

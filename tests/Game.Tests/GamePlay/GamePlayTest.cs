@@ -80,7 +80,7 @@ namespace Game.Tests.GamePlay
 			foreach (Transform c in root) c.gameObject.SetActive(!hidden.Contains(c.name));
 		}
 
-		/// <summary>The GamePlay scene's inner objects that its code reads: the canvas scaler, the avatar snapshot rig up, the HP and attack-timer texts, the effects' Animators, the judge marks (an instance of their prefab), the reward boxes' prefab and parent, the skill cut-in's card and name.</summary>
+		/// <summary>The GamePlay scene's inner objects that its code reads: the canvas scaler, the avatar snapshot rig up, the HP and attack-timer texts, the effects' Animators (a skill button's full-gauge effect's too), the judge marks (an instance of their prefab), the reward boxes' prefab and parent, the skill cut-in's card and name.</summary>
 		static void GamePlayContent(GameObject root)
 		{
 			root.GetComponent<GamePlayScene>().canvas.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
@@ -89,6 +89,7 @@ namespace Game.Tests.GamePlay
 			Set(scene.enemyAttackTimer, "textTimer", Lay<TMPro.TextMeshProUGUI>(scene.enemyAttackTimer.transform, "Text_timer"));
 			foreach (var f in new[] { "m_ObjStatEffect", "m_ObjSuccess", "m_ObjFailed", "m_ObjWin", "m_ObjLose", "m_ObjActiveSkillCutin" }) Get<GameObject>(root.GetComponent<GamePlayEffect>(), f).AddComponent<Animator>();
 			Get<GameObject>(scene, "dungeonClearEffect").AddComponent<Animator>();
+			Get<GameObject>(Get<GameSkillGaugeButton>(root.GetComponent<GameSkillGaugeControl>(), "m_ObjSkillButonOrg"), "m_GaugeFullEffect").AddComponent<Animator>();
 			var box = (GameObject)EngineLoop.LoadAsset("Assets/Prefabs/TreasureBox.prefab", typeof(GameObject));
 			Set(scene.rewardItemManager, "_objRewardModel", new[] { box, box, box, box });
 			scene.rewardItemManager.attach.gameObject.SetActive(true);
