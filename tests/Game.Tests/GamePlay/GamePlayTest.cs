@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 
 namespace Game.Tests.GamePlay
 {
-	/// <summary>Signed in with the boot bundles and tables loaded and the header and footer scene up; the GamePlay scene file's canvas scaler laid out before the scene wakes; Until fails on a logged exception.</summary>
+	/// <summary>Signed in with the boot bundles and tables loaded and the header and footer scene up; what the files of the GamePlay, GamePlayStage, BattleStd and GameResult scenes hold inside them laid out before they wake; Until fails on a logged exception.</summary>
 	public abstract class GamePlayTest : JobTest
 	{
 		protected GamePlayTest()
@@ -83,8 +83,8 @@ namespace Game.Tests.GamePlay
 		/// <summary>The GamePlay scene's inner objects that its code reads: the canvas scaler, the avatar snapshot rig up, the HP and attack-timer texts, the effects' Animators (a skill button's full-gauge effect's too), the judge marks (an instance of their prefab), the reward boxes' prefab and parent, the skill cut-in's card and name.</summary>
 		static void GamePlayContent(GameObject root)
 		{
-			root.GetComponent<GamePlayScene>().canvas.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
 			var scene = root.GetComponent<GamePlayScene>();
+			scene.canvas.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
 			foreach (var status in new[] { scene.playerStatus, scene.enemyStatus }) Set(status, "textHp", Lay<TMPro.TextMeshProUGUI>(status.transform, "Text_hp"));
 			Set(scene.enemyAttackTimer, "textTimer", Lay<TMPro.TextMeshProUGUI>(scene.enemyAttackTimer.transform, "Text_timer"));
 			foreach (var f in new[] { "m_ObjStatEffect", "m_ObjSuccess", "m_ObjFailed", "m_ObjWin", "m_ObjLose", "m_ObjActiveSkillCutin" }) Get<GameObject>(root.GetComponent<GamePlayEffect>(), f).AddComponent<Animator>();
