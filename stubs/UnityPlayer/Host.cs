@@ -100,7 +100,7 @@ namespace UnityPlayer
 			USnd.UsndManager.StopAll(0f);
 			foreach (var g in Resources.FindObjectsOfTypeAll<GameObject>().Where(g => g.transform.parent == null && g.scene.name == "DontDestroyOnLoad")) UnityEngine.Object.DestroyImmediate(g);
 			for (int i = SceneManager.sceneCount - 1; i >= 0; i--)
-				foreach (var g in SceneManager.GetSceneAt(i).GetRootGameObjects()) UnityEngine.Object.DestroyImmediate(g);
+				foreach (var g in SceneManager.GetSceneAt(i).GetRootGameObjects().Reverse()) UnityEngine.Object.DestroyImmediate(g);
 			EngineLoop.Reset();
 			foreach (var t in Launched())
 			{

@@ -38,6 +38,24 @@ namespace Game.Tests.Shops
 			Assert.Single(Player.Presents);
 		}
 
+		/// <summary>A character in the box joins the roster: the new-student effect, the reward dialog, then the character's greeting, until a tap.</summary>
+		[Fact]
+		public void ReceivingACharacter_PlaysTheNewStudentEffect_ThenItsGreeting_UntilATap()
+		{
+			Player.SendPresent(Server.State, 9, 5, 1, "Taiga");
+			var box = OpenBox();
+			Click(Get<Button>(Nodes(box).Single(), "_receptBtn"));
+			Request("present.ReceivePresent");
+			Assert.Contains(Player.Characters, c => System.Convert.ToInt64(c["chara_id"]) == 5);
+			Find<NewStudent>(n => n.transform.childCount > 0);
+			Click(Get<Button>(Find<RewardDialogPrefab>(), "close"));
+			var greeting = Find<OpenCharacterMessagePrefab>();
+			Until(() => Texts(greeting).Contains("Taiga here. Count me in!"));
+			Frames(30);
+			Assert.True(greeting != null);
+			Until(() => { Tap(); return greeting == null; });
+		}
+
 		[Fact]
 		public void ReceiveAll_TakesThePage_AndTheHistoryListsWhatWasReceived()
 		{
