@@ -43,7 +43,7 @@ namespace Game.Tests.Multi
 		}
 
 		/// <summary>What the chat scene file holds: the command page template's node layout, the page dots' text.</summary>
-		static void ChatContent(UnityEngine.SceneManagement.Scene s, UnityEngine.SceneManagement.LoadSceneMode m)
+		internal static void ChatContent(UnityEngine.SceneManagement.Scene s, UnityEngine.SceneManagement.LoadSceneMode m)
 		{
 			if (s.name != "IngameChat") return;
 			var chat = s.GetRootGameObjects()[0].GetComponent<IngameChat>();
@@ -82,6 +82,32 @@ namespace Game.Tests.Multi
 				Assert.Equal("ナイス！", Get<GameObject[]>(chat, "prevChatBallon")[view].GetComponentInChildren<Text>().text);
 				Until(() => buttons.All(b => b.interactable), 20, false);
 				Assert.True(Get<GameObject>(chat, "commandNodePage") == null);
+			}
+			finally { UnityEngine.SceneManagement.SceneManager.sceneLoaded -= ChatContent; }
+		}
+
+		/// <summary>Once the battle's voices are set up, a chat line's balloon stays its minimum time (and while its voice plays), then plays its "out" and goes.</summary>
+		[Fact]
+		public void ABalloonStaysItsTimeThenGoes()
+		{
+			UnityEngine.SceneManagement.SceneManager.sceneLoaded += ChatContent;
+			try
+			{
+				var wsgc = Matched();
+				Run(RootScene.CoStagePlay(false));
+				IngameChat chat = null;
+				Until(() => (chat = Find<IngameChat>()) != null && Find<GamePlayScene>()?.battleVoice.playSlotList != null && Get<List<Button>>(chat, "buttonList").Count > 0, 60);
+				var buttons = Get<List<Button>>(chat, "buttonList");
+				Until(() => buttons.All(b => b.interactable));
+				buttons[1].onClick.Invoke();
+				int view = wsgc.party.GetViewIndexFromPlayerId(wsgc.channel.memberList.myId);
+				GameObject balloon = null;
+				Until(() => (balloon = Get<GameObject[]>(chat, "prevChatBallon")[view]) != null && balloon.GetComponentInChildren<Text>().text == "ナイス！");
+				float shown = Time.time;
+				var animator = balloon.GetComponent<Animator>();
+				Until(() => animator.GetCurrentAnimatorStateInfo(0).IsName("out"));
+				Assert.True(Time.time - shown >= Get<float>(chat, "serifMinTime"));
+				Until(() => balloon == null);
 			}
 			finally { UnityEngine.SceneManagement.SceneManager.sceneLoaded -= ChatContent; }
 		}
