@@ -217,6 +217,7 @@ public class GamePlayUtil
         // character entry in master data.
         ret.idChara = (QmaEnums.CharaId)idx;
         ret.idWeapon = Master.CharacterAccessor.Find(ret.idChara).default_weapon_id;
+        ret.idSpSkill = Master.CharacterAccessor.Find(ret.idChara).default_sp_skill_id;
         ret.idBody = 309;	// 制服
         ret.idHead = 0;
         ret.idFace = 0;

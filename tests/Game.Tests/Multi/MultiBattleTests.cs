@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using GameServer;
+using Xunit;
+
+namespace Game.Tests.Multi
+{
+	public class MultiBattleTests : Game.Tests.GamePlay.GamePlayTest
+	{
+		/// <summary>What the scene files hold: the lobby's message text, the chat scene's command page.</summary>
+		protected override void Loaded(Scene s)
+		{
+			base.Loaded(s);
+			IngameChatTests.ChatContent(s, LoadSceneMode.Additive);
+			if (s.name == "MatchingLobby") Set(s.GetRootGameObjects()[0].GetComponent<MatchingLobby>(), "m_MatchingMessage", new GameObject("message").AddComponent<TextMeshProUGUI>());
+		}
+
+		static object Room(string property)
+		{
+			var room = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(b => b.GetType().Name == "QmaWsMatchingRoom");
+			return room?.GetType().GetProperty(property).GetValue(room);
+		}
+
+		static Peer Member(StandInServer server, string name, long chara)
+		{
+			var peer = new Peer(server, name);
+			peer.Player.Characters.Add(new Dictionary<string, object> { ["chara_id"] = chara, ["level"] = 3L, ["hp"] = 500L, ["atk"] = 100L, ["def"] = 50L, ["tec"] = 100L, ["mnd"] = 10L, ["sp_skill_id"] = 1L,
+				["deck_pos"] = 1L, ["fragments"] = new List<object>(), ["skill"] = new List<object>(), ["weapon"] = new Dictionary<string, object>(), ["avatar"] = new List<object>() });
+			peer.Call("multi.Entry", new Dictionary<string, object> { ["chara_id"] = chara, ["fragments_id"] = 10101L });
+			peer.EchoSyncs = true;
+			return peer;
+		}
+
+		/// <summary>The action a member's client publishes on a right answer: the turn's commands as BattleMultiControl makes them from the party and the monster both clients share.</summary>
+		static void AnswerRight(Peer peer, string topic, BattleStdMulti battle)
+		{
+			var scene = Find<GamePlayScene>();
+			int idx = scene.party.GetOriginIndexFromPlayerId(peer.Player.PlayerId.ToString());
+			var status = scene.party.GetStatusFromOrigin(idx);
+			var control = typeof(BattleStdMulti).Assembly.GetType("BattleMultiControl");
+			var var = control.GetMethod("MakeTurnCommand").Invoke(null, new object[] { idx, status.atk, 1f, Enum.Parse(control.GetNestedType("MakeCommandType"), "Collect"), 0u, 0u, 0u, 0u,
+				status.CalcEmblemBonus(), scene.playerStatus.maxHp, Find<BattleStdCommon>().CalcPartyDef(), new MemberParamUpData(), Get<object>(battle, "m_EnemyData") });
+			peer.Publish(topic, "battle_multi_action", new Dictionary<string, object> { ["id"] = peer.Player.PlayerId.ToString(), ["type"] = "Collect", ["critical"] = false,
+				["param_up"] = JsonUtility.ToJson(new MemberParamUpData()), ["skill"] = new ActivationSkillList().Serialize() }, var);
+		}
+
+		static Dictionary<string, object> Vars(StandInServer server, string topic)
+		{
+			lock (server.State) return new Dictionary<string, object>(server.Wamp.Room(topic).Variables);
+		}
+
+		/// <summary>Four players matched in the lobby (three of them clients on the websocket that follow each sync), the lobby hands over to stage play; the first room's battle loads
+		/// in sync (the monster's and the party's HP in the room's variables), Bob answers right and his hit shows, then this player answers right and the monster falls:
+		/// the room's variables, computed on the server from each turn's commands, hold the damage and both right answers, the battle ends in a win and the next room begins.</summary>
+		[Fact]
+		public void FourPlayers_MatchThenBattle_BothAnswersHit_AndThePartyWins()
+		{
+			QmaTable.AvatarPartsTable.Load();
+			Deck();
+			ResponseCacheBase<AlbumCache>.Instance.Parse(new Dictionary<string, object> { ["refresh"] = new List<object> { new Dictionary<string, object> { ["album_id"] = 10101L, ["fragments_id"] = 10101L,
+				["get_flag"] = 1L, ["level"] = 0L, ["multi_count"] = 0L, ["max_count"] = 10L, ["bonus_type1"] = 0L, ["bonus_total1"] = 0L, ["bonus_all1"] = 0L, ["bonus_type2"] = 0L, ["bonus_total2"] = 0L, ["bonus_all2"] = 0L, ["get_date"] = "2026-01-01 00:00:00" } } });
+			StopOnException = false;
+			var param = new MatchingLobby.Parameter();
+			param.SetFragmentsChallengeMatching(10101);
+			Run(SceneFlowBase.co_scene("MatchingLobby", SceneFlowBase.CoSceneOption.LoadEnd, null, null, param));
+			MatchingLobby lobby = null;
+			Until(() => (lobby = Find<MatchingLobby>()) != null, 30, false);
+			Frames(60);
+			Server.State.ComFillSeconds = int.MaxValue;
+			lobby.OnConnect();
+			Until(() => Room("hostId") as string == Player.PlayerId.ToString(), 30, false);
+			using var bob = Member(Server, "Bob", 1);
+			using var carl = Member(Server, "Carl", 2);
+			using var dan = Member(Server, "Dan", 3);
+			Until(() => global::MyPage.nextScene == global::MyPage.NextScene.StagePlay, 60, false);
+			var topic = (string)bob.Result("topic")["topic"];
+
+			Logs.Clear();
+			StopOnException = true;
+			Run(RootScene.CoStagePlay(false));
+			BattleStdMulti battle = null;
+			QuizOX quiz = null;
+			Until(() => (battle = Find<BattleStdMulti>()) != null && (quiz = Find<QuizOX>()) != null && Get<UnityEngine.UI.Button>(quiz, "btnMaru").enabled, 60);
+			var scene = Find<GamePlayScene>();
+			var vars = Vars(Server, topic);
+			Assert.Equal(new object[] { 100L, 100L, 1800L }, new[] { "roomev.enemy_hp_max", "roomev.enemy_hp", "gmply.party_hp" }.Select(k => vars[k]));
+			Assert.Equal(1800u, scene.playerStatus.maxHp);
+
+			AnswerRight(bob, topic, battle);
+			Until(() => Equals((vars = Vars(Server, topic))["roomev.seq"], 1L));
+			Until(() => scene.enemyStatus.currentHp == 100 - Convert.ToInt64(vars["roomev.give_dmg"]) && scene.enemyStatus.currentHp > 0);
+			Until(() => (quiz = Find<QuizOX>()) != null && Get<UnityEngine.UI.Button>(quiz, "btnMaru").enabled);
+			if (Get<System.Xml.XmlNode>(quiz, "nodeQuiz").SelectSingleNode("answer").InnerText == "1") quiz.SetMaru(); else quiz.SetBatsu();
+			Until(() => battle == null, 60);
+			vars = Vars(Server, topic);
+			Assert.Equal(new object[] { 0L, 1L, 1L, 0L }, new[] { "roomev.enemy_hp", "gmply.member_correct_cnt1", "gmply.member_correct_cnt2", "gmply.member_correct_cnt3" }.Select(k => vars[k]));
+			Assert.Equal(0u, scene.enemyStatus.currentHp);
+			Assert.Equal(BattleBase.BattleResult.Clear, BattleBase.battleResult);
+			Until(() => scene.roomId == 2);
+		}
+	}
+}
