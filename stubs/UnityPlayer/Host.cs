@@ -30,14 +30,6 @@ namespace UnityPlayer
 			["GamePlay"] = new[] { typeof(GamePlayScene), typeof(GameSkillGaugeControl), typeof(SkillGramManager), typeof(GamePlayEffect), typeof(GameBgmManager), typeof(BattleVoice), typeof(GamePlayResource), typeof(BuffIcon.GameBuffIconManager), typeof(BattleUnitComManager), typeof(TreasureBallManager) },
 			["GamePlayStage"] = new[] { typeof(GamePlayStage), typeof(GameStopManager) },
 			["BattleStd"] = new[] { typeof(BattleStd), typeof(BattleStdCommon) },
-			["BattleTarai"] = new[] { typeof(BattleTarai), typeof(BattleStdCommon) },
-			["BattleTakarabako"] = new[] { typeof(BattleTakarabako), typeof(BattleStdCommon) },
-			["BattleLance"] = new[] { typeof(BattleLance), typeof(BattleStdCommon) },
-			["BattleArrow"] = new[] { typeof(BattleArrow), typeof(BattleStdCommon) },
-			["BattlePickpocket"] = new[] { typeof(BattlePickpocket), typeof(BattleStdCommon) },
-			["BattleBonusEnemy"] = new[] { typeof(BattleBonusEnemy), typeof(BattleStdCommon) },
-			["BattleSawtooth"] = new[] { typeof(BattleSawtooth), typeof(BattleStdCommon) },
-			["BattleCustomizeEvent"] = new[] { typeof(BattleCustomizeEvent), typeof(BattleStdCommon) },
 		};
 		/// <summary>The assets that a scene file points its objects' fields at: class, field (a field's member after a dot) and the asset's path under Assets/;
 		/// an Animator field given a controller is the Animator on the holder's own object, where its clips' events reach the holder.</summary>
@@ -62,6 +54,8 @@ namespace UnityPlayer
 			[(typeof(GameRoomNumber), "animator")] = "Assets/Animations/Battle/RoomNumber.controller",
 			[(typeof(GameWipe), "anim")] = "Assets/Animations/Battle/GameWipe.controller",
 			[(typeof(BattleStdCommon), "prefabEnemyBody")] = "Assets/Prefabs/EnemyBody.prefab",
+			[(typeof(BattleArrow), "_objArrow3DUsedQuestion")] = "Assets/Prefabs/Arrow3D.prefab",
+			[(typeof(BattlePickpocket), "prefabNpc")] = "Assets/Prefabs/EnemyBody.prefab",
 		};
 		const System.Reflection.BindingFlags Own = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
 		const System.Reflection.BindingFlags Statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;

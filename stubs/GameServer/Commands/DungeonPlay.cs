@@ -8,6 +8,8 @@ namespace GameServer
 	public partial class PlayerState
 	{
 		public Dictionary<string, object> Play;
+		/// <summary>The seed of the next dungeon played (its rooms' draws and the game's); 0 draws one.</summary>
+		public long DungeonSeed;
 	}
 
 	static class DungeonPlayCommands
@@ -92,7 +94,7 @@ namespace GameServer
 			p.StoneFree -= free;
 			p.StoneBuy -= gems - free;
 			if (week) DungeonListCommands.WeekPlayed(p, quest);
-			p.Play = new Dictionary<string, object> { ["quest_id"] = quest, ["difficulty"] = difficulty, ["key"] = ServerState.NewKey(), ["seed"] = (long)new Random().Next(1, int.MaxValue) };
+			p.Play = new Dictionary<string, object> { ["quest_id"] = quest, ["difficulty"] = difficulty, ["key"] = ServerState.NewKey(), ["seed"] = p.DungeonSeed != 0 ? p.DungeonSeed : (long)new Random().Next(1, int.MaxValue) };
 			return new Dictionary<string, object> { ["key"] = p.Play["key"], ["user_data"] = p.UserData() };
 		}
 
