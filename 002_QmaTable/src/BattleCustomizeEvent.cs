@@ -64,7 +64,7 @@ public class BattleCustomizeEvent : BattleEventBase
 
 	public IEnumerator CoWaitTime(float time)
 	{
-		yield return new WaitForSeconds(time);
+		return CoWait(new WaitForSeconds(time));
 	}
 
 	public GameObject propsAccessor(string name)
@@ -110,6 +110,11 @@ public class BattleCustomizeEvent : BattleEventBase
 
 	public IEnumerator MoveTo(Transform trans, string anchorPositionName, float speedPerSec, bool isEnableQuaternion)
 	{
+		return CoWait(CoMoveTo(trans, anchorPositionName, speedPerSec, isEnableQuaternion));
+	}
+
+	private IEnumerator CoMoveTo(Transform trans, string anchorPositionName, float speedPerSec, bool isEnableQuaternion)
+	{
 		Transform anchor = FindAnchor(anchorPositionName);
 		if (anchor == null)
 		{
@@ -120,6 +125,11 @@ public class BattleCustomizeEvent : BattleEventBase
 
 	public IEnumerator MoveToMT(Transform trans, Vector3 position, float speedPerSec, bool isEnableQuaternion)
 	{
+		return CoWait(CoMoveToMT(trans, position, speedPerSec, isEnableQuaternion));
+	}
+
+	private IEnumerator CoMoveToMT(Transform trans, Vector3 position, float speedPerSec, bool isEnableQuaternion)
+	{
 		yield return stage.RunGlobal(trans, position, speedPerSec, isEnableQuaternion);
 	}
 
@@ -129,6 +139,11 @@ public class BattleCustomizeEvent : BattleEventBase
 	}
 
 	public IEnumerator ShowSerifText()
+	{
+		return CoWait(CoShowSerifText());
+	}
+
+	private IEnumerator CoShowSerifText()
 	{
 		scene.serif.ShowEnemySerifText(SerifTimeout);
 		yield return new WaitWhile(() => scene.serif.disp);
@@ -141,12 +156,22 @@ public class BattleCustomizeEvent : BattleEventBase
 
 	public IEnumerator ExecuteNormalQuiz()
 	{
+		return CoWait(CoExecuteNormalQuiz());
+	}
+
+	private IEnumerator CoExecuteNormalQuiz()
+	{
 		var result = new CoroutineOutParameter<QuizResult>();
 		yield return CoExecNormalQuiz(result);
 		yield return CoQuizEnd(result.output);
 	}
 
 	public IEnumerator ExecuteQuizWithDifficulty(string difficulty)
+	{
+		return CoWait(CoExecuteQuizWithDifficulty(difficulty));
+	}
+
+	private IEnumerator CoExecuteQuizWithDifficulty(string difficulty)
 	{
 		uint value;
 		if (!uint.TryParse(difficulty, out value))
@@ -194,6 +219,11 @@ public class BattleCustomizeEvent : BattleEventBase
 
 	public IEnumerator ExecutePtChoices2(string msg, string choice1, string choice2)
 	{
+		return CoWait(CoExecutePtChoices2(msg, choice1, choice2));
+	}
+
+	private IEnumerator CoExecutePtChoices2(string msg, string choice1, string choice2)
+	{
 		string[] choices = { choice1, choice2 };
 		var result = new CoroutineOutParameter<EventChoices.ChoiceState>();
 		AddBattleLogLabelFormat("EVENT_BATTLE_QUESTION_WITH_TWO_CHOICES", msg, choice1, choice2);
@@ -214,6 +244,11 @@ public class BattleCustomizeEvent : BattleEventBase
 	}
 
 	public IEnumerator ExecuteNormalBattle()
+	{
+		return CoWait(CoExecuteNormalBattle());
+	}
+
+	private IEnumerator CoExecuteNormalBattle()
 	{
 		m_IsBattled = true;
 		yield return CoExecBattleNormalEnemy();
@@ -236,6 +271,11 @@ public class BattleCustomizeEvent : BattleEventBase
 	}
 
 	public IEnumerator FallTreasureBox()
+	{
+		return CoWait(CoFallTreasureBox());
+	}
+
+	private IEnumerator CoFallTreasureBox()
 	{
 		m_IsRewarded = true;
 		yield return scene.rewardItemManager.CoFallRewardItem(s_BoxRarity, (int)s_FixedNum, () => { });
@@ -271,6 +311,11 @@ public class BattleCustomizeEvent : BattleEventBase
 
 	public IEnumerator Prologue(string relativePath, string name, string srcPosName, string destPosName, float speedPerSec, bool isEnableQuaternion)
 	{
+		return CoWait(CoPrologue(relativePath, name, srcPosName, destPosName, speedPerSec, isEnableQuaternion));
+	}
+
+	private IEnumerator CoPrologue(string relativePath, string name, string srcPosName, string destPosName, float speedPerSec, bool isEnableQuaternion)
+	{
 		CreateProp(relativePath, name);
 		SetPropPosition(name, srcPosName);
 		GameObject obj = propsAccessor(name);
@@ -300,11 +345,21 @@ public class BattleCustomizeEvent : BattleEventBase
 
 	public IEnumerator FlyTextLogToPlayer(string message)
 	{
+		return CoWait(CoFlyTextLogToPlayer(message));
+	}
+
+	private IEnumerator CoFlyTextLogToPlayer(string message)
+	{
 		AddBattleLog(message);
 		yield return WaitWhileNull(GameEventFlyText.Create(flytext, Vector3.zero, transFlyTextPlayer, message).gameObject);
 	}
 
 	public IEnumerator FlyTextLogToEnemy(string message)
+	{
+		return CoWait(CoFlyTextLogToEnemy(message));
+	}
+
+	private IEnumerator CoFlyTextLogToEnemy(string message)
 	{
 		AddBattleLog(message);
 		yield return WaitWhileNull(GameEventFlyText.Create(flytext, Vector3.zero, transFlyTextEnemy, message).gameObject);
@@ -332,6 +387,11 @@ public class BattleCustomizeEvent : BattleEventBase
 
 	public IEnumerator CommandPlayerSpGaugeUp()
 	{
+		return CoWait(CoCommandPlayerSpGaugeUp());
+	}
+
+	private IEnumerator CoCommandPlayerSpGaugeUp()
+	{
 		for (int i = 0; i < Const.Party.MemberMax; i++)
 		{
 			scene.skillGauge.SetSkillGaugeMax(i);
@@ -340,6 +400,11 @@ public class BattleCustomizeEvent : BattleEventBase
 	}
 
 	public IEnumerator CommandPlayerSpGaugeDown()
+	{
+		return CoWait(CoCommandPlayerSpGaugeDown());
+	}
+
+	private IEnumerator CoCommandPlayerSpGaugeDown()
 	{
 		for (int i = 0; i < Const.Party.MemberMax; i++)
 		{
@@ -350,12 +415,22 @@ public class BattleCustomizeEvent : BattleEventBase
 
 	public IEnumerator CommandPlayerHpRecoverDirect()
 	{
+		return CoWait(CoCommandPlayerHpRecoverDirect());
+	}
+
+	private IEnumerator CoCommandPlayerHpRecoverDirect()
+	{
 		uint recovery = (uint)scene.playerStatus.CalcPercentDamageFromMaxHp(eventParameter.GetDamage("recover").GetValue(0));
 		scene.playerStatus.RecoverHp(recovery);
 		yield return stage.CoRecoveryFlyText(recovery, 0);
 	}
 
 	public IEnumerator CommandPlayerHpDamageSafe()
+	{
+		return CoWait(CoCommandPlayerHpDamageSafe());
+	}
+
+	private IEnumerator CoCommandPlayerHpDamageSafe()
 	{
 		int damage = scene.playerStatus.CalcPercentDamageFromMaxHp(eventParameter.GetDamage("failed").GetValue(0));
 		scene.playerStatus.BeginDamage();
@@ -385,6 +460,22 @@ public class BattleCustomizeEvent : BattleEventBase
 			}
 		}
 		return null;
+	}
+
+	private IEnumerator CoWait(object routine)
+	{
+		bool end = false;
+		StartCoroutine(CoThen(routine, () => end = true));
+		while (!end)
+		{
+			yield return null;
+		}
+	}
+
+	private static IEnumerator CoThen(object routine, System.Action end)
+	{
+		yield return routine;
+		end();
 	}
 
 	private IEnumerator CoFade(string objName, float fadeTime, float from, float to, bool isSprite)
