@@ -23,9 +23,6 @@ public class BattleSawtooth : BattleContinuousQuiz
         yield return base.Start();          // ★重要
 
         CalcEventPattern();
-        // The quota is cleared here and then set to 2 inside CalcEventPattern, which runs just
-        // before.
-        _quizQuota = 0;
         _quizCorrectCnt = 0;
 
         // When the player hits a saw, the run pauses instead of using the default handling.
@@ -37,6 +34,10 @@ public class BattleSawtooth : BattleContinuousQuiz
     protected override void OnQuizAnswerResult(QuizBase.JUDGE judge)
     {
         base.OnQuizAnswerResult(judge);
+        if (judge == QuizBase.JUDGE.CORRECT) _quizCorrectCnt++;
+        if (multiMode) _judgeWork = judge;
+        else foreach (PlayerProgress progress in _eachPlayerProgress) progress.SetParameter(Mathf.Min(_quizCorrectCnt, _quizQuota), _quizCorrectCnt, judge);
+        SetCorrectCount(_quizCorrectCnt);
     }
 
     private void CalcEventPattern()
