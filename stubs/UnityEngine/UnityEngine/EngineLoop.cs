@@ -1,4 +1,4 @@
-// Stand-in for Unity's player loop: life cycle, coroutines, deferred destroys, time.
+// Stand-in for Unity's player loop: life cycle (FixedUpdate at the fixed step), coroutines, deferred destroys, time.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -30,6 +30,7 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<Object, double>> s_Destroys = new List<KeyValuePair<Object, double>>();
 		static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
 		static bool s_Initialized;
+		static double s_FixedTime;
 
 		internal static void EnsureInit()
 		{
@@ -67,6 +68,9 @@ namespace UnityEngine
 			foreach (var op in s_Ops.ToArray())
 				if (op.CanFinish) { s_Ops.Remove(op); op.Finish(); }
 			RunStarts();
+			for (; s_FixedTime + Time.fixedDeltaTime <= Time.s_Time + 1e-9; s_FixedTime += Time.fixedDeltaTime)
+				foreach (var mb in s_Behaviours.ToArray())
+					if (mb.m_Started && mb.isActiveAndEnabled) Call(mb, "FixedUpdate");
 			foreach (var mb in s_Behaviours.ToArray())
 				if (mb.m_Started && mb.isActiveAndEnabled) Call(mb, "Update");
 			foreach (var c in s_Coroutines.ToArray())
@@ -95,7 +99,7 @@ namespace UnityEngine
 			foreach (var s in SceneData.s_Scenes.ToArray()) s.DestroyAll();
 			SceneData.DontDestroy.DestroyAll();
 			SceneData.Clear();
-			s_Behaviours.Clear(); s_Coroutines.Clear(); s_Ops.Clear(); s_Destroys.Clear();
+			s_Behaviours.Clear(); s_Coroutines.Clear(); s_Ops.Clear(); s_Destroys.Clear(); s_FixedTime = 0;
 			Time.Reset();
 			AssetBundle.UnloadAllAssetBundles(true);
 			Application.ResetState();

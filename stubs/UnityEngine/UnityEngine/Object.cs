@@ -36,7 +36,7 @@ namespace UnityEngine
 		{
 			if (IsNull(obj) || obj.m_DestroyQueued) return;
 			if (t <= 0f) obj.m_DestroyQueued = true;
-			Engine.QueueDestroy(obj, Time.time + Math.Max(0f, t));
+			Engine.QueueDestroy(obj, Time.s_Time + Math.Max(0f, t));
 		}
 		public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 		public static void DestroyObject(Object obj) => Destroy(obj);

@@ -7,7 +7,7 @@ namespace Game.Tests.GamePlay
 {
 	public class EventBattleTests : GamePlayTest
 	{
-		/// <summary>The objects on an event scene's root are on, as its file holds them (not those of fields hidden from the inspector).</summary>
+		/// <summary>The objects on an event scene's root are on, as its file holds them (not those of fields hidden from the inspector, nor the flying word the arrow event clones).</summary>
 		public EventBattleTests()
 		{
 			var laying = SceneManager.Laying;
@@ -17,7 +17,7 @@ namespace Game.Tests.GamePlay
 				var root = s.GetRootGameObjects().FirstOrDefault();
 				if (root == null || root.GetComponent<BattleEventBase>() == null) return;
 				var hidden = root.GetComponents<MonoBehaviour>().SelectMany(c => c.GetType().GetFields(Any)).Where(f => f.IsDefined(typeof(HideInInspector), true)).Select(f => f.Name).ToList();
-				foreach (Transform t in root.transform) t.gameObject.SetActive(!hidden.Contains(t.name));
+				foreach (Transform t in root.transform) t.gameObject.SetActive(!hidden.Contains(t.name) && t.GetComponent<ArrowObject>() == null);
 			};
 		}
 
@@ -32,7 +32,7 @@ namespace Game.Tests.GamePlay
 		}
 
 		/// <summary>What the scene files hold inside their roots: the stage's scroll speed; the reward boxes (the chest prefab) and their parent, on; the quiz's magic circle and judge parents, on;
-		/// in the event scenes, the objects that are instances of the event prefabs (the tarai template, each player's tarai and arrow, the spear or saw template), the chests by rarity,
+		/// in the event scenes, the objects that are instances of the event prefabs (the tarai template, each player's tarai and arrow, the spear or saw template), the flying word's text and speed, the chests by rarity,
 		/// the tarai colours, the chest's stage anchor, the quota areas' prop and safety places and the answer count's texts.</summary>
 		protected override void Loaded(Scene s)
 		{
@@ -60,7 +60,12 @@ namespace Game.Tests.GamePlay
 				box.objArrowPlayer = Instances(root, "Assets/Prefabs/ArrowPlayer.prefab");
 				new GameObject("stage_attach").transform.SetParent(root.transform, false);
 			}
-			if (root.GetComponent<BattleArrow>() is BattleArrow arrow) Set(arrow, "_objArrowUsedPlayers", Instances(root, "Assets/Prefabs/ArrowPlayer.prefab"));
+			if (root.GetComponent<BattleArrow>() is BattleArrow arrow)
+			{
+				Set(arrow, "_objArrowUsedPlayers", Instances(root, "Assets/Prefabs/ArrowPlayer.prefab"));
+				Lay<UnityEngine.UI.Text>(Get<ArrowObject>(arrow, "_objArrowUiUsedQuestion").transform, "Text");
+				Set(arrow, "_arrowSpeedPerFrame", 40f);
+			}
 			if (root.GetComponent<BattleContinuousQuiz>() is BattleContinuousQuiz quota)
 			{
 				foreach (var f in root.GetComponent<BattleLance>() != null ? new[] { "_objLanceOver", "_objLanceUnder" } : new[] { "_objSaw" })
@@ -166,6 +171,18 @@ namespace Game.Tests.GamePlay
 			Assert.Equal(new object[] { "4", "none", "1" }, Reported());
 			Assert.Equal(Party.maxHp, Party.currentHp);
 			Assert.Contains(QmaEnums.RewardRarity.Normal, Find<GamePlayScene>().footer.GetRewardList());
+		}
+
+		/// <summary>Wednesday's arrow trap, the word pattern drawn (seed 1): a word flies across the screen, the quiz asks which it was, a wrong answer brings each player's arrow down on them.</summary>
+		[Fact]
+		public void Arrow_TheFlyingWordAnsweredWrong_TheArrowsHit()
+		{
+			var arrow = Enter<BattleArrow>(1013, 1);
+			Assert.Equal(31003, Answer(false));
+			int each = Party.CalcPercentDamageFromMaxHp(Get<BattleEventBase.EventParameter>(arrow, "eventParameter").GetDamage("failed").GetValue(0));
+			Assert.Equal(new object[] { "4", "none", "0" }, Reported());
+			Assert.True(each > 0);
+			Assert.Equal(Party.maxHp - 4 * each, Party.currentHp);
 		}
 
 		/// <summary>Thursday's pickpocket: the party is asked whether to help and walks on; the event reports nothing for its room.</summary>
