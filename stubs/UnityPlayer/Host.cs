@@ -47,6 +47,7 @@ namespace UnityPlayer
 			[(typeof(SpecialDungeon.SpecialQuestList), "m_objQuestButton")] = "Assets/Prefabs/SpecialDungeonButton.prefab",
 			[(typeof(LoginBonusListType), "m_listItemObject")] = "Assets/Prefabs/LoginBonusListPrefub.prefab",
 			[(typeof(NewStudent), "prefab")] = "Assets/Prefabs/NewStudent.prefab",
+			[(typeof(GamePlayStage), "m_objBalloon")] = "Assets/Prefabs/Balloon.prefab",
 			[(typeof(OpenCharacterMessage), "prefab")] = "Assets/Prefabs/OpenCharacterMessage.prefab",
 			[(typeof(Story), "m_stringArgConverter.m_enumDataBaloonType")] = "Assets/Bundle/Common/SceneData/Tutorial/BaloonType.asset",
 			[(typeof(Story), "m_stringArgConverter.m_enumDataCharaPos")] = "Assets/Story/CharaPos.asset",

@@ -173,7 +173,7 @@ namespace Game.Tests.GamePlay
 			Assert.Contains(QmaEnums.RewardRarity.Normal, Find<GamePlayScene>().footer.GetRewardList());
 		}
 
-		/// <summary>Wednesday's arrow trap, the word pattern drawn (seed 1): a word flies across the screen, the quiz asks which it was, a wrong answer brings each player's arrow down on them.</summary>
+		/// <summary>Wednesday's arrow trap, the word pattern drawn (seed 1): the players' surprise balloons pop and go, a word flies across the screen, the quiz asks which it was, a wrong answer brings each player's arrow down on them.</summary>
 		[Fact]
 		public void Arrow_TheFlyingWordAnsweredWrong_TheArrowsHit()
 		{
@@ -183,6 +183,8 @@ namespace Game.Tests.GamePlay
 			Assert.Equal(new object[] { "4", "none", "0" }, Reported());
 			Assert.True(each > 0);
 			Assert.Equal(Party.maxHp - 4 * each, Party.currentHp);
+			var balloon = Get<GameObject>(Find<GamePlayStage>(), "m_objBalloon").name + "(Clone)";
+			Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(), t => t.name == balloon);
 		}
 
 		/// <summary>Thursday's pickpocket: the party is asked whether to help and walks on; the event reports nothing for its room.</summary>
