@@ -67,7 +67,7 @@ public class MultiCommonParts : MonoBehaviour {
 	public void PlayStarEffect(int idx, Transform start) {
 		// Clones are reused in a ring of 4; a fifth star for the same idx restarts the first one
 		// even if it is still playing.
-		StarEffectController tScript = objEffectClone[idx, iEffectCnt[idx]].GetComponentInChildren<StarEffectController>();
+		StarEffectController tScript = objEffectClone[idx, iEffectCnt[idx]].GetComponentInChildren<StarEffectController>(true);
 		objEffectClone[idx, iEffectCnt[idx]].SetActive(true);
 		tScript.Play(start);
 

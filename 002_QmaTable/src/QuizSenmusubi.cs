@@ -113,6 +113,7 @@ public class QuizSenmusubi : QuizBase
                 // Waits 0.5 s so the previous judge sound does not overlap the quiz text.
                 if (genericTimer >= 0.5f)
                 {
+                    OpenQuizText();
                     SoundPlayer.PlaySe("SD_START");
                     bIsStopQuizText = false;
                     step = STEP.CHOOSING;

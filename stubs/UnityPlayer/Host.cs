@@ -31,6 +31,8 @@ namespace UnityPlayer
 			["GamePlayStage"] = new[] { typeof(GamePlayStage), typeof(GameStopManager) },
 			["BattleStd"] = new[] { typeof(BattleStd), typeof(BattleStdCommon) },
 		};
+		/// <summary>The name of a scene's root object where its scene file names it otherwise than the scene (the quiz tutorial finds Choutatou's by it).</summary>
+		static readonly Dictionary<string, string> s_RootNames = new Dictionary<string, string> { ["QuizChoutatou2"] = "QuizChoutatou" };
 		/// <summary>The assets that a scene file points its objects' fields at: class, field (a field's member after a dot) and the asset's path under Assets/;
 		/// an Animator field given a controller is the Animator on the holder's own object, where its clips' events reach the holder.</summary>
 		static readonly Dictionary<(Type type, string field), string> s_Assets = new Dictionary<(Type, string), string>
@@ -140,6 +142,7 @@ namespace UnityPlayer
 			{
 				if (s.name == "common") Common(s.GetRootGameObjects());
 				if (s.name == "SystemTopUI") TopUI(s.GetRootGameObjects()[0]);
+				if (s_RootNames.TryGetValue(s.name, out var root)) s.GetRootGameObjects()[0].name = root;
 				Point(s);
 			};
 			SceneManager.sceneLoaded += (s, m) => Write("scene loaded: " + s.name, "load " + s.name);

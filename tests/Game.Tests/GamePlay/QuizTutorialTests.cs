@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -11,37 +12,129 @@ namespace Game.Tests.GamePlay
 		static readonly string[] Buttons = { "quizGroup/Buttons/QuizButton", "quizGroup/Buttons/QuizButton (1)", "quizGroup/Buttons/QuizButton (2)", "quizGroup/Buttons/QuizButton (3)",
 			"quizGroup/Buttons/QuizButton (4)", "quizGroup/Buttons/QuizButton (5)", "quizGroup/Buttons/QuizButton (6)", "quizGroup/Buttons/QuizButton (7)", "quizGroup (1)/Buttons/QuizButton (8)" };
 
-		static Transform Path(Transform t, string path)
+		public QuizTutorialTests()
 		{
-			foreach (var name in path.Split('/'))
-			{
-				var next = t.Find(name);
-				if (next == null) { next = new GameObject(name).transform; next.SetParent(t, false); }
-				t = next;
-			}
-			return t;
+			SceneManager.sceneLoaded += (s, m) => { if (s.name == "QuizTutorial") Layout(s.GetRootGameObjects()[0].transform); };
+			SceneManager.sceneLoaded += (s, m) => QuizContent(s.GetRootGameObjects().FirstOrDefault()?.GetComponent<QuizBase>());
+			SceneManager.MoveGameObjectToScene(new GameObject("UICamera", typeof(Camera)), SceneManager.GetSceneByName("common"));
 		}
 
 		/// <summary>The menu's layout as the scene file holds it.</summary>
-		static void Layout(Scene s, LoadSceneMode m)
+		static void Layout(Transform root)
 		{
-			if (s.name != "QuizTutorial") return;
-			var root = s.GetRootGameObjects()[0].transform;
-			var body = Path(root, "Canvas/AspectRatioKeeper/QuizTutorial/image_frame/Body");
+			var body = Lay<Transform>(root, "Canvas/AspectRatioKeeper/QuizTutorial/image_frame/Body");
 			foreach (var b in Buttons)
 			{
-				Path(Path(body, b + "/Button_Next/Button"), "Text_name").gameObject.AddComponent<TMPro.TextMeshProUGUI>();
-				Path(body, b + "/Button_Next/Button").gameObject.AddComponent<Button>();
-				Path(body, b + "/Button_Next/Image_sumi").gameObject.SetActive(false);
+				Lay<TMPro.TextMeshProUGUI>(body, b + "/Button_Next/Button/Text_name");
+				Lay<Button>(body, b + "/Button_Next/Button");
+				Lay<Transform>(body, b + "/Button_Next/Image_sumi").gameObject.SetActive(false);
 			}
-			Path(root, "Button_Back").gameObject.AddComponent<Button>();
-			Path(root, "Canvas/AspectRatioKeeper/QuizTutorial/ImageBG");
-			Path(root, "Canvas/Footter");
+			Lay<Button>(root, "Button_Back");
+			Lay<Transform>(root, "Canvas/AspectRatioKeeper/QuizTutorial/ImageBG");
+			Lay<Transform>(root, "Canvas/Footter");
+		}
+
+		/// <summary>What each quiz scene's file holds inside it that its code reads: the templates that it clones beside themselves (Narabekae's tile,
+		/// Mojipanel's key and answer panel, Slot's reel with its letter, Senmusubi's row), their parents and the Buttons, Texts, Animators and
+		/// layout on them; Junbannate's choices' Animators; Choutatou's UI.</summary>
+		static void QuizContent(QuizBase quiz)
+		{
+			GameObject On(string field) { var g = Get<GameObject>(quiz, field); g.SetActive(true); return g; }
+			switch (quiz)
+			{
+				case QuizNarabekae _:
+					On("objChoicesParent").AddComponent<HorizontalLayoutGroup>();
+					var tile = Lay<Button>(On("objChoicesBtnPrefab").transform, "Button").gameObject;
+					tile.AddComponent<EventTrigger>();
+					tile.AddComponent<Animator>();
+					Lay<Text>(tile.transform, "Text");
+					Lay<RectTransform>(tile.transform, "collision");
+					On("objOkBtn").AddComponent<Button>();
+					break;
+				case QuizMojiPanel _:
+					var panel = On("objAnsPanelPrefab").transform;
+					panel.SetParent(On("objAnsPanelsParent").transform, false);
+					On("objBSBtn").transform.SetParent(panel.parent, false);
+					Lay<Text>(panel, "Text");
+					Lay<Animator>(panel, "Panelblack");
+					var key = On("objChoicesBtnPrefab");
+					key.AddComponent<Button>();
+					key.AddComponent<Animator>();
+					Lay<Text>(key.transform, "Text");
+					On("objChoicesParentUpper");
+					On("objChoicesParentBottom");
+					break;
+				case QuizSlot _:
+					var reel = On("NodeSlot");
+					var slot = reel.AddComponent<SlotChoice>();
+					var scroll = reel.AddComponent<ScrollRectAdsorb>();
+					scroll.movementType = ScrollRect.MovementType.Unrestricted;
+					scroll.viewport = Lay<RectTransform>(reel.transform, "Viewport");
+					scroll.content = Lay<RectTransform>(scroll.viewport, "Content");
+					scroll.content.pivot = new Vector2(0.5f, 1f);
+					scroll.content.localPosition = new Vector3(0f, 150f);
+					scroll.content.gameObject.AddComponent<VerticalLayoutGroup>();
+					scroll.content.gameObject.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
+					slot.SlotTextCanvus = scroll.content.gameObject;
+					slot.SlotTextNode.transform.SetParent(scroll.content, false);
+					slot.SlotTextNode.SetActive(true);
+					slot.SlotTextNode.AddComponent<Animator>();
+					slot.SlotTextNode.AddComponent<LayoutElement>().preferredHeight = 100f;
+					Lay<Text>(slot.SlotTextNode.transform, "Text");
+					On("NodeSlotCanvus");
+					break;
+				case QuizSenmusubi _:
+					var row = On("ChoiceButtonNode").AddComponent<SenmusubiChoice>();
+					row.Line.AddComponent<LineRenderer>();
+					row.AdditionalLine.AddComponent<Image>();
+					row.AdditionalLine.AddComponent<Animator>();
+					break;
+				case QuizJunbannate _:
+					foreach (var c in Get<JunbannateChoice[]>(quiz, "ChoiceToggle")) c.ToggleObject.AddComponent<Animator>();
+					break;
+				case QuizChoutatou2 _:
+					ChoutatouContent(Get<QuizChoutatou2UI>(quiz, "m_choutatouUI"));
+					break;
+			}
+		}
+
+		/// <summary>Choutatou's UI as its scene holds it: the page scroll (its view, the page and button templates, the swap parent), the count-down
+		/// and answer count with their Animators, the common parts' stars (an easing star in each of the four effect slots) and balloons under
+		/// "MultiCommonParts" with its "Result" canvas; the UI on.</summary>
+		static void ChoutatouContent(QuizChoutatou2UI ui)
+		{
+			var pages = Get<QuizChoutatou2Scroll>(ui, "m_scrollCurrent");
+			var view = Lay<ScrollRect>(pages.transform, "View");
+			view.viewport = Lay<RectTransform>(view.transform, "Viewport");
+			view.content = Lay<RectTransform>(view.viewport, "Content");
+			Set(pages, "m_scroll", view);
+			Set(pages, "m_scrollAdsorb", view.gameObject.AddComponent<ScrollRectAdsorbEx>());
+			Set(pages, "m_scrollConvetor", view.gameObject.AddComponent<ScrollRectConveyorEx>());
+			Set(pages, "m_transformSwap", Lay<Transform>(pages.transform, "Swap"));
+			foreach (var f in new[] { "m_srcPage8", "m_srcPage12" }) { Set(pages, f, Lay<QuizChoutatou2Page>(pages.transform, f)); Lay<GridLayoutGroup>(pages.transform, f); }
+			var button = Lay<QuizChoutatou2Button>(pages.transform, "Button");
+			foreach (var f in new[] { "m_curveButtonPush", "m_curveButtonRelease" }) Set(button, f, AnimationCurve.Linear(0f, 0f, 0.1f, 0f));
+			Set(pages, "m_srcObjChoutatouButton", button);
+			var countDown = Get<QuizChoutatou2CountDown>(ui, "m_countDown");
+			countDown.gameObject.AddComponent<Animator>();
+			var count = Get<QuizChoutatou2AnswerCount>(ui, "m_answerCount");
+			Set(count, "m_animator", count.gameObject.AddComponent<Animator>());
+			var parts = Get<MultiCommonParts>(ui, "m_multiCommonParts");
+			parts.name = "MultiCommonParts";
+			Lay<Transform>(parts.transform, "Result");
+			parts.objConnecting = new GameObject("Connecting");
+			foreach (var slot in parts.objEffect)
+			{
+				var star = Lay<StarEffectController>(slot.transform, "Star");
+				star.objController = star.gameObject;
+				star.gameObject.AddComponent<Easing.EasingTransform>();
+			}
+			foreach (var balloon in parts.objFukidashi) { balloon.AddComponent<Animator>(); Lay<TMPro.TextMeshPro>(balloon.transform, "Text"); }
+			foreach (var c in new Component[] { pages, count, countDown, parts, ui }) c.gameObject.SetActive(true);
 		}
 
 		QuizTutorialScene OpenMenu()
 		{
-			SceneManager.sceneLoaded += Layout;
 			var op = SceneManager.LoadSceneAsync("QuizTutorial", LoadSceneMode.Additive);
 			Until(() => op.isDone);
 			var scene = Find<QuizTutorialScene>();
@@ -54,50 +147,126 @@ namespace Game.Tests.GamePlay
 		{
 			Send(f => GameRequest.QuizTutorial.Clear((uint)QmaEnums.QuizType.Ox, f, null, f));
 			Assert.True(QuizTutorialCache.Instance.IsClear(QmaEnums.QuizType.Ox));
-			try
+			var scene = OpenMenu();
+			var body = scene.transform.Find("Canvas/AspectRatioKeeper/QuizTutorial/image_frame/Body");
+			Assert.True(body.Find(Buttons[0] + "/Button_Next/Image_sumi").gameObject.activeSelf);
+			Assert.All(Buttons.Skip(1), b => Assert.False(body.Find(b + "/Button_Next/Image_sumi").gameObject.activeSelf));
+			Assert.Equal(new[] { "quiz_tutorial.Clear" }, Sent.Where(c => c.StartsWith("quiz_tutorial")));
+		}
+
+		/// <summary>A finger's tap on the object: the touch begins and the pointer goes down on it, then the touch ends and the pointer goes up.</summary>
+		static void Tap(EventTrigger on)
+		{
+			foreach (var phase in new[] { TouchPhase.Began, TouchPhase.Ended })
 			{
-				var scene = OpenMenu();
-				var body = scene.transform.Find("Canvas/AspectRatioKeeper/QuizTutorial/image_frame/Body");
-				Assert.True(body.Find(Buttons[0] + "/Button_Next/Image_sumi").gameObject.activeSelf);
-				Assert.All(Buttons.Skip(1), b => Assert.False(body.Find(b + "/Button_Next/Image_sumi").gameObject.activeSelf));
-				Assert.Equal(new[] { "quiz_tutorial.Clear" }, Sent.Where(c => c.StartsWith("quiz_tutorial")));
+				Input.touches = new[] { new Touch { fingerId = 0, phase = phase } };
+				Frames(1);
+				if (phase == TouchPhase.Began) on.OnPointerDown(new PointerEventData(null)); else on.OnPointerUp(new PointerEventData(null));
 			}
-			finally { SceneManager.sceneLoaded -= Layout; }
+			Input.touches = null;
+			Frames(1);
+		}
+
+		/// <summary>The player's answer, right or wrong, through what the quiz shows: the choice of that text (the method its button calls), the tiles
+		/// tapped into order, the keys of the word, each reel turned to its letter, each row linked to its match, the toggles in order, every right
+		/// choice pressed.</summary>
+		static void Answer(QuizBase quiz, bool right)
+		{
+			switch (quiz)
+			{
+				case QuizOX ox:
+					if (right) ox.SetMaru(); else ox.SetBatsu();
+					break;
+				case Quiz4taku _:
+				case QuizRensou _:
+					var pick = System.Array.FindIndex(Get<Text[]>(quiz, "textChoices"), t => (t.text == (quiz is Quiz4taku ? "Apple" : "Cat")) == right);
+					quiz.GetType().GetMethod("SetChoice" + (pick + 1)).Invoke(quiz, null);
+					break;
+				case QuizNarabekae narabekae:
+					var tiles = Get<GameObject[]>(quiz, "objChoices").Where(g => g != null).ToList();
+					for (int i = 0; i < tiles.Count; i++)
+					{
+						var order = tiles.OrderBy(g => g.transform.localPosition.x).ToList();
+						var want = order.Skip(i).First(g => g.GetComponentInChildren<Text>().text == "ABCD".Substring(i, 1));
+						if (want == order[i]) continue;
+						Tap(order[i].GetComponentInChildren<EventTrigger>());
+						Tap(want.GetComponentInChildren<EventTrigger>());
+						Until(() => Get<int>(quiz, "iSwap1") < 0);
+					}
+					narabekae.SetOK();
+					break;
+				case QuizMojiPanel mojipanel:
+					var keys = Get<GameObject[]>(quiz, "objChoicesBtn").Where(g => g != null).ToList();
+					foreach (var letter in right ? "CAT" : "XYZ") Click(keys.First(k => k.GetComponentInChildren<Text>().text == letter.ToString()).GetComponent<Button>());
+					mojipanel.PushOKAction();
+					break;
+				case QuizSlot _:
+					var reels = Get<SlotChoice[]>(quiz, "SlotNodeChoice");
+					for (int i = 0; i < reels.Length; i++)
+						for (int turn = 0; turn < 3 && (reels[i].GetCurrentAnswer() == "CAT".Substring(i, 1)) != right; turn++)
+						{
+							Click(reels[i].ButtonUp);
+							Until(() => Get<bool>(Get<ScrollRectAdsorb>(reels[i], "SlotScroll"), "m_stable"));
+							Frames(1);
+						}
+					Click(Get<Button>(quiz, "DesideButton"));
+					break;
+				case QuizSenmusubi _:
+					var rows = Get<SenmusubiChoice[]>(quiz, "ChoiceBtn");
+					var sound = new[] { "Cat", "Dog", "Cow", "Duck" }.Zip(new[] { "Meow", "Woof", "Moo", "Quack" }, (l, r) => (l, r)).ToDictionary(x => x.l, x => x.r);
+					foreach (var left in rows)
+					{
+						left.ButtonL.isOn = true;
+						rows.First(r => r.ButtonLabelR.text == sound[left.ButtonLabelL.text]).ButtonR.isOn = true;
+					}
+					break;
+				case QuizJunbannate _:
+					var choices = Get<JunbannateChoice[]>(quiz, "ChoiceToggle").Where(c => c.gameObject.activeSelf).OrderBy(c => System.Array.IndexOf(new[] { "One", "Two", "Three", "Four" }, c.ToggleText.text)).ToList();
+					if (!right) choices.Reverse();
+					foreach (var c in choices) c.ChoiceToggle.isOn = true;
+					break;
+				case QuizChoutatou2 _:
+					foreach (var b in Get<System.Collections.Generic.List<QuizChoutatou2Button>>(Get<QuizChoutatou2Scroll>(Get<QuizChoutatou2UI>(quiz, "m_choutatouUI"), "m_scrollCurrent"), "m_buttonList").Where(b => b.GetIsCorrect()))
+						b.PushPlayer();
+					break;
+			}
 		}
 
 		/// <summary>
-		/// Each button hands the tutorial file's quiz of its type to the quiz search and opens its scene. How far each
-		/// goes today (reach): 2 = the question shows and the clock runs; 1 = the scene loads and its Start stops at a
-		/// prefab layout (Narabekae's buttons, Mojipanel's answer panel, Slot's reels, Senmusubi's choice buttons);
-		/// 0 = Choutatou's load callback finds no root named "QuizChoutatou" (QuizTutorialScene.cs:268).
+		/// Each button hands the tutorial file's quiz of its type to the quiz search and opens its scene over the menu; the quiz shows its question,
+		/// runs its clock, takes the player's answer and judges it; then the scene goes, the menu comes back and the type's first clear is sent
+		/// and marked on its button. Right or wrong as each type gives it cheaply (Choutatou is judged only on its quota or the time).
 		/// </summary>
 		[Theory]
-		[InlineData(0, "QuizOX", 1, 2)]
-		[InlineData(1, "Quiz4taku", 2, 2)]
-		[InlineData(2, "QuizRensou", 3, 2)]
-		[InlineData(3, "QuizNarabekae", 4, 1)]
-		[InlineData(4, "QuizMojipanel", 5, 1)]
-		[InlineData(5, "QuizSlot", 6, 1)]
-		[InlineData(6, "QuizSenmusubi", 7, 1)]
-		[InlineData(7, "QuizJunbannate", 8, 2)]
-		[InlineData(8, "QuizChoutatou2", 9, 0)]
-		public void EachButton_PlaysTheTutorialQuizOfItsType(int button, string sceneName, int quizId, int reach)
+		[InlineData(0, "QuizOX", true)]
+		[InlineData(1, "Quiz4taku", false)]
+		[InlineData(2, "QuizRensou", true)]
+		[InlineData(3, "QuizNarabekae", true)]
+		[InlineData(4, "QuizMojipanel", false)]
+		[InlineData(5, "QuizSlot", true)]
+		[InlineData(6, "QuizSenmusubi", true)]
+		[InlineData(7, "QuizJunbannate", false)]
+		[InlineData(8, "QuizChoutatou2", true)]
+		public void EachButton_PlaysTheTutorialQuizOfItsType_JudgesTheAnswer_AndReturnsToTheMenu(int button, string sceneName, bool right)
 		{
-			StopOnException = false;
-			try
-			{
-				var scene = OpenMenu();
-				Click(scene.transform.Find("Canvas/AspectRatioKeeper/QuizTutorial/image_frame/Body/" + Buttons[button] + "/Button_Next/Button").GetComponent<Button>());
-				Assert.Equal(quizId, QuizSearch.Instance.GetQuizID());
-				if (reach == 0) return;
-				Until(() => UnityPlayer.Host.Scenes.Contains("load " + sceneName));
-				if (reach == 1) return;
-				var quiz = Find<QuizBase>();
-				Until(() => quiz.GetTimeCount() < 19.5f);
-				Assert.Equal(quizId, quiz.GetQuizID());
-				Assert.Empty(Errors);
-			}
-			finally { SceneManager.sceneLoaded -= Layout; }
+			var scene = OpenMenu();
+			var body = scene.transform.Find("Canvas/AspectRatioKeeper/QuizTutorial/image_frame/Body/" + Buttons[button] + "/Button_Next");
+			Click(body.Find("Button").GetComponent<Button>());
+			Assert.Equal(button + 1, QuizSearch.Instance.GetQuizID());
+			Until(() => UnityPlayer.Host.Scenes.Contains("load " + sceneName));
+			var quiz = Find<QuizBase>();
+			var question = Get<RectMask2DFillAmount>(Get<QuizKokubanLine[]>(Get<QuizKokuban>(quiz, "kokuban"), "m_lines")[0], "m_mask");
+			Until(() => question.fillAmount > 0f);
+			Assert.Equal(button + 1, quiz.GetQuizID());
+			var time = quiz.GetTimeCount();
+			Until(() => quiz.GetTimeCount() < time);
+			Answer(quiz, right);
+			Until(() => QuizBase.bIsQuizEnd);
+			Assert.Equal(right ? QuizBase.JUDGE.CORRECT : QuizBase.JUDGE.WRONG, QuizBase.jJudge);
+			Until(() => UnityPlayer.Host.Scenes.Contains("unload " + sceneName) && body.Find("Image_sumi").gameObject.activeSelf);
+			Assert.True(scene.transform.Find("Canvas/AspectRatioKeeper/QuizTutorial/image_frame").gameObject.activeSelf);
+			Assert.Equal(1, Count("quiz_tutorial.Clear"));
+			Assert.Empty(Errors);
 		}
 	}
 }
