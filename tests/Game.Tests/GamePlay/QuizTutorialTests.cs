@@ -99,7 +99,7 @@ namespace Game.Tests.GamePlay
 		}
 
 		/// <summary>Choutatou's UI as its scene holds it: the page scroll (its view, the page and button templates, the swap parent), the count-down
-		/// and answer count with their Animators, the common parts' stars (an easing star in each of the four effect slots) and balloons under
+		/// (its controller counts 3, 2, 1) and answer count with their Animators, the common parts' stars (an easing star in each of the four effect slots) and balloons under
 		/// "MultiCommonParts" with its "Result" canvas; the UI on.</summary>
 		static void ChoutatouContent(QuizChoutatou2UI ui)
 		{
@@ -116,7 +116,7 @@ namespace Game.Tests.GamePlay
 			foreach (var f in new[] { "m_curveButtonPush", "m_curveButtonRelease" }) Set(button, f, AnimationCurve.Linear(0f, 0f, 0.1f, 0f));
 			Set(pages, "m_srcObjChoutatouButton", button);
 			var countDown = Get<QuizChoutatou2CountDown>(ui, "m_countDown");
-			countDown.gameObject.AddComponent<Animator>();
+			SceneAnimator.OnRoot(countDown, "m_animator", "Assets/Animations/Choutatou2CountDown.controller");
 			var count = Get<QuizChoutatou2AnswerCount>(ui, "m_answerCount");
 			Set(count, "m_animator", count.gameObject.AddComponent<Animator>());
 			var parts = Get<MultiCommonParts>(ui, "m_multiCommonParts");
@@ -226,6 +226,7 @@ namespace Game.Tests.GamePlay
 					foreach (var c in choices) c.ChoiceToggle.isOn = true;
 					break;
 				case QuizChoutatou2 _:
+					Assert.Equal("1", Get<TMPro.TextMeshPro>(Get<QuizChoutatou2CountDown>(Get<QuizChoutatou2UI>(quiz, "m_choutatouUI"), "m_countDown"), "m_tmpCount").text);
 					foreach (var b in Get<System.Collections.Generic.List<QuizChoutatou2Button>>(Get<QuizChoutatou2Scroll>(Get<QuizChoutatou2UI>(quiz, "m_choutatouUI"), "m_scrollCurrent"), "m_buttonList").Where(b => b.GetIsCorrect()))
 						b.PushPlayer();
 					break;
