@@ -1,4 +1,4 @@
-// Stand-in for the game server's dungeon play commands (Start, Create, Continue, UseItem, Resume, Result, Retire, End, ReadScenario) over the dungeon master tables.
+// Stand-in for the game server's dungeon play commands (Start, Create, Continue, UseItem, Resume, Result, Retire, End, ReadScenario) over the dungeon master tables; the tutorial's two quests move the tutorial step on.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +15,17 @@ namespace GameServer
 	static class DungeonPlayCommands
 	{
 		const long ContinueStones = 100;
+		/// <summary>The tutorial's quests: the step a player is at while one is played, and the step its clear moves on to.</summary>
+		static readonly Dictionary<long, (QmaEnums.TutorialStep play, QmaEnums.TutorialStep clear)> TutorialQuests = new Dictionary<long, (QmaEnums.TutorialStep, QmaEnums.TutorialStep)>
+		{
+			[99998] = (QmaEnums.TutorialStep.FirstBattle, QmaEnums.TutorialStep.MypageToCharadetail),
+			[99999] = (QmaEnums.TutorialStep.SecondBattle, QmaEnums.TutorialStep.MypageToGacha),
+		};
+
+		static void TutorialStep(PlayerState p, long quest, bool clear)
+		{
+			if (TutorialQuests.TryGetValue(quest, out var t) && p.TutorialStep < (int)(clear ? t.clear : t.play)) p.TutorialStep = (int)(clear ? t.clear : t.play);
+		}
 		static long N(Dictionary<string, object> d, string k) => MasterRows.N(d, k);
 		static List<Dictionary<string, object>> Rows(Call c, string t) => MasterRows.Rows(c, t);
 
@@ -99,7 +110,8 @@ namespace GameServer
 			p.StoneBuy -= gems - free;
 			if (week) DungeonListCommands.WeekPlayed(p, quest);
 			p.Play = new Dictionary<string, object> { ["quest_id"] = quest, ["difficulty"] = difficulty, ["key"] = ServerState.NewKey(), ["seed"] = p.DungeonSeed != 0 ? p.DungeonSeed : (long)new Random().Next(1, int.MaxValue) };
-			return new Dictionary<string, object> { ["key"] = p.Play["key"], ["user_data"] = p.UserData() };
+			TutorialStep(p, quest, false);
+			return new Dictionary<string, object> { ["key"] = p.Play["key"], ["user_data"] = p.UserData(), ["tutorial"] = p.Tutorial() };
 		}
 
 		[Command("dungeon.Create")]
@@ -227,6 +239,7 @@ namespace GameServer
 				rewardList.AddRange(Rewards(c, N(floor, "clear_reward_id"), 3));
 				result["first_reward_list"] = p.Dungeon.ContainsKey(clearKey) ? new List<object>() : Rewards(c, N(floor, "first_clear_reward_id"), 4);
 				p.Dungeon[clearKey] = 1L;
+				TutorialStep(p, quest, true);
 			}
 			foreach (var ch in p.Characters.Where(x => N(x, "deck_pos") > 0))
 			{
@@ -241,6 +254,7 @@ namespace GameServer
 			result["chara_exp"] = charaExp;
 			result["fragments_exp"] = fragExp;
 			result["user_data"] = p.UserData();
+			result["tutorial"] = p.Tutorial();
 			result["item"] = Items(p);
 			result["character"] = new Dictionary<string, object> { ["update"] = p.Characters.Where(x => N(x, "deck_pos") > 0).ToList<object>() };
 			return result;

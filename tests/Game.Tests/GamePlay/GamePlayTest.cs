@@ -9,9 +9,15 @@ namespace Game.Tests.GamePlay
 	/// <summary>Signed in with the boot bundles and tables loaded and the header and footer scene up; what the files of the GamePlay, GamePlayStage, BattleStd and GameResult scenes hold inside them laid out before they wake; Until fails on a logged exception.</summary>
 	public abstract class GamePlayTest : JobTest
 	{
-		protected GamePlayTest()
+		/// <param name="start">From the start as a new user: the host set up for the start (the test starts it), nothing signed in.</param>
+		protected GamePlayTest(bool start = false) : base(scenes: !start)
 		{
 			StopOnException = true;
+			if (start)
+			{
+				UnityPlayer.Host.SetUp(Server.ApiUrl);
+				SceneManager.sceneLoaded += (s, m) => Loaded(s);
+			}
 			var host = SceneManager.Laying;
 			SceneManager.Laying = s =>
 			{
@@ -23,6 +29,7 @@ namespace Game.Tests.GamePlay
 				if (s.name == "GamePlay") GamePlayContent(root);
 				if (s.name == "GamePlayStage") StageContent(root.GetComponent<GamePlayStage>());
 			};
+			if (start) return;
 			SignIn();
 			Load("SystemTopUI");
 		}
