@@ -27,7 +27,7 @@ namespace GameServer
 		{
 			var floors = MasterRows.Rows(c, "ms_dungeon_floor");
 			var story = new List<object>();
-			foreach (var dungeon in floors.Where(f => N(f, "week_day") == 7).GroupBy(f => N(f, "dungeon_id")).OrderBy(g => g.Key))
+			foreach (var dungeon in floors.Where(f => N(f, "week_day") == 7 && !DungeonPlayCommands.TutorialQuests.ContainsKey(N(f, "quest_id"))).GroupBy(f => N(f, "dungeon_id")).OrderBy(g => g.Key))
 			{
 				var quests = dungeon.Select(f => N(f, "quest_id")).Distinct().OrderBy(q => q).ToList();
 				var list = new List<object>();

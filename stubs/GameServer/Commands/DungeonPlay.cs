@@ -15,8 +15,8 @@ namespace GameServer
 	static class DungeonPlayCommands
 	{
 		const long ContinueStones = 100;
-		/// <summary>The tutorial's quests: the step a player is at while one is played, and the step its clear moves on to.</summary>
-		static readonly Dictionary<long, (QmaEnums.TutorialStep play, QmaEnums.TutorialStep clear)> TutorialQuests = new Dictionary<long, (QmaEnums.TutorialStep, QmaEnums.TutorialStep)>
+		/// <summary>The tutorial's quests (not in the dungeon lists): the step a player is at while one is played, and the step its clear moves on to.</summary>
+		internal static readonly Dictionary<long, (QmaEnums.TutorialStep play, QmaEnums.TutorialStep clear)> TutorialQuests = new Dictionary<long, (QmaEnums.TutorialStep, QmaEnums.TutorialStep)>
 		{
 			[99998] = (QmaEnums.TutorialStep.FirstBattle, QmaEnums.TutorialStep.MypageToCharadetail),
 			[99999] = (QmaEnums.TutorialStep.SecondBattle, QmaEnums.TutorialStep.MypageToGacha),

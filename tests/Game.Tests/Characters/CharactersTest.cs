@@ -44,7 +44,7 @@ namespace Game.Tests.Characters
 		}
 
 		/// <summary>What the equip scene holds: the deck icons, the tab buttons' label, backgrounds and cursor, the buttons' labels, the after-status rows, the recommend window in its animated root.</summary>
-		static void EquipLayout(CharaEquip equip)
+		internal static void EquipLayout(CharaEquip equip)
 		{
 			foreach (var f in new[] { "content", "cardRoot" }) Get<RectTransform>(equip, f).gameObject.SetActive(true);
 			var deck = Get<GameObject>(equip, "deckRoot");
@@ -76,7 +76,7 @@ namespace Game.Tests.Characters
 		}
 
 		/// <summary>What the status table prefab holds: its first tab, the card, param and skill row templates with their parts; shown.</summary>
-		static void StatusTableLayout(StatusTable table)
+		internal static void StatusTableLayout(StatusTable table)
 		{
 			var tab = Child<Button>(Get<GameObject>(table, "m_tagGroupObj").transform, "tab");
 			Child<TextMeshProUGUI>(tab, "Text_name");

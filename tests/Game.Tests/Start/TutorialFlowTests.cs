@@ -11,9 +11,20 @@ namespace Game.Tests.Start
 {
 	public class TutorialFlowTests : GamePlay.GamePlayTest
 	{
-		public TutorialFlowTests() : base(start: true) { }
+		/// <summary>My page as its hub test lays it out, with its character status's table; the equip scene as the characters' tests lay it out.</summary>
+		public TutorialFlowTests() : base(start: true)
+		{
+			MyPage.MyPageHubTests.MyPageLayout(Fill);
+			var page = Fill["MyPage"];
+			SceneContent("MyPage", root =>
+			{
+				page(root);
+				Characters.CharactersTest.StatusTableLayout(Get<StatusTable>(Get<object>(root.GetComponent<global::MyPage>(), "m_charaStatusSet"), "m_statusTable"));
+			});
+			SceneContent("CharaEquip", root => Characters.CharactersTest.EquipLayout(root.GetComponent<CharaEquip>()));
+		}
 
-		/// <summary>What the title's and the first download's scene files hold: texts behind their TMP_Text fields, the download's Next button.</summary>
+		/// <summary>What the title's and the first download's scene files hold: texts behind their TMP_Text fields, the download's Next button; the battle's scenes as GamePlayTest lays them out, the others as the test fills them.</summary>
 		protected override void Loaded(Scene s)
 		{
 			if (s.name == "Title" || s.name == "Confirmation" || s.name == "AssetDownloadFirst")
@@ -27,55 +38,109 @@ namespace Game.Tests.Start
 								f.SetValue(c, go.AddComponent<TextMeshProUGUI>());
 							}
 			if (s.name == "AssetDownloadFirst") Get<GameObject>(s.GetRootGameObjects()[0].GetComponent<SceneFlowBase>(), "m_ObjNext").AddComponent<Button>();
-			base.Loaded(s);
+			if (s.name.StartsWith("Quiz") || new[] { "GamePlay", "GamePlayStage", "BattleStd", "GameResult" }.Contains(s.name)) base.Loaded(s);
+			else if (Fill.TryGetValue(s.name, out var fill)) fill(s.GetRootGameObjects()[0]);
+			AttackPositions(s);
 		}
 
+		/// <summary>Where the stage file places the spots the party runs to before the enemy: ahead of the players, so a run takes its frames.</summary>
+		internal static void AttackPositions(Scene s)
+		{
+			if (s.name != "GamePlayStage") return;
+			var stage = s.GetRootGameObjects()[0].GetComponent<GamePlayStage>();
+			foreach (var spot in stage.objPlayerAttackPositionsShort.Concat(stage.objPlayerAttackPositionsLong)) spot.position = new Vector3(0, 0, 2);
+		}
+
+		/// <summary>A new user from the start: the title's terms agreed, the first download, "Yes" to the tutorial; the first tutorial battle (quest 99998) plays its navigator's lines, its OX quiz,
+		/// the attack that fells the enemy and the drop box, and its result its line, which sends the clear (the server's step: first battle, then my page to the character); my page's step plays
+		/// its lines, opens Leon's status, sends the fragment step and opens the equip screen, whose script asks to equip the fragment it picked.</summary>
 		[Fact]
-		public void NewUser_TakesTheTutorial_TwoTutorialBattlesAndMyPagesStepsToItsEnd()
+		public void NewUser_YesToTheTutorial_FirstTutorialBattleToItsResult_ThenMyPagesStepToTheEquipScreen()
 		{
 			Host.Start();
 			Until(() => Find<TitleScene>() != null, 60);
-			Frames(60);
 			Find<TitleScene>().OnGameStart();
 			Until(() => Find<Confirmation>() != null && Get<TMP_Text>(Find<Confirmation>(), "m_TextConfirmMessage").text != "");
 			Find<Confirmation>().OnConsent();
-			AssetDownloadFirst dl = null;
-			Until(() => (dl = Find<AssetDownloadFirst>()) != null && Get<GameObject>(dl, "m_ObjNext").activeSelf, 60);
-			dl.SendMessage("OnNext");
+			AssetDownloadFirst download = null;
+			Until(() => (download = Find<AssetDownloadFirst>()) != null && Get<GameObject>(download, "m_ObjNext").activeSelf, 60);
+			download.SendMessage("OnNext");
 			Press(Master.StringAccessor.Get("DIALOG_TUTORIAL_SKIP_MESSAGE"), Master.StringAccessor.Get("DIALOG_YES"));
-			Assert.Equal(new[] { "ダンジョンに入ったわ", "敵が現れたわ", "クイズに正解すると攻撃できるの", "正解よ！攻撃しましょう", "敵をたおしたわ", "宝箱が出たわね" }, Play("load GameResult"));
-			Assert.Equal((int)QmaEnums.TutorialStep.FirstBattle, Server.State.Players.Values.Single().TutorialStep);
-			Assert.Equal(new[] { "手に入れた報酬よ" }, Play("unload GameResult"));
-			Assert.Equal((int)QmaEnums.TutorialStep.MypageToCharadetail, Server.State.Players.Values.Single().TutorialStep);
+			var player = Server.State.Players.Values.Single();
+
+			Assert.Equal(new[] { "ダンジョンに入ったわ", "敵が現れたわ", "クイズに正解すると攻撃できるの", "正解よ！攻撃しましょう", "敵をたおしたわ", "宝箱が出たわね" }, Play(_ => Host.Scenes.Contains("load GameResult")));
+			Assert.Equal((int)QmaEnums.TutorialStep.FirstBattle, player.TutorialStep);
+			Assert.Equal(new[] { "dungeon.Start", "dungeon.Create" }, Sent.Where(c => c.StartsWith("dungeon.")));
+			Assert.Equal(new[] { "手に入れた報酬よ" }, Play(_ => Host.Scenes.Contains("unload GameResult")));
+			Assert.Contains(("dungeon.Result", "200"), Host.Requests);
+			Assert.Equal((int)QmaEnums.TutorialStep.MypageToCharadetail, player.TutorialStep);
+
+			Assert.Equal(new[] { "ここがマイページよ", "レオンをタップしてみて", "装備を整えましょう", "かけらをセットしましょう", "このかけらを選んで", "装備ボタンを押して" }, Play(l => l.Contains("装備ボタンを押して")));
+			Assert.Equal(QmaEnums.CharaId.Leon, Get<object>(Find<global::MyPage>(), "m_charaStatusSet") is var status ? Get<QmaEnums.CharaId>(status, "m_currentCharaId") : 0);
+			Assert.Equal((int)QmaEnums.TutorialStep.SetFragments, player.TutorialStep);
+			Assert.Contains("load CharaEquip", Host.Scenes);
+			Assert.Empty(Errors);
 		}
 
-		/// <summary>Plays as a user would until the scene event: taps through the navigator's lines (a touch that begins, then ends), answers each OX quiz right; returns the navigator's cuts in their order.</summary>
-		static List<string> Play(string until)
+		/// <summary>Plays as a user would until the condition on the lines shown holds: taps through the navigator's lines (a touch that begins, then ends), answers each quiz right (the OX quiz's ○ or ×, the four-choice quiz's choice of the answer's text); returns the lines in their order.</summary>
+		internal static List<string> Play(System.Func<List<string>, bool> until, double seconds = 60)
 		{
 			var lines = new List<string>();
 			int frame = 0;
-			QuizOX answered = null;
+			QuizBase answered = null;
 			Until(() =>
 			{
-				var quiz = Find<QuizOX>();
+				var quiz = Find<QuizBase>();
 				if (quiz != null)
 				{
 					Input.touches = null;
-					if (Get<Button>(quiz, "btnMaru").enabled && quiz != answered)
+					var answer = Get<System.Xml.XmlNode>(quiz, "nodeQuiz").SelectSingleNode("answer").InnerText;
+					if (quiz != answered && quiz is QuizOX ox && Get<Button>(ox, "btnMaru").enabled)
 					{
 						answered = quiz;
-						if (Get<System.Xml.XmlNode>(quiz, "nodeQuiz").SelectSingleNode("answer").InnerText == "1") quiz.SetMaru(); else quiz.SetBatsu();
+						if (answer == "1") ox.SetMaru(); else ox.SetBatsu();
+					}
+					if (quiz != answered && quiz is Quiz4taku && System.Array.FindIndex(Get<Text[]>(quiz, "textChoices"), t => t.text == answer) is int pick && pick >= 0)
+					{
+						answered = quiz;
+						quiz.GetType().GetMethod("SetChoice" + (pick + 1)).Invoke(quiz, null);
 					}
 					return false;
 				}
 				var phase = frame++ % 3;
 				Input.touches = phase == 2 ? null : new[] { new Touch { fingerId = 0, phase = phase == 0 ? TouchPhase.Began : TouchPhase.Ended } };
 				var navi = Find<TutorialNavi>();
-				if (navi != null && Get<StoryMessageBox>(navi, "m_messageBox").gameObject.activeInHierarchy && Texts(Get<StoryMessageBox>(navi, "m_messageBox")) is string line && line != "" && (lines.Count == 0 || lines[^1] != line)) lines.Add(line);
-				return Host.Scenes.Contains(until);
-			}, 120);
+				var box = navi != null ? Get<StoryMessageBox>(navi, "m_messageBox") : null;
+				if (box != null && box.gameObject.activeInHierarchy && Texts(box) is string line && line != "" && (lines.Count == 0 || lines[^1] != line)) lines.Add(line);
+				return until(lines);
+			}, seconds);
 			Input.touches = null;
 			return lines;
+		}
+	}
+
+	public class SecondTutorialBattleTests : GamePlay.GamePlayTest
+	{
+		protected override void Loaded(Scene s)
+		{
+			base.Loaded(s);
+			TutorialFlowTests.AttackPositions(s);
+		}
+
+		/// <summary>From the world map's step, the second tutorial battle (quest 99999): the navigator's lines, its quiz (tutorial quiz 2, four-choice) answered right at once, the fragment skill and the attack, the enemy's count-down and attack, up to the special skill's line (the special skill's cut-in prefab is not shipped).</summary>
+		[Fact]
+		public void SecondTutorialBattle_FromTheWorldMapStep_PlaysItsLinesUpToTheSpecialSkill()
+		{
+			Send(f => GameRequest.Tutorial.SetStep(QmaEnums.TutorialStep.MypageToWorldmap, f));
+			Run(RootScene.CoTutorialStepSecondBattle());
+			var hp = 0u;
+			Assert.Equal(new[] { "強い敵ね", "かけらのスキルが発動したわ", "まだ倒せないわね", "敵の攻撃までの回数が減ったわ", "敵の攻撃がくるわ", "必殺技ゲージがたまったわ", "必殺技を使いましょう" },
+				TutorialFlowTests.Play(l => { hp = hp == 0 ? Find<GamePlayScene>()?.enemyStatus.currentHp ?? 0 : hp; return l.Contains("必殺技を使いましょう"); }));
+			Assert.Equal((int)QmaEnums.TutorialStep.SecondBattle, Player.TutorialStep);
+			Assert.Equal(1, Host.Scenes.Count(x => x == "load Quiz4taku"));
+			var scene = Find<GamePlayScene>();
+			Assert.True(scene.enemyStatus.currentHp < hp);
+			Assert.True(scene.playerStatus.currentHp < scene.playerStatus.maxHp);
 		}
 	}
 }
