@@ -1,4 +1,4 @@
-// Stand-in for the game server's character.* commands: equip, avatar, deck and the fragment stories over the player's characters.
+// Stand-in for the game server's character.* commands: equip (the tutorial's fragment and weapon steps move on), avatar, deck and the fragment stories over the player's characters.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -70,7 +70,11 @@ namespace GameServer
 				slots.Add(new Dictionary<string, object> { ["slot"] = (long)(i + 1), ["serial_id"] = f["serial_id"] });
 			}
 			chara["fragments"] = slots;
-			return Lists(charas, weapons, frags);
+			var r = Lists(charas, weapons, frags);
+			if (p.TutorialStep == (int)QmaEnums.TutorialStep.SetFragments && slots.Count > 0) p.TutorialStep = (int)QmaEnums.TutorialStep.TotalPower;
+			else if (p.TutorialStep == (int)QmaEnums.TutorialStep.SetWeapon && w != null) p.TutorialStep = (int)QmaEnums.TutorialStep.MypageToWorldmap;
+			r["tutorial"] = p.Tutorial();
+			return r;
 		}
 
 		[Command("character.SetAvatar")]

@@ -193,6 +193,13 @@ namespace GameServer
 
 		static Dictionary<string, object> Items(PlayerState p) => new Dictionary<string, object> { ["refresh"] = p.Items.ToList<object>() };
 
+		static Dictionary<string, object> NewWeapon(Call c, long id)
+		{
+			var m = MasterRows.Row(c, "ms_weapon", "weapon_id", id);
+			return new Dictionary<string, object> { ["serial_id"] = c.State.NewId(), ["weapon_id"] = id, ["weapon_base_id"] = N(m, "weapon_base_id"), ["level"] = 0L, ["atk"] = N(m, "atk"),
+				["lock"] = 0L, ["max_skill"] = 0L, ["skill"] = new List<object>(), ["get_date"] = PlayerState.Date(DateTime.Now) };
+		}
+
 		static List<object> Rewards(Call c, long rewardId, long reason)
 		{
 			var list = new List<object>();
@@ -200,10 +207,13 @@ namespace GameServer
 			foreach (var r in Rows(c, "ms_dungeon_reward").Where(r => N(r, "reward_id") == rewardId && rewardId != 0))
 			{
 				long cat = N(r, "category_type"), id = N(r, "category_id"), num = Math.Max(1, N(r, "num"));
+				long ex = 0;
 				if (cat == 6) p.Magica += num;
 				else if (cat == 4) p.StoneFree += num;
+				else if (cat == 1) for (int i = 0; i < num; i++) { var f = GachaCommands.NewFragment(c, id); p.Fragments.Add(f); ex = N(f, "serial_id"); }
+				else if (cat == 3) for (int i = 0; i < num; i++) { var w = NewWeapon(c, id); p.Weapons.Add(w); ex = N(w, "serial_id"); }
 				else ItemCommands.Add(p, id, num);
-				list.Add(new Dictionary<string, object> { ["category"] = cat, ["id"] = id, ["ex_id"] = 0L, ["num"] = num, ["reason"] = reason, ["is_direct"] = 1L, ["is_new"] = false });
+				list.Add(new Dictionary<string, object> { ["category"] = cat, ["id"] = id, ["ex_id"] = ex, ["num"] = num, ["reason"] = reason, ["is_direct"] = 1L, ["is_new"] = false });
 			}
 			return list;
 		}
@@ -256,6 +266,8 @@ namespace GameServer
 			result["user_data"] = p.UserData();
 			result["tutorial"] = p.Tutorial();
 			result["item"] = Items(p);
+			result["fragments"] = new Dictionary<string, object> { ["refresh"] = p.Fragments.ToList<object>() };
+			result["weapon"] = new Dictionary<string, object> { ["refresh"] = p.Weapons.ToList<object>() };
 			result["character"] = new Dictionary<string, object> { ["update"] = p.Characters.Where(x => N(x, "deck_pos") > 0).ToList<object>() };
 			return result;
 		}

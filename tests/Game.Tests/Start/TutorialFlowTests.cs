@@ -11,7 +11,7 @@ namespace Game.Tests.Start
 {
 	public class TutorialFlowTests : GamePlay.GamePlayTest
 	{
-		/// <summary>My page as its hub test lays it out, with its character status's table; the equip scene as the characters' tests lay it out.</summary>
+		/// <summary>My page as its hub test lays it out, with its character status's table; the equip scene as the characters' tests lay it out; the world map as its test lays it out (the quest select's parent, the map with the icons of the first world's dungeons).</summary>
 		public TutorialFlowTests() : base(start: true)
 		{
 			MyPage.MyPageHubTests.MyPageLayout(Fill);
@@ -22,6 +22,26 @@ namespace Game.Tests.Start
 				Characters.CharactersTest.StatusTableLayout(Get<StatusTable>(Get<object>(root.GetComponent<global::MyPage>(), "m_charaStatusSet"), "m_statusTable"));
 			});
 			SceneContent("CharaEquip", root => Characters.CharactersTest.EquipLayout(root.GetComponent<CharaEquip>()));
+			SceneContent("WorldMap", root =>
+			{
+				var main = root.GetComponent<WorldMapScene.WorldMapMain>();
+				Get<Transform>(main, "m_parentQuestSelect").gameObject.SetActive(true);
+				var scroll = Get<WorldMapScene.WorldMapScroll>(main, "m_worldMapScroll");
+				scroll.gameObject.SetActive(true);
+				var world = Get<Transform>(scroll, "m_transformWorldRoot");
+				world.gameObject.SetActive(true);
+				var map = new GameObject("WorldMap");
+				map.transform.SetParent(world, false);
+				Set(map.AddComponent<WorldMapScene.WorldMap>(), "m_normalDungeonIcons", new[] { "dungeon_001", "dungeon_10010" }.Select(name =>
+				{
+					var icon = new GameObject(name);
+					icon.transform.SetParent(map.transform, false);
+					var normal = icon.AddComponent<WorldMapScene.DungeonIconNormal>();
+					Get<Image>(normal, "m_imageDungeonIcon").sprite = new Sprite { name = name };
+					Get<Button>(normal, "m_buttonSelect").gameObject.AddComponent<Animator>();
+					return normal;
+				}).ToArray());
+			});
 		}
 
 		/// <summary>What the title's and the first download's scene files hold: texts behind their TMP_Text fields, the download's Next button; the battle's scenes as GamePlayTest lays them out, the others as the test fills them.</summary>
@@ -44,18 +64,20 @@ namespace Game.Tests.Start
 		}
 
 		/// <summary>Where the stage file places the spots the party runs to before the enemy: ahead of the players, so a run takes its frames.</summary>
-		internal static void AttackPositions(Scene s)
+		static void AttackPositions(Scene s)
 		{
 			if (s.name != "GamePlayStage") return;
 			var stage = s.GetRootGameObjects()[0].GetComponent<GamePlayStage>();
 			foreach (var spot in stage.objPlayerAttackPositionsShort.Concat(stage.objPlayerAttackPositionsLong)) spot.position = new Vector3(0, 0, 2);
 		}
 
-		/// <summary>A new user from the start: the title's terms agreed, the first download, "Yes" to the tutorial; the first tutorial battle (quest 99998) plays its navigator's lines, its OX quiz,
-		/// the attack that fells the enemy and the drop box, and its result its line, which sends the clear (the server's step: first battle, then my page to the character); my page's step plays
-		/// its lines, opens Leon's status, sends the fragment step and opens the equip screen, whose script asks to equip the fragment it picked.</summary>
+		/// <summary>A new user from the start: the title's terms agreed, the first download, "Yes" to the tutorial. The first tutorial battle (quest 99998) plays its navigator's lines, its OX quiz,
+		/// the attack that fells the enemy and the drop box; its result its line, and its clear (the server's step: first battle, then my page to the character) brings the first-clear fragment and weapon.
+		/// My page's steps: Leon's status, the equip screen where the picked fragment and weapon are equipped (the server moves the step on each) and the weapon's strength pages, then the world map's
+		/// board to the tutorial quest's departure. The second tutorial battle (quest 99999): its four-choice quiz answered right at once, the fragment skill and the attack, the enemy's count-down
+		/// and attack, up to the special skill's line (its cut-in prefab is not shipped, so the run stops there).</summary>
 		[Fact]
-		public void NewUser_YesToTheTutorial_FirstTutorialBattleToItsResult_ThenMyPagesStepToTheEquipScreen()
+		public void NewUser_YesToTheTutorial_FirstTutorialBattle_MyPagesSteps_SecondTutorialBattleUpToTheSpecialSkill()
 		{
 			Host.Start();
 			Until(() => Find<TitleScene>() != null, 60);
@@ -70,20 +92,31 @@ namespace Game.Tests.Start
 
 			Assert.Equal(new[] { "ダンジョンに入ったわ", "敵が現れたわ", "クイズに正解すると攻撃できるの", "正解よ！攻撃しましょう", "敵をたおしたわ", "宝箱が出たわね" }, Play(_ => Host.Scenes.Contains("load GameResult")));
 			Assert.Equal((int)QmaEnums.TutorialStep.FirstBattle, player.TutorialStep);
-			Assert.Equal(new[] { "dungeon.Start", "dungeon.Create" }, Sent.Where(c => c.StartsWith("dungeon.")));
 			Assert.Equal(new[] { "手に入れた報酬よ" }, Play(_ => Host.Scenes.Contains("unload GameResult")));
-			Assert.Contains(("dungeon.Result", "200"), Host.Requests);
 			Assert.Equal((int)QmaEnums.TutorialStep.MypageToCharadetail, player.TutorialStep);
+			Assert.Equal((1, 1), (player.Fragments.Count, player.Weapons.Count));
 
-			Assert.Equal(new[] { "ここがマイページよ", "レオンをタップしてみて", "装備を整えましょう", "かけらをセットしましょう", "このかけらを選んで", "装備ボタンを押して" }, Play(l => l.Contains("装備ボタンを押して")));
-			Assert.Equal(QmaEnums.CharaId.Leon, Get<object>(Find<global::MyPage>(), "m_charaStatusSet") is var status ? Get<QmaEnums.CharaId>(status, "m_currentCharaId") : 0);
-			Assert.Equal((int)QmaEnums.TutorialStep.SetFragments, player.TutorialStep);
-			Assert.Contains("load CharaEquip", Host.Scenes);
+			Assert.Equal(new[] { "ここがマイページよ", "レオンをタップしてみて", "装備を整えましょう", "かけらをセットしましょう", "このかけらを選んで", "装備ボタンを押して", "総合力が上がったわ", "次は武器よ",
+				"武器を装備しましょう", "このタブよ", "この武器を選んで", "装備ボタンを押して", "武器を強化しましょう", "強化ボタンを押して", "これで準備はばっちりね", "準備ができたわね", "ワールドマップへ行きましょう",
+				"ここがワールドマップよ", "クエストを選んでね", "出発の確認よ", "さあ出発しましょう" }, Play(_ => Host.Scenes.Count(x => x == "load GamePlay") == 2));
+			var leon = player.Characters.Single(c => (long)c["chara_id"] == (long)QmaEnums.CharaId.Leon);
+			Assert.Equal((player.Weapons[0]["serial_id"], player.Fragments[0]["serial_id"]), (((Dictionary<string, object>)leon["weapon"])["serial_id"], ((Dictionary<string, object>)((List<object>)leon["fragments"])[0])["serial_id"]));
+			Assert.Equal(new[] { "load MyPage", "load CharaEquip", "unload CharaEquip", "load WorldMap", "unload WorldMap", "unload MyPage", "load GamePlay" }, Host.Scenes.SkipWhile(x => x != "load MyPage"));
+
+			int hp = 0;
+			Assert.Equal(new[] { "強い敵ね", "かけらのスキルが発動したわ", "まだ倒せないわね", "敵の攻撃までの回数が減ったわ", "敵の攻撃がくるわ", "必殺技ゲージがたまったわ", "必殺技を使いましょう" },
+				Play(l => { hp = hp == 0 ? (int)(Find<GamePlayScene>()?.enemyStatus.currentHp ?? 0) : hp; return l.Contains("必殺技を使いましょう"); }));
+			Assert.Equal((int)QmaEnums.TutorialStep.SecondBattle, player.TutorialStep);
+			Assert.Equal(new[] { "dungeon.Start", "dungeon.Create", "dungeon.Result", "dungeon.Start", "dungeon.Create" }, Sent.Where(c => c.StartsWith("dungeon.")));
+			Assert.Equal(1, Host.Scenes.Count(x => x == "load Quiz4taku"));
+			var scene = Find<GamePlayScene>();
+			Assert.True(scene.enemyStatus.currentHp < hp);
+			Assert.True(scene.playerStatus.currentHp < scene.playerStatus.maxHp);
 			Assert.Empty(Errors);
 		}
 
-		/// <summary>Plays as a user would until the condition on the lines shown holds: taps through the navigator's lines (a touch that begins, then ends), answers each quiz right (the OX quiz's ○ or ×, the four-choice quiz's choice of the answer's text); returns the lines in their order.</summary>
-		internal static List<string> Play(System.Func<List<string>, bool> until, double seconds = 60)
+		/// <summary>Plays as a user would until the condition on the lines shown holds: taps through the navigator's lines (a touch that begins, then ends) and the tutorial board, closes the navigator's dialog, answers each quiz right (the OX quiz's ○ or ×, the four-choice quiz's choice of the answer's text); returns the lines in their order.</summary>
+		static List<string> Play(System.Func<List<string>, bool> until, double seconds = 60)
 		{
 			var lines = new List<string>();
 			int frame = 0;
@@ -107,6 +140,10 @@ namespace Game.Tests.Start
 					}
 					return false;
 				}
+				var metis = Find<DialogMetis>();
+				if (metis != null) Click(Get<Button>(metis, "close"));
+				var board = Find<TutorialBoard>();
+				if (board != null && frame % 3 == 1 && Get<Button>(board, "m_button").gameObject.activeInHierarchy) Click(Get<Button>(board, "m_button"));
 				var phase = frame++ % 3;
 				Input.touches = phase == 2 ? null : new[] { new Touch { fingerId = 0, phase = phase == 0 ? TouchPhase.Began : TouchPhase.Ended } };
 				var navi = Find<TutorialNavi>();
@@ -116,31 +153,6 @@ namespace Game.Tests.Start
 			}, seconds);
 			Input.touches = null;
 			return lines;
-		}
-	}
-
-	public class SecondTutorialBattleTests : GamePlay.GamePlayTest
-	{
-		protected override void Loaded(Scene s)
-		{
-			base.Loaded(s);
-			TutorialFlowTests.AttackPositions(s);
-		}
-
-		/// <summary>From the world map's step, the second tutorial battle (quest 99999): the navigator's lines, its quiz (tutorial quiz 2, four-choice) answered right at once, the fragment skill and the attack, the enemy's count-down and attack, up to the special skill's line (the special skill's cut-in prefab is not shipped).</summary>
-		[Fact]
-		public void SecondTutorialBattle_FromTheWorldMapStep_PlaysItsLinesUpToTheSpecialSkill()
-		{
-			Send(f => GameRequest.Tutorial.SetStep(QmaEnums.TutorialStep.MypageToWorldmap, f));
-			Run(RootScene.CoTutorialStepSecondBattle());
-			var hp = 0u;
-			Assert.Equal(new[] { "強い敵ね", "かけらのスキルが発動したわ", "まだ倒せないわね", "敵の攻撃までの回数が減ったわ", "敵の攻撃がくるわ", "必殺技ゲージがたまったわ", "必殺技を使いましょう" },
-				TutorialFlowTests.Play(l => { hp = hp == 0 ? Find<GamePlayScene>()?.enemyStatus.currentHp ?? 0 : hp; return l.Contains("必殺技を使いましょう"); }));
-			Assert.Equal((int)QmaEnums.TutorialStep.SecondBattle, Player.TutorialStep);
-			Assert.Equal(1, Host.Scenes.Count(x => x == "load Quiz4taku"));
-			var scene = Find<GamePlayScene>();
-			Assert.True(scene.enemyStatus.currentHp < hp);
-			Assert.True(scene.playerStatus.currentHp < scene.playerStatus.maxHp);
 		}
 	}
 }
