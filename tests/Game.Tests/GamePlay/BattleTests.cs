@@ -93,6 +93,47 @@ namespace Game.Tests.GamePlay
 			Until(() => UnityPlayer.Host.Requests.Contains(("dungeon.End", "200")));
 		}
 
+		/// <summary>Quest 1 with a party of attack 6 (a hit takes the Slime 1 HP): right answers fill the first member's gauge (10 SP as the attacker, 5 otherwise, against 100); its skill button, pressed during the next quiz,
+/// plays the special skill's cut-in (the member's name and the skill's, the cut-in of its gender, the member's avatar in its cut-in pose inside it) and, once it ends and the avatar is back in place, its Flash Strike takes the Slime its attack; the quizzes go on.</summary>
+		[Fact]
+		public void FullGauge_SpecialSkill_PlaysItsCutin_AndHitsTheMonster()
+		{
+			foreach (var ch in Player.Characters) ch["atk"] = 6L;
+			Depart();
+			Asked();
+			var scene = Find<GamePlayScene>();
+			var gauge = scene.skillGauge;
+			int answers = 0;
+			for (; gauge.GetSkillGaugeValue(0) < gauge.GetSkillGaugeMax(0); answers++)
+			{
+				Answer(true);
+				Asked();
+				Until(() => !scene.skillGramManager.isActiveSkillGram);
+				if (answers == 0) Assert.Equal(new[] { 10, 5, 5, 5 }, Enumerable.Range(0, 4).Select(gauge.GetSkillGaugeValue));
+			}
+			Assert.Equal((16, 100), (answers, gauge.GetSkillGaugeMax(0)));
+			uint hp = scene.enemyStatus.currentHp;
+			var unit = Find<GamePlayStage>().GetBattlePlayerFromOriginIndex(0);
+			var home = unit.transform.parent;
+			var button = Get<Button>(gauge.skillGaugeButtons[0], "m_BtnSkill");
+			Assert.True(button.enabled);
+			Click(button);
+			GameObject cutin = null;
+			Until(() => (cutin = GameObject.Find("Hissatuwaza(Clone)")) != null);
+			var status = scene.party.GetStatusFromOrigin(0);
+			Assert.Equal(status.name, cutin.transform.Find("player/PlayerName/NamePlate").GetComponent<Text>().text);
+			Assert.Equal("Flash Strike", cutin.transform.Find("player/Text/MagicName").GetComponent<Text>().text);
+			Assert.Equal("Hissatuwaza_" + CharaData.Get(status.idChara).GenderIdName + "(Clone)", cutin.transform.Find("player/cutIn").GetChild(0).name);
+			Until(() => unit.transform.parent == cutin.transform.Find("player/model/root") && unit.GetMainAnimator().GetCurrentAnimatorStateInfo(0).IsName("cutin"));
+			Assert.Equal(hp, scene.enemyStatus.currentHp);
+			Until(() => scene.enemyStatus.currentHp < hp);
+			Assert.Equal(home, unit.transform.parent);
+			Assert.Equal(hp - status.atk, scene.enemyStatus.currentHp);
+			Assert.False(cutin);
+			Assert.Equal(0, gauge.GetSkillGaugeValue(0));
+			Asked();
+		}
+
 		/// <summary>A party of 40 HP without defence falls to the Slime's counter: the continue dialog offers to continue; with 50 gems it says 100 are needed; once the player has 150 it asks to use 100,
 		/// the server takes them and the party's HP is full again, and the battle goes on with the next quiz.</summary>
 		[Fact]
