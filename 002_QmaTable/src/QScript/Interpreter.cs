@@ -642,7 +642,7 @@ namespace QScript {
 
 
             //ラベルの場所を記憶
-            Match m = Regex.Match(sb.ToString(), @"(?:^(?<label>\w{1,}):)|(?:;(?<label>\w{1,}):)");
+            Match m = Regex.Match(sb.ToString(), @"(?:^(?<label>(?!Default:)\w{1,}):)|(?:;(?<label>(?!Default:)\w{1,}):)");
             while (m.Success)
 			{
 				// Indexes shift after each removal, so the pattern is searched again from the
@@ -651,7 +651,7 @@ namespace QScript {
 				// with L at 1.
 				sb.Remove(m.Index, m.Length);
 				labelManager.AddLabel(m.Groups["label"].Value, m.Index);
-				m = Regex.Match(sb.ToString(), @"(?:^(?<label>\w{1,}):)|(?:;(?<label>\w{1,}):)");
+				m = Regex.Match(sb.ToString(), @"(?:^(?<label>(?!Default:)\w{1,}):)|(?:;(?<label>(?!Default:)\w{1,}):)");
             }
 
 			//純粋な文字取得

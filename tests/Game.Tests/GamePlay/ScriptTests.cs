@@ -30,6 +30,7 @@ namespace Game.Tests.GamePlay
 			Until(() => done);
 			Assert.Equal(new[] { "log three rooms", "random 2-2", "walk", "wait 0.5", "exit" }, rec.Calls);
 			Assert.Empty(queue);
+			Assert.Empty(Errors);
 		}
 
 		static System.Collections.IEnumerator Play(BattleEventScriptEngine engine, Queue<string> queue, System.Action done)
