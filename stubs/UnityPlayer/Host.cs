@@ -228,9 +228,10 @@ namespace UnityPlayer
 			return new[] { root };
 		}
 
-		/// <summary>What the common scene holds inside its objects that the code finds by name: the screen wipe's image, the tips' texts and image, the circle wipe's Animator; the pop-up message root shown.</summary>
+		/// <summary>What the common scene holds inside its objects that the code finds by name: the screen wipe's image, the tips' texts and image, the circle wipe's Animator; the pop-up message root shown; the UI camera that the quizzes find by name.</summary>
 		static void Common(GameObject[] roots)
 		{
+			SceneManager.MoveGameObjectToScene(new GameObject("UICamera", typeof(Camera)), roots[0].scene);
 			var info = roots.Select(g => g.GetComponent<ScreenInfo>()).Single(c => c != null);
 			new GameObject("Image", typeof(UnityEngine.UI.Image)).transform.SetParent(info.objWipe.transform, false);
 			var tips = (GameObject)typeof(ScreenInfo).GetField("wipeTips", Own).GetValue(info);

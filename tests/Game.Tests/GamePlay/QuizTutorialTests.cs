@@ -16,7 +16,6 @@ namespace Game.Tests.GamePlay
 		{
 			SceneManager.sceneLoaded += (s, m) => { if (s.name == "QuizTutorial") Layout(s.GetRootGameObjects()[0].transform); };
 			SceneManager.sceneLoaded += (s, m) => QuizContent(s.GetRootGameObjects().FirstOrDefault()?.GetComponent<QuizBase>());
-			SceneManager.MoveGameObjectToScene(new GameObject("UICamera", typeof(Camera)), SceneManager.GetSceneByName("common"));
 		}
 
 		/// <summary>The menu's layout as the scene file holds it.</summary>
