@@ -15,7 +15,6 @@ namespace Game.Tests.Fragments
 	{
 		public DetailButtonsTests()
 		{
-			StopOnException = false;
 			foreach (var b in new[] { "home", "party", "labo", "market", "gacha", "mission" }) Child<RectTransform>(Get<Component>(SingletonBehaviour<FooterMenu>.Instance, b), "Cursol");
 			MyPage.MyPageHubTests.MyPageLayout(Fill);
 			SceneContent("FragmentsDetials", root =>
@@ -34,7 +33,7 @@ namespace Game.Tests.Fragments
 
 		static string State(global::MyPage page) => Get<FSM.StateMachine>(page, "m_fsm").GetState().name;
 
-		/// <summary>My Page's first visit with its start-up events closed, then its fragments button, the character, the long tap on the equipped fragment.</summary>
+		/// <summary>My Page's first visit with its start-up events closed, then its fragments button, the character, the long tap on the equipped fragment, until its zoom art is shown.</summary>
 		FragmentsDetails DetailFromEquip(ulong serial)
 		{
 			Set(typeof(global::MyPage), "m_myPageApiLastCallSuccsessDateTime", new System.DateTime());
@@ -62,7 +61,7 @@ namespace Game.Tests.Fragments
 			Frames(5);
 			Get<LongTapButton>(thumb, "m_button").onLongTap.Invoke();
 			var detail = Find<FragmentsDetails>();
-			Until(() => Get<Button>(detail, "m_compositionButton").interactable);
+			Until(() => Get<Button>(detail, "m_compositionButton").interactable && Get<GameObject>(detail, "m_detailsZoomPrefab") != null);
 			return detail;
 		}
 
@@ -86,7 +85,7 @@ namespace Game.Tests.Fragments
 			Assert.Equal(scene.parentScene, Find<global::MyPage>());
 			Assert.Equal("SubScene", State(Find<global::MyPage>()));
 			Assert.Equal(new[] { "load CharaList", "load CharaEquip", "load FragmentsDetials", "unload FragmentsDetials", "unload CharaEquip", "unload CharaList", "load " + typeof(T).Name }, UnityPlayer.Host.Scenes.SkipWhile(x => x != "load CharaList"));
-			Assert.All(Errors, e => Assert.Contains("CoSetZoomFragmentsImage", e));
+			Assert.Empty(Errors);
 			return scene;
 		}
 
@@ -97,6 +96,17 @@ namespace Game.Tests.Fragments
 			Click(Get<Button>(detail, "m_compositionButton"));
 			var scene = Transited<FragmentsComposition>(serial);
 			Assert.Equal(new[] { other }, Get<RectTransform>(scene, "m_baseListRect").GetComponentsInChildren<FragmentsThumbnail>(true).Select(t => t.serialId));
+		}
+
+		[Fact]
+		public void Back_OnTheDetailFromTheEquipScreen_ShowsItsZoomArt_AndReturnsToTheEquipScreen()
+		{
+			var detail = Equipped(out _, out _);
+			Assert.Equal("c10101_ev(Clone)", Get<GameObject>(detail, "m_detailsZoomPrefab").name);
+			Click(detail.m_backButton);
+			Until(() => UnityPlayer.Host.Scenes.Contains("unload FragmentsDetials"));
+			Assert.True(SceneManager.GetSceneByName("CharaEquip").isLoaded);
+			Assert.Empty(Errors);
 		}
 
 		[Fact]

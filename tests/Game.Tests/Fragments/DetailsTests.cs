@@ -10,7 +10,7 @@ namespace Game.Tests.Fragments
 {
 	public class DetailsTests : FragsellTest
 	{
-		/// <summary>The zoomed art loads from the fragment's event illustration bundle, which is not shipped: that coroutine's error is the one expected.</summary>
+		/// <summary>The story that the story button plays has no back-log node template laid out (the Story scene's content, StoryBackLog.cs:68): that error is let through.</summary>
 		public DetailsTests() => StopOnException = false;
 
 		/// <summary>Opens the detail scene as the lists do, with an owned fragment's data or a master id.</summary>
@@ -45,7 +45,7 @@ namespace Game.Tests.Fragments
 			Until(() => Count("fragments.ChangeLock") == 2);
 			Assert.Equal(0L, Player.Fragments[0]["lock"]);
 			Assert.False(ResponseCacheBase<FragmentsCache>.Instance.Find(1).Locked);
-			Assert.All(Errors, e => Assert.Contains("CoSetZoomFragmentsImage", e));
+			Assert.Empty(Errors);
 		}
 
 		[Fact]
