@@ -34,17 +34,17 @@ namespace Game.Tests.MyPage
 
 		static string State(WorldMapMain map) => Get<FSM.StateMachine>(map, "m_fsm").GetState().name;
 
-		/// <summary>At the map step the navigator's scripts play the tutorial board's cuts: 801 opens the quest list, 805 the tutorial quest's departure, 809 (after a tap on the board) starts it.</summary>
+		/// <summary>At the map step (nothing cleared, so no difficulty is announced) the navigator's scripts play the tutorial board's cuts: 801 opens the quest list, 805 the tutorial quest's departure, 809 (after a tap on the board) starts it.</summary>
 		[Fact]
 		public void AtTheMapStep_TheTutorialBoardPlaysItsCuts_FromTheQuestListToTheTutorialQuestsDeparture()
 		{
 			SignIn(QmaEnums.TutorialStep.MypageToWorldmap);
 			Send(f => GameRequest.User.GetMyRoomUpdateInfo(f));
 			var map = Open<WorldMapMain>("WorldMap");
-			Click(Get<Button>(Find<DialogMetis>(), "close"));
 			var played = new System.Collections.Generic.List<string>();
 			Until(() =>
 			{
+				Assert.Null(Object.FindObjectOfType<DialogMetis>());
 				Tap();
 				var state = Get<Animator>(Find<TutorialBoard>(), "m_animatorCut").GetCurrentAnimatorStateInfo(0);
 				foreach (var n in new[] { "cut_801", "cut_805", "cut_809" })
@@ -63,7 +63,7 @@ namespace Game.Tests.MyPage
 			Assert.Equal(1u, Result.questId);
 		}
 
-		/// <summary>1-1 cleared (so its story has played): the map first tells of the opened difficulties and its help page.</summary>
+		/// <summary>1-1 cleared (so its story has played): the map first tells that its Hard is open (Extreme waits for Hard), then its help page; the quest list opens Normal and Hard.</summary>
 		[Fact]
 		public void QuestSelect_ADungeonIconListsItsQuests_AQuestOpensTheDeparture_WhoseYesStartsTheQuest()
 		{
@@ -71,6 +71,8 @@ namespace Game.Tests.MyPage
 			Player.Dungeon["1/1"] = 1L;
 			Send(f => GameRequest.User.GetMyRoomUpdateInfo(f));
 			var map = Open<WorldMapMain>("WorldMap");
+			Assert.Equal(new[] { "You cleared Normal!", "Academy Woods Hard is now open.", "More dungeons are coming soon." },
+				Get<TMPro.TextMeshProUGUI>(Find<DialogMetis>(), "message").text.Split('\n', System.StringSplitOptions.RemoveEmptyEntries));
 			Click(Get<Button>(Find<DialogMetis>(), "close"));
 			Click(Find<WebviewWindow>().Close);
 			Until(() => State(map) == "SelectDungeon");
@@ -78,6 +80,8 @@ namespace Game.Tests.MyPage
 			Click(Get<Button>(Object.FindObjectOfType<DungeonIconNormal>(), "m_buttonSelect"));
 			var select = Find<QuestSelect.QuestSelect>();
 			Until(() => select.IsOpened());
+			var tabs = Get<System.Collections.Generic.Dictionary<QmaEnums.DungeonDifficulty, Button>>(Get<QuestSelect.QuestList>(select, "m_questList"), "m_difficultyButtonDic");
+			Assert.Equal((true, true, false), (tabs[QmaEnums.DungeonDifficulty.Normal].interactable, tabs[QmaEnums.DungeonDifficulty.Hard].interactable, tabs[QmaEnums.DungeonDifficulty.Extreme].interactable));
 			var quest = Object.FindObjectsOfType<QuestSelect.QuestButton>().Single();
 			Assert.Equal("1-1", Get<TMPro.TextMeshProUGUI>(quest, "m_textFloorName").text);
 			Click(Get<Button>(quest, "m_button"));
