@@ -1,4 +1,4 @@
-// Stand-in for Unity's player loop: life cycle (FixedUpdate at the fixed step), coroutines, deferred destroys, time.
+// Stand-in for Unity's player loop: life cycle (FixedUpdate and the physics step at the fixed step), coroutines, deferred destroys, time.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -69,8 +69,11 @@ namespace UnityEngine
 				if (op.CanFinish) { s_Ops.Remove(op); op.Finish(); }
 			RunStarts();
 			for (; s_FixedTime + Time.fixedDeltaTime <= Time.s_Time + 1e-9; s_FixedTime += Time.fixedDeltaTime)
+			{
 				foreach (var mb in s_Behaviours.ToArray())
 					if (mb.m_Started && mb.isActiveAndEnabled) Call(mb, "FixedUpdate");
+				Physics.Simulate(Time.fixedDeltaTime);
+			}
 			foreach (var mb in s_Behaviours.ToArray())
 				if (mb.m_Started && mb.isActiveAndEnabled) Call(mb, "Update");
 			foreach (var c in s_Coroutines.ToArray())
@@ -100,6 +103,7 @@ namespace UnityEngine
 			SceneData.DontDestroy.DestroyAll();
 			SceneData.Clear();
 			s_Behaviours.Clear(); s_Coroutines.Clear(); s_Ops.Clear(); s_Destroys.Clear(); s_FixedTime = 0;
+			Physics.Reset();
 			Time.Reset();
 			AssetBundle.UnloadAllAssetBundles(true);
 			Application.ResetState();

@@ -33,7 +33,7 @@ namespace Game.Tests.GamePlay
 
 		/// <summary>What the scene files hold inside their roots: the stage's scroll speed; the reward boxes (the chest prefab) and their parent, on; the quiz's magic circle and judge parents, on;
 		/// in the event scenes, the objects that are instances of the event prefabs (the tarai template, each player's tarai and arrow, the spear or saw template), the flying word's text and speed, the chests by rarity,
-		/// the tarai colours, the chest's stage anchor, the quota areas' prop and safety places and the answer count's texts.</summary>
+		/// the tarai colours, the ground's collider, the chest's stage anchor, the quota areas' prop and safety places and the answer count's texts.</summary>
 		protected override void Loaded(Scene s)
 		{
 			base.Loaded(s);
@@ -52,6 +52,9 @@ namespace Game.Tests.GamePlay
 				Replace(tarai, "objTaraiOrg", Instance(root, "Assets/Prefabs/TaraiObject.prefab").GetComponent<TaraiObject>());
 				Set(tarai, "objTaraiPlayer", Instances(root, "Assets/Prefabs/TaraiPlayer.prefab"));
 				Set(tarai, "taraiColorTexs", Enumerable.Range(0, 4).Select(_ => new Texture2D(1, 1)).ToArray<Texture>());
+				var ground = Get<GameObject>(tarai, "objGround").AddComponent<BoxCollider>();
+				ground.size = new Vector3(20f, 1f, 20f);
+				ground.center = new Vector3(0f, -0.5f, 0f);
 			}
 			if (root.GetComponent<BattleTakarabako>() is BattleTakarabako box)
 			{
@@ -134,6 +137,19 @@ namespace Game.Tests.GamePlay
 			Enter<BattleTarai>(1010, 2);
 			Assert.Equal(new object[] { "1", "none", "0" }, Reported());
 			Assert.Equal(Party.maxHp - 50, Party.currentHp);
+		}
+
+		/// <summary>Sunday's washtub room, its gold-and-silver quiz drawn (seed 1): ten washtubs fall onto the ground's collider, each plays its question and goes, the quiz asks how many gold and silver fell (TARAI.xml's third), it is answered right, and the event's reward falls.</summary>
+		[Fact]
+		public void Tarai_TheGoldAndSilverQuiz_TheWashtubsLand_ARightAnswerRewards()
+		{
+			var tarai = Enter<BattleTarai>(1010, 1);
+			Assert.Equal("TaraiQuiz_GoldAndSilver", Get<object>(tarai, "pattern").ToString());
+			Assert.Equal(30003, Answer(true));
+			Assert.Equal(10, Get<int>(tarai, "cntFallEnd"));
+			Assert.Equal(new object[] { "4", "none", "1" }, Reported());
+			Assert.Contains(QmaEnums.RewardRarity.Normal, Find<GamePlayScene>().footer.GetRewardList());
+			Assert.Equal(Party.maxHp, Party.currentHp);
 		}
 
 		/// <summary>Monday's chest, a washtub trap drawn behind its lock (seed 5): the party chooses to open it, it is locked, the quiz to pick the lock is answered right, the chest opens and its ball brings a box to the footer; the room reports the event's reward.</summary>
