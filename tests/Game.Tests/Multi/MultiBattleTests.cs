@@ -12,12 +12,13 @@ namespace Game.Tests.Multi
 {
 	public class MultiBattleTests : Game.Tests.GamePlay.GamePlayTest
 	{
-		/// <summary>What the scene files hold: the lobby's message text, the chat scene's command page.</summary>
+		/// <summary>What the scene files hold: the lobby's message text, the chat scene's command page, the unison quiz's UI (as the quiz tutorial's test lays it out).</summary>
 		protected override void Loaded(Scene s)
 		{
 			base.Loaded(s);
 			IngameChatTests.ChatContent(s, LoadSceneMode.Additive);
 			if (s.name == "MatchingLobby") Set(s.GetRootGameObjects()[0].GetComponent<MatchingLobby>(), "m_MatchingMessage", new GameObject("message").AddComponent<TextMeshProUGUI>());
+			if (s.name == "QuizChoutatou2") typeof(Game.Tests.GamePlay.QuizTutorialTests).GetMethod("ChoutatouContent", Any).Invoke(null, new object[] { Get<QuizChoutatou2UI>(s.GetRootGameObjects()[0].GetComponent<QuizChoutatou2>(), "m_choutatouUI") });
 		}
 
 		static object Room(string property)
@@ -32,6 +33,7 @@ namespace Game.Tests.Multi
 			peer.Player.Characters.Add(new Dictionary<string, object> { ["chara_id"] = chara, ["level"] = 3L, ["hp"] = 500L, ["atk"] = 100L, ["def"] = 50L, ["tec"] = 100L, ["mnd"] = 10L, ["sp_skill_id"] = 1L,
 				["deck_pos"] = 1L, ["fragments"] = new List<object>(), ["skill"] = new List<object>(), ["weapon"] = new Dictionary<string, object>(), ["avatar"] = new List<object>() });
 			peer.Call("multi.Entry", new Dictionary<string, object> { ["chara_id"] = chara, ["fragments_id"] = 10101L });
+			Until(() => peer.Result("topic") != null, 10, false);
 			peer.EchoSyncs = true;
 			return peer;
 		}
@@ -56,9 +58,11 @@ namespace Game.Tests.Multi
 
 		/// <summary>Four players matched in the lobby (three of them clients on the websocket that follow each sync), the lobby hands over to stage play; the first room's battle loads
 		/// in sync (the monster's and the party's HP in the room's variables), Bob answers right and his hit shows, then this player answers right and the monster falls:
-		/// the room's variables, computed on the server from each turn's commands, hold the damage and both right answers, the battle ends in a win and the next room begins.</summary>
+		/// the room's variables, computed on the server from each turn's commands, hold the damage and both right answers, the battle ends in a win and the next room begins.
+		/// Through the next rooms to the boss room, whose unison quiz is a Choutatou quiz of the fragment's unison difficulty: Bob, Carl and Dan's picks reach it over the
+		/// websocket, this player picks the rest up to the norma, the quiz is judged right and fells the boss, this player is the MVP, and the result is sent and the dungeon ended.</summary>
 		[Fact]
-		public void FourPlayers_MatchThenBattle_BothAnswersHit_AndThePartyWins()
+		public void FourPlayers_MatchThenBattle_ThroughTheRooms_TheUnisonQuizFellsTheBoss_AndTheResultIsSent()
 		{
 			QmaTable.AvatarPartsTable.Load();
 			Deck();
@@ -82,7 +86,7 @@ namespace Game.Tests.Multi
 
 			Logs.Clear();
 			StopOnException = true;
-			Run(RootScene.CoStagePlay(false));
+			var played = Run(RootScene.CoStagePlay(false));
 			BattleStdMulti battle = null;
 			QuizOX quiz = null;
 			Until(() => (battle = Find<BattleStdMulti>()) != null && (quiz = Find<QuizOX>()) != null && Get<UnityEngine.UI.Button>(quiz, "btnMaru").enabled, 60);
@@ -102,6 +106,44 @@ namespace Game.Tests.Multi
 			Assert.Equal(0u, scene.enemyStatus.currentHp);
 			Assert.Equal(BattleBase.BattleResult.Clear, BattleBase.battleResult);
 			Until(() => scene.roomId == 2);
+
+			while (scene.roomId < 5)
+			{
+				Until(() => scene.roomId == 5 || (quiz = Find<QuizOX>()) != null && Get<UnityEngine.UI.Button>(quiz, "btnMaru").enabled, 60);
+				if (scene.roomId == 5) break;
+				if (Get<System.Xml.XmlNode>(quiz, "nodeQuiz").SelectSingleNode("answer").InnerText == "1") quiz.SetMaru(); else quiz.SetBatsu();
+				Until(() => Find<QuizOX>() == null || scene.roomId == 5, 60);
+			}
+			QuizChoutatou2 unison = null;
+			Until(() => (unison = Find<QuizChoutatou2>()) != null && Get<object>(unison, "step").ToString() == "CHOOSING", 60);
+			var node = Get<System.Xml.XmlNode>(unison, "nodeQuiz");
+			Assert.Equal(new[] { "18", "101" }, new[] { "type", "difficult" }.Select(k => node.SelectSingleNode(k).InnerText));
+			var right = Get<List<QuizChoutatou2Button>>(Get<QuizChoutatou2Scroll>(Get<QuizChoutatou2UI>(unison, "m_choutatouUI"), "m_scrollCurrent"), "m_buttonList").Where(b => b.GetIsCorrect()).ToList();
+			Assert.Equal(32, right.Count);
+			int pick = 0;
+			var picks = new[] { (bob, 3), (carl, 2), (dan, 1) };
+			foreach (var (peer, n) in picks)
+				for (int k = 0; k < n; k++)
+					peer.Publish(topic, "quizsel", new Dictionary<string, object> { ["id"] = scene.party.GetOriginIndexFromPlayerId(peer.Player.PlayerId.ToString()), ["index"] = right[pick++].GetButtonID(), ["time"] = 1L });
+			Until(() => unison.GetCorrectCount().Sum() == pick);
+			foreach (var b in right.Skip(pick).TakeWhile(b => Get<object>(unison, "step").ToString() == "CHOOSING"))
+			{
+				b.PushPlayer();
+				Frames(1);
+			}
+			Until(() => QuizBase.bIsQuizEnd);
+			Assert.Equal(QuizBase.JUDGE.CORRECT, QuizBase.jJudge);
+			int View(Peer p) => scene.party.ConvertIndexOriginToView(scene.party.GetOriginIndexFromPlayerId(p.Player.PlayerId.ToString()));
+			Assert.Equal(new[] { 3, 2, 1 }, picks.Select(x => unison.GetCorrectCount()[View(x.Item1)]));
+			Assert.Equal(32 - 12, unison.GetCorrectCount().Sum());
+
+			Until(played, 60);
+			Assert.Equal(0u, scene.enemyStatus.currentHp);
+			Assert.True(Get<bool>(scene, "m_IsMvp"));
+			Assert.Equal(new[] { "quiz.SendLog", "dungeon.Result", "dungeon.End" }, Sent.TakeLast(3));
+			Assert.Equal(201L, ((List<object>)((Dictionary<string, object>)((List<object>)Player.Extra["quiz_log"]).Last())["quiz_id"]).Last());
+			Assert.Equal(1L, Player.Dungeon.Values.Single());
+			Assert.Empty(Errors);
 		}
 	}
 }
