@@ -100,7 +100,7 @@ namespace Game.Tests.GamePlay
 		/// <summary>Choutatou's UI as its scene holds it: the page scroll (its view, the page and button templates, the swap parent), the count-down
 		/// (its controller counts 3, 2, 1) and answer count with their Animators, the common parts' stars (an easing star in each of the four effect slots) and balloons under
 		/// "MultiCommonParts" with its "Result" canvas; the UI on.</summary>
-		static void ChoutatouContent(QuizChoutatou2UI ui)
+		internal static void ChoutatouContent(QuizChoutatou2UI ui)
 		{
 			var pages = Get<QuizChoutatou2Scroll>(ui, "m_scrollCurrent");
 			var view = Lay<ScrollRect>(pages.transform, "View");

@@ -18,7 +18,7 @@ namespace Game.Tests.Multi
 			base.Loaded(s);
 			IngameChatTests.ChatContent(s, LoadSceneMode.Additive);
 			if (s.name == "MatchingLobby") Set(s.GetRootGameObjects()[0].GetComponent<MatchingLobby>(), "m_MatchingMessage", new GameObject("message").AddComponent<TextMeshProUGUI>());
-			if (s.name == "QuizChoutatou2") typeof(Game.Tests.GamePlay.QuizTutorialTests).GetMethod("ChoutatouContent", Any).Invoke(null, new object[] { Get<QuizChoutatou2UI>(s.GetRootGameObjects()[0].GetComponent<QuizChoutatou2>(), "m_choutatouUI") });
+			if (s.name == "QuizChoutatou2") GamePlay.QuizTutorialTests.ChoutatouContent(Get<QuizChoutatou2UI>(s.GetRootGameObjects()[0].GetComponent<QuizChoutatou2>(), "m_choutatouUI"));
 		}
 
 		static object Room(string property)
