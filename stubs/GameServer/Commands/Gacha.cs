@@ -1,4 +1,4 @@
-// Stand-in for the game server's gacha.* commands: the gacha catalog, draws paid from the player's gems, the draw history.
+// Stand-in for the game server's gacha.* commands: the gacha catalog, draws paid from the player's gems (the tutorial's free draw moves the tutorial step on to the name), the draw history.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -90,9 +90,10 @@ namespace GameServer
 				["gacha_id"] = g.Id, ["gacha_name"] = g.Name, ["draw_time"] = PlayerState.Date(now),
 				["result"] = new Dictionary<string, object> { ["reward_list"] = rewards },
 			});
+			if (g.Layout == LayoutTutorial && p.TutorialStep == (int)QmaEnums.TutorialStep.MypageToGacha) p.TutorialStep = (int)QmaEnums.TutorialStep.InputName;
 			return new Dictionary<string, object>
 			{
-				["reward_list"] = rewards, ["user_data"] = p.UserData(), ["fragments"] = new Dictionary<string, object> { ["add"] = added },
+				["reward_list"] = rewards, ["user_data"] = p.UserData(), ["fragments"] = new Dictionary<string, object> { ["add"] = added }, ["tutorial"] = p.Tutorial(),
 			};
 		}
 

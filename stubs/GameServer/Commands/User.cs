@@ -88,8 +88,10 @@ namespace GameServer
 			string s = CheckName(c, "name", 8);
 			if (s == null) return new Dictionary<string, object> { ["result"] = 0L, ["input_string"] = c.Str("name") };
 			p.Name = s;
+			if (p.TutorialStep == (int)QmaEnums.TutorialStep.InputName) p.TutorialStep = (int)QmaEnums.TutorialStep.StartBeginnerMission;
 			var r = UserData(p);
 			r["result"] = 1L;
+			r["tutorial"] = p.Tutorial();
 			return r;
 		}
 	}

@@ -75,9 +75,11 @@ namespace Game.Tests.Start
 		/// the attack that fells the enemy and the drop box; its result its line, and its clear (the server's step: first battle, then my page to the character) brings the first-clear fragment and weapon.
 		/// My page's steps: Leon's status, the equip screen where the picked fragment and weapon are equipped (the server moves the step on each) and the weapon's strength pages, then the world map's
 		/// board to the tutorial quest's departure. The second tutorial battle (quest 99999): its four-choice quiz answered right at once, the fragment skill and the attack, the enemy's count-down
-		/// and attack, up to the special skill's line (its cut-in prefab is not shipped, so the run stops there).</summary>
+		/// and attack, the special skill's cut-in and hit that fells the enemy, the victory line; its result (tapped through) moves the step on to the gacha. My page opens the gacha in its tutorial
+		/// layout, whose free draw (the server's tutorial summon) plays the product and the result and moves the step on to the name; my page's lines lead to the name input, and the name sent moves
+		/// the step on to the beginner missions, whose lines end the forced tutorial (the step sent: start of the missions) on my page opened anew.</summary>
 		[Fact]
-		public void NewUser_YesToTheTutorial_FirstTutorialBattle_MyPagesSteps_SecondTutorialBattleUpToTheSpecialSkill()
+		public void NewUser_YesToTheTutorial_FirstTutorialBattle_MyPagesSteps_SecondTutorialBattle_Gacha_Name_UpToTheBeginnerMissions()
 		{
 			Host.Start();
 			Until(() => Find<TitleScene>() != null, 60);
@@ -112,10 +114,40 @@ namespace Game.Tests.Start
 			var scene = Find<GamePlayScene>();
 			Assert.True(scene.enemyStatus.currentHp < hp);
 			Assert.True(scene.playerStatus.currentHp < scene.playerStatus.maxHp);
+
+			bool cutin = false;
+			uint? fallen = null;
+			Assert.Equal(new[] { "必殺技を使いましょう", "よくやったわ" }, Play(l =>
+			{
+				cutin |= GameObject.Find("Hissatuwaza(Clone)") != null;
+				if (fallen == null && l[^1] == "よくやったわ") fallen = Find<GamePlayScene>().enemyStatus.currentHp;
+				return Host.Scenes.Count(x => x == "unload GameResult") == 2;
+			}));
+			Assert.True(cutin);
+			Assert.Equal(0u, fallen);
+			Assert.Equal((int)QmaEnums.TutorialStep.MypageToGacha, player.TutorialStep);
+
+			Assert.Equal(new[] { "仲間がそろったわね", "次はあなたの名前を教えて" }, Play(_ => Find<NameInput>() != null));
+			Assert.Equal((100L, 11, (int)QmaEnums.TutorialStep.InputName), ((long)player.GachaHistory.Single()["gacha_id"], player.Fragments.Count, player.TutorialStep));
+			var name = Find<NameInput>();
+			EngineLoop.Run(2);
+			Get<InputField>(name, "inputField").text = "Alice";
+			EngineLoop.Run(1);
+			Click(Get<Button>(name, "decideButton"));
+			Press("Is \"Alice\" right?", "Yes");
+			Assert.Equal(new[] { "いい名前ね", "これからよろしくね", "初心者ミッションが始まるわ", "ミッションをこなして報酬をもらいましょう" },
+				Play(_ => ResponseCacheBase<TutorialCache>.Instance.Step == QmaEnums.TutorialStep.StartMission));
+			Assert.Equal(("Alice", (int)QmaEnums.TutorialStep.StartMission), (player.Name, player.TutorialStep));
+			Assert.True(ResponseCacheBase<TutorialCache>.Instance.EndForceTutorial);
+			EngineLoop.Run(30);
+			Assert.NotNull(Find<global::MyPage>());
+			Assert.Equal(new[] { "unload GameResult", "load MyPage", "load GachaSelect2", "load GachaProduct", "unload GachaProduct", "load GachaResult", "unload GachaResult", "unload GachaSelect2",
+				"load NameInput", "unload NameInput", "unload MyPage", "load MyPage" }, Host.Scenes.Skip(Host.Scenes.LastIndexOf("load GameResult") + 1));
+			Assert.Equal(new[] { "gacha.Exec", "user.SetUserName", "user.GetUserData", "tutorial.SetStep" }, Sent.SkipWhile(c => c != "gacha.Exec"));
 			Assert.Empty(Errors);
 		}
 
-		/// <summary>Plays as a user would until the condition on the lines shown holds: taps through the navigator's lines (a touch that begins, then ends) and the tutorial board, closes the navigator's dialog, answers each quiz right (the OX quiz's ○ or ×, the four-choice quiz's choice of the answer's text); returns the lines in their order.</summary>
+		/// <summary>Plays as a user would until the condition on the lines shown holds: taps through the navigator's lines (a touch that begins, then ends) and the tutorial board, closes the navigator's dialog, taps on through a result's pages to its OK and skips the gacha's product, answers each quiz right (the OX quiz's ○ or ×, the four-choice quiz's choice of the answer's text); returns the lines in their order.</summary>
 		static List<string> Play(System.Func<List<string>, bool> until, double seconds = 60)
 		{
 			var lines = new List<string>();
@@ -142,6 +174,10 @@ namespace Game.Tests.Start
 				}
 				var metis = Find<DialogMetis>();
 				if (metis != null) Click(Get<Button>(metis, "close"));
+				var result = Find<DungeonResult.GameResult>();
+				if (result != null && frame % 30 == 0) Click(Get<Button>(result, Get<GameObject>(result, "m_objButtonOk").activeInHierarchy ? "m_buttonOk" : "m_buttonTapNext"));
+				var product = Find<GachaProduct>();
+				if (product != null && frame % 30 == 0) Click(Get<Button>(product, "m_buttonSkip"));
 				var board = Find<TutorialBoard>();
 				if (board != null && frame % 3 == 1 && Get<Button>(board, "m_button").gameObject.activeInHierarchy) Click(Get<Button>(board, "m_button"));
 				var phase = frame++ % 3;
