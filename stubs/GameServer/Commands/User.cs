@@ -1,4 +1,4 @@
-// Stand-in for the game server's user.* commands.
+// Stand-in for the game server's user.* commands (the name set at the tutorial's name step moves the step on to the beginner missions).
 using System;
 using System.Collections.Generic;
 using System.Linq;
