@@ -11,7 +11,9 @@ namespace Game.Tests.MyPage
 	public class WorldMapTests : MyPageTest
 	{
 		/// <summary>What the WorldMap scene holds: the quest select's parent, and the map under the scroll's world root with the icon of the first world's dungeon (its sprite named as the dungeon's icon).</summary>
-		public WorldMapTests() => SceneContent("WorldMap", root =>
+		public WorldMapTests() => SceneContent("WorldMap", WorldMapLayout);
+
+		internal static void WorldMapLayout(GameObject root)
 		{
 			var main = root.GetComponent<WorldMapMain>();
 			Get<Transform>(main, "m_parentQuestSelect").gameObject.SetActive(true);
@@ -30,7 +32,7 @@ namespace Game.Tests.MyPage
 				Get<Button>(normal, "m_buttonSelect").gameObject.AddComponent<Animator>();
 				return normal;
 			}).ToArray());
-		});
+		}
 
 		static string State(WorldMapMain map) => Get<FSM.StateMachine>(map, "m_fsm").GetState().name;
 

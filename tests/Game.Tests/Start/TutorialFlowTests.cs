@@ -22,41 +22,13 @@ namespace Game.Tests.Start
 				Characters.CharactersTest.StatusTableLayout(Get<StatusTable>(Get<object>(root.GetComponent<global::MyPage>(), "m_charaStatusSet"), "m_statusTable"));
 			});
 			SceneContent("CharaEquip", root => Characters.CharactersTest.EquipLayout(root.GetComponent<CharaEquip>()));
-			SceneContent("WorldMap", root =>
-			{
-				var main = root.GetComponent<WorldMapScene.WorldMapMain>();
-				Get<Transform>(main, "m_parentQuestSelect").gameObject.SetActive(true);
-				var scroll = Get<WorldMapScene.WorldMapScroll>(main, "m_worldMapScroll");
-				scroll.gameObject.SetActive(true);
-				var world = Get<Transform>(scroll, "m_transformWorldRoot");
-				world.gameObject.SetActive(true);
-				var map = new GameObject("WorldMap");
-				map.transform.SetParent(world, false);
-				Set(map.AddComponent<WorldMapScene.WorldMap>(), "m_normalDungeonIcons", new[] { "dungeon_001", "dungeon_10010" }.Select(name =>
-				{
-					var icon = new GameObject(name);
-					icon.transform.SetParent(map.transform, false);
-					var normal = icon.AddComponent<WorldMapScene.DungeonIconNormal>();
-					Get<Image>(normal, "m_imageDungeonIcon").sprite = new Sprite { name = name };
-					Get<Button>(normal, "m_buttonSelect").gameObject.AddComponent<Animator>();
-					return normal;
-				}).ToArray());
-			});
+			SceneContent("WorldMap", MyPage.WorldMapTests.WorldMapLayout);
 		}
 
 		/// <summary>What the title's and the first download's scene files hold: texts behind their TMP_Text fields, the download's Next button; the battle's scenes as GamePlayTest lays them out, the others as the test fills them.</summary>
 		protected override void Loaded(Scene s)
 		{
-			if (s.name == "Title" || s.name == "Confirmation" || s.name == "AssetDownloadFirst")
-				foreach (var c in s.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<MonoBehaviour>(true)).ToList())
-					for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-						foreach (var f in t.GetFields(Any | System.Reflection.BindingFlags.DeclaredOnly))
-							if (f.FieldType == typeof(TMP_Text) && f.GetValue(c) == null)
-							{
-								var go = new GameObject(f.Name);
-								go.transform.SetParent(c.transform, false);
-								f.SetValue(c, go.AddComponent<TextMeshProUGUI>());
-							}
+			if (s.name == "Title" || s.name == "Confirmation" || s.name == "AssetDownloadFirst") Title.TitleTest.Texts(s);
 			if (s.name == "AssetDownloadFirst") Get<GameObject>(s.GetRootGameObjects()[0].GetComponent<SceneFlowBase>(), "m_ObjNext").AddComponent<Button>();
 			if (s.name.StartsWith("Quiz") || new[] { "GamePlay", "GamePlayStage", "BattleStd", "GameResult" }.Contains(s.name)) base.Loaded(s);
 			else if (Fill.TryGetValue(s.name, out var fill)) fill(s.GetRootGameObjects()[0]);

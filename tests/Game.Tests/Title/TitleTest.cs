@@ -35,6 +35,12 @@ namespace Game.Tests.Title
 		/// <summary>What a scene file holds besides the placeholders: texts behind TMP_Text fields, buttons on the button objects.</summary>
 		protected override void Loaded(Scene s)
 		{
+			Texts(s);
+			if (s.name == "AssetDownloadFirst" || s.name == "AssetDownloadNext") Get<GameObject>(s.GetRootGameObjects()[0].GetComponent<SceneFlowBase>(), "m_ObjNext").AddComponent<Button>();
+		}
+
+		internal static void Texts(Scene s)
+		{
 			foreach (var c in s.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<MonoBehaviour>(true)).ToList())
 				for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
 					foreach (var f in t.GetFields(Any | System.Reflection.BindingFlags.DeclaredOnly))
@@ -44,7 +50,6 @@ namespace Game.Tests.Title
 							go.transform.SetParent(c.transform, false);
 							f.SetValue(c, go.AddComponent<TextMeshProUGUI>());
 						}
-			if (s.name == "AssetDownloadFirst" || s.name == "AssetDownloadNext") Get<GameObject>(s.GetRootGameObjects()[0].GetComponent<SceneFlowBase>(), "m_ObjNext").AddComponent<Button>();
 		}
 
 		/// <summary>Waits for a download scene's Next button to show, then presses it.</summary>
