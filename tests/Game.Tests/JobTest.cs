@@ -138,6 +138,17 @@ namespace Game.Tests
 			Frames(1);
 		}
 
+		/// <summary>Types the name into the open name input, confirms it and answers Yes to its check.</summary>
+		protected static void EnterName(string text)
+		{
+			var name = Find<NameInput>();
+			EngineLoop.Run(2);
+			Get<InputField>(name, "inputField").text = text;
+			EngineLoop.Run(1);
+			Click(Get<Button>(name, "decideButton"));
+			Press("Is \"" + text + "\" right?", "Yes");
+		}
+
 		protected static RequestParameter Send(Action<RequestDelegate> request)
 		{
 			RequestParameter answer = null;

@@ -50,12 +50,7 @@ namespace Game.Tests.Shops
 		{
 			var profile = OpenProfile();
 			Click(Get<Button>(profile, "nameChangeButton"));
-			var name = Find<NameInput>();
-			EngineLoop.Run(2);
-			Get<InputField>(name, "inputField").text = "Alice";
-			EngineLoop.Run(1);
-			Click(Get<Button>(name, "decideButton"));
-			Press("Is \"Alice\" right?", "Yes");
+			EnterName("Alice");
 			Request("user.SetUserName");
 			Until(() => UnityPlayer.Host.Scenes.Contains("unload NameInput"));
 			EngineLoop.Run(2);

@@ -101,12 +101,7 @@ namespace Game.Tests.Start
 
 			Assert.Equal(new[] { "仲間がそろったわね", "次はあなたの名前を教えて" }, Play(_ => Find<NameInput>() != null));
 			Assert.Equal((100L, 11, (int)QmaEnums.TutorialStep.InputName), ((long)player.GachaHistory.Single()["gacha_id"], player.Fragments.Count, player.TutorialStep));
-			var name = Find<NameInput>();
-			EngineLoop.Run(2);
-			Get<InputField>(name, "inputField").text = "Alice";
-			EngineLoop.Run(1);
-			Click(Get<Button>(name, "decideButton"));
-			Press("Is \"Alice\" right?", "Yes");
+			EnterName("Alice");
 			Assert.Equal(new[] { "いい名前ね", "これからよろしくね", "初心者ミッションが始まるわ", "ミッションをこなして報酬をもらいましょう" },
 				Play(_ => ResponseCacheBase<TutorialCache>.Instance.Step == QmaEnums.TutorialStep.StartMission));
 			Assert.Equal(("Alice", (int)QmaEnums.TutorialStep.StartMission), (player.Name, player.TutorialStep));
