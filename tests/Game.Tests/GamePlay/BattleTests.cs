@@ -93,13 +93,18 @@ namespace Game.Tests.GamePlay
 			Until(() => UnityPlayer.Host.Requests.Contains(("dungeon.End", "200")));
 		}
 
-		/// <summary>Quest 1 with a party of attack 6 (a hit takes the Slime 1 HP): right answers fill the first member's gauge (10 SP as the attacker, 5 otherwise, against 100); its skill button, pressed during the next quiz,
-/// plays the special skill's cut-in (the member's name and the skill's, the cut-in of its gender, the member's avatar in its cut-in pose inside it) and, once it ends and the avatar is back in place, its Flash Strike takes the Slime its attack; the quizzes go on.</summary>
+		/// <summary>Taiga, a character past the starting four, received from the present box and put first in the party as the party screen sets it; quest 1 with a party of attack 6 (a hit takes the Slime 1 HP)
+/// and no defence: a wrong answer takes the party the Slime's counter; right answers fill her gauge (10 SP as the attacker, 5 otherwise, against 100); its skill button, pressed during the next quiz,
+/// plays the special skill's cut-in (her name and the skill's, the cut-in of her gender, her avatar in its cut-in pose inside it) and, once it ends and the avatar is back in place, her Healing Light gives the party back her mind × 500‰; the quizzes go on.</summary>
 		[Fact]
-		public void FullGauge_SpecialSkill_PlaysItsCutin_AndHitsTheMonster()
+		public void FullGauge_SpecialSkill_OfACharacterPastTheStartingFour_PlaysItsCutin_AndTakesEffect()
 		{
-			foreach (var ch in Player.Characters) ch["atk"] = 6L;
+			var present = Player.SendPresent(Server.State, 9, (long)QmaEnums.CharaId.Taiga, 1, "Taiga");
+			Send(f => GameRequest.Present.ReceivePresent(new List<int> { (int)(long)present["present_id"] }, GameRequest.Present.SortCategory.All, GameRequest.Present.SortType.Obtain_Ascend, 1, f, null, null));
+			Send(f => GameRequest.Character.SetDeck(QmaEnums.CharaId.Taiga, 1, f, null, null));
+			foreach (var ch in Player.Characters) { ch["atk"] = 6L; ch["def"] = 0L; }
 			Depart();
+			Answer(false);
 			Asked();
 			var scene = Find<GamePlayScene>();
 			var gauge = scene.skillGauge;
@@ -112,7 +117,7 @@ namespace Game.Tests.GamePlay
 				if (answers == 0) Assert.Equal(new[] { 10, 5, 5, 5 }, Enumerable.Range(0, 4).Select(gauge.GetSkillGaugeValue));
 			}
 			Assert.Equal((16, 100), (answers, gauge.GetSkillGaugeMax(0)));
-			uint hp = scene.enemyStatus.currentHp;
+			uint hp = scene.playerStatus.currentHp;
 			var unit = Find<GamePlayStage>().GetBattlePlayerFromOriginIndex(0);
 			var home = unit.transform.parent;
 			var button = Get<Button>(gauge.skillGaugeButtons[0], "m_BtnSkill");
@@ -122,13 +127,13 @@ namespace Game.Tests.GamePlay
 			Until(() => (cutin = GameObject.Find("Hissatuwaza(Clone)")) != null);
 			var status = scene.party.GetStatusFromOrigin(0);
 			Assert.Equal(status.name, cutin.transform.Find("player/PlayerName/NamePlate").GetComponent<Text>().text);
-			Assert.Equal("Flash Strike", cutin.transform.Find("player/Text/MagicName").GetComponent<Text>().text);
-			Assert.Equal("Hissatuwaza_" + CharaData.Get(status.idChara).GenderIdName + "(Clone)", cutin.transform.Find("player/cutIn").GetChild(0).name);
+			Assert.Equal(("Taiga", "Healing Light"), (status.name, cutin.transform.Find("player/Text/MagicName").GetComponent<Text>().text));
+			Assert.Equal("Hissatuwaza_b05(Clone)", cutin.transform.Find("player/cutIn").GetChild(0).name);
 			Until(() => unit.transform.parent == cutin.transform.Find("player/model/root") && unit.GetMainAnimator().GetCurrentAnimatorStateInfo(0).IsName("cutin"));
-			Assert.Equal(hp, scene.enemyStatus.currentHp);
-			Until(() => scene.enemyStatus.currentHp < hp);
+			Assert.Equal(hp, scene.playerStatus.currentHp);
+			Until(() => scene.playerStatus.currentHp > hp);
 			Assert.Equal(home, unit.transform.parent);
-			Assert.Equal(hp - status.atk, scene.enemyStatus.currentHp);
+			Assert.Equal(hp + status.mnd / 2, scene.playerStatus.currentHp);
 			Assert.False(cutin);
 			Assert.Equal(0, gauge.GetSkillGaugeValue(0));
 			Asked();
