@@ -47,6 +47,7 @@ namespace UnityPlayer
 			[(typeof(IngameChat), "prefabSerif")] = "Assets/Prefabs/IngameChatSerif.prefab",
 			[(typeof(Wanted_Content), "pf_Node_tokubetukadai_")] = "Assets/Prefabs/Node_tokubetukadai.prefab",
 			[(typeof(SpecialDungeon.SpecialQuestList), "m_objQuestButton")] = "Assets/Prefabs/SpecialDungeonButton.prefab",
+			[(typeof(SpecialDungeon.SpecialDungeonTop), "m_copySpecialDungeonButton")] = "Assets/Prefabs/SpecialDungeonButton.prefab",
 			[(typeof(LoginBonusListType), "m_listItemObject")] = "Assets/Prefabs/LoginBonusListPrefub.prefab",
 			[(typeof(NewStudent), "prefab")] = "Assets/Prefabs/NewStudent.prefab",
 			[(typeof(GamePlayStage), "m_objBalloon")] = "Assets/Prefabs/Balloon.prefab",
