@@ -42,7 +42,7 @@ namespace GameServer
 			return rows.FirstOrDefault();
 		}
 
-		static Dictionary<string, object> Monster(Call c, Random rnd, long group)
+		internal static Dictionary<string, object> Monster(Call c, Random rnd, long group)
 		{
 			var m = Lot(rnd, Rows(c, "ms_dungeon_monster_prob").Where(r => N(r, "group_id") == group).ToList(), r => N(r, "prob"));
 			var row = Rows(c, "ms_dungeon_monster").FirstOrDefault(r => N(r, "monster_id") == N(m, "monster_id"))
@@ -224,8 +224,9 @@ namespace GameServer
 			var play = Play(c);
 			if (!play.TryGetValue("data", out var dataObj)) throw new CommandError("400", "DGN-040", "dungeon not created");
 			long quest = (long)play["quest_id"], difficulty = (long)play["difficulty"], roomNum = Math.Max(0, c.Long("room_num"));
-			var floor = Floor(c, quest, difficulty);
-			var rooms = ((Dictionary<string, object>)((Dictionary<string, object>)dataObj)["room_info"])["room"] as List<object>;
+			var floor = quest == 0 ? null : Floor(c, quest, difficulty);
+			var info = (Dictionary<string, object>)((Dictionary<string, object>)dataObj)["room_info"];
+			var rooms = info["room"] as List<object>;
 			if (roomNum > rooms.Count) throw new CommandError("400", "DGN-041", "room_num over " + rooms.Count);
 			var roomRows = Rows(c, "ms_dungeon_room").Where(r => N(r, "quest_id") == quest && N(r, "difficulty") == difficulty).OrderBy(r => N(r, "room_id")).Take((int)roomNum).ToList();
 			var rewardList = new List<object>();
@@ -239,7 +240,7 @@ namespace GameServer
 				}
 			}
 			long charaExp = roomRows.Sum(r => N(r, "chara_exp")), fragExp = roomRows.Sum(r => N(r, "fragments_exp")), magica = 0;
-			var result = new Dictionary<string, object> { ["dungeon_play_type"] = N(floor, "week_day") == 7 ? 1L : 2L };
+			var result = new Dictionary<string, object> { ["dungeon_play_type"] = ((Dictionary<string, object>)info["quest_property"])["play_type"] };
 			string clearKey = quest + "/" + difficulty;
 			if (clear)
 			{
@@ -248,7 +249,7 @@ namespace GameServer
 				p.Magica += magica;
 				rewardList.AddRange(Rewards(c, N(floor, "clear_reward_id"), 3));
 				result["first_reward_list"] = p.Dungeon.ContainsKey(clearKey) ? new List<object>() : Rewards(c, N(floor, "first_clear_reward_id"), 4);
-				p.Dungeon[clearKey] = 1L;
+				if (floor != null) p.Dungeon[clearKey] = 1L;
 				TutorialStep(p, quest, true);
 			}
 			foreach (var ch in p.Characters.Where(x => N(x, "deck_pos") > 0))

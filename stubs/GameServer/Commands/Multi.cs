@@ -153,18 +153,28 @@ namespace GameServer
 			if (r.Status < 3) throw new CommandError("400", "MLT-005", "game not started");
 			if (r.Dungeon == null)
 			{
-				var floor = MasterRows.Rows(c, "ms_dungeon_floor").First();
 				var host = c.Player;
-				host.Play = new Dictionary<string, object> { ["quest_id"] = N(floor, "quest_id"), ["difficulty"] = N(floor, "difficulty"), ["key"] = ServerState.NewKey(), ["seed"] = (long)new Random().Next(1, int.MaxValue) };
-				r.Dungeon = (Dictionary<string, object>)Commands.Find("dungeon.Create")(c);
-				var prop = (Dictionary<string, object>)((Dictionary<string, object>)r.Dungeon["room_info"])["quest_property"];
-				prop["play_type"] = (long)QmaEnums.DungeonPlayType.Multi;
+				long seed = new Random().Next(1, int.MaxValue);
+				var rnd = new Random((int)seed);
 				var frags = MasterRows.Rows(c, "ms_fragments");
-				long rarity = N(frags.FirstOrDefault(f => N(f, "fragments_id") == r.FragmentsId), "rarity");
+				Dictionary<string, object> Frag(long id) => frags.FirstOrDefault(f => N(f, "fragments_id") == id);
+				long rarity = N(Frag(r.FragmentsId), "rarity");
 				var picks = new[] { r.FragmentsId }.Concat(frags.Where(f => N(f, "rarity") == rarity && N(f, "fragments_id") != r.FragmentsId).Select(f => N(f, "fragments_id"))).ToList();
-				prop["multi_fragments"] = Enumerable.Range(0, 4).Select(i => (object)new Dictionary<string, object> { ["fragments_id"] = picks[i % picks.Count], ["level"] = 1L }).ToList();
-				var rooms = (List<object>)((Dictionary<string, object>)r.Dungeon["room_info"])["room"];
-				while (rooms.Count < 5) rooms.Insert(0, rooms[0]);
+				var multi = Enumerable.Range(0, 4).Select(i => new Dictionary<string, object> { ["fragments_id"] = picks[i % picks.Count], ["level"] = 1L }).ToList();
+				var groups = multi.Select(f => N(MasterRows.Rows(c, "ms_multi_room").FirstOrDefault(x => N(x, "rarity") == rarity && N(x, "level") == N(f, "level") && N(x, "emblem") == N(Frag(N(f, "fragments_id")), "emblem")), "monster_group_id")).ToList();
+				groups.Add(groups[0]);
+				r.Dungeon = new Dictionary<string, object>
+				{
+					["room_info"] = new Dictionary<string, object>
+					{
+						["quest_property"] = new Dictionary<string, object>
+						{
+							["play_type"] = (long)QmaEnums.DungeonPlayType.Multi, ["dungeon_id"] = 0L, ["quest_id"] = 0L, ["difficulty"] = 0L, ["rand_seed"] = seed, ["multi_fragments"] = multi.ToList<object>(),
+						},
+						["room"] = groups.Select(g => (object)new Dictionary<string, object> { ["battle"] = new Dictionary<string, object> { ["monster"] = DungeonPlayCommands.Monster(c, rnd, g), ["reward"] = new List<object>() } }).ToList(),
+					},
+				};
+				host.Play = new Dictionary<string, object> { ["quest_id"] = 0L, ["difficulty"] = 0L, ["key"] = ServerState.NewKey(), ["seed"] = seed, ["data"] = r.Dungeon };
 				r.Key = (string)host.Play["key"];
 				foreach (var m in r.Members) if (m.Player != host) m.Player.Play = host.Play;
 				r.Deck = new Dictionary<string, object> { ["deck_info"] = r.Members.Select(m => (object)Member(c, m.Player, m.CharaId)).ToList() };

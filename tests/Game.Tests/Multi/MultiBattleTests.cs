@@ -17,6 +17,7 @@ namespace Game.Tests.Multi
 		{
 			base.Loaded(s);
 			IngameChatTests.ChatContent(s, LoadSceneMode.Additive);
+			if (s.name == "GamePlay") Set(s.GetRootGameObjects()[0].GetComponent<BattleUnitComManager>(), "_personalityProb", new[] { 0, 0, 1 });
 			if (s.name == "MatchingLobby") Set(s.GetRootGameObjects()[0].GetComponent<MatchingLobby>(), "m_MatchingMessage", new GameObject("message").AddComponent<TextMeshProUGUI>());
 			if (s.name == "QuizChoutatou2") GamePlay.QuizTutorialTests.ChoutatouContent(Get<QuizChoutatou2UI>(s.GetRootGameObjects()[0].GetComponent<QuizChoutatou2>(), "m_choutatouUI"));
 		}
@@ -56,11 +57,13 @@ namespace Game.Tests.Multi
 			lock (server.State) return new Dictionary<string, object>(server.Wamp.Room(topic).Variables);
 		}
 
-		/// <summary>Four players matched in the lobby (three of them clients on the websocket that follow each sync), the lobby hands over to stage play; the first room's battle loads
-		/// in sync (the monster's and the party's HP in the room's variables), Bob answers right and his hit shows, then this player answers right and the monster falls:
-		/// the room's variables, computed on the server from each turn's commands, hold the damage and both right answers, the battle ends in a win and the next room begins.
-		/// Through the next rooms to the boss room, whose unison quiz is a Choutatou quiz of the fragment's unison difficulty: Bob, Carl and Dan's picks reach it over the
-		/// websocket, this player picks the rest up to the norma, the quiz is judged right and fells the boss, this player is the MVP, and the result is sent and the dungeon ended.</summary>
+		/// <summary>Three players matched in the lobby (two of them clients on the websocket that follow each sync), the fourth place filled with a computer member, the lobby hands
+		/// over to stage play; the first room's battle loads in sync (the monster's and the party's HP in the room's variables), Bob answers right and his hit shows, then this player
+		/// answers right and the monster falls: the room's variables, computed on the server from each turn's commands, hold the damage and both right answers, the battle ends in a win
+		/// and the next room begins. Through the next rooms to the boss room, whose unison quiz is a Choutatou quiz of the fragment's unison difficulty: Bob's and Carl's picks reach it
+		/// over the websocket, this player picks the rest up to the norma, the quiz is judged right and fells the boss, this player is the MVP; after the clear the computer member's
+		/// line shows over it (the server's answer to the quiz log waits for it, as the clear effect's animation would), the result is sent and the dungeon ended, the server records
+		/// no quest clear, and my page is set to open the Dictionary at the fragment's rarity.</summary>
 		[Fact]
 		public void FourPlayers_MatchThenBattle_ThroughTheRooms_TheUnisonQuizFellsTheBoss_AndTheResultIsSent()
 		{
@@ -80,7 +83,7 @@ namespace Game.Tests.Multi
 			Until(() => Room("hostId") as string == Player.PlayerId.ToString(), 30, false);
 			using var bob = Member(Server, "Bob", 1);
 			using var carl = Member(Server, "Carl", 2);
-			using var dan = Member(Server, "Dan", 3);
+			Server.State.ComFillSeconds = 0;
 			Until(() => global::MyPage.nextScene == global::MyPage.NextScene.StagePlay, 60, false);
 			var topic = (string)bob.Result("topic")["topic"];
 
@@ -92,12 +95,11 @@ namespace Game.Tests.Multi
 			Until(() => (battle = Find<BattleStdMulti>()) != null && (quiz = Find<QuizOX>()) != null && Get<UnityEngine.UI.Button>(quiz, "btnMaru").enabled, 60);
 			var scene = Find<GamePlayScene>();
 			var vars = Vars(Server, topic);
-			Assert.Equal(new object[] { 100L, 100L, 1800L }, new[] { "roomev.enemy_hp_max", "roomev.enemy_hp", "gmply.party_hp" }.Select(k => vars[k]));
+			Assert.Equal(new object[] { 100L, 1800L }, new[] { "roomev.enemy_hp_max", "gmply.party_hp" }.Select(k => vars[k]));
 			Assert.Equal(1800u, scene.playerStatus.maxHp);
 
 			AnswerRight(bob, topic, battle);
-			Until(() => Equals((vars = Vars(Server, topic))["roomev.seq"], 1L));
-			Until(() => scene.enemyStatus.currentHp == 100 - Convert.ToInt64(vars["roomev.give_dmg"]) && scene.enemyStatus.currentHp > 0);
+			Until(() => Convert.ToInt64((vars = Vars(Server, topic))["gmply.member_correct_cnt2"]) == 1 && scene.enemyStatus.currentHp == Convert.ToInt64(vars["roomev.enemy_hp"]) && scene.enemyStatus.currentHp > 0);
 			Until(() => (quiz = Find<QuizOX>()) != null && Get<UnityEngine.UI.Button>(quiz, "btnMaru").enabled);
 			if (Get<System.Xml.XmlNode>(quiz, "nodeQuiz").SelectSingleNode("answer").InnerText == "1") quiz.SetMaru(); else quiz.SetBatsu();
 			Until(() => battle == null, 60);
@@ -121,11 +123,12 @@ namespace Game.Tests.Multi
 			var right = Get<List<QuizChoutatou2Button>>(Get<QuizChoutatou2Scroll>(Get<QuizChoutatou2UI>(unison, "m_choutatouUI"), "m_scrollCurrent"), "m_buttonList").Where(b => b.GetIsCorrect()).ToList();
 			Assert.Equal(32, right.Count);
 			int pick = 0;
-			var picks = new[] { (bob, 3), (carl, 2), (dan, 1) };
+			var picks = new[] { (bob, 3), (carl, 2) };
+			int View(Peer p) => scene.party.ConvertIndexOriginToView(scene.party.GetOriginIndexFromPlayerId(p.Player.PlayerId.ToString()));
 			foreach (var (peer, n) in picks)
 				for (int k = 0; k < n; k++)
 					peer.Publish(topic, "quizsel", new Dictionary<string, object> { ["id"] = scene.party.GetOriginIndexFromPlayerId(peer.Player.PlayerId.ToString()), ["index"] = right[pick++].GetButtonID(), ["time"] = 1L });
-			Until(() => unison.GetCorrectCount().Sum() == pick);
+			Until(() => picks.All(x => unison.GetCorrectCount()[View(x.Item1)] == x.Item2));
 			foreach (var b in right.Skip(pick).TakeWhile(b => Get<object>(unison, "step").ToString() == "CHOOSING"))
 			{
 				b.PushPlayer();
@@ -133,16 +136,21 @@ namespace Game.Tests.Multi
 			}
 			Until(() => QuizBase.bIsQuizEnd);
 			Assert.Equal(QuizBase.JUDGE.CORRECT, QuizBase.jJudge);
-			int View(Peer p) => scene.party.ConvertIndexOriginToView(scene.party.GetOriginIndexFromPlayerId(p.Player.PlayerId.ToString()));
-			Assert.Equal(new[] { 3, 2, 1 }, picks.Select(x => unison.GetCorrectCount()[View(x.Item1)]));
 			Assert.Equal(32 - 12, unison.GetCorrectCount().Sum());
 
-			Until(played, 60);
+			var said = new System.Threading.ManualResetEventSlim();
+			Server.Log += l => { if (l.StartsWith("api quiz.SendLog")) said.Wait(TimeSpan.FromSeconds(10)); };
+			int com = scene.party.ConvertIndexOriginToView(3);
+			GameObject Balloon() => Find<IngameChat>() is IngameChat chat ? Get<GameObject[]>(chat, "prevChatBallon")[com] : null;
+			Until(() => { if (Balloon() != null && Balloon().GetComponentInChildren<UnityEngine.UI.Text>().text == "やったね！") said.Set(); return played(); }, 60);
+			Assert.True(said.IsSet);
 			Assert.Equal(0u, scene.enemyStatus.currentHp);
 			Assert.True(Get<bool>(scene, "m_IsMvp"));
 			Assert.Equal(new[] { "quiz.SendLog", "dungeon.Result", "dungeon.End" }, Sent.TakeLast(3));
 			Assert.Equal(201L, ((List<object>)((Dictionary<string, object>)((List<object>)Player.Extra["quiz_log"]).Last())["quiz_id"]).Last());
-			Assert.Equal(1L, Player.Dungeon.Values.Single());
+			Assert.Empty(Player.Dungeon);
+			Assert.Equal("Dictionary", global::MyPage.sceneArgs.bootSubSceneName);
+			Assert.Equal(QmaEnums.Rarity.Normal, ((System.Collections.Hashtable)global::MyPage.sceneArgs.subSceneArg)["rarity"]);
 			Assert.Empty(Errors);
 		}
 	}
