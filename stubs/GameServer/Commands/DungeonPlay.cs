@@ -250,6 +250,7 @@ namespace GameServer
 				result["first_reward_list"] = p.Dungeon.ContainsKey(clearKey) ? new List<object>() : Rewards(c, N(floor, "first_clear_reward_id"), 4);
 				p.Dungeon[clearKey] = 1L;
 				TutorialStep(p, quest, true);
+				foreach (var kv in DungeonListCommands.Lists(c, p)) result[kv.Key] = kv.Value;
 			}
 			foreach (var ch in p.Characters.Where(x => N(x, "deck_pos") > 0))
 			{

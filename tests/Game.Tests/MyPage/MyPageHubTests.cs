@@ -68,6 +68,17 @@ namespace Game.Tests.MyPage
 			Until(() => State(page) == "Main");
 		}
 
+		/// <summary>A launch's first visit through its start-up events (the beginner missions' page, Metis's notice, the login bonus, the account link reminder, the pickup news) to Main.</summary>
+		internal static global::MyPage FirstVisit()
+		{
+			var page = Visit();
+			CloseWebview("Beginner missions");
+			CloseMetis();
+			CloseLoginBonus(LoginBonus());
+			StartUpEvents(page);
+			return page;
+		}
+
 		static QmaBadge Badge(global::MyPage page, string button) => Get<Dictionary<Button, QmaBadge>>(page, "m_dictBadge")[Get<Button>(page, button)];
 		static int[] Badges(QmaBadge b) => Get<System.Collections.IList>(b, "badgeList").Cast<object>().Select(r => Get<int>(r, "Value")).ToArray();
 
@@ -106,11 +117,7 @@ namespace Game.Tests.MyPage
 		public void WorldMapButton_OpensTheMapStackedOnMyPage()
 		{
 			SignIn();
-			var page = Visit();
-			CloseWebview("Beginner missions");
-			CloseMetis();
-			CloseLoginBonus(LoginBonus());
-			StartUpEvents(page);
+			var page = FirstVisit();
 			Click(Get<Button>(page, "m_buttonWorldMap"));
 			var map = Find<WorldMapScene.WorldMapMain>();
 			Until(() => State(page) == "SubScene");
@@ -123,11 +130,7 @@ namespace Game.Tests.MyPage
 		{
 			SignIn();
 			Player.Mails.AddRange(new[] { new Dictionary<string, object> { ["read"] = 0L, ["circle"] = 0L }, new Dictionary<string, object> { ["read"] = 0L, ["circle"] = 1L } });
-			var page = Visit();
-			CloseWebview("Beginner missions");
-			CloseMetis();
-			CloseLoginBonus(LoginBonus());
-			StartUpEvents(page);
+			var page = FirstVisit();
 			Until(() => Badges(Badge(page, "m_buttonMailBox")).Length == 1);
 			Frames(5);
 			Assert.Equal(new[] { 0 }, Badges(Badge(page, "m_buttonMailBox")));

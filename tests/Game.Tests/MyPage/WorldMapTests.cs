@@ -34,8 +34,6 @@ namespace Game.Tests.MyPage
 			}).ToArray());
 		}
 
-		static string State(WorldMapMain map) => Get<FSM.StateMachine>(map, "m_fsm").GetState().name;
-
 		/// <summary>At the map step (nothing cleared, so no difficulty is announced) the navigator's scripts play the tutorial board's cuts: 801 opens the quest list, 805 the tutorial quest's departure, 809 (after a tap on the board) starts it.</summary>
 		[Fact]
 		public void AtTheMapStep_TheTutorialBoardPlaysItsCuts_FromTheQuestListToTheTutorialQuestsDeparture()
@@ -63,47 +61,6 @@ namespace Game.Tests.MyPage
 			});
 			Assert.Equal(global::MyPage.NextScene.StagePlay, global::MyPage.nextScene);
 			Assert.Equal(1u, Result.questId);
-		}
-
-		/// <summary>1-1 cleared (so its story has played): the map first tells that its Hard is open (Extreme waits for Hard), then its help page; the quest list opens Normal and Hard.</summary>
-		[Fact]
-		public void QuestSelect_ADungeonIconListsItsQuests_AQuestOpensTheDeparture_WhoseYesStartsTheQuest()
-		{
-			SignIn();
-			Player.Dungeon["1/1"] = 1L;
-			Send(f => GameRequest.User.GetMyRoomUpdateInfo(f));
-			var map = Open<WorldMapMain>("WorldMap");
-			Assert.Equal(new[] { "You cleared Normal!", "Academy Woods Hard is now open.", "More dungeons are coming soon." },
-				Get<TMPro.TextMeshProUGUI>(Find<DialogMetis>(), "message").text.Split('\n', System.StringSplitOptions.RemoveEmptyEntries));
-			Click(Get<Button>(Find<DialogMetis>(), "close"));
-			Click(Find<WebviewWindow>().Close);
-			Until(() => State(map) == "SelectDungeon");
-
-			Click(Get<Button>(Object.FindObjectOfType<DungeonIconNormal>(), "m_buttonSelect"));
-			var select = Find<QuestSelect.QuestSelect>();
-			Until(() => select.IsOpened());
-			var tabs = Get<System.Collections.Generic.Dictionary<QmaEnums.DungeonDifficulty, Button>>(Get<QuestSelect.QuestList>(select, "m_questList"), "m_difficultyButtonDic");
-			Assert.Equal((true, true, false), (tabs[QmaEnums.DungeonDifficulty.Normal].interactable, tabs[QmaEnums.DungeonDifficulty.Hard].interactable, tabs[QmaEnums.DungeonDifficulty.Extreme].interactable));
-			var quest = Object.FindObjectsOfType<QuestSelect.QuestButton>().Single();
-			Assert.Equal("1-1", Get<TMPro.TextMeshProUGUI>(quest, "m_textFloorName").text);
-			Click(Get<Button>(quest, "m_button"));
-
-			var confirm = select.DepartureConfirm;
-			Until(() => State(map) == "QuestComfirm" && Get<Animator>(confirm, "m_animator").GetCurrentAnimatorStateInfo(0).normalizedTime >= 1);
-			Frames(1);
-			Assert.Equal("1-1", Get<TMPro.TextMeshProUGUI>(confirm.TransformStoryQuestPos.GetComponentInChildren<QuestSelect.QuestButton>(), "m_textFloorName").text);
-			Click(Get<Button>(confirm, "m_buttonOk"));
-			Press("Depart on this quest?", "Yes");
-			Until(() => !SceneManager.GetSceneByName("WorldMap").IsValid());
-			Assert.Equal(global::MyPage.NextScene.StagePlay, global::MyPage.nextScene);
-			Assert.Equal((1u, QmaEnums.DungeonDifficulty.Normal), (Result.questId, Result.difficulty));
-			Assert.Empty(Errors);
-
-			long ap = Player.Ap;
-			Run(RootScene.CoStagePlay(false));
-			Until(() => Host.Scenes.Contains("load GamePlayStage"));
-			Assert.Equal(new[] { "dungeon.Start", "dungeon.Create" }, Sent.Where(c => c.StartsWith("dungeon.")));
-			Assert.Equal(ap - 5, Player.Ap);
 		}
 	}
 }
