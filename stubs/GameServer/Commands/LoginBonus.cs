@@ -1,4 +1,4 @@
-// Stand-in for the game server's login bonus: the first my-page update of a day advances each running campaign one step and grants that day's reward.
+// Stand-in for the game server's login bonus: the first my-page update of a day after the forced tutorial advances each running campaign one step and grants that day's reward; the tutorial's end asks for that update.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,13 +13,21 @@ namespace GameServer
 
 	static class LoginBonusCommands
 	{
+		static bool Due(PlayerState p) => p.LoginBonusDay != DateTime.Today && p.TutorialStep > (int)QmaEnums.TutorialStep.FreeStart;
+
+		[Extend("tutorial.SetStep")]
+		static void TutorialEnd(Call c, Dictionary<string, object> result)
+		{
+			if (Due(c.Player)) result["game_flags"] = new Dictionary<string, object> { ["refresh"] = new Dictionary<string, object> { ["call_mypage_api"] = 1L } };
+		}
+
 		[Extend("user.GetMyRoomUpdateInfo")]
 		static void Info(Call c, Dictionary<string, object> result)
 		{
 			var p = c.Player;
 			var list = new List<object>();
 			result["login_bonus_info"] = list;
-			if (p.LoginBonusDay == DateTime.Today) return;
+			if (!Due(p)) return;
 			p.LoginBonusDay = DateTime.Today;
 			var now = DateTime.Now;
 			foreach (var b in MasterRows.Rows(c, "ms_login_bonus").Where(b => new DateTime(MasterRows.N(b, "start_date_raw")) <= now && now < new DateTime(MasterRows.N(b, "end_date_raw"))))

@@ -17,13 +17,15 @@ namespace Game.Tests.MyPage
 				var total = Get<GameObject>(root.GetComponent<LoginBonusListType>(), "m_tuusanItemObject").AddComponent<LoginBonusListPrefub>();
 				Get<GameObject>(total, "m_itemObject").AddComponent<Image>();
 			});
-			SignIn();
+			SignIn(QmaEnums.TutorialStep.InputName);
+			Send(f => GameRequest.User.GetMyRoomUpdateInfo(f));
+			Send(f => GameRequest.Tutorial.SetStep(QmaEnums.TutorialStep.StartMission, f));
 		}
 
-		/// <summary>The day's first My Page visit, through its start-up web view and Metis, to the login bonus screen.</summary>
+		/// <summary>My page opened anew at the tutorial's end, within the hour of its room update made during the tutorial: it asks again (the server's flag), through its start-up web view and Metis, to the day's login bonus screen.</summary>
 		static LoginBonusListType Visit()
 		{
-			Set(typeof(global::MyPage), "m_myPageApiLastCallSuccsessDateTime", new System.DateTime());
+			Set(typeof(global::MyPage), "m_myPageApiLastCallSuccsessDateTime", ServerTime.GetDateTime);
 			SceneManager.LoadSceneAsync("MyPage", LoadSceneMode.Additive);
 			Click(Find<WebviewWindow>(w => Get<TextMeshProUGUI>(w, "title").text == "Beginner missions").Close);
 			Click(Get<Button>(Find<DialogMetis>(), "close"));
