@@ -68,8 +68,8 @@ namespace Game.Tests.MyPage
 			Until(() => State(page) == "Main");
 		}
 
-		/// <summary>A launch's first visit of the day, through its start-up events to the page's main state.</summary>
-		internal static global::MyPage Main()
+		/// <summary>A launch's first visit through its start-up events (the beginner missions' page, Metis's notice, the login bonus, the account link reminder, the pickup news) to Main.</summary>
+		internal static global::MyPage FirstVisit()
 		{
 			var page = Visit();
 			CloseWebview("Beginner missions");
@@ -117,7 +117,7 @@ namespace Game.Tests.MyPage
 		public void WorldMapButton_OpensTheMapStackedOnMyPage()
 		{
 			SignIn();
-			var page = Main();
+			var page = FirstVisit();
 			Click(Get<Button>(page, "m_buttonWorldMap"));
 			var map = Find<WorldMapScene.WorldMapMain>();
 			Until(() => State(page) == "SubScene");
@@ -130,7 +130,7 @@ namespace Game.Tests.MyPage
 		{
 			SignIn();
 			Player.Mails.AddRange(new[] { new Dictionary<string, object> { ["read"] = 0L, ["circle"] = 0L }, new Dictionary<string, object> { ["read"] = 0L, ["circle"] = 1L } });
-			var page = Main();
+			var page = FirstVisit();
 			Until(() => Badges(Badge(page, "m_buttonMailBox")).Length == 1);
 			Frames(5);
 			Assert.Equal(new[] { 0 }, Badges(Badge(page, "m_buttonMailBox")));

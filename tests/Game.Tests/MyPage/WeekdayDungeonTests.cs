@@ -86,7 +86,7 @@ namespace Game.Tests.MyPage
 			Player.StoneFree = 100;
 			uint quest = (uint)(1010 + (int)DateTime.Now.DayOfWeek);
 			Send(f => GameRequest.Dungeon.Start(quest, QmaEnums.DungeonDifficulty.Normal, f, null, null));
-			Click(Get<Button>(MyPageHubTests.Main(), "m_buttonWeeklyDungeon"));
+			Click(Get<Button>(MyPageHubTests.FirstVisit(), "m_buttonWeeklyDungeon"));
 			var top = Find<SpecialDungeon.SpecialDungeonTop>();
 			var list = Get<SpecialDungeon.SpecialQuestList>(top, "m_questList");
 			Until(() => Get<List<SpecialDungeon.SpecialDungeonButton>>(list, "m_buttonList").Count == 7);
