@@ -46,8 +46,8 @@ namespace Game.Tests.Start
 		/// <summary>A new user from the start: the title's terms agreed, the first download, "Yes" to the tutorial. The first tutorial battle (quest 99998) plays its navigator's lines, its OX quiz,
 		/// the attack that fells the enemy and the drop box; its result its line, and its clear (the server's step: first battle, then my page to the character) brings the first-clear fragment and weapon.
 		/// My page's steps: Leon's status, the equip screen where the picked fragment and weapon are equipped (the server moves the step on each) and the weapon's strength pages, then the world map's
-		/// board to the tutorial quest's departure. The second tutorial battle (quest 99999): its four-choice quiz answered right at once, the fragment skill and the attack, the enemy's count-down
-		/// and attack, the special skill's cut-in and hit that fells the enemy, the victory line; its result (tapped through) moves the step on to the gacha. My page opens the gacha in its tutorial
+		/// board to the tutorial quest's departure. The second tutorial battle (quest 99999): its four-choice quiz answered right at once, the fragment skill and the attack that leaves the enemy standing,
+		/// the enemy's count-down and attack, the special skill's cut-in and hit that fells the enemy, the victory line; its result (tapped through) moves the step on to the gacha. My page opens the gacha in its tutorial
 		/// layout, whose free draw (the server's tutorial summon) plays the product and the result and moves the step on to the name; my page's lines lead to the name input, and the name sent moves
 		/// the step on to the beginner missions, whose lines end the forced tutorial (the step sent: start of the missions) on my page opened anew.</summary>
 		[Fact]
@@ -84,7 +84,7 @@ namespace Game.Tests.Start
 			Assert.Equal(new[] { "dungeon.Start", "dungeon.Create", "dungeon.Result", "dungeon.Start", "dungeon.Create" }, Sent.Where(c => c.StartsWith("dungeon.")));
 			Assert.Equal(1, Host.Scenes.Count(x => x == "load Quiz4taku"));
 			var scene = Find<GamePlayScene>();
-			Assert.True(scene.enemyStatus.currentHp < hp);
+			Assert.InRange(scene.enemyStatus.currentHp, 1u, (uint)hp - 1);
 			Assert.True(scene.playerStatus.currentHp < scene.playerStatus.maxHp);
 
 			bool cutin = false;
