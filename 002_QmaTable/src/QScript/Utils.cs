@@ -4,7 +4,7 @@ namespace QScript
 {
 	public static class Utils
 	{
-		private static readonly char[] TOKEN_SEPARATION = "(){};,\"=<>!+-*/%^".ToCharArray();
+		private static readonly char[] TOKEN_SEPARATION = "(){};:,\"=<>!+-*/%^".ToCharArray();
 		private const string COMPARE_CHARS = "=<>";
 
 		public static List<string> GetFunctionArgs(Parser parser, string data, ref int from)

@@ -18,7 +18,7 @@ namespace Game.Tests.GamePlay
 		}
 
 		[Fact]
-		public void ScriptEngine_PlaysTheSample_LoopsByJump_TakesTheElifAndTheMatchingCase()
+		public void ScriptEngine_PlaysTheSample_LoopsByJump_TakesTheElif_TheMatchingCase_AndTheDefaultWhereNoCaseMatches()
 		{
 			var engine = new GameObject("Script").AddComponent<BattleEventScriptEngine>();
 			var rec = new Recorder();
@@ -28,7 +28,7 @@ namespace Game.Tests.GamePlay
 			bool done = false;
 			Run(Play(engine, queue, () => done = true));
 			Until(() => done);
-			Assert.Equal(new[] { "log three rooms", "random 2-2", "walk", "wait 0.5", "exit" }, rec.Calls);
+			Assert.Equal(new[] { "log three rooms", "random 2-2", "walk", "neutral", "wait 0.5", "exit" }, rec.Calls);
 			Assert.Empty(queue);
 			Assert.Empty(Errors);
 		}
