@@ -492,13 +492,11 @@ public class GachaResult : MyPageSceneBase
                 //メッセージ表示においてはしない
                 break;
 
-            // Update starts CoExecTutorial every frame while in this state, since the status only
-            // changes once the script finishes playing; a longer script can start it more than
-            // once.
             case Status.Tutorial:
                 if (m_isTutorial && null != m_tutorialScript)
                 {
                     StartCoroutine(CoExecTutorial());
+                    m_Status = Status.TutorialEnd;
                 }
                 else
                 {

@@ -787,8 +787,9 @@ public class GachaSelect2 : MyPageSceneBase
     /// </summary>
     private IEnumerator CoExecTutorial(Gacha.ExecParam execParam)
     {
-        yield return m_tutorialScript.CoPlayCutAll();
+        TutorialScript script = m_tutorialScript;
         m_tutorialScript = null;
+        yield return script.CoPlayCutAll();
         m_execParam = execParam;
         m_coDialog = CoDoGachaTutorial();
         yield return null;

@@ -99,7 +99,7 @@ namespace Game.Tests.Start
 			Assert.Equal(0u, fallen);
 			Assert.Equal((int)QmaEnums.TutorialStep.MypageToGacha, player.TutorialStep);
 
-			Assert.Equal(new[] { "仲間がそろったわね", "次はあなたの名前を教えて" }, Play(_ => Find<NameInput>() != null));
+			Assert.Equal(new[] { "ここでかけらを召喚できるわ", "かけらが手に入ったわね", "仲間がそろったわね", "次はあなたの名前を教えて" }, Play(_ => Find<NameInput>() != null));
 			Assert.Equal((100L, 11, (int)QmaEnums.TutorialStep.InputName), ((long)player.GachaHistory.Single()["gacha_id"], player.Fragments.Count, player.TutorialStep));
 			EnterName("Alice");
 			Assert.Equal(new[] { "いい名前ね", "これからよろしくね", "初心者ミッションが始まるわ", "ミッションをこなして報酬をもらいましょう" },
@@ -110,7 +110,7 @@ namespace Game.Tests.Start
 			Assert.NotNull(Find<global::MyPage>());
 			Assert.Equal(new[] { "unload GameResult", "load MyPage", "load GachaSelect2", "load GachaProduct", "unload GachaProduct", "load GachaResult", "unload GachaResult", "unload GachaSelect2",
 				"load NameInput", "unload NameInput", "unload MyPage", "load MyPage" }, Host.Scenes.Skip(Host.Scenes.LastIndexOf("load GameResult") + 1));
-			Assert.Equal(new[] { "gacha.Exec", "user.SetUserName", "user.GetUserData", "tutorial.SetStep" }, Sent.SkipWhile(c => c != "gacha.Exec"));
+			Assert.Equal(new[] { "gacha.Exec", "user.SetUserName", "user.GetUserData", "tutorial.SetStep", "user.GetMyRoomUpdateInfo" }, Sent.SkipWhile(c => c != "gacha.Exec"));
 			Assert.Empty(Errors);
 		}
 
