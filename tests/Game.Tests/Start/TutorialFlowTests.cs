@@ -46,7 +46,7 @@ namespace Game.Tests.Start
 		/// <summary>A new user from the start: the title's terms agreed, the first download, "Yes" to the tutorial. The first tutorial battle (quest 99998) plays its navigator's lines, its OX quiz,
 		/// the attack that fells the enemy and the drop box; its result its line, and its clear (the server's step: first battle, then my page to the character) brings the first-clear fragment and weapon.
 		/// My page's steps: Leon's status, the equip screen where the picked fragment and weapon are equipped (the server moves the step on each) and the weapon's strength pages, then the world map's
-		/// board to the tutorial quest's departure. The second tutorial battle (quest 99999): its four-choice quiz answered right at once, the fragment skill and the attack that leaves the enemy standing,
+		/// board to the tutorial quest's departure. The second tutorial battle (quest 99999): its OX quiz answered wrong twice (the navigator's retry, then her answer shown), the third asking answering itself right in forced mode, the fragment skill and the attack that leaves the enemy standing,
 		/// the enemy's count-down and attack, the special skill's cut-in and hit that fells the enemy, the victory line; its result (tapped through) moves the step on to the gacha. My page opens the gacha in its tutorial
 		/// layout, whose free draw (the server's tutorial summon) plays the product and the result and moves the step on to the name; my page's lines lead to the name input, and the name sent moves
 		/// the step on to the beginner missions, whose lines end the forced tutorial (the step sent: start of the missions) on my page opened anew.</summary>
@@ -78,11 +78,13 @@ namespace Game.Tests.Start
 			Assert.Equal(new[] { "load MyPage", "load CharaEquip", "unload CharaEquip", "load WorldMap", "unload WorldMap", "unload MyPage", "load GamePlay" }, Host.Scenes.SkipWhile(x => x != "load MyPage"));
 
 			int hp = 0;
-			Assert.Equal(new[] { "強い敵ね", "かけらのスキルが発動したわ", "まだ倒せないわね", "敵の攻撃までの回数が減ったわ", "敵の攻撃がくるわ", "必殺技ゲージがたまったわ", "必殺技を使いましょう" },
-				Play(l => { hp = hp == 0 ? (int)(Find<GamePlayScene>()?.enemyStatus.currentHp ?? 0) : hp; return l.Contains("必殺技を使いましょう"); }));
+			var judges = new List<QuizBase.JUDGE>();
+			Assert.Equal(new[] { "強い敵ね", "残念、もう一度よ", "答えはこれよ", "かけらのスキルが発動したわ", "まだ倒せないわね", "敵の攻撃までの回数が減ったわ", "敵の攻撃がくるわ", "必殺技ゲージがたまったわ", "必殺技を使いましょう" },
+				Play(l => { hp = hp == 0 ? (int)(Find<GamePlayScene>()?.enemyStatus.currentHp ?? 0) : hp; return l.Contains("必殺技を使いましょう"); }, wrong: 2, judges: judges));
+			Assert.Equal(new[] { QuizBase.JUDGE.WRONG, QuizBase.JUDGE.WRONG, QuizBase.JUDGE.CORRECT }, judges);
 			Assert.Equal((int)QmaEnums.TutorialStep.SecondBattle, player.TutorialStep);
 			Assert.Equal(new[] { "dungeon.Start", "dungeon.Create", "dungeon.Result", "dungeon.Start", "dungeon.Create" }, Sent.Where(c => c.StartsWith("dungeon.")));
-			Assert.Equal(1, Host.Scenes.Count(x => x == "load Quiz4taku"));
+			Assert.Equal(3, Host.Scenes.Skip(Host.Scenes.LastIndexOf("load GamePlay")).Count(x => x == "load QuizOX"));
 			var scene = Find<GamePlayScene>();
 			Assert.InRange(scene.enemyStatus.currentHp, 1u, (uint)hp - 1);
 			Assert.True(scene.playerStatus.currentHp < scene.playerStatus.maxHp);
@@ -114,28 +116,26 @@ namespace Game.Tests.Start
 			Assert.Empty(Errors);
 		}
 
-		/// <summary>Plays as a user would until the condition on the lines shown holds: taps through the navigator's lines (a touch that begins, then ends) and the tutorial board, closes the navigator's dialog, taps on through a result's pages to its OK and skips the gacha's product, answers each quiz right (the OX quiz's ○ or ×, the four-choice quiz's choice of the answer's text); returns the lines in their order.</summary>
-		static List<string> Play(System.Func<List<string>, bool> until, double seconds = 60)
+		/// <summary>Plays as a user would until the condition on the lines shown holds: taps through the navigator's lines (a touch that begins, then ends) and the tutorial board, closes the navigator's dialog, taps on through a result's pages to its OK and skips the gacha's product, answers as many quizzes wrong as wrong says and the rest right (the OX quiz's other button, then its ○ or ×, once its buttons are enabled) and presses nothing on a quiz in forced mode, which answers itself; returns the lines in their order, and adds each quiz's judge to judges.</summary>
+		static List<string> Play(System.Func<List<string>, bool> until, double seconds = 60, int wrong = 0, List<QuizBase.JUDGE> judges = null)
 		{
 			var lines = new List<string>();
 			int frame = 0;
 			QuizBase answered = null;
+			bool asking = false;
 			Until(() =>
 			{
 				var quiz = Find<QuizBase>();
+				if (quiz == null && asking) judges?.Add(QuizBase.jJudge);
+				asking = quiz != null;
 				if (quiz != null)
 				{
 					Input.touches = null;
 					var answer = Get<System.Xml.XmlNode>(quiz, "nodeQuiz").SelectSingleNode("answer").InnerText;
-					if (quiz != answered && quiz is QuizOX ox && Get<Button>(ox, "btnMaru").enabled)
+					if (quiz != answered && quiz is QuizOX ox && !ox.forceCorrectMode && Get<Button>(ox, "btnMaru").enabled)
 					{
 						answered = quiz;
-						if (answer == "1") ox.SetMaru(); else ox.SetBatsu();
-					}
-					if (quiz != answered && quiz is Quiz4taku && System.Array.FindIndex(Get<Text[]>(quiz, "textChoices"), t => t.text == answer) is int pick && pick >= 0)
-					{
-						answered = quiz;
-						quiz.GetType().GetMethod("SetChoice" + (pick + 1)).Invoke(quiz, null);
+						if ((answer == "1") == (wrong-- <= 0)) ox.SetMaru(); else ox.SetBatsu();
 					}
 					return false;
 				}
