@@ -233,31 +233,32 @@ namespace Game.Tests.GamePlay
 		}
 
 		/// <summary>
-		/// Each button hands the tutorial file's quiz of its type to the quiz search and opens its scene over the menu; the quiz shows its question,
-		/// runs its clock, takes the player's answer and judges it; then the scene goes, the menu comes back and the type's first clear is sent
-		/// and marked on its button. Right or wrong as each type gives it cheaply (Choutatou is judged only on its quota or the time).
+		/// Each button hands the tutorial file's first quiz of its type to the quiz search (the OX button quiz 1, not the second tutorial battle's
+		/// OX quiz 2; the four-choice button quiz 10) and opens its scene over the menu; the quiz shows its question, runs its clock, takes the
+		/// player's answer and judges it; then the scene goes, the menu comes back and the type's first clear is sent and marked on its button.
+		/// Right or wrong as each type gives it cheaply (Choutatou is judged only on its quota or the time).
 		/// </summary>
 		[Theory]
-		[InlineData(0, "QuizOX", true)]
-		[InlineData(1, "Quiz4taku", false)]
-		[InlineData(2, "QuizRensou", true)]
-		[InlineData(3, "QuizNarabekae", true)]
-		[InlineData(4, "QuizMojipanel", false)]
-		[InlineData(5, "QuizSlot", true)]
-		[InlineData(6, "QuizSenmusubi", true)]
-		[InlineData(7, "QuizJunbannate", false)]
-		[InlineData(8, "QuizChoutatou2", true)]
-		public void EachButton_PlaysTheTutorialQuizOfItsType_JudgesTheAnswer_AndReturnsToTheMenu(int button, string sceneName, bool right)
+		[InlineData(0, 1, "QuizOX", true)]
+		[InlineData(1, 10, "Quiz4taku", false)]
+		[InlineData(2, 3, "QuizRensou", true)]
+		[InlineData(3, 4, "QuizNarabekae", true)]
+		[InlineData(4, 5, "QuizMojipanel", false)]
+		[InlineData(5, 6, "QuizSlot", true)]
+		[InlineData(6, 7, "QuizSenmusubi", true)]
+		[InlineData(7, 8, "QuizJunbannate", false)]
+		[InlineData(8, 9, "QuizChoutatou2", true)]
+		public void EachButton_PlaysTheTutorialQuizOfItsType_JudgesTheAnswer_AndReturnsToTheMenu(int button, int quizId, string sceneName, bool right)
 		{
 			var scene = OpenMenu();
 			var body = scene.transform.Find("Canvas/AspectRatioKeeper/QuizTutorial/image_frame/Body/" + Buttons[button] + "/Button_Next");
 			Click(body.Find("Button").GetComponent<Button>());
-			Assert.Equal(button + 1, QuizSearch.Instance.GetQuizID());
+			Assert.Equal(quizId, QuizSearch.Instance.GetQuizID());
 			Until(() => UnityPlayer.Host.Scenes.Contains("load " + sceneName));
 			var quiz = Find<QuizBase>();
 			var question = Get<RectMask2DFillAmount>(Get<QuizKokubanLine[]>(Get<QuizKokuban>(quiz, "kokuban"), "m_lines")[0], "m_mask");
 			Until(() => question.fillAmount > 0f);
-			Assert.Equal(button + 1, quiz.GetQuizID());
+			Assert.Equal(quizId, quiz.GetQuizID());
 			var time = quiz.GetTimeCount();
 			Until(() => quiz.GetTimeCount() < time);
 			Answer(quiz, right);
