@@ -89,9 +89,9 @@ public class SystemPlugin
 	public string GetModelName()
 	{
 		string modelName = string.Empty;
-        using (AndroidJavaClass cls = new AndroidJavaClass(pluginName))
+        using (AndroidJavaClass cls = new AndroidJavaClass("android.os.Build"))
 		{
-			modelName = cls.CallStatic<string>("GetDeviceName");
+			modelName = cls.GetStatic<string>("MODEL");
 		}
 
 		return modelName;
