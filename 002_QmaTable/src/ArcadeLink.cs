@@ -351,11 +351,11 @@ public class ArcadeLink : MyPageSceneBase {
 				m_isRetryCode = true;
 				updateDisp();
 				m_imgGauge.fillAmount = 0.0f;
+				m_flagCheck = false;
 				reUpdate();
 
 			}
-			// The check-button cooldown is only counted down in this state. m_flagCheck is cleared
-			// nowhere else.
+			// The check-button cooldown is only counted down in this state.
 			if(m_reUpdateTime != DateTime.MaxValue) {
 				nowSpan = m_reUpdateTime - ServerTime.GetDateTime;
 				if(nowSpan.Ticks < 0) {
