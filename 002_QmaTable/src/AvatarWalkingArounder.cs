@@ -314,7 +314,7 @@ public class AvatarWalkingArounder : MonoBehaviour
 		float	move_time = Mathf.Sqrt(distance) / UnityEngine.Random.Range(2f, 4f);
 		float	now_time = 0;
 		Vector3 vec = target_position - start_pos;
-		Vector3 speed = vec / move_time;
+		Vector3 speed = 2f * vec / (move_time * move_time);
 		Vector3 start_position = gameObject.transform.localPosition;
 		Vector3 curve = new Vector3(UnityEngine.Random.Range(0f, 5f), 0, UnityEngine.Random.Range(0f, 5f));
 
