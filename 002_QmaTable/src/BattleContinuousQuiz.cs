@@ -313,10 +313,10 @@ public class BattleContinuousQuiz : BattleEventBase
                 Dictionary<string, object> last_choice = item.last_choice as Dictionary<string, object>;
                 int correctCnt = int.Parse(last_choice[HashKey.CorrectCnt].ToString());
                 QuizBase.JUDGE quizJudge = (QuizBase.JUDGE)int.Parse(last_choice[HashKey.QuizJudge].ToString());
-                // SetParameter takes (dest, correctCnt, judge), so the raw count goes into _dest
-                // and the quota-clamped value into _correctCnt. With quota 3 and a reported count
-                // of 5, _dest becomes 5 and _correctCnt becomes 3.
-                _eachPlayerProgress[i].SetParameter(correctCnt, Mathf.Min(correctCnt, _quizQuota), quizJudge);
+                // SetParameter takes (dest, correctCnt, judge), so the quota-clamped value goes
+                // into _dest and the raw count into _correctCnt. With quota 3 and a reported count
+                // of 5, _dest becomes 3 and _correctCnt becomes 5.
+                _eachPlayerProgress[i].SetParameter(Mathf.Min(correctCnt, _quizQuota), correctCnt, quizJudge);
             }
 
             yield return m_WsGameControl.CoSendSyncAndWait(SyncName, null, false, tag =>
@@ -498,7 +498,7 @@ public class BattleContinuousQuiz : BattleEventBase
         for (int viewIdx = 0; viewIdx < Const.Party.MemberMax; viewIdx++)
         {
             PlayerProgress progress = _eachPlayerProgress[viewIdx];
-            BattleUnitPlayer player = stage.GetBattlePlayerFromOriginIndex(viewIdx);
+            BattleUnitPlayer player = stage.GetBattlePlayerFromViewIndex(viewIdx);
 
             if (progress._correctCnt >= _quizQuota)
             {
