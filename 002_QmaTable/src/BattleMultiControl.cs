@@ -1250,7 +1250,7 @@ class BattleMultiControl
 
                     if (paramUp.damage_to_sp_gauge_per[i])
                     {
-                        AddCommandSpGaugeUpDmgPercent(then2, i, QmaWsVarName.RoomEvent.TakeDamageCounter, false);
+                        AddCommandSpGaugeUpDmgPercent(then2, i, QmaWsVarName.RoomEvent.TakeDamage, false);
                     }
                 }
                 // 攻撃済みにすること
