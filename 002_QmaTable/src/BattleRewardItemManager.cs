@@ -227,6 +227,7 @@ public class BattleRewardItemManager : MonoBehaviour
 
     public IEnumerator CoCreateRewardItemsToEnemy(QmaEnums.RewardRarity type, int fallRewardNum, EnemyBody enemy, Callback cb = null)
     {
+        _effectEndNum = 0;
         List<TreasureBox> rewardItems = CreateRewardItemsToEnemy(type, fallRewardNum, enemy);
         yield return CoEffectSequence(rewardItems, type, () => { });
         yield return WaitEffectEnd(fallRewardNum, cb);
@@ -381,8 +382,7 @@ public class BattleRewardItemManager : MonoBehaviour
     {
         yield return new WaitWhile(() =>
         {
-            // The count is reset only in CoFallRewardItem, so the enemy variant relies on it
-            // having been reset earlier.
+            // The count is reset by each caller before its sequence starts.
             return _effectEndNum < fallRewardNum;
         });
         if (cb != null) { cb(); }
