@@ -454,7 +454,7 @@ public class BattleSkill
     /// <returns></returns>
     static public BattleSkillInfo MakeActivationSkillInfoWeapon(int idxMember, int idxWeaponSkill, QmaTableTypes.SkillDetail detail, int idxEffect)
     {
-        return MakeActivationSkillInfo(idxMember, idxWeaponSkill, BattleSkillInfo.SkillFrom.Fragments, detail, idxEffect);
+        return MakeActivationSkillInfo(idxMember, idxWeaponSkill, BattleSkillInfo.SkillFrom.Weapon, detail, idxEffect);
     }
 
     /// <summary>
