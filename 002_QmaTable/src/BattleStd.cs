@@ -488,7 +488,7 @@ public class BattleStd : BattleBase
 				// 属性変更
 				if (m_BattleStdCommon.UpdateEnemyEmblem())
 				{
-					m_BattleStdCommon.CoEnemyChangeAttribute();
+					yield return m_BattleStdCommon.CoEnemyChangeAttribute();
 				}
 
 				// 敵攻撃フェイズ
@@ -515,6 +515,8 @@ public class BattleStd : BattleBase
 				if (m_BattleStdCommon.isExistsNextEnemy)
 				{
 					yield return m_BattleStdCommon.CoSetNextEnemy();
+					m_bEnemyAngry = false;
+					m_BossSerifStep = CalcBossSerifStep();
 				}
 				else
 				{
