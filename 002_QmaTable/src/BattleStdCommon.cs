@@ -234,8 +234,8 @@ public class BattleStdCommon : MonoBehaviour
         // 敵の読み込み＆配置
         //=============================
         m_Scene.enemyStatus.InitHp(m_MonsterInfo[0].monsterData.monster.Hp, m_MonsterInfo[0].monsterData.monster.Hp);
-        // The order here is (atk counter, first counter). CoSetNextEnemy passes them the other way
-        // round.
+        // The order here is (atk counter, first counter). CoSetNextEnemy passes them the same
+        // way.
         m_Scene.enemyAttackTimer.Init(m_MonsterInfo[0].monsterData.monster.AtkCounter, m_MonsterInfo[0].monsterData.monster.FirstCounter);
         m_EnemyWeakType = GetEnemyEmblem();
         m_Scene.SetEnemyAtribute(m_EnemyWeakType);
@@ -262,6 +262,7 @@ public class BattleStdCommon : MonoBehaviour
         //=============================
         // 敵の読み込み＆配置
         //=============================
+        m_CurrentMonster = no;
         m_Scene.enemyStatus.InitHp(m_MonsterInfo[no].monsterData.monster.Hp, hp);
         // On resume the saved turn is used in place of the first counter, and the HP is set to the
         // saved current value.
@@ -312,7 +313,7 @@ public class BattleStdCommon : MonoBehaviour
         MonsterInfo monsterInfo = m_MonsterInfo[m_CurrentMonster];
         
         m_Scene.enemyStatus.InitHp(monsterInfo.monsterData.monster.Hp, monsterInfo.monsterData.monster.Hp);
-        m_Scene.enemyAttackTimer.Init(monsterInfo.monsterData.monster.FirstCounter, monsterInfo.monsterData.monster.AtkCounter);
+        m_Scene.enemyAttackTimer.Init(monsterInfo.monsterData.monster.AtkCounter, monsterInfo.monsterData.monster.FirstCounter);
         m_EnemyWeakType = GetEnemyEmblem();
         m_Scene.SetEnemyAtribute(m_EnemyWeakType);
 
