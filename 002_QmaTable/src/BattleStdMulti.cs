@@ -1667,6 +1667,7 @@ public class BattleStdMulti : BattleBase
                     if (judgeData2.unisonCorrectCnt == judgeData1.unisonCorrectCnt)
                     {
                         judgeData2.unisonCorrectPoint = judgeData1.unisonCorrectPoint;
+                        i = j;
                     }
                     else
                     {
