@@ -133,7 +133,11 @@ public class CharacterCache : ResponseCacheBase<CharacterCache>
 		}
 
 		// Deck positions 1 to 4 map to slots 0 to 3; 0, negative or above 4 means not in the deck.
-		// A slot that no character claims keeps its previous entry.
+		// A slot that no character claims holds an empty instance.
+		for (int i = 0; i < this.deck.Count; i++)
+		{
+			this.deck [i] = new QmaCharacterInstanceData();
+		}
 		for (int i = 0; i < this.list.Count; i++)
 		{
 			QmaCharacterInstanceData data2 = this.list [i];
