@@ -99,8 +99,15 @@ using QmaEnums;
 			{
 				m_Cache.Remove( id );
 
-				// Removing an entry always releases the Menu voices, whatever mode loaded them.
-				CharaVoiceController.GetInstance().UnLoad( id, CharaVoiceController.LoadType.Menu );
+				// Removing an entry releases the voices loaded for the current mode.
+				if ( m_Mode == Mode.Menu )
+				{
+					CharaVoiceController.GetInstance().UnLoad( id, CharaVoiceController.LoadType.Menu );
+				}
+				else if ( m_Mode == Mode.Battle )
+				{
+					CharaVoiceController.GetInstance().UnLoad( id, CharaVoiceController.LoadType.Battle );
+				}
 			}
 		}
 
