@@ -93,8 +93,8 @@ public class DungeonCache : ResponseCacheBase<DungeonCache>
 				QmaDungeonInstanceStoryData updateItem = new QmaDungeonInstanceStoryData();
 				updateItem.Parse(updateList[ i ]);
 				
-				// Update and delete only change quests inside the matching story's
-				// DungeonDataList; quest_list is not changed by these sections.
+				// Update and delete change quests inside the matching story's
+				// DungeonDataList, and apply the same change to quest_list.
 				for (int j = 0; j < this.story_list.Count; j++)
 				{
 					if(updateItem.DungeonId != this.story_list[j].DungeonId)
@@ -108,6 +108,10 @@ public class DungeonCache : ResponseCacheBase<DungeonCache>
 						for (int q = 0; q < this.story_list [j].DungeonDataList.Count; q++) {
 							if (updateItem.DungeonDataList [s].QuestId != this.story_list [j].DungeonDataList [q].QuestId) {
 								continue;
+							}
+							int questIndex = this.quest_list.IndexOf (this.story_list [j].DungeonDataList [q]);
+							if (questIndex >= 0) {
+								this.quest_list [questIndex] = updateItem.DungeonDataList [s];
 							}
 							this.story_list [j].DungeonDataList [q] = updateItem.DungeonDataList [s];
 						}
@@ -151,6 +155,7 @@ public class DungeonCache : ResponseCacheBase<DungeonCache>
 							if (deleteItem.DungeonDataList [s].QuestId != this.story_list [j].DungeonDataList [q].QuestId) {
 								continue;
 							}
+							this.quest_list.Remove (this.story_list [j].DungeonDataList [q]);
 							this.story_list [j].DungeonDataList.RemoveAt (q);
 						}
 					}
