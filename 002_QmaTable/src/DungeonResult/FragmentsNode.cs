@@ -66,10 +66,16 @@ namespace DungeonResult
 		public void SetExp( uint exp, uint[] expTable )
 		{
 			// レベル計算
-			uint idxLess = (uint)Array.FindIndex( expTable, ( uint val ) => exp < val );
-			// Experience beyond the last entry makes FindIndex return -1, and experience below the
-			// first entry gives 0; either way this unsigned index wraps and the lookups below
-			// fail.
+			int idxFound = Array.FindIndex( expTable, ( uint val ) => exp < val );
+			if( idxFound < 0 )
+			{
+				m_imageExpGauge.fillAmount = 1.0f;
+				level                      = (uint)expTable.Length;
+				return;
+			}
+			uint idxLess = (uint)idxFound;
+			// Experience below the first entry gives 0, so this unsigned index wraps and the
+			// lookups below fail.
 			uint levelpre = idxLess - 1u;
 
 			// 次レベルまでの経験値
