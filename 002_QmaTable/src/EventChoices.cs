@@ -305,6 +305,7 @@ public class EventChoices : MonoBehaviour
                 for ( int i = 0; i < memberList.memberList.Count; ++i )
 				{
 					string id = memberList.memberList[i].id;
+					ChoiceState memberState = ChoiceState.None;
 					if ( memberList.memberList[i].bAlive )
 					{
 						// ここから取り出す
@@ -314,6 +315,7 @@ public class EventChoices : MonoBehaviour
 						{
 							state = m_SelectTimeout;
 						}
+						memberState = state;
 						int ichoice = ((int)state) - 1;
 						if ( ichoice >= 0 && ichoice < choicesCount.Length )
 						{
@@ -336,15 +338,18 @@ public class EventChoices : MonoBehaviour
 		                    }
 						}
 					}
+					if ( memberState == ChoiceState.None )
+					{
+						continue;
+					}
                     if ( m_PartySelect.ContainsKey(id) )
 					{
-						// Each id gets the running leader at that point in the loop, not that
-						// member's own pick.
-						m_PartySelect[id] = decideState;
+						// Each id gets that member's own pick.
+						m_PartySelect[id] = memberState;
 					}
 					else
 					{
-						m_PartySelect.Add(id, decideState);
+						m_PartySelect.Add(id, memberState);
 					}
                 }
                 m_State = decideState;
