@@ -234,9 +234,8 @@ public class FooterMenu : SingletonBehaviour<FooterMenu>
                 break;
             case ButtonKind.Mission:
                 nextSceneName = "Wanted";
-                // myMenu is dereferenced here without the null check used below, so Mission needs
-                // a MyPageSceneBase on top of the scene stack.
-                if(myMenu.GetSceneName() == "GachaSelect2")
+                // myMenu is null when the top of the scene stack is not a MyPageSceneBase.
+                if(myMenu != null && myMenu.GetSceneName() == "GachaSelect2")
                 {
                     // Coming from gacha, Mission returns to the tab recorded before entering gacha
                     // rather than to Gacha.
