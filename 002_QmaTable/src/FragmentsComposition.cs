@@ -1728,6 +1728,10 @@ public class FragmentsComposition : MyPageSceneBase
                                 Bonus = _list[k].bonus;
                                 break;
                             }
+                            else
+                            {
+                                Bonus = _list[i].bonus;
+                            }
                         }
                     }
                     Bonus = (uint)Mathf.Clamp((float)Bonus, 1.0f,15.0f);

@@ -963,6 +963,9 @@ public class FragmentsLimitBreak : MyPageSceneBase {
                                     bonusLevel = _list[bonusNum].bonus;
                                     break;
                                 }
+                                else {
+                                    bonusLevel = _list[i].bonus;
+                                }
 
                             }
                         }
