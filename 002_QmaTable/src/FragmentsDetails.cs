@@ -897,9 +897,8 @@ public class FragmentsDetails : MyPageSceneBase
     }
     private void onSubSceneEndCallback(SceneFlowBase.UserData _userData)
     {
-        // Rebuilds the whole screen after the story ends, including a fresh reload of the zoom
-        // art.
-        SetFragmentsDetailsInfo();
+        // The whole screen, including the zoom art, is rebuilt by CoMain once the mode returns to
+        // Main after the story ends.
     }
 
     private IEnumerator CoFadeOut()
@@ -909,7 +908,10 @@ public class FragmentsDetails : MyPageSceneBase
         // Destroys the thumbnail and zoom art at once, before unloading unused assets, so their
         // resources count as unused.
         GameObject.DestroyImmediate(m_fragmentsThumbnail.gameObject);
-        GameObject.DestroyImmediate(m_detailsZoomPrefab.gameObject);
+        if (m_detailsZoomPrefab != null)
+        {
+            GameObject.DestroyImmediate(m_detailsZoomPrefab.gameObject);
+        }
         m_fragmentsAssetLoader.Dispose();
         Resources.UnloadUnusedAssets();
         Utils.GCMemory();
