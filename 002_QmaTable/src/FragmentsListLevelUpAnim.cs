@@ -250,6 +250,7 @@ public class FragmentsListLevelUpAnim : MonoBehaviour
 			var fragmentsRank = m_fragmentsDataLvUpBase.Rank;
 		// Every material with the same FragmentsId as the base raises the rank by one. Example:
 		// rank 1 with two matching materials gives 3.
+		m_bRank = false;
 		if (fragmentsRank < 3) {
 			for(int i = 0;i < m_sozaiFragments.Count;i++) {
 				if (m_sozaiFragments[i].FragmentsId == m_fragmentsDataLvUpBase.FragmentsId) {
