@@ -397,6 +397,10 @@ public class FragmentsLimitBreakResult : MyPageSceneBase
                                 includeLevel = _list[index].bonus;
                                 break;
                             }
+                            else
+                            {
+                                includeLevel = _list[i].bonus;
+                            }
                         }
                     }
                     // Skill level is kept in 1–15, so with no matching entry it becomes 1.

@@ -210,9 +210,9 @@ public class FragmentsMargeResult : MyPageSceneBase
 			uint maxMaxAtk = detailFragments.max_atk - detailFragments.min_atk;
 			uint maxMaxDef = detailFragments.max_def - detailFragments.min_def;
 			
-			// For example, with m_afterLv 20, maxLevel 40, min_atk 100 and max_atk 300, the rate
+			// For example, with m_afterLv 21, maxLevel 41, min_atk 100 and max_atk 300, the rate
 			// is 0.5, the floor of 200 × 0.5 is 100, and atk is 200 plus m_bonusAtk.
-			float atkRate = (float)m_afterLv / (float)maxLevel;
+			float atkRate = (float)(m_afterLv - 1) / (float)(maxLevel - 1);
 			float atkMaxRate = (float)maxMaxAtk * atkRate;
 			float defMaxRate = (float)maxMaxDef * atkRate;
 			uint lvAdd = m_afterLv - m_beforeLv;
@@ -379,6 +379,10 @@ public class FragmentsMargeResult : MyPageSceneBase
 								int skillIndex = Mathf.Clamp((i-1),0, 15);
 								skillLv = _list[skillIndex].bonus;
 								break;
+							}
+							else
+							{
+								skillLv = _list[i].bonus;
 							}
 						}
 					}

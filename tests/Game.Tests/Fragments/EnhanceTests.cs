@@ -45,7 +45,7 @@ namespace Game.Tests.Fragments
 			Frames(10);
 			Assert.Contains(exp == 240 ? "Power|70|▲3|ATK|40|▲2|DEF|30|▲1" : "Power|70|▲7|ATK|40|▲4|DEF|30|▲3", Texts(result));
 			Until(() => Get<Button>(result, "m_button").enabled);
-			Assert.Matches(exp == 240 ? "^LV　2\nATK　＋4　DEF　＋3\n$" : "^LV　3\nATK　＋[0-9]+　DEF　＋[0-9]+\n$", Get<Text>(result, "m_textMessage").text);
+			Assert.Matches(exp == 240 ? "^LV　2\nATK　＋2　DEF　＋1\n$" : "^LV　3\nATK　＋[0-9]+　DEF　＋[0-9]+\n$", Get<Text>(result, "m_textMessage").text);
 			Assert.Empty(Errors);
 		}
 
