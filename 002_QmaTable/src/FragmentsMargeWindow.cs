@@ -233,8 +233,8 @@ public class FragmentsMargeWindow : MonoBehaviour
 			uint lvAdd = m_lvAfter - m_lvBefore;
 			
 			// ボーナス＆スキル分も含めた加算
-			uint atkAfter = m_LvUpStatus.Atk + m_bonusStatus.Atk + m_skillPlusStatus.Atk ;
-			uint defAfter = m_LvUpStatus.Def + m_bonusStatus.Def + m_skillPlusStatus.Def ;
+			uint atkAfter = m_LvUpStatus.Atk + m_bonusStatus.Atk ;
+			uint defAfter = m_LvUpStatus.Def + m_bonusStatus.Def ;
 
 
 			string strLv	= "<color=#ffffff>LV" + m_lvBefore.ToString() + " </color> → LV" + m_lvAfter.ToString();
@@ -265,6 +265,9 @@ public class FragmentsMargeWindow : MonoBehaviour
 			Window = true;
 			Gauge = true;
 
+			NeedMagica = 0;
+			m_buttonLevelUp.Button.interactable = false;
+
 			uint atk = m_baseFragmentsData.Atk;
 			uint def = m_baseFragmentsData.Def;
 			string strLv = "LV" + m_baseFragmentsData.Level.ToString() + "\n";
@@ -278,7 +281,7 @@ public class FragmentsMargeWindow : MonoBehaviour
 	private void SetLevelUpStatus()
 	{
 		// SetBonusStatus and SetSkillStatus walk the same AddSkill entries with the same rule, so
-		// each such effect is counted in both totals.
+		// only one of the two totals is added into the after-stats.
 		SetBonusStatus();
 		SetSkillStatus();
 
