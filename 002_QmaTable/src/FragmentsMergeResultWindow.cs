@@ -258,7 +258,7 @@ public class FragmentsMergeResultWindow : MonoBehaviour
 		QmaTableTypes.CommonLevelDetail ret = new QmaTableTypes.CommonLevelDetail();
 		// This walks up from the current level and returns the last level whose need_exp fits in
 		// targetExp. If no level exceeds targetExp, the detail of changeLevelMax itself is
-		// returned, which can be one past the cap.
+		// returned, clamped to the rank's cap.
 		for( uint i = (uint)fragments.Level; i <= changeLevelMax; i++ )
 		{
 			ret = Master.CommonLevelAccessor.Find( i );
@@ -270,7 +270,7 @@ public class FragmentsMergeResultWindow : MonoBehaviour
 			}
 		}
 
-		return ret;
+		return ( ret.level > limitBreakDetail.max_level ) ? Master.CommonLevelAccessor.Find( limitBreakDetail.max_level ) : ret;
 	}
 
 	private QmaTableTypes.FragmentsLimitBreakDetail GetMaxLimitBreakDetail( QmaEnums.Rarity rarity )
@@ -336,7 +336,7 @@ public class FragmentsMergeResultWindow : MonoBehaviour
 		uint resultTec	= 0;
 		// At the rarity's full level cap the totals are shown as they are, because CalcBaseStatus
 		// has already added max_atk and max_def. Below the cap, only atk and def get min_* added;
-		// HP and Tec stay 0 in this branch.
+		// HP and Tec are shown as computed.
 		if( targetLevel == this.GetMaxLimitBreakDetail(fragmentsData.Detail.rarity).max_level )
 		{
 			//上限開放時。
@@ -347,8 +347,10 @@ public class FragmentsMergeResultWindow : MonoBehaviour
 		}
 		else
 		{
+			resultHp  = hp;
 			resultAtk = fragmentsDetail.min_atk + atk;
 			resultDef = fragmentsDetail.min_def + def;
+			resultTec = tec;
 		}
 
 		StringBuilder sb = new StringBuilder ();
@@ -400,15 +402,17 @@ public class FragmentsMergeResultWindow : MonoBehaviour
 
 	private void CalcAdditionalFragmentsBonus( QmaFragmentsData fragmentsData, uint targetLevel, ref uint atk, ref uint def, ref uint hp, ref uint tec, ref string addSkillString )
 	{
-		// The current level is rounded down to a multiple of 5, so bonuses from that step upward
-		// are added. Example: level 23 starts at 20, so bonuses for 20, 25 and so on up to
-		// targetLevel + 1 are counted.
-		uint level = (uint)fragmentsData.Level / 5;
-		level *= 5;
+		// Bonuses for every step up to targetLevel are added. The current level is rounded down to
+		// a multiple of 5, and only bonuses from that step upward are listed. Example: level 23
+		// lists 20, 25 and so on up to targetLevel.
+		uint displayFrom = (uint)fragmentsData.Level / 5;
+		displayFrom *= 5;
+		uint level = 0;
 
 		StringBuilder addSkillStr = new StringBuilder();
 		Action<StringBuilder, QmaEnums.LevelBonusType, uint> addString = delegate( StringBuilder sb, QmaEnums.LevelBonusType category, uint value ) 
 		{
+			if( level < displayFrom ) return;
 			string fmt	= Master.StringAccessor.Get ( "WEAPON_LIST_MIX_RESULT_STATUS" );
 			string n	= Utils.GetFragmentsBonusName ( category );
 			string txt	= string.Format ( fmt, n, value );
@@ -416,7 +420,7 @@ public class FragmentsMergeResultWindow : MonoBehaviour
 			_limitBreakLvUpStatusInfo.BonusSkill.Add ( txt );
 		};
 		uint maxLimitLevel = GetMaxLimitBreakDetail ( fragmentsData.Detail.rarity ).max_level;
-		for( ; level <= targetLevel + 1; level += 5 )
+		for( ; level <= targetLevel; level += 5 )
 		{
 			// Steps past the rarity's cap are looked up at the cap level. The same cap bonuses can
 			// then be added more than once if the loop goes beyond it.
@@ -449,8 +453,11 @@ public class FragmentsMergeResultWindow : MonoBehaviour
 					string fmt		= "{0}　{1}";
 					string bonusName = Utils.GetFragmentsBonusName ( (QmaEnums.LevelBonusType)Enum.ToObject( typeof(QmaEnums.LevelBonusType), bonus.category ) );
 					string txt		= string.Format ( fmt, bonusName, skillDetail.name );
-					addSkillStr.AppendFormat ( txt ).AppendLine ();
-					_limitBreakLvUpStatusInfo.BonusSkill.Add ( txt );
+					if( level >= displayFrom )
+					{
+						addSkillStr.AppendFormat ( txt ).AppendLine ();
+						_limitBreakLvUpStatusInfo.BonusSkill.Add ( txt );
+					}
 					break;
 				}
 			}
@@ -500,6 +507,7 @@ public class FragmentsMergeResultWindow : MonoBehaviour
 		int afterLevel	= (int)_limitBreakLvUpStatusInfo.TargetLevelMaster.level / 15;
 		if( IsSkillLevelUp ( fragmentsData.Detail.fragments_id ) && afterLevel - beforeLevel > 0 && beforeLevel < fragmentsData.SkillLevelMax )
 		{
+			afterLevel = Math.Min( afterLevel, (int)fragmentsData.SkillLevelMax );
 			_limitBreakLvUpStatusInfo.SkillLevel = (uint)( afterLevel - beforeLevel );
 			return MakeStatusUpString ( "WORD_SKILL_LV_JP", (uint)beforeLevel, (uint)( afterLevel ) ) + "\n";
 		}
