@@ -66,7 +66,7 @@ public class FragmentsSellPanel : MonoBehaviour
             m_imageSellItemIcons.Add(child.GetComponent<Image>());
         }
 
-        // Reset clears the selection, but ClearEvents removes this listener along with any others.
+        // Reset clears the selection; ClearEvents adds this listener back after removing the others.
         OnReset.AddListener(() => { Clear(); });
 
         UpDateDisplay();
@@ -78,6 +78,7 @@ public class FragmentsSellPanel : MonoBehaviour
         OnSell.RemoveAllListeners();
         OnSellIconClick.RemoveAllListeners();
         OnReset.RemoveAllListeners();
+        OnReset.AddListener(() => { Clear(); });
     }
 
     public void Add(SellFragmentsInfo info)
