@@ -321,6 +321,8 @@ public class GachaInfo : MonoBehaviour
 		root.transform.SetParent(transformParent, false);
 		root.SetActive(true);
 
+		// ボタンにバッジ追加
+		itemDecide.button.gameObject.AddComponent<QmaBadge>();
 
 		SetDecideDiscountButton(ref itemDecide, execParam, isLimit, comment, nowStep, allCost, indexName);
 
@@ -402,14 +404,15 @@ public class GachaInfo : MonoBehaviour
 			}
 			stepIndex++;
 		}
-		// A null url hides the button. Otherwise a listener is added without removing earlier
-		// ones, so repeated calls stack handlers.
+		// A null url hides the button. Otherwise earlier listeners are replaced by one for
+		// this url.
 		if(urlDetail == null)
 		{
 			m_buttonDetailDiscount.gameObject.SetActive(false);
 		}
 		else
 		{
+			m_buttonDetailDiscount.onClick.RemoveAllListeners();
 			m_buttonDetailDiscount.onClick.AddListener(() =>
 			{
 				m_gachaSelect2.CallCoDialogDetailWebView(urlDetail);
