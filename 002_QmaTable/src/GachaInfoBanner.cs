@@ -77,6 +77,7 @@ public class GachaInfoBanner : MonoBehaviour
 	{
 		m_transformBannerImgParent.gameObject.SetActive(false);
 		m_isSetBannerImg = false;
+		m_isWaitBannerImg = false;
         m_rawImageBanner = null;
     }
     /// <summary>
@@ -85,6 +86,7 @@ public class GachaInfoBanner : MonoBehaviour
     public void SetBannerImgTitleDispOff()
     {
         m_imageBannerTitle.gameObject.SetActive(false);
+        m_isWaitBannerImgTitle = false;
         m_rawImageBannerTitle = null;
     }
 
