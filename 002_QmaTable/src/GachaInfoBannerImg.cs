@@ -27,7 +27,8 @@ public class GachaInfoBannerImg : MonoBehaviour
 		else
 		{
 			m_buttonDetail.gameObject.SetActive(true);
-			// Listeners accumulate across calls.
+			// Only the latest url is kept as a listener.
+			m_buttonDetail.onClick.RemoveAllListeners();
 			m_buttonDetail.onClick.AddListener(() =>
 			{
 				m_gachaSelect2.CallCoDialogDetailWebView(urlDetail);
