@@ -439,7 +439,7 @@ public class GachaList : MonoBehaviour
 							int step = 1;
 							// Only the first three step costs are shown; extra entries advance the
 							// step counter but fill nothing.
-							foreach (int stepCost in gacha.allCost)
+							foreach (int stepCost in gacha.allCost ?? new List<int>())
 							{
 								uint cost = (uint)stepCost;
 								switch (step)
