@@ -219,6 +219,7 @@ public class GachaProduct : MyPageSceneBase
 
         if (m_flagEnd)
         {
+            m_flagEnd = false;
             StartCoroutine(CoWaitEnd());
         }
         base.Update();
