@@ -314,8 +314,8 @@ public class GachaSelect : MyPageSceneBase
 		}
 
 		{
-			// A pending redraw (non-zero id) queues the redraw dialog; the CoWaitWipe assignment
-			// after base.Start() below replaces it before Update ever advances it.
+			// A pending redraw (non-zero id) queues the redraw dialog; it resumes after the
+			// CoWaitWipe flow below has finished.
 			if (m_gachaRetry != null && m_gachaRetry.GetGachaId() != 0)
 			{
 				m_coDialog = CoDialogRetry();
@@ -323,7 +323,13 @@ public class GachaSelect : MyPageSceneBase
 		}
 
 		yield return base.Start();
+		IEnumerator coRetry = m_coDialog;
 		m_coDialog = CoWaitWipe();
+		if (coRetry != null)
+		{
+			yield return new WaitWhile(delegate () { return m_coDialog != null; });
+			m_coDialog = coRetry;
+		}
 	}
 
 	/// <summary>
@@ -340,11 +346,11 @@ public class GachaSelect : MyPageSceneBase
 			}
 		}
 
-		// While m_flagTuto is true and the script still exists, this starts a new CoExecTutorial
-		// every frame. The flag is never cleared in the shown code, and starts stop only once
-		// CoExecTutorial sets m_tutorialScript to null.
+		// When m_flagTuto is true and the script still exists, this starts CoExecTutorial once
+		// and clears the flag.
 		if (m_flagTuto && m_tutorialScript != null)
 		{
+			m_flagTuto = false;
 			StartCoroutine(CoExecTutorial());
 		}
 
@@ -405,8 +411,9 @@ public class GachaSelect : MyPageSceneBase
 				else if (t.gameObject.name.CompareTo("Button") == 0)
 				{
 					Button btn = t.gameObject.GetComponent<Button>();
-					// This runs again after every draw, so each call adds one more listener and a
-					// single click then opens the shop several times.
+					// This runs again after every draw, so the listener is removed before it is
+					// added to keep a single one.
+					btn.onClick.RemoveListener(CallSceneShopGem);
 					btn.onClick.AddListener(CallSceneShopGem);
 				}
 
