@@ -214,7 +214,8 @@ public static class GameInfo
 			
 			// 入手リソース数初期化
 			SetCoinNum( 0 );
-			// expNum is not reset here, so it carries over across Initialize calls.
+			// expNum is reset here as well, so it does not carry over across Initialize calls.
+			SetExpNum( 0 );
 			SetItemNum( 0 );
 		}
 	}
