@@ -1704,9 +1704,9 @@ public class GamePlayScene : SceneFlowBase
     public void InitRetire()
     {
         m_IsRetireAsking = false;
-        // This starts true, so the room-end sync in CoExecRoomEvent is skipped until something
-        // clears it.
-        m_IsRetireConfirm = true;
+        // This starts false; once a retire is confirmed, the room-end sync in CoExecRoomEvent is
+        // skipped.
+        m_IsRetireConfirm = false;
 
         if (ResponseCacheBase<TutorialCache>.Instance.Step == TutorialStep.FirstBattle
          || ResponseCacheBase<TutorialCache>.Instance.Step == TutorialStep.SecondBattle)
