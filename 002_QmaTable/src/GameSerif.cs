@@ -54,6 +54,10 @@ public class GameSerif : MonoBehaviour
 		// A timeout of zero means the line stays until tapped.
 		if( timeout != 0.0f ) 
 		{
+			if( m_timeoutItr != null )
+			{
+				StopCoroutine( m_timeoutItr );
+			}
 			m_timeout = timeout;
 			m_timeoutItr = Timeout(timeout);
 			StartCoroutine(m_timeoutItr);
@@ -89,6 +93,10 @@ public class GameSerif : MonoBehaviour
 			m_bSerifDisp = false;
 
 			m_textList.Clear();
+			if( m_timeoutItr != null )
+			{
+				StopCoroutine( m_timeoutItr );
+			}
 			m_timeoutItr =null;
 			m_timeout = 0.0f;
 		}
