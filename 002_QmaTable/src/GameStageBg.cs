@@ -231,6 +231,8 @@ public class GameStageBg : MonoBehaviour
 
 		SetClip(clipAreaRatio, clipAreaSide);
 
+		m_bInit = true;
+
     // Lays the clones out immediately so the first rendered frame is not at the template
     // positions.
     Update();
