@@ -57,8 +57,9 @@ public class GameTimer : GameTimerBase
 	}
 	protected override void Update()
 	{
+		bool wasPlay = IsPlay;
 		base.Update();
-		if( !IsPlay ) { return; }
+		if( !wasPlay ) { return; }
 
 		// The bars show the remaining fraction: 30 s max with 12 s elapsed gives 0.6.
 		float fillAmount = getFillAmount(NowTime, MaxTime);
