@@ -45,6 +45,7 @@ public class ImageAsync : MonoBehaviour
 		// スピナーの描画
 		if( m_assetLoadImage != null )
 		{
+			if( m_objLoad != null ) { Destroy(m_objLoad); }
 			m_objLoad = UnityEngine.Object.Instantiate(m_assetLoadImage);
 			RectTransform rectLoad = m_objLoad.GetComponent<RectTransform>();
 			rectLoad.anchoredPosition = Vector2.zero;
