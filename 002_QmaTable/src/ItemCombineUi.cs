@@ -466,8 +466,11 @@ public class ItemCombineUI : MonoBehaviour
 
         // Also hides the material item thumbnail, which the fragments setup creates; without that
         // setup this line has nothing to hide.
-        m_materialItemThumbnail.SetRectType(ThumbnailBase.RectType.Square);
-        m_materialItemThumbnail.gameObject.SetActive(false);
+        if (m_materialItemThumbnail != null)
+        {
+            m_materialItemThumbnail.SetRectType(ThumbnailBase.RectType.Square);
+            m_materialItemThumbnail.gameObject.SetActive(false);
+        }
 
         MaterialCountUpdate = 0;
     }
