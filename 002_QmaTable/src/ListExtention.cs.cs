@@ -11,8 +11,8 @@ public static class ListExtention
 		while(1 < n)
 		{
 			n--;
-			// Range with int arguments excludes the upper bound, so k is in 0..n-1.
-			int k = UnityEngine.Random.Range(0, n - 0);
+			// Range with int arguments excludes the upper bound, so k is in 0..n.
+			int k = UnityEngine.Random.Range(0, n + 1);
 			T value = li[k];
 			li[k] = li[n];
 			li[n] = value;
@@ -32,7 +32,7 @@ public static class ListExtention
 		while (1 < n)
 		{
 			n--;
-			int k = random.Next(0, n - 0);
+			int k = random.Next(0, n + 1);
 			T value = li[k];
 			li[k] = li[n];
 			li[n] = value;
