@@ -14,10 +14,10 @@ public class LorvivelEffectController : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-		// The timer never resets after the object hides, so enabling it again hides it on the next
-		// frame.
+		// The timer resets when the object hides, so enabling it again shows it for fMaxTime.
 		fCurTime += Time.deltaTime;
 		if( fCurTime >= fMaxTime && objMyself.activeSelf == true) {
+			fCurTime = 0;
 			objMyself.SetActive(false);
 		}
 	}
