@@ -49,10 +49,15 @@ public class MyPageCharaInfo : MonoBehaviour {
 
 	UnityEvent m_onCharaDetailEnter = new UnityEvent();
 	UnityEvent m_onCharaDetailExit = new UnityEvent();
+	bool m_detailListenerAdded;
 
 	void Start()
 	{
-		m_button.onClick.AddListener(CallCharaDetal);
+		if( !m_detailListenerAdded )
+		{
+			m_button.onClick.AddListener(CallCharaDetal);
+			m_detailListenerAdded = true;
+		}
 	}
 
 	/// <summary>
@@ -147,6 +152,7 @@ public class MyPageCharaInfo : MonoBehaviour {
 		// again first to keep it running before _action.
 		m_button.onClick.RemoveAllListeners();
 		m_button.onClick.AddListener(CallCharaDetal);
+		m_detailListenerAdded = true;
 		m_button.onClick.AddListener(_action);
 	}
 
