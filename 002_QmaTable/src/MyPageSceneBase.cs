@@ -182,6 +182,7 @@ public class MyPageSceneBase : SceneStackBase
 		MyPageSceneBase parent = this.parentScene as MyPageSceneBase;
 		if (null != parent)
 		{
+			m_sortingOrder = parent.sortingOrder + 1;
 			/// 理想としては親の表示物を完全に無効にしたいが、
 			/// メモリ開放できなくて逆に重くなる為、OnDisable等での制御は無し。
 			if (!m_bLeaveParentDisp)
