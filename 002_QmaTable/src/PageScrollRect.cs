@@ -74,9 +74,10 @@ public class PageScrollRect : ScrollRect
 		{
 			// A flick of at least 7 units in the last frame moves one page in the flick direction
 			// even when the drag did not cross half a page.
-			if (Mathf.Abs(eventData.delta.x) >= 7)
+			int flickDir = (int)Mathf.Sign(eventData.delta.x);
+			if (Mathf.Abs(eventData.delta.x) >= 7 && (pageIndex + flickDir) < 1 && (pageIndex + flickDir) > -maxPageNum)
 			{
-				movePageIdx = (int)Mathf.Sign(eventData.delta.x);
+				movePageIdx = flickDir;
 				moveValue = pageWidth / 8;
 			}
 		}
