@@ -25,6 +25,8 @@ public class PartyEditPanel : MonoBehaviour
 
     private List<FragmentsThumbnail> fragmentsThumbnailList = new List<FragmentsThumbnail>();
     private WeaponThumbnail weaponThumbnail = null;
+    private GameObject pendingAvatarRoot = null;
+    private Coroutine avatarLoadCoroutine = null;
     private readonly string EnterAnimetionTrigger = "enter";
 	private int triggerIndex;
     [NotNull, SerializeField] private float textScale = 2;
@@ -88,6 +90,16 @@ public class PartyEditPanel : MonoBehaviour
     {
         // Any previous avatar is removed first so that reloading equipment does not stack a second
         // model.
+        if( avatarLoadCoroutine != null )
+        {
+            StopCoroutine( avatarLoadCoroutine );
+            avatarLoadCoroutine = null;
+        }
+        if( pendingAvatarRoot != null )
+        {
+            DestroyObject( pendingAvatarRoot );
+            pendingAvatarRoot = null;
+        }
         var node = avatarPosition.FindChild( "AvatarRoot" );
         if(node != null )
         {
@@ -103,7 +115,8 @@ public class PartyEditPanel : MonoBehaviour
         var param = avatarRoot.LoadWithGameSettingAsync(_characterInstance.CharaId, _characterInstance.EquipSet, false, CharaVoiceController.LoadType.Menu);
         // The new root is parented only after loading passes the half-progress state, so a model
         // that is not ready is never shown under the panel.
-        StartCoroutine( loadCheck(avatarPosition, node, param ));
+        pendingAvatarRoot = node;
+        avatarLoadCoroutine = StartCoroutine( loadCheck(avatarPosition, node, param ));
     }
     IEnumerator loadCheck( GameObject _avatarPosition, GameObject _avatarRoot, QmaAvatarUnit.AsyncParameter _paramter )
     {
