@@ -112,10 +112,10 @@ public class PartyFragments : MyPageSceneBase
         //カキコミ権を渡す.
         m_fragmentsListView.AddFragments(fragmentsNode);
 
-        // Completion is detected when the callback for the last list index arrives. Only then are
+        // Completion is detected when the callback for the last requested node arrives. Only then are
         // sort, experience, status and equip marks applied, and m_bCreatePrefubs raised for the
         // waiting states.
-        if (fragmentsIndex + 1 == m_localData.FragmentsList.Count)
+        if (fragmentsIndex + 1 == fragmentsNum)
         {
             m_bCreatePrefubs = true;
 
@@ -144,12 +144,12 @@ public class PartyFragments : MyPageSceneBase
     }
 
     /// <summary>
-    /// Indexes FragmentsObj up to the list count, so the array must be at least that long when this
+    /// Indexes FragmentsObj up to the number of built nodes, so the array must be at least that long when this
     /// runs.
     /// </summary>
     private void SetDispFragmentsObject(bool bDisp)
     {
-        for (int i = 0; i < m_localData.FragmentsList.Count; ++i)
+        for (int i = 0; i < fragmentsNum; ++i)
         {
             FragmentsObj[i].SetActive(bDisp);
         }
