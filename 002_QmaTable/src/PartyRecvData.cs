@@ -15,9 +15,8 @@ public class PartyRecvData
 
         _data = data;
         _quizJudges = new QuizBase.JUDGE[4];
-        // Loops over the count but looks members up by party index, so a party with gaps can miss
-        // higher indexes.
-        for (var i = 0; i < _data.Count;i++)
+        // Loops over every party slot and looks members up by party index.
+        for (var i = 0; i < _quizJudges.Length;i++)
         {
             var item = AccessByPartyIndex(i);
             if (item==null){continue;}
