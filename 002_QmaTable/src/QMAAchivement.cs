@@ -278,8 +278,8 @@ public class QMAAchivement: ResponseCacheBase<QMAAchivement>
 
             if (info.NowCount >= info.TotalCount)
             {
-			    // Completion reports 100, while the partial branch reports a 0 to 1 fraction such
-			    // as 0.3 for 3 of 10.
+			    // Completion reports 100, and the partial branch reports a percentage such
+			    // as 30 for 3 of 10.
 			    Social.ReportProgress (platform_id, 100, (_success) => {});
             }
             else
@@ -301,7 +301,7 @@ public class QMAAchivement: ResponseCacheBase<QMAAchivement>
                         GooglePlayGames.PlayGamesPlatform.Instance.IncrementAchievement(platform_id, add, (_success) => { });
                     }
 				}else{
-					Social.ReportProgress (platform_id, newSuccess, (_success) => {});
+					Social.ReportProgress (platform_id, newPercent, (_success) => {});
                 }
             }
 		}
