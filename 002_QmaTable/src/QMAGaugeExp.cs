@@ -119,6 +119,7 @@ public class QMAGaugeExp : MonoBehaviour {
     }
 
     public void Clear() {
+        m_coPlaySetAddExp = null;
         SetExpInner(0);
         SetAddExpInner(0);
         SetLvCap((uint)int.MaxValue);
