@@ -107,6 +107,10 @@ public class QMAInput : MonoBehaviour {
                     case TouchPhase.Ended:
                     case TouchPhase.Canceled:
                         TouchInfo touchInfo = (TouchInfo)touchList[ev.fingerId];
+                        if (touchInfo == null)
+                        {
+                            break;
+                        }
                         touchInfo.phase = ev.phase;
                         touchInfo.currentPosition = ev.position;
                         Vector2 distance = new Vector2(touchInfo.beginPosition.x - touchInfo.currentPosition.x, touchInfo.beginPosition.y - touchInfo.currentPosition.y);
