@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace QScript
 {
@@ -53,9 +54,9 @@ class StrtodFunction : ParserFunction
 
 	protected override Result Evaluate(Parser parser, string data, ref int from) {
 		double result;
-		// Double.TryParse uses the current culture. On failure the following arguments are read
+		// Double.TryParse uses the invariant culture. On failure the following arguments are read
 		// only so they can appear in the error log, and the result is NaN.
-		if (!Double.TryParse (Item, out result)) {
+		if (!Double.TryParse (Item, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result)) {
 			// from は、余計に進んでいる
 			var args = Utils.GetFunctionArgs (parser, data, ref from);
 			// index + 10

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace QScript
 {
@@ -32,7 +33,7 @@ namespace QScript
 				else
 				{
 					Result r = EvalArg(parser, text);
-					args.Add(r.String ?? (double.IsNaN(r.Value) ? string.Empty : r.Value.ToString()));
+					args.Add(r.String ?? (double.IsNaN(r.Value) ? string.Empty : r.Value.ToString(CultureInfo.InvariantCulture)));
 				}
 				if (last)
 				{
@@ -184,7 +185,7 @@ namespace QScript
 				return new Result(double.NaN, Unquote(text));
 			}
 			double number;
-			if (double.TryParse(text, out number))
+			if (double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out number))
 			{
 				return new Result(number);
 			}

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 
 namespace QScript.Function.ADV
 {
@@ -753,9 +754,9 @@ namespace QScript.Function.ADV
 				return new Result(double.NaN);
 			}
 
-			// float.Parse throws on text that is not a number, and it uses the current culture.
-			float m = float.Parse(args[0]);
-			float n = float.Parse(args[1]);
+			// float.Parse throws on text that is not a number.
+			float m = float.Parse(args[0], CultureInfo.InvariantCulture);
+			float n = float.Parse(args[1], CultureInfo.InvariantCulture);
 			
 			// Unity's float Range includes both ends, so Range(1, 3) can return any value from 1.0
 			// to 3.0.

@@ -1,5 +1,6 @@
 using QScript;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace QScript.Function.Battle
 {
@@ -31,7 +32,7 @@ namespace QScript.Function.Battle
 
 			string objName = args[0];
 			float fadeTime = 0.0f;
-			if (!float.TryParse(args[1], out fadeTime))
+			if (!float.TryParse(args[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fadeTime))
 			{
 				parser.logger.Add(Logger.Level.Error, StoryUtils.FunctionLogString(GetType().Name, args, data, from));
 				return null;

@@ -1,5 +1,6 @@
 using QScript;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace QScript.Function.Battle
 {
@@ -28,7 +29,7 @@ namespace QScript.Function.Battle
 			string anchorName = args[1];
 			float speedPerSec;
 			// A speed that does not parse logs an error and returns without moving anything.
-			if (!float.TryParse(args[2], out speedPerSec))
+			if (!float.TryParse(args[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out speedPerSec))
 			{
 				parser.logger.Add(Logger.Level.Error, StoryUtils.FunctionLogString(GetType().Name, args, data, from));
 				return new Result(double.NaN, null);

@@ -1,5 +1,6 @@
 using QScript;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace QScript.Function.Battle
 {
@@ -30,14 +31,14 @@ namespace QScript.Function.Battle
 			// stops the command.
 			for (int n = 0; n < values.Length; n++)
 			{
-				if (!float.TryParse(args[n + 1], out values[n]))
+				if (!float.TryParse(args[n + 1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out values[n]))
 				{
 					parser.logger.Add(Logger.Level.Error, StoryUtils.FunctionLogString(GetType().Name, args, data, from));
 					return new Result(double.NaN, null);
 				}
 			}
 			float speedPerSec;
-			if (!float.TryParse(args[4], out speedPerSec))
+			if (!float.TryParse(args[4], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out speedPerSec))
 			{
 				parser.logger.Add(Logger.Level.Error, StoryUtils.FunctionLogString(GetType().Name, args, data, from));
 				return new Result(double.NaN, null);

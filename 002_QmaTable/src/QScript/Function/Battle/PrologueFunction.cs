@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace QScript.Function.Battle
 {
@@ -30,7 +31,7 @@ namespace QScript.Function.Battle
 			float speedPerSec = 0.0f;
 			// Speed and flag are parsed last, so the four string arguments never cause a failure
 			// by themselves.
-			if (!float.TryParse(args[4], out speedPerSec))
+			if (!float.TryParse(args[4], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out speedPerSec))
 			{
 				parser.logger.Add(Logger.Level.Error, StoryUtils.FunctionLogString(GetType().Name, args, data, from));
 				return new Result(double.NaN, null);

@@ -1,6 +1,7 @@
 using QScript;
 using QScript.Function.Battle;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace QScript.Function.Battle
 {
@@ -17,8 +18,8 @@ namespace QScript.Function.Battle
                 return new Result(double.NaN, null, null, false);
             // float.Parse throws on text that is not a number, unlike the TryParse used by
             // WaitFunction.
-            float min = float.Parse(args[0]);
-            float max = float.Parse(args[1]);
+            float min = float.Parse(args[0], CultureInfo.InvariantCulture);
+            float max = float.Parse(args[1], CultureInfo.InvariantCulture);
             float rvalue = Commands.Random(min, max);
             return new Result(rvalue, null, null, false);
         }

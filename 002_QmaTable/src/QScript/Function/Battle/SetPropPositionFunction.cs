@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 namespace QScript.Function.Battle
 {
@@ -58,7 +59,7 @@ namespace QScript.Function.Battle
             {
                 // A single unparsable coordinate aborts the whole command, so the prop never ends
                 // up half-moved. Parsing follows the current culture's decimal separator.
-                if (!float.TryParse(args[i+1], out position[i]))
+                if (!float.TryParse(args[i+1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out position[i]))
                 {
                     parser.logger.Add(Logger.Level.Error, StoryUtils.FunctionLogString(GetType().Name, args, data, from));
                     return new Result(double.NaN);

@@ -1,5 +1,6 @@
 using QScript;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace QScript.Function.Battle
 {
@@ -29,7 +30,7 @@ namespace QScript.Function.Battle
 			{
 				// Any component that fails to parse aborts the whole command, so a partly parsed
 				// rotation is never applied.
-				if (!float.TryParse(args[n + 1], out values[n]))
+				if (!float.TryParse(args[n + 1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out values[n]))
 				{
 					parser.logger.Add(Logger.Level.Error, StoryUtils.FunctionLogString(GetType().Name, args, data, from));
 					return new Result(double.NaN, null);
