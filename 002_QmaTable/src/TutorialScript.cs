@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Events;
 using QScript;
@@ -622,7 +623,7 @@ public class TutorialScript : MonoBehaviour
                 return new Result();
             }
 
-            float time = float.Parse(args[0].ToString());
+            float time = float.Parse(args[0].ToString(), CultureInfo.InvariantCulture);
             body.WaitTime(time);
 
             return new Result();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -42,7 +43,7 @@ static class EnumTextUtil {
 
 		/// <summary>
 		/// Every command in this file returns NaN, so it has to be the only item on its script
-		/// line. Here exactly one argument is required, parsed as a float with the current culture.
+		/// line. Here exactly one argument is required, parsed as a float with the invariant culture.
 		/// Anything else is logged and nothing waits.
 		/// </summary>
 		protected override Result Evaluate(Parser parser, string data, ref int from) {
@@ -53,7 +54,7 @@ static class EnumTextUtil {
 			}
 
 			float waitTime = 0;
-			if(!float.TryParse( args[0], out waitTime)) {
+			if(!float.TryParse( args[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out waitTime)) {
 				parser.logger.Add (Logger.Level.Error, StoryUtils.FunctionLogString(this.GetType().Name, args, data, from) );
 				return new Result (double.NaN);
 			}

@@ -1,6 +1,7 @@
 using QScript;
 using QScript.Function.Battle;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace QScript.Function.Battle
 {
@@ -16,7 +17,7 @@ namespace QScript.Function.Battle
                 return new Result(double.NaN, null, null, false);
             float sec = 0;
             // A non-numeric argument is rejected and no wait is issued.
-            if (!float.TryParse(args[0], out sec))
+            if (!float.TryParse(args[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out sec))
                 return new Result(double.NaN, null, null, false);
 
             Commands.Wait(sec);
