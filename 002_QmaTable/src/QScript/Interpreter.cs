@@ -264,6 +264,8 @@ namespace QScript {
 		}
 		public void RePlay() {
 			m_currentChar = 0;
+			m_statement_stack.Clear();
+			m_coroutine = CoProcess(m_data);
 		}
 
 		// 指定した行に移動する
@@ -272,14 +274,14 @@ namespace QScript {
 			if (m_data == null) {
 				return;
 			}
-			int end = 0;
+			int end = -1;
 			int start = 0;
 			for (int i = 0; i < line; i++)
 			{
 				end = m_data.IndexOf(';', start);
 				start = end + 1;
 			}
-			if (0 <= end)
+			if (0 <= end || line <= 0)
 			{
 				m_currentChar = Math.Min(Math.Max(end + 1, 0), m_data.Length-1);
 			}
@@ -344,9 +346,9 @@ namespace QScript {
 		internal Result ProcessElse()
 		{
 			StatementStack stack = (0 < m_statement_stack.Count ) ? m_statement_stack.Peek() : null;
-            // An "If" on top means a taken branch is still open, so the Else block is skipped.
-            // Otherwise the Else block runs.
-            if (stack == null || stack.statement != "If")
+            // An "If" on top whose chain ends with this Else block means a taken branch is still
+            // open, so the Else block is skipped. Otherwise the Else block runs.
+            if (stack == null || stack.statement != "If" || m_labelManager.GetLabelIndex(stack.label) != SkipBlock(m_data, m_currentChar))
             {
 				m_statement_stack.Push(new StatementStack());
             }else{
@@ -397,7 +399,7 @@ namespace QScript {
 			string token = string.Empty;
 
 			//Case条件一致探し
-			while (m_currentChar < m_data.Length)
+			while (m_currentChar < end_block)
 			{
 
 				if( m_currentChar >= m_data.Length ){
@@ -443,6 +445,10 @@ namespace QScript {
 				}
             }
 
+			if (m_currentChar > end_block)
+			{
+				m_currentChar = end_block;
+			}
 			return new Result(double.NaN, null, null);
 		}
 
@@ -526,11 +532,12 @@ namespace QScript {
 					break;
 				}
 				else {
+					m_statement_stack.Pop();
 					if (m_statement_stack.Count == 0) {
 						logger.Add(Logger.Level.Error, "Break を使用する構文内以外で Break が呼ばれました" + m_data.Substring(m_currentChar) );
 						return new Result(double.NaN, null, null);
 					}
-					stack = m_statement_stack.Pop();
+					stack = m_statement_stack.Peek();
 				}
 			}
 
