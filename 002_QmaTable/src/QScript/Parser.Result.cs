@@ -44,7 +44,7 @@ public class Result {
 			return false;
          }
 		if(Double.IsNaN(Value) || Value == other.Value) {
-			if (String == null || String.Equals(other.String)) {
+			if (String.IsNullOrWhiteSpace() || String.Equals(other.String)) {
 				// SequenceEqual compares Result references, because Result does not override
 				// Equals. Tuples therefore match only when they hold the same instances.
 				if(null == Tuple ||
