@@ -1130,7 +1130,10 @@ public class QmaAvatarUnit : MonoBehaviour {
 
 		}
 		// Both hand accessories are reloaded after a body change, which also rebuilds the bare
-		// hands from the new body's glove model.
+		// hands from the new body's glove model. Hand loads already running finish first.
+		while (coChangeAccHandL != null || coChangeAccHandR != null) {
+			yield return null;
+		}
 		bool finishR = false, finishL = false;
 		ChangeAccHandLAsync(m_AcidAccHandL, true, () => {
 			finishL = true;
@@ -1374,6 +1377,7 @@ public class QmaAvatarUnit : MonoBehaviour {
 
 			// With no matching row, the bare hand is not rebuilt. Only the callback runs.
 			if (_Info == null) {
+				if (handType == HANDTYPE.HANDTYPE_LEFT) { coChangeAccHandL = null; } else { coChangeAccHandR = null; }
 				if (callback != null) {
 					callback();
 				}
@@ -1502,6 +1506,7 @@ public class QmaAvatarUnit : MonoBehaviour {
 		while (!finish) {
 			yield return null;
 		}
+		if (handType == HANDTYPE.HANDTYPE_LEFT) { coChangeAccHandL = null; } else { coChangeAccHandR = null; }
 
 		if (callback != null) {
 			callback();
@@ -1770,9 +1775,12 @@ public class QmaAvatarUnit : MonoBehaviour {
 
 		idDst = id;
 
-		// Zero only removes the part. The stored info for this slot keeps its previous value and
-		// still counts in hair and visibility checks.
+		// Zero removes the part and clears the stored info for this slot.
 		if (idDst == 0) {
+			infoDst = default(QmaAvatar.AvatarPartsInfo);
+			if (bCheckHair) {
+				SetHeadConfig(GetHeadConfig());
+			}
 			return;
 		}
 
@@ -1860,6 +1868,36 @@ public class QmaAvatarUnit : MonoBehaviour {
 	}
 
 	IEnumerator co_ChageAccHead(uint id, HEADTYPE headType, bool bForce, bool bCheckHair, LoadAsyncEndCallback callback) {
+		// Zero removes the part and clears the stored info for this slot, as in ChangeAccHead.
+		if (id == 0) {
+			switch (headType) {
+			case HEADTYPE.HEADTYPE_HEAD0:
+				UpdateIdAndObject(ref m_AcidAccHead0, ref m_ObjAccHead0, id, null);
+				m_InfoAccHead0 = default(QmaAvatar.AvatarPartsInfo);
+				break;
+			case HEADTYPE.HEADTYPE_HEAD1:
+				UpdateIdAndObject(ref m_AcidAccHead1, ref m_ObjAccHead1, id, null);
+				m_InfoAccHead1 = default(QmaAvatar.AvatarPartsInfo);
+				break;
+			case HEADTYPE.HEADTYPE_HEAD2:
+				UpdateIdAndObject(ref m_AcidAccHead2, ref m_ObjAccHead2, id, null);
+				m_InfoAccHead2 = default(QmaAvatar.AvatarPartsInfo);
+				break;
+			case HEADTYPE.HEADTYPE_HEAD3:
+				UpdateIdAndObject(ref m_AcidAccHead3, ref m_ObjAccHead3, id, null);
+				m_InfoAccHead3 = default(QmaAvatar.AvatarPartsInfo);
+				break;
+			}
+			if (bCheckHair) {
+				SetHeadConfig(GetHeadConfig());
+			}
+			UpdatePartsOffState();
+			UpdateAnimators();
+			if (callback != null) {
+				callback();
+			}
+			yield break;
+		}
 		List<QmaAvatar.AvatarPartsInfo> infoList = QmaAvatar.GetAvatarPartsInfoListHead().FindFromItemId(id);
 		QmaAvatar.AvatarPartsInfo? _Info = SelectPartsInfo(infoList);
 
@@ -2183,6 +2221,31 @@ public class QmaAvatarUnit : MonoBehaviour {
 	}
 
 	IEnumerator co_ChageAccEx(uint id, EXTYPE exType, bool bForce, LoadAsyncEndCallback callback) {
+		// Zero removes the part, as in ChangeAccEx.
+		if (id == 0) {
+			switch (exType) {
+			case EXTYPE.EXTYPE_BODY:
+				UpdateIdAndObject(ref m_AcidAccBody, ref m_ObjAccBody, id, null);
+				break;
+			case EXTYPE.EXTYPE_WEST:
+				UpdateIdAndObject(ref m_AcidAccWest, ref m_ObjAccWest, id, null);
+				break;
+			case EXTYPE.EXTYPE_BACK:
+				UpdateIdAndObject(ref m_AcidAccBack, ref m_ObjAccBack, id, null);
+				break;
+			case EXTYPE.EXTYPE_HIP:
+				UpdateIdAndObject(ref m_AcidAccHip, ref m_ObjAccHip, id, null);
+				break;
+			case EXTYPE.EXTYPE_WHOLE:
+				UpdateIdAndObject(ref m_AcidAccWhole, ref m_ObjAccWhole, id, null);
+				break;
+			}
+			UpdateAnimators();
+			if (callback != null) {
+				callback();
+			}
+			yield break;
+		}
 		List<QmaAvatar.AvatarPartsInfo> infoList = QmaAvatar.GetAvatarPartsInfoListAccessary().FindFromItemId(id);
 		QmaAvatar.AvatarPartsInfo? _Info = SelectPartsInfo(infoList);
 
