@@ -54,6 +54,9 @@ public class QmaBadge : MonoBehaviour
       // バッジリスト
       private List<Request> badgeList = new List<Request>();
 
+      // ロード中リスト
+      private List<Request> pendingList = new List<Request>();
+
       // 切り替え時間
       private float switchTime = 2f;
 
@@ -79,11 +82,12 @@ public class QmaBadge : MonoBehaviour
       {
             for (int i = 0; i < this.badgeList.Count; i++)
             {
-                  // Destroys the instances; badges still loading are added later by loadCallBack.
+                  // Destroys the instances; badges still loading are dropped when their load completes.
                   UnityEngine.Object.DestroyObject(this.badgeList[i].GameObject);
                   this.badgeList[i].GameObject = null;
             }
             this.badgeList.Clear();
+            this.pendingList.Clear();
       }
 
       // バッジ生成
@@ -111,6 +115,7 @@ public class QmaBadge : MonoBehaviour
                         break;
             }
             // ロード呼び出し
+            this.pendingList.Add(_request);
             SingletonBehaviour<LoadAsyncCallback>.Instance.Request(createAsync, _request, this.loadCallBack);
       }
 
@@ -119,6 +124,10 @@ public class QmaBadge : MonoBehaviour
       {
             // ロード依頼データ
             Request request = _info.UserData as Request;
+            if (!this.pendingList.Remove(request))
+            {
+                  return;
+            }
 
             // 親オブジェクト取得（親に置く）
             GameObject badgePos = this.gameObject.FindChild("Badge_pos");
