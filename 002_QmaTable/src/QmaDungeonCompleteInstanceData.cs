@@ -83,6 +83,11 @@ public class QmaDungeonCompleteInstanceData
     {
         var tempData = m_dropComplete.Find( data => { return _dungeonId == data.DungeonId && _difficulty == data.Difficulty; } );
         
+        if ( null == tempData )
+        {
+            return DropCompleteState.Uncomplete;
+        }
+
         return tempData.State;
     } // Get()
 
