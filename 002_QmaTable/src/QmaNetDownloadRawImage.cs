@@ -115,6 +115,7 @@ public class QmaNetDownloadRawImage {
 				{
 					Directory.CreateDirectory(fileDir);
 				}
+				File.Delete(dstPath);
 				downloadFile = QmaNetDownloadFile.Create(uri, QmaNet.GetProxy(), dstDir, saveName, false);
 			}
 		}
@@ -257,6 +258,7 @@ public class QmaNetDownloadRawImage {
 					}
 					else
 					{
+						File.Delete(dstPath);
 						waitCount = WaitDownloadCount;
 						waitFlg = true;
 					}
