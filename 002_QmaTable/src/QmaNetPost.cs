@@ -121,6 +121,10 @@ public abstract class QmaNetPost : QmaNet
             {
                 SetError(m_CodeCurrent, w);
             }
+            if (m_Response != null)
+            {
+                m_Response.Close();
+            }
         } catch (Exception) {
             // A general exception keeps any error that was already set, and OnFinish runs only on
             // this path.
