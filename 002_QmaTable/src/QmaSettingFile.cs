@@ -134,8 +134,8 @@ public class QmaSettingFile : QmaConfigFile
                 TryReadXmlNodeEnum(ref m_FpsOpt, optionNode, "fps");
             }
 
-            // Replaces the default map. Kinds absent from the file then have no key, and
-            // GetPolicyRev and MakeXmlNode throw for them.
+            // Replaces the default map. Kinds absent from the file are then added back with
+            // revision 0.
             m_PolicyRev = new Dictionary<GameRequest.Policy.PolicyKind, int>();
             XmlNode policyNode = xml.SelectSingleNode("setting/policy");
             if (policyNode != null)
@@ -150,6 +150,13 @@ public class QmaSettingFile : QmaConfigFile
                                                                    ReadXmlNode<string>(node, "kind") );
                     int rev = ReadXmlNode<int>(node, "rev");
                     m_PolicyRev.Add(kind, rev);
+                }
+            }
+            foreach (GameRequest.Policy.PolicyKind kind in Enum.GetValues(typeof(GameRequest.Policy.PolicyKind)))
+            {
+                if (!m_PolicyRev.ContainsKey(kind))
+                {
+                    m_PolicyRev.Add(kind, 0);
                 }
             }
 
