@@ -97,7 +97,7 @@ namespace QmaTable
 			var res = new QmaTableTypes.CommonLevelDetail();
 			for (int i = 0, len = detailList.Count; i < len; i++)
 			{
-				if (_nowExp < res.need_exp) break;
+				if (_nowExp < detailList[i].need_exp) break;
 
 				res = detailList[i];
 			}
