@@ -28,7 +28,7 @@ namespace QmaTable
             for (int idx = 0; idx < cdl.Count(); ++idx)
             {
                 // The first row that throws ends the loop; later rows are never loaded and the
-                // exception is not passed on to the caller.
+                // exception is passed on to the caller.
                 try
                 {
                     // カスタム処理
@@ -37,7 +37,7 @@ namespace QmaTable
                 catch (Exception)
                 {
                     flag = true;
-                    break;
+                    throw;
                 }
             }
         }
