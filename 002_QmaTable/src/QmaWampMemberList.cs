@@ -241,6 +241,17 @@ public class QmaWampMemberList : System.IDisposable
 				if (!bExisted) {
 					// 今もってるリストは更新されたリストから削除されている
 					m_List[i].bAlive = false;
+				} else {
+					m_List[i].bAlive = true;
+				}
+			}
+			// 更新されたリストにしかいないメンバーを追加する
+			for (int j = 0; j < members.Count; ++j) {
+				Dictionary<string,object> payload = members [j] as Dictionary<string,object>;
+
+				string id = payload ["player_id"].ToString ();
+				if (GetMember(id) == null) {
+					m_List.Add(new MemberStatus(id,true));
 				}
 			}
 			// The timestamp advances even when nothing changed, so it marks the last update
