@@ -238,8 +238,10 @@ public class QmaWsCircleChat : MonoBehaviour {
 			}
 		}
 		if ( argmentkw.ContainsKey( "member" ) == true ) {
-			// This relies on m_CircleMemberList, which is only created when the connect reply held
-			// "member".
+			// m_CircleMemberList is created here when the connect reply has not created it yet.
+			if ( m_CircleMemberList == null ) {
+				m_CircleMemberList = new QmaCircleMemberList( );
+			}
 			m_CircleMemberList.Parse( argmentkw["member"] );
 			m_MemberListUpdateCounter++;
 		}
