@@ -38,8 +38,8 @@ public class QmaWsEventRouter : System.IDisposable
         m_Uid = uid;
         m_Iid = s_IidCounter;
         m_Seq = 0;
-        // Every publish is queued here and one entry is dequeued per echoed event from this
-        // instance, keeping the queue matched to events still in flight.
+        // Every publish is queued here and entries up to the echoed seq are dequeued per echoed
+        // event from this instance, keeping the queue matched to events still in flight.
         m_PublishQueue = new System.Collections.Generic.Queue<PUBLISHDATA>();
     }
 
@@ -422,7 +422,10 @@ public class QmaWsEventRouter : System.IDisposable
                 if ((m_Uid == uid) && (m_Iid == iid))
                 {
                     // パフォーマンスを高めるために先に処理
-                    PUBLISHDATA pd = m_PublishQueue.Dequeue();
+                    while ((m_PublishQueue.Count > 0) && (m_PublishQueue.Peek().seq <= seq))
+                    {
+                        PUBLISHDATA pd = m_PublishQueue.Dequeue();
+                    }
                 }
 
                 //------------------------------
