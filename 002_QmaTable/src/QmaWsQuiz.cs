@@ -92,9 +92,9 @@ public class QmaWsQuiz {
 	public void GameSelectBot( int idxPlayerView, int idx, uint time ) {
 		if( m_GameControl == null ) return;//テスト用
 		QmaHashtable data = new QmaHashtable();
-		// A bot pick is sent with the view index it was given, not an origin index, while Callback
+		// A bot pick is sent with the origin index of the view index it was given, since Callback
 		// treats every id as an origin index.
-		data[ "id" ] = idxPlayerView;
+		data[ "id" ] = m_GameControl.party.ConvertIndexViewToOrigin( idxPlayerView );
 		data[ "index" ] = idx;
 		data[ "time" ] = time;
 		m_GameControl.channel.eventRouter.Publish( "quizsel", data, null );
