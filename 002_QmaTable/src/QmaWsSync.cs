@@ -259,9 +259,8 @@ public class QmaWsSync : System.IDisposable
 					break;
 				}
 
-				// This tests the sender's count, not targetid's, so the callback fires only when
-				// the sender's count is exactly 1.
-				if (list [id] != 1) {
+				// count 0 は完了と判定しない
+				if (list [targetid] == 0) {
 					bSynced = false;
 					break;
 				}
