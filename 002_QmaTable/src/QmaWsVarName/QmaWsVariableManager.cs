@@ -14,6 +14,7 @@ public class QmaWsVariableManager : IDisposable
 {
     private QmaWsEventRouter m_EvRouter;
     Dictionary<string, object> m_Variables = new Dictionary<string, object>();
+    private static readonly System.Random s_Random = new System.Random();
     public QmaWsVariableManager(QmaWsEventRouter eventRouter)
     {
         m_EvRouter = eventRouter;
@@ -278,9 +279,8 @@ public class QmaWsVariableManager : IDisposable
                                 // passes and the next one is checked.
                                 continue;
                             }
-                            // Unlike "==", this tests for an actual bool, so the text "true" takes
-                            // the long path and throws.
-                            if (left is bool)
+                            // Like "==", boolean text such as "true" takes the bool path.
+                            if (leftIsBool2)
                             {
                                 bool leftBool = bool.Parse(left.ToString());
                                 bool rightBool = bool.Parse(opValue.ToString());
@@ -527,16 +527,15 @@ public class QmaWsVariableManager : IDisposable
                     min = max;
                     max = tmp;
                 }
-                // A new Random per pick is seeded from the clock, so picks made in quick
-                // succession can repeat.
-                System.Random rnd = new System.Random();
+                // One shared generator is used for every pick.
+                System.Random rnd = s_Random;
                 value = rnd.Next(min, max);
             }
             else if (op.Value is List<object>)
             {
                 // Unit List.
                 List<object> list = op.Value as List<object>;
-                System.Random rnd = new System.Random();
+                System.Random rnd = s_Random;
                 // An empty list makes Next(0, 0) return 0 and indexing then throws.
                 int choice = rnd.Next(0, list.Count);
                 value = list[choice];
