@@ -40,7 +40,7 @@ class QuizAnswerWithUseTime : IComparable {
         return list[0]._judge;
       }
       else {
-        return list[3]._judge;
+        return list[2]._judge;
       }
     }
   }
