@@ -75,6 +75,7 @@ public abstract class QuizBase2 : MonoBehaviour {
     private int iLineCntKouhan; // クイズ全体で使う行数
     private int iCurLine; // 現在表示している行
     private int iCurLength; // 現在表示している文字数
+    private int[] iRensouIdx = { 0, 1, 2, 3 }; // サンシャインお題の行と問題文キーの対応
 
     private float fQuizTextTime;
     private float fQuizTextWaitTime;
@@ -256,6 +257,7 @@ public abstract class QuizBase2 : MonoBehaviour {
             case 12: QuizRensouQuestionTextRandom(ref idx, 0, 2); break;
             default: break;
         }
+        this.iRensouIdx = idx;
 
         // Every one of the 4 rows is placed at once, in the possibly shuffled order. idx maps
         // board row to text key.
@@ -504,7 +506,8 @@ public abstract class QuizBase2 : MonoBehaviour {
         bool isEnd = false;
 
         if (this.iCurLine < this.iLineCntZenhan + this.iLineCntKouhan) {
-            string szLine = this.nodeQuiz.SelectSingleNode(this.strQuizTextElementNode[this.iCurLine]).InnerText.Replace("*", string.Empty);
+            int iKey = this.iCurLine < this.iRensouIdx.Length ? this.iRensouIdx[this.iCurLine] : this.iCurLine;
+            string szLine = this.nodeQuiz.SelectSingleNode(this.strQuizTextElementNode[iKey]).InnerText.Replace("*", string.Empty);
             kokuban.SetText(this.iCurLine % QuizBase2.iQuizQuestionTextRowsNum, szLine);
 
             switch (this.eTextStep) {
