@@ -635,10 +635,10 @@ public class QuizChoshiwakeMulti : QuizBase
 			// A held card is not judged until it is released, so dragging across an edge can still
 			// be undone.
 			if (ChoiceStatus [i] == CHOICE_STATUS.NOT_INPUT && i != iDragNum) {
-				// A right crossing counts while the flick state is still NOT_INPUT. A left
+				// A right crossing counts only after a right flick. A left
 				// crossing counts only after a left flick.
 				if (objTargetBtn [i].transform.localPosition.x >= fRightPosx
-					&& FlickStatus [i] == FLICK_STATUS.NOT_INPUT) {
+					&& FlickStatus [i] == FLICK_STATUS.MIGI) {
 					if (strAnsGrpName [i] == strGroupName [0]) {
 						ChoiceStatus [i] = CHOICE_STATUS.CORRECT_INIT;
 					} else {
