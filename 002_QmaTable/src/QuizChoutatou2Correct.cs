@@ -32,6 +32,7 @@ public class QuizChoutatou2Correct : MonoBehaviour
   public void Play(string name, Transform target)
   {
     m_textName.text = name;
+    m_target = target;
     gameObject.SetActive(true);
   }
 }
