@@ -183,6 +183,7 @@ public class QuizChoutatou2UI : MonoBehaviour {
 			// The canvas needs a worldCamera so the touch point can be converted for Physics2D.
 			Vector2 worldPos = m_canvas.worldCamera.ScreenToWorldPoint( touch.currentPosition );
 			if( touch.phase == TouchPhase.Began ) {
+				m_currentCancel = null;
 				Collider2D hitCollider = Physics2D.OverlapPoint( worldPos );
 				if( null != hitCollider && null != hitCollider.gameObject ) {
 					m_currentPress = hitCollider.gameObject.transform.GetComponentInParent<QuizChoutatou2Button>();
