@@ -397,6 +397,10 @@ public class QuizKinjichi : QuizBase
 	private void HintButton( )
 	{
 		// ヒント
+		if( step != STEP.CHOOSING || iTryNum >= ( iTryMaxNum - 1 ) )
+		{
+			return;
+		}
 		step = STEP.HINT;
 
 	}
