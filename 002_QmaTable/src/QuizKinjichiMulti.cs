@@ -330,6 +330,7 @@ public class QuizKinjichiMulti : QuizBase
     }
 
     private void HintButton(){
+        if (step != STEP.CHOOSING) return;
         step = STEP.HINT;
     }
 
