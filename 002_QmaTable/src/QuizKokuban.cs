@@ -56,6 +56,11 @@ public class QuizKokuban : MonoBehaviour
     /// </summary>
     private IEnumerator m_curDispLineCoroutine;
 
+    /// <summary>
+    /// 全行を表示していく外側のコルーチン。停止用に保持する。
+    /// </summary>
+    private Coroutine m_playTextOpenCoroutine;
+
     #endregion
 
     private QmaEnums.QuizType m_qType = QmaEnums.QuizType.Ox;
@@ -192,7 +197,11 @@ public class QuizKokuban : MonoBehaviour
             return;
         }
 
-        StopCoroutine(m_curDispLineCoroutine);
+        if (m_playTextOpenCoroutine != null)
+        {
+            StopCoroutine(m_playTextOpenCoroutine);
+            m_playTextOpenCoroutine = null;
+        }
         m_curDispLineCoroutine = null;
 
         Timer.Stop();
@@ -236,8 +245,12 @@ public class QuizKokuban : MonoBehaviour
 
     public void PlayTextOpen()
     {
+        if (m_curDispLineCoroutine != null)
+        {
+            return;
+        }
 
-        StartCoroutine(CoPlayTextOpen());
+        m_playTextOpenCoroutine = StartCoroutine(CoPlayTextOpen());
     }
 
     IEnumerator CoPlayTextOpen()
