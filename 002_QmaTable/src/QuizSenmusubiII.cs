@@ -691,9 +691,10 @@ public class QuizSenmusubiII : QuizBase
 				&& currentInput.y > buttonRectPosL[choiceCount - 1].y + buttonRectL[choiceCount - 1].rect.height / 2)
 		{
 			//上下の矩形の長さの間にポインタがあるか確認する
-			if (ChoiceBtn[1].GetLineState() == true)
+			int middleIndex = GetMiddleRowIndex(currentInput.y, buttonRectPosL);
+			if (ChoiceBtn[middleIndex].GetLineState() == true)
 			{
-				PointerEnterActionL(1);
+				PointerEnterActionL(middleIndex);
 			}
 			else
 			{
@@ -800,16 +801,17 @@ public class QuizSenmusubiII : QuizBase
 				&& currentInput.y > buttonRectPosR[choiceCount - 1].y + buttonRectR[choiceCount - 1].rect.height / 2))
 		{
 			//上下の矩形の長さの間にポインタがあるか確認する
-			if (lineIndexR[1] != -1)
+			int middleIndex = GetMiddleRowIndex(currentInput.y, buttonRectPosR);
+			if (lineIndexR[middleIndex] != -1)
 			{
-				if (ChoiceBtn[lineIndexR[1]].GetLineState() == true)
+				if (ChoiceBtn[lineIndexR[middleIndex]].GetLineState() == true)
 				{
-					PointerEnterActionR(1);
+					PointerEnterActionR(middleIndex);
 				}
 			}
 			else
 			{
-				PointerEnterActionR(1);
+				PointerEnterActionR(middleIndex);
 			}
 		}
 		else
@@ -940,9 +942,10 @@ public class QuizSenmusubiII : QuizBase
             }
             else
             {
-                if (ChoiceBtn[1].GetLineState() == true)
+                int middleIndex = GetMiddleRowIndex(lastPos.y, buttonRectPosL);
+                if (ChoiceBtn[middleIndex].GetLineState() == true)
                 {
-                    playerAns[1] = currentDragIndex;
+                    playerAns[middleIndex] = currentDragIndex;
                 }
             }
             bPlaySE = true;
@@ -985,19 +988,20 @@ public class QuizSenmusubiII : QuizBase
             }
             else
             {
-                // The fallback branch maps everything between the top and bottom rows to right row
-                // 1, matching the hover logic.
-                if (lineIndexR[1] != -1)
+                // The fallback branch maps everything between the top and bottom rows to the
+                // nearest middle right row.
+                int middleIndex = GetMiddleRowIndex(lastPos.y, buttonRectPosR);
+                if (lineIndexR[middleIndex] != -1)
                 {
-                    if (ChoiceBtn[lineIndexR[1]].GetLineState() == true)
+                    if (ChoiceBtn[lineIndexR[middleIndex]].GetLineState() == true)
                     {
-                        playerAns[lineIndexR[1]] = -1;
-                        playerAns[currentDragIndex] = 1;
+                        playerAns[lineIndexR[middleIndex]] = -1;
+                        playerAns[currentDragIndex] = middleIndex;
                     }
                 }
                 else
                 {
-                    playerAns[currentDragIndex] = 1;
+                    playerAns[currentDragIndex] = middleIndex;
                 }
             }
             bPlaySE = true;
@@ -1036,6 +1040,22 @@ public class QuizSenmusubiII : QuizBase
             }
         }
         return -1;
+    }
+
+    /// <summary>
+    /// 上下以外で最も近い行の番号
+    /// </summary>
+    private int GetMiddleRowIndex(float y, Vector2[] rowPos)
+    {
+        int index = 1;
+        for (int i = 2; i < choiceCount - 1; ++i)
+        {
+            if (Mathf.Abs(y - rowPos[i].y) < Mathf.Abs(y - rowPos[index].y))
+            {
+                index = i;
+            }
+        }
+        return index;
     }
 
     /// <summary>
