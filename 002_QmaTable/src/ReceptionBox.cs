@@ -645,7 +645,13 @@ public class ReceptionBox : MyPageSceneBase
 
 		yield return responseCallback.CoWaitForFinish();
 
-		// The reply is read even on error, with no isError check.
+		if (responseCallback.isError)
+		{
+			yield return responseCallback.CoErrorDialog();
+			yield break;
+		}
+
+		// The reply is read only when the request succeeded.
 		IList receiveList = Utils.FindDictionaryValueNested(responseCallback.responseResult, "receive_list", false) as IList;
 
 		List<HistoryInfo> historyList = new List<HistoryInfo>();
