@@ -64,9 +64,9 @@ public class ResultThumb : MonoBehaviour
 
     public void setRewardExParam(RewardExParam exParam)
     {
-        // The argument is discarded and the field cleared, so GetRewardExParam returns null after
+        // The argument is stored, so GetRewardExParam returns it after
         // this call.
-        m_exParam = null;
+        m_exParam = exParam;
     }
 
     public void setScene(DungeonResult.GameResult scene)
