@@ -461,5 +461,6 @@ public class ScreenInfo : MonoBehaviour
 		{
 			yield break;
 		}
+		yield return new WaitUntil( IsWaitTimeUp );
 	}
 }
