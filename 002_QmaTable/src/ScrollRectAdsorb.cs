@@ -138,7 +138,7 @@ public class ScrollRectAdsorb : ScrollRect
     private void Update()
     {
         //ドラッグ中でなければアンカー位置に移動させる
-        if (!m_dragging)
+        if (!m_dragging && m_currentTargetContentIdx < content.childCount)
         {
             // contentとviewportのサイズを取得
             var contentRect = content.GetComponent<RectTransform>();
