@@ -88,10 +88,10 @@ public class ScrollRectImageView : ScrollRect
         // 新しいピボット位置を設定
         // Note : 0 ~ 1で正規化(Clamp)
         var newPivot = content.pivot;
-        // The pivot is the touch point's fraction of the scaled size. For example, width 400 at
+        // The pivot is the touch point's fraction of the unscaled size. For example, width 400 at
         // scale 1 with pivot 0.5 and local x 100 gives (100 + 200) / 400 = 0.75.
-        newPivot.x = Mathf.Min(Mathf.Max((localPosition.x + (originalWidth * oldPivot.x)) / originalWidth, 0f), 1);
-        newPivot.y = Mathf.Min(Mathf.Max((localPosition.y + (originalHeight * oldPivot.y)) / originalHeight, 0f), 1);
+        newPivot.x = Mathf.Min(Mathf.Max((localPosition.x + (content.sizeDelta.x * oldPivot.x)) / content.sizeDelta.x, 0f), 1);
+        newPivot.y = Mathf.Min(Mathf.Max((localPosition.y + (content.sizeDelta.y * oldPivot.y)) / content.sizeDelta.y, 0f), 1);
 
         content.pivot = newPivot;
 
@@ -107,7 +107,7 @@ public class ScrollRectImageView : ScrollRect
                 content.localPosition = new Vector3(content.localPosition.x - offsetX, content.localPosition.y - offsetY, content.localPosition.z);
                 break;
             case RenderMode.ScreenSpaceOverlay:
-                content.position = new Vector3(content.position.x - offsetX, content.position.y - offsetY, content.position.z);
+                content.localPosition = new Vector3(content.localPosition.x - offsetX, content.localPosition.y - offsetY, content.localPosition.z);
                 break;
             case RenderMode.WorldSpace:
                 break;
