@@ -36,6 +36,6 @@ public class SkillIndicator : MonoBehaviour
 
     public void SetSkillActive(bool bActive)
     {
-        this.gameObject.SetActive(true);
+        this.gameObject.SetActive(bActive);
     }
 }
