@@ -589,13 +589,13 @@ public class SoundPlayer : MonoBehaviour
 
     if (System.IO.File.Exists(Application.dataPath + "/bytes/SfxLabel.bytes"))
     {
-      text_asset = Resources.Load(Application.dataPath + "/bytes/SfxLabel") as TextAsset;
+      raw_data = System.IO.File.ReadAllBytes(Application.dataPath + "/bytes/SfxLabel.bytes");
     }
     else
     {
       text_asset = Resources.Load("Sounds/SfxLabel") as TextAsset;
+      raw_data = text_asset.bytes;
     }
-    raw_data = text_asset.bytes;
     category_id = LoadingSfx;
     if (!UsndManager.LoadBinaryTable(raw_data, category_id))
     {
@@ -1246,13 +1246,13 @@ public class SoundPlayer : MonoBehaviour
       if (AbUtil.ContainsTag("sounds", waveFile))
       {
         voiceRequiredPath = pathName;
-        voiceRequiredFile = fileName + ".wav";
+        voiceRequiredFile = fileName;
         return -1;
       }
       else if (AbUtil.ContainsTag("sounds", oggFile))
       {
         voiceRequiredPath = pathName;
-        voiceRequiredFile = fileName + ".ogg";
+        voiceRequiredFile = fileName;
         return -1;
       }
     }
@@ -1510,6 +1510,7 @@ public class SoundPlayer : MonoBehaviour
 
         {
             List<AbAsyncLoadRequest> loadList = new List<AbAsyncLoadRequest>();
+            List<string> loadLabels = new List<string>();
             string sfxPathName = "Assets/BundleDeferred/StorySfx/audio";
 
             for (int i = 0; i < sfxs.Length; ++i)
@@ -1523,6 +1524,7 @@ public class SoundPlayer : MonoBehaviour
                     {
                         var reqAudio = AssetBundleManager.CreateResourceAsync<AudioClip>("audio", audioResource);
                         loadList.Add(reqAudio);
+                        loadLabels.Add(sfxs[i]);
                         while (!reqAudio.isDone)
                         {
                             yield return null;
@@ -1548,7 +1550,7 @@ public class SoundPlayer : MonoBehaviour
                     yield return null;
                 }
                 UsndManager.AddAudioClip(loadList[i].GetAsset<AudioClip>());
-                UsndManager.SetAudioClipToLabel(sfxs[i]);
+                UsndManager.SetAudioClipToLabel(loadLabels[i]);
             }
         }
 
@@ -1766,9 +1768,10 @@ public class SoundPlayer : MonoBehaviour
     }
     using (var ab = new AbDeferredSetup())
     {
-      yield return ab.CoRead(story);
+      yield return ab.CoRead("audio");
 
       List<AbAsyncLoadRequest> readList = new List<AbAsyncLoadRequest>();
+      List<string> readLabels = new List<string>();
       string pathName = "Assets/BundleDeferred/StorySfx/audio";
 
       for (int i = 0; i < sfxs.Length; ++i)
@@ -1781,6 +1784,7 @@ public class SoundPlayer : MonoBehaviour
           {
             var recAudio = AssetBundleManager.CreateResourceAsync<AudioClip>("audio", audioResource);
             readList.Add(recAudio);
+            readLabels.Add(sfxs[i]);
           }
           else
           {
@@ -1801,7 +1805,7 @@ public class SoundPlayer : MonoBehaviour
           yield return null;
         }
         UsndManager.AddAudioClip(readList[i].GetAsset<AudioClip>());
-        UsndManager.SetAudioClipToLabel(sfxs[i]);
+        UsndManager.SetAudioClipToLabel(readLabels[i]);
       }
 
       yield return null;
