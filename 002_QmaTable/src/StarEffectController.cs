@@ -34,8 +34,8 @@ public class StarEffectController : MonoBehaviour {
 
 		Renderer renderer = this.GetComponent<Renderer>();
 		if(null != renderer) {
-			// Color takes 0–1 floats, so 255 is far above full white and opaque.
-			renderer.material.color = new Color(255, 255, 255, 255);
+			// Color takes 0–1 floats, so 1 is full white and opaque.
+			renderer.material.color = new Color(1, 1, 1, 1);
 		}
 	}
 
@@ -69,8 +69,7 @@ public class StarEffectController : MonoBehaviour {
 				if(fCurTime >= fTime) {
 					Renderer renderer = this.GetComponent<Renderer>();
 					if(null != renderer) {
-						// Hiding waits until alpha drops below 0, so a fully opaque alpha of 255
-						// takes many frames to fade.
+						// Hiding waits until alpha drops below 0.
 						if(renderer.material.color.a >= 0) {
 							renderer.material.color -= cAlpha;
 						} else {
