@@ -146,8 +146,10 @@ public class StoryBackLog : MonoBehaviour
         SingletonBehaviour<BackKeyManager>.Instance.Unregist(BACK_KEY_REGIST_NAME);
         m_onClose.Invoke();
         m_animator.SetTrigger("out");
-        // Waits for the first animator layer to reach the end of its current state before hiding.
-        yield return new WaitWhile(() => m_animator.GetCurrentAnimatorStateInfo(0).normalizedTime < 1.0f);
+        // Waits a frame for the trigger to be taken up, then for the first animator layer to finish
+        // its transition and reach the end of its new state before hiding.
+        yield return null;
+        yield return new WaitWhile(() => m_animator.IsInTransition(0) || m_animator.GetCurrentAnimatorStateInfo(0).normalizedTime < 1.0f);
         this.gameObject.SetActive(false);
     }
 

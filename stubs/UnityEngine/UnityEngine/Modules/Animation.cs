@@ -187,6 +187,7 @@ namespace UnityEngine
 		}
 
 		public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex) { return new AnimatorTransitionInfo(); }
+		public bool IsInTransition(int layerIndex) { return false; }
 
 		public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
 		{
