@@ -139,7 +139,6 @@ public class StoryCharaManager : MonoBehaviour
         {
             yield return new WaitWhile(() =>
             {
-                // An empty slot has no character here and this call fails on null.
                 return CharaList[i].IsFadeNow();
             });
         }

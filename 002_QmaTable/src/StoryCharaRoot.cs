@@ -136,10 +136,14 @@ public class StoryCharaRoot : MonoBehaviour
     }
 
     /// <summary>
-    /// Unlike the other methods, there is no check for an empty slot here.
+    /// An empty slot is never fading.
     /// </summary>
     public bool IsFadeNow()
     {
+        if(null == m_standChara)
+        {
+            return false;
+        }
         return m_standChara.IsFadeNow() ;
     }
 
