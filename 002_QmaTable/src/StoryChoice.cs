@@ -55,7 +55,7 @@ public class StoryChoice : MonoBehaviour {
     {
         var buttonObj = Instantiate(m_srcChoiceButton);
         // Without the false flag the button keeps its world position when reparented.
-        buttonObj.transform.SetParent(m_buttonRoot);
+        buttonObj.transform.SetParent(m_buttonRoot, false);
         buttonObj.SetActive(true);
         var text = buttonObj.GetComponentInChildren<Text>();
         text.text = choiceData.name;
