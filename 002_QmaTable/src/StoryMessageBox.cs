@@ -269,7 +269,7 @@ public class StoryMessageBox : MonoBehaviour
         }
 
         //吹き出しタイプが以前と違っていたらFukidashiアニメーション再生
-        if (m_fukidashiTriggerName != m_fukidashiTriggerNamePrev)
+        if (!string.IsNullOrEmpty(m_fukidashiTriggerName) && m_fukidashiTriggerName != m_fukidashiTriggerNamePrev)
         {
             m_baloonAnimator.SetTrigger(m_fukidashiTriggerName);
         }
