@@ -244,7 +244,7 @@ public class StoryTest : MyPageSceneBase
 			{
 				SceneManager.UnloadSceneAsync("Story");
 			}
-			if (GUILayout.Button("初めから再生") || Input.GetKeyUp(KeyCode.Escape))
+			if (GUILayout.Button("初めから再生"))
 			{
 				SceneManager.UnloadSceneAsync("Story");
 				SceneManager.UnloadSceneAsync("Story");
@@ -379,7 +379,7 @@ public class StoryTest : MyPageSceneBase
 		{
 			scriptButton.text.text = Path.GetFileName(path);
 			scriptButton.buttonOpenExcel.gameObject.SetActive(true);
-			scriptButton.transform.gameObject.SetActive(false);
+			scriptButton.transform.gameObject.SetActive(true);
 		}
 		else
 		{
