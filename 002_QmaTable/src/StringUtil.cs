@@ -58,7 +58,10 @@ public static class StringUtil
 
 		foreach( Match match in matches ){
 			// 文字が除去された前提のインデックスを取りたい
-			waitTagInfo.Add( match.Index - removeLength, int.Parse( match.Groups["time"].Value ) );
+			int index = match.Index - removeLength;
+			int time = int.Parse( match.Groups["time"].Value );
+			int prevTime;
+			waitTagInfo[index] = waitTagInfo.TryGetValue( index, out prevTime ) ? prevTime + time : time;
 			removeLength += match.Length;
 		}
 
