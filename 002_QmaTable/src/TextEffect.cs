@@ -375,10 +375,10 @@ public class TextEffect : UIBehaviour, IMeshModifier
     {
         // Outline, Shadowの有無により頂点数が増える
         int num = 1;
-        Outline[] outlines = gameObject.GetComponents<Outline>();
-        foreach(Outline o in outlines) {
+        Shadow[] shadows = gameObject.GetComponents<Shadow>();
+        foreach(Shadow o in shadows) {
             if(o.enabled) {
-                num += 4;
+                num += (o is Outline) ? 4 : 1;
             }
         }
 
@@ -474,6 +474,7 @@ public class TextEffect : UIBehaviour, IMeshModifier
         if(animationFinishTime < elapsedTime)
         {
             isEnd = true;
+            isPlay = false;
             // Fires on every rebuild once the end is passed, not only once.
             onEndEvent.Invoke();
 
@@ -519,9 +520,12 @@ public class TextEffect : UIBehaviour, IMeshModifier
 
     public int GetCurrentLetterIdx()
     {
-        // Division by zero when no track has a separation or speed is 0; the resulting cast gives
-        // an undefined index.
-        return (int)Mathf.FloorToInt( this.elapsedTime / ( this.OneLetterTime * this.LongestSeparateTime ) );
+        // With no separation or a speed of 0 no letter leads another, so the index stays 0.
+        float unit = this.OneLetterTime * this.LongestSeparateTime;
+        if( unit <= 0f ) {
+            return 0;
+        }
+        return (int)Mathf.FloorToInt( this.elapsedTime / unit );
     }
 
     /// <summary>

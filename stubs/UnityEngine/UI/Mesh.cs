@@ -54,23 +54,26 @@ namespace UnityEngine.UI
 		void ModifyMesh(VertexHelper verts);
 	}
 
-	public class Outline : UIBehaviour, IMeshModifier
+	public class Shadow : UIBehaviour, IMeshModifier
 	{
 		public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
 		public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
 
 		public void ModifyMesh(Mesh mesh) { }
 
-		public void ModifyMesh(VertexHelper vh)
+		public virtual void ModifyMesh(VertexHelper vh)
 		{
 			if (!IsActive()) return;
+			Copy(vh, new Vector3(effectDistance.x, effectDistance.y, 0f));
+		}
+
+		/// <summary>Puts a copy of the mesh in the effect's colour under it at each offset.</summary>
+		protected void Copy(VertexHelper vh, params Vector3[] offsets)
+		{
 			var verts = new List<UIVertex>();
 			vh.GetUIVertexStream(verts);
-			int n = verts.Count;
-			float x = effectDistance.x, y = effectDistance.y;
 			Color32 c = effectColor;
-			var offsets = new[] { new Vector3(x, y, 0f), new Vector3(x, -y, 0f), new Vector3(-x, y, 0f), new Vector3(-x, -y, 0f) };
-			var result = new List<UIVertex>(n * 5);
+			var result = new List<UIVertex>(verts.Count * (offsets.Length + 1));
 			foreach (var o in offsets)
 				foreach (var v in verts)
 				{
@@ -82,6 +85,16 @@ namespace UnityEngine.UI
 			result.AddRange(verts);
 			vh.Clear();
 			vh.AddUIVertexTriangleStream(result);
+		}
+	}
+
+	public class Outline : Shadow
+	{
+		public override void ModifyMesh(VertexHelper vh)
+		{
+			if (!IsActive()) return;
+			float x = effectDistance.x, y = effectDistance.y;
+			Copy(vh, new Vector3(x, y, 0f), new Vector3(x, -y, 0f), new Vector3(-x, y, 0f), new Vector3(-x, -y, 0f));
 		}
 	}
 }
