@@ -237,6 +237,7 @@ namespace Thumbnail {
 
 					DestroyFragmentsPrefab();
 
+					m_lastLoadSpritePath = path;
 					var reqfrags = AssetBundleManager.CreateResourceAsync<GameObject>(bundlePath, path);
 					SingletonBehaviour<LoadAsyncCallback>.Instance.Request(reqfrags, path, CallbackFragmentsPrefabLoadEnd);
 				} else {
@@ -265,6 +266,7 @@ namespace Thumbnail {
 
 					DestroyFragmentsPrefab();
 
+					m_lastLoadSpritePath = path;
 					var reqfrags = AbUtil.CreateResourceDefaultAsync<GameObject>(path);
 					SingletonBehaviour<LoadAsyncCallback>.Instance.Request(reqfrags, path, CallbackFragmentsPrefabLoadEnd);
 				} else {
@@ -363,6 +365,7 @@ namespace Thumbnail {
 
 				// Stopped first so two fades never drive the alpha at the same time.
 				StopCoroutine("CoAppearImage");
+				m_image.color = Color.white;
 
 				// Example: request at 10.0 s, done at 10.6 s gives 0.6 ≥ 0.5, so it fades. Done at
 				// 10.3 s shows at once. Coroutines cannot start on an inactive object.
@@ -384,6 +387,12 @@ namespace Thumbnail {
 				return;
 			}
 
+			if (_info.UserData as string != m_lastLoadSpritePath) {
+				return;
+			}
+			if (m_objFragmentsPrefab != null) {
+				Destroy(m_objFragmentsPrefab);
+			}
 			m_objFragmentsPrefab = Instantiate(prefab) as GameObject;
 			m_onImageLoadEnd.Invoke();
 
