@@ -61,6 +61,7 @@ namespace Thumbnail {
 			} else {
 				if (m_objNew != null) {
 					Destroy(m_objNew);
+					m_objNew = null;
 				}
 			}
 		}
