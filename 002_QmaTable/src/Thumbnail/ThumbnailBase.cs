@@ -333,7 +333,10 @@ namespace Thumbnail
             // the inspector are searched among inactive children too, so hidden badges are still
             // found; any still null afterwards are guarded at each use.
             m_rectTransform = m_rectTransform??GetComponent<RectTransform>();
-            m_collisionNoImage = gameObject.GetComponent<NoImage>() ?? gameObject.AddComponent<NoImage>();
+            if (m_collisionNoImage == null)
+            {
+                m_collisionNoImage = gameObject.GetComponent<NoImage>() ?? gameObject.AddComponent<NoImage>();
+            }
             m_new = m_new ?? GetComponentInChildren<ElementNew>(true);
             m_present = m_present ?? GetComponentInChildren<ElementPresent>(true);
             m_lock = m_lock ?? GetComponentInChildren<ElementLock>(true);
@@ -366,9 +369,10 @@ namespace Thumbnail
             if (m_button != null)
             {
                 // Clearing onClick first keeps a repeated Initialize from stacking OnClickBase.
-                // onLongTap is not cleared here, so each call adds OnLongClickBase once more.
+                // OnLongClickBase is removed before being added again for the same reason.
                 m_button.onClick.RemoveAllListeners();
                 m_button.onClick.AddListener(OnClickBase);
+                m_button.onLongTap.RemoveListener(OnLongClickBase);
                 m_button.onLongTap.AddListener(OnLongClickBase);
                 // By default a long tap raises events even when the button is not interactable.
                 SetLongTapFollowInteractable(false);
