@@ -490,8 +490,8 @@ using QmaEnums;
             if ( thumb != null ) {
             }
 
-            // Runs even when the cast gave null, so a tap on a non-fragment thumbnail throws here.
-            if( thumb.serialId == 0 ) {
+            // Only checked when the cast gave a fragment thumbnail.
+            if( thumb != null && thumb.serialId == 0 ) {
             }
 
             OutputLogSelections();
