@@ -169,7 +169,8 @@ public class ThumbnailPool <T> where T : UnityEngine.Component
     public void Clear() {
         // Entries may already be destroyed; accessing gameObject on one would throw.
         foreach( var obj in m_poolObjects) {
-            UnityEngine.Object.DestroyImmediate(obj.gameObject);
+            if( obj != null )
+                UnityEngine.Object.DestroyImmediate(obj.gameObject);
         }
 
         m_poolObjects.Clear();
