@@ -60,6 +60,7 @@ public class TransitConfirmWindow : MonoBehaviour
     /// </summary>
     private void close(RequestParameter _parameter)
     {
+        enableButton = true;
         onTapCancel();
     }
 
