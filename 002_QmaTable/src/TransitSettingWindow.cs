@@ -49,11 +49,11 @@ public class TransitSettingWindow : MonoBehaviour
     }
 
     /// <summary>
-    /// Request failure callback. It routes through onTapBack, which returns early while
-    /// enableButton is false.
+    /// Request failure callback. It re-enables the buttons and routes through onTapBack.
     /// </summary>
     private void close(RequestParameter _parameter)
     {
+        enableButton = true;
         onTapBack();
     }
 
