@@ -34,13 +34,13 @@ public class TreasureBallController : MonoBehaviour
 
     public void Initialize (Vector3[] controlPoints)
     {
-        this.transform.position = controlPoints[0];
 		if (this._liftUpTime != 0) {
 			// Speed that covers the distance to the lift target in _liftUpTime; a zero time means
 			// no lift movement.
 			this._liftUpValue = (this._liftUpPosition - this.transform.position) / this._liftUpTime;
 		}
 		else {
+			this.transform.position = controlPoints[0];
 			this._liftUpValue = Vector3.zero;
 		}
         this._bezier = new UtilsMath.BezierCurve (controlPoints);
