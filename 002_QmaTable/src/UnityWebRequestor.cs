@@ -227,7 +227,7 @@ public class UnityWebRequestor
 				
 			// A non-null body is sent as a raw POST; without a body the request is a GET.
 			if (form != null) {
-				this.webRequest = UnityWebRequest.Post(url, header);
+				this.webRequest = new UnityWebRequest(url, UnityWebRequest.kHttpVerbPOST);
 				webRequest.uploadHandler = new UploadHandlerRaw(form);
 			}
 			else{
@@ -247,6 +247,11 @@ public class UnityWebRequestor
 			{
 				// The response handler receives the 1024-byte buffer allocated in the constructor.
 				this.webRequest.downloadHandler = new ResponseHandler(this.bytes);
+				foreach (KeyValuePair<string, string> pair in header) {
+					if (pair.Key != "Content-Length") {
+						this.webRequest.SetRequestHeader(pair.Key, pair.Value);
+					}
+				}
 				webRequest.Send();
 			}
 		}catch(Exception e){

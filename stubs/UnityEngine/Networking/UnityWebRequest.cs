@@ -19,6 +19,9 @@ namespace UnityEngine.Networking
 
 		class Reply { public long code; public string error; public Result result; public byte[] body; public Dictionary<string, string> headers; }
 
+		public const string kHttpVerbPOST = "POST";
+
+		readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		Dictionary<string, string> responseHeaders;
 		Task<Reply> task;
 		CancellationTokenSource cts;
@@ -63,6 +66,8 @@ namespace UnityEngine.Networking
 			return new UnityWebRequest(uri, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(body)) { contentType = "application/x-www-form-urlencoded" });
 		}
 
+		public void SetRequestHeader(string name, string value) { requestHeaders[name] = value; }
+
 		public string GetResponseHeader(string name)
 		{
 			Poll();
@@ -76,7 +81,7 @@ namespace UnityEngine.Networking
 			cts = new CancellationTokenSource();
 			if (timeout > 0) cts.CancelAfter(timeout * 1000);
 			byte[] body = uploadHandler?.data;
-			string ctype = uploadHandler?.contentType ?? "application/octet-stream";
+			string ctype = requestHeaders.TryGetValue("Content-Type", out var set) ? set : uploadHandler?.contentType ?? "application/octet-stream";
 			task = Task.Run(() => Fetch(url, method ?? "GET", body, ctype, cts.Token));
 			Engine.s_Ops.Add(operation);
 			return operation;
@@ -101,6 +106,8 @@ namespace UnityEngine.Networking
 				}
 				using (var msg = new HttpRequestMessage(new HttpMethod(verb), uri))
 				{
+					foreach (var h in requestHeaders)
+						if (!h.Key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase)) msg.Headers.TryAddWithoutValidation(h.Key, h.Value);
 					if (body != null)
 					{
 						msg.Content = new ByteArrayContent(body);
