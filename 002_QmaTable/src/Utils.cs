@@ -218,9 +218,7 @@ public class Utils
 
 			if (querySkip != null)
 			{
-				// A skip reports time at once; the normal callback then reports the clamped
-				// elapsed value in the same frame, and the loop keeps running until elapsed
-				// reaches time.
+				// A skip reports time at once and ends the wait in the same frame.
 				if (querySkip())
 				{
 					if (elapsedCallback != null)
@@ -228,6 +226,7 @@ public class Utils
 						elapsedCallback(time);
 					}
 					bProc = false;
+					yield break;
 				}
 			}
 
@@ -304,6 +303,7 @@ public class Utils
 
 						if (rc > 0)
 						{
+							if (rc < line.Length) Array.Resize(ref line, rc);
 							lines.Add(line);
 							rcTotal += rc;
 						}
@@ -313,9 +313,8 @@ public class Utils
 					var offset = 0;
 					foreach (var line in lines)
 					{
-						// Only the last chunk can be partly filled. Chunks that came back short in
-						// the middle would shift the copy, because each copy assumes every earlier
-						// chunk was a full 1024 bytes.
+						// Each chunk is trimmed to the bytes actually read, so the copies stay
+						// contiguous.
 						var copysize = rcTotal-offset > line.Length ? line.Length : rcTotal-offset;
 						Array.Copy(line, 0, bytes, offset, copysize);
 						offset += copysize;
@@ -531,6 +530,7 @@ public class Utils
 		private volatile float m_Progress;
 		private long m_StreamSize;
 		private long m_ProgressSize;
+		private HashAlgorithm m_HashAlgorithm = Utils.GetHashAlgorithm();
 
 		public StreamHashCompute(Stream stream)
 		{
@@ -550,7 +550,7 @@ public class Utils
 		public void Compute()
 		{
 			var buffer = new byte[16 * 1024];
-			using (var hashAlgorithm = Utils.GetHashAlgorithm())
+			var hashAlgorithm = m_HashAlgorithm;
 			{
 				var rc = m_Stream.Read(buffer, 0, buffer.Length);
 				if (rc != buffer.Length)
@@ -568,7 +568,10 @@ public class Utils
 					// It stays 0 for an empty stream.
 					m_Progress = (float)(((double)m_ProgressSize) / ((double)m_StreamSize));
 				}
-				m_Hash = hashAlgorithm.Hash;
+				if (rc != buffer.Length)
+				{
+					m_Hash = hashAlgorithm.Hash;
+				}
 			}
 		}
 	}
