@@ -341,6 +341,7 @@ public class Wanted_Content : MonoBehaviour
 		// Every node button goes off before the request so no second claim can start while this
 		// one is pending.
 		AllButtonEnabled();
+		btn_GetRewardInBulk_.interactable = false;
 		StartCoroutine(co_get_reward(schedule_id, start_date));
 	}
 
@@ -393,6 +394,8 @@ public class Wanted_Content : MonoBehaviour
 	private void get_reward_in_bulk()
 	{
 		SoundPlayer.PlaySe("SD_QUIZ_GENRE_SELECT");
+		btn_GetRewardInBulk_.interactable = false;
+		AllButtonEnabled();
 		StartCoroutine(co_get_reward_in_bulk());
 	}
 
