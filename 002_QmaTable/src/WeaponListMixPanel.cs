@@ -333,9 +333,10 @@ public class WeaponListMixPanel : MonoBehaviour
     /// </summary>
     public void ClearBase()
     {
-        // Only hides the node; its data and the mix button state stay until the next
-        // UpdateDisplay.
+        // Hides the node, clears its data and refreshes the mix button state.
         m_nodeBase.gameObject.SetActive(false);
+        m_nodeBase.SetData(new QmaWeaponInstanceData());
+        UpdateDisplay();
     }
 
     /// <summary>
@@ -355,9 +356,9 @@ public class WeaponListMixPanel : MonoBehaviour
     {
         // レベル情報更新
         lvBefore = m_lvBefore;
+        m_textLvAfter.text = string.Empty;
         lvAfter = m_lvAfter;
 
-        m_textLvAfter.text = string.Empty;
         m_textExpGainCurrent.text = string.Empty;
         // 結果テキスト更新
         m_textResult.text = string.Empty;
