@@ -637,6 +637,9 @@ public class WeaponMarge : MyPageSceneBase
 	private void RemoveBaseWeapon()
 	{
 		this.m_baseSerialId = 0uL;
+		this.m_baseInstanceData = null;
+		this.m_baseWeaponThumb.buttonState = Thumbnail.WeaponThumbnail.ButtonState.EmptyButton;
+		this.m_weaponNameText.text = string.Empty;
 		this.m_buttonLevelUp.Price = UtilsMath.Clamp(this.magicaDefault, 0u, uint.MaxValue);
 		this.m_buttonLevelUp.Button.interactable = false;
 		this.SetWeaponMargeMode(WeaponMargeMode.BaseChoiceWait);
