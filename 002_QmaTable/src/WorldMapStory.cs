@@ -38,6 +38,7 @@ public class WorldMapStory : MyPageSceneBase
 		GameObject chapterObj = m_content.FindChild("Image");
 		GameObject buttonParentObj = m_content.FindChild("node_story");
 		int dispchaptercnt = 0;
+		int dispbuttoncnt = 0;
 		uint dispchapter = 0;
 
 		// With no cleared dungeon the whole content is hidden instead of showing the template
@@ -81,14 +82,15 @@ public class WorldMapStory : MyPageSceneBase
 						dispchapter = chapter;
 					}
 
-					// The template node is used as-is while i is 0; otherwise the latest node is
+					// The template node is used as-is for the first button; otherwise the latest node is
 					// cloned and appended at the end.
-					if (i > 0)
+					if (dispbuttoncnt > 0)
 					{
 						GameObject newButtonParentObj = Instantiate<GameObject>(buttonParentObj);
 						newButtonParentObj.transform.SetParent(m_content.transform, false);
 						buttonParentObj = newButtonParentObj;
 					}
+					dispbuttoncnt++;
 					buttonParentObj.name = string.Format(nodename(i));
 					GameObject buttonObj = buttonParentObj.FindChild("Button");
 					Button button = buttonObj.GetComponent<Button>();
