@@ -617,7 +617,7 @@ public class sound_test : MonoBehaviour
      */
     public void CallVoice()
     {
-        if (DropdownVoices) {
+        if (DropdownVoices && SelectedScene != null && idxVoice < DropdownVoices.options.Count) {
             // The folder is built from the first three characters of the selected scene. For
             // example, "B04_INTRO" becomes "Sounds/StoryVoice/B04/B04_INTRO". SelectedScene is set
             // only in SceneValueChanged, so a scene must be chosen first and its name must be at
@@ -631,6 +631,8 @@ public class sound_test : MonoBehaviour
     public void IncVoiceValue()
     {
         idxVoice++;
+        if ( idxVoice >= DropdownVoices.options.Count )
+            idxVoice = Math.Max(0, DropdownVoices.options.Count - 1);
         // Assigning a different value to a UI Dropdown raises its onValueChanged event. When
         // VoiceValueChanged is wired to it, this both moves the selection and plays the clip.
         DropdownVoices.value = idxVoice;
