@@ -86,6 +86,25 @@ namespace Game.Tests.Core
 			Assert.Equal(8, s.sound_bgm_volume);
 		}
 
+		[Fact]
+		public void Setting_FileWithoutAPolicyKind_ReadsThatKindAsNotAgreed_AndStillSaves()
+		{
+			var setting = QmaSettingFile.GetInstance();
+			setting.sound_bgm_volume = 3;
+			setting.Save();
+			var salt = Utils.MakeSalt("setting.xml");
+			var xml = QmaConfigFile.Read(QmaConfigFile.Mode.DummyHeader, Application.persistentDataPath, "setting.xml", "setting.xml", salt);
+			var privacy = xml.SelectNodes("setting/policy/policy").Cast<System.Xml.XmlNode>().Single(n => n["kind"].InnerText == ((int)PolicyKind.Privacy).ToString());
+			privacy.ParentNode.RemoveChild(privacy);
+			QmaConfigFile.Write(DataFile("setting.xml"), QmaConfigFile.Mode.DummyHeader, xml, "setting.xml", salt);
+			var s = Fresh(QmaSettingFile.GetInstance);
+			Assert.True(s.IsLoaded());
+			Assert.Equal((3, 0), (s.sound_bgm_volume, s.GetPolicyRev(PolicyKind.Privacy)));
+			s.sound_bgm_volume = 5;
+			s.Save();
+			Assert.Equal(5, Fresh(QmaSettingFile.GetInstance).sound_bgm_volume);
+		}
+
 		static QmaWsVariableManager Vars() => new QmaWsVariableManager(new QmaWsEventRouter(null, 1));
 
 		[Fact]
