@@ -41,5 +41,20 @@ namespace Game.Tests.Lists
 			Assert.Empty(Voices());
 			Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors));
 		}
+
+		[Fact]
+		public void AMemberTakenOutOfTheParty_LeavesItsSlotEmpty_AndIsReleasedOnSceneUnload()
+		{
+			DeckPreload.instance.SetMode(DeckPreload.Mode.Menu);
+			Loaded();
+			Player.Characters[1]["deck_pos"] = 0L;
+			Refresh();
+			Assert.Equal(new[] { CharaId.Leon, CharaId.Invalid, CharaId.Kaile, CharaId.Lask }, ResponseCacheBase<CharacterCache>.Instance.Deck.Select(c => c.CharaId));
+			Load("ThumbnailListTest");
+			var op = UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync("ThumbnailListTest");
+			Until(() => op.isDone);
+			Assert.Equal(new[] { CharaId.Leon, CharaId.Kaile, CharaId.Lask }, Cached());
+			Assert.Equal(new[] { "0:Menu", "2:Menu", "3:Menu" }, Voices());
+		}
 	}
 }
