@@ -33,6 +33,21 @@ namespace Game.Tests.GamePlay
 			Assert.Empty(Errors);
 		}
 
+		[Fact]
+		public void ScriptEngine_RunsTheInnerElse_SkipsAnUnmatchedSwitch_AndBreaksOutOfAnIfInACase()
+		{
+			var path = DataFile("switch.txt");
+			System.IO.File.WriteAllText(path, "Set(p, 2);\nIf(p == 2) {\n\tIf(p == 3) {\n\t\tログ(\"inner if\");\n\t} Else {\n\t\tログ(\"inner else\");\n\t}\n}\n"
+				+ "Switch(p) {\nCase(1):\n\tログ(\"one\");\n\tBreak;\n}\n"
+				+ "Switch(1) {\nCase(2):\n\tログ(\"two\");\n\tBreak;\nCase(1):\n\tIf(p == 2) {\n\t\tログ(\"in if\");\n\t\tBreak;\n\t}\n\tログ(\"after if\");\n\tBreak;\n}\nイベント終了();\n");
+			var engine = new GameObject("Script").AddComponent<BattleEventScriptEngine>();
+			var rec = new Recorder();
+			engine.Initialize(rec);
+			Until(Run(engine.Player.Play(path, QScript.ScriptPlayer.ScriptSource.FileSystem)));
+			Assert.Equal(new[] { "log inner else", "log in if", "exit" }, rec.Calls);
+			Assert.Empty(Errors);
+		}
+
 		static System.Collections.IEnumerator Play(BattleEventScriptEngine engine, Queue<string> queue, System.Action done)
 		{
 			yield return engine.CoScriptPlay(queue);
