@@ -48,6 +48,25 @@ namespace Game.Tests.GamePlay
 			Assert.Empty(Errors);
 		}
 
+		[Fact]
+		public void ScriptEngine_UnderACommaDecimalLocale_WaitsTheSamplesHalfSecond()
+		{
+			var culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				var engine = new GameObject("Script").AddComponent<BattleEventScriptEngine>();
+				var rec = new Recorder();
+				engine.Initialize(rec);
+				Until(Run(engine.CoScriptPlay(new Queue<string>(new[] { "BattleEventSample.txt" }))));
+				Assert.Contains("wait " + 0.5f, rec.Calls);
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+		}
+
 		static System.Collections.IEnumerator Play(BattleEventScriptEngine engine, Queue<string> queue, System.Action done)
 		{
 			yield return engine.CoScriptPlay(queue);
