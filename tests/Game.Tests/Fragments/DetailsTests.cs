@@ -76,6 +76,21 @@ namespace Game.Tests.Fragments
 		}
 
 		[Fact]
+		public void StoryPlayed_TheDetailIsBuiltAgainOnce_WithOneZoomArt()
+		{
+			Fragment(1, 10302);
+			Refresh();
+			var detail = OpenDetail(Owned(1));
+			var zoom = Get<Transform>(detail, "m_zoomPrefabParent");
+			Until(() => zoom.childCount == 1);
+			Click(Get<Button>(detail, "m_playStoryButton"));
+			Until(() => UnityPlayer.Host.Scenes.Contains("unload Story"));
+			Until(() => Get<FragmentsDetails.FragmentsDetailsMode>(detail, "currentMode") == FragmentsDetails.FragmentsDetailsMode.Main);
+			Frames(120);
+			Assert.Equal(1, zoom.childCount);
+		}
+
+		[Fact]
 		public void AMasterOnlyEntry_HasNoLockLevelOrSceneButtons()
 		{
 			var detail = OpenDetail(new Hashtable { ["fragmentsId"] = 10301u, ["enableCompositionButton"] = true });
