@@ -197,6 +197,29 @@ namespace Game.Tests.Weapons
 		}
 
 		[Fact]
+		public void Fuse_ToLevel99_TheBaseLeavesItsSlot_AndRemoveAllShowsNoStatsOfIt()
+		{
+			Player.Magica = 3000;
+			var b = Weapon(1001, level: 98);
+			var m = Weapon(1001);
+			var fuse = OpenFuse();
+			Pick(fuse, b, m);
+			Click(FuseButton(fuse).Button);
+			Frames(3);
+			Press("合成します", "Yes");
+			var result = Find<WeaponMargeResult>();
+			Assert.Equal(99L, b["level"]);
+			Click(Get<Button>(result, "m_button"));
+			Until(() => !result);
+			Frames(3);
+			Assert.Equal(WeaponThumbnail.ButtonState.EmptyButton, BaseSlot(fuse).buttonState);
+			Assert.Equal("", Get<Text>(fuse, "m_weaponNameText").text);
+			Click(Get<Button>(fuse, "m_allRemoveButton"));
+			Assert.Equal("", Preview(fuse));
+			Assert.False(FuseButton(fuse).Button.interactable);
+		}
+
+		[Fact]
 		public void Fuse_RemoveAll_EmptiesTheMaterialSlotsAndDisablesFusing()
 		{
 			var b = Weapon(1001);
