@@ -59,5 +59,22 @@ namespace Game.Tests.Multi
 			Assert.Equal(65L, gc.variableManager.GetValue<long>("hp"));
 			Assert.True(gc.IsSyncFinish("never sent"));
 		}
+
+		[Fact]
+		public void APublishTheServerRefuses_LeavesNoEchoedPublishToReplayWhenTheConnectionDrops()
+		{
+			var (channel, gc) = Entered();
+			Run(gc.CoSendSyncAndWait("Load", Var("set", "hp", 100), false));
+			var got = new List<object>();
+			channel.eventRouter.AddTagEventCallback("battle_multi_action", (tag, detail, data) => got.Add(data["id"]));
+			channel.eventRouter.Publish("battle_multi_action", new QmaHashtable { ["id"] = "refused" }, Var("sub", "mp", 10));
+			channel.eventRouter.Publish("battle_multi_action", new QmaHashtable { ["id"] = "hit" }, Var("sub", "hp", 10));
+			Assert.True(Until(() => got.Count == 1));
+
+			Server.Wamp.Dispose();
+			Assert.True(Until(() => Get<bool>(gc, "m_bLocal")));
+			Assert.Equal(new object[] { "hit" }, got);
+			Assert.Equal(90L, gc.variableManager.GetValue<long>("hp"));
+		}
 	}
 }
