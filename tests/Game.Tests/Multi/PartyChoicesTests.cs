@@ -64,5 +64,23 @@ namespace Game.Tests.Multi
 			Assert.Equal(new object[] { 2L, 3L }, many.GetChoices(b).history);
 			Assert.Equal(3L, many.GetChoices(b).last_choice);
 		}
+
+		[Fact]
+		public void AMemberWhoLeavesAndComesBackOnceTheListIsFixed_IsAliveAndWaitedForAgain()
+		{
+			TwoInARoom();
+			var members = gc.channel.memberList;
+			members.mode = QmaWampMemberList.Mode.Fix;
+			string b = bob.Player.PlayerId.ToString();
+			bob.Call("multi.ExitRoom");
+			Assert.True(Until(() => !members.GetMember(b).bAlive));
+			bob.Call("multi.Entry", new Dictionary<string, object> { ["chara_id"] = 2L, ["fragments_id"] = 0L });
+			Assert.True(Until(() => members.GetMember(b).bAlive, 5));
+			var door = new PartyMemberChoices();
+			door.Setup(gc, "door");
+			door.SetChoices(2L);
+			Assert.True(Until(() => door.GetChoices(alice) != null));
+			Assert.False(door.IsSyncFinish());
+		}
 	}
 }
