@@ -153,5 +153,53 @@ namespace Game.Tests.Multi
 			Assert.Equal(QmaEnums.Rarity.Normal, ((System.Collections.Hashtable)global::MyPage.sceneArgs.subSceneArg)["rarity"]);
 			Assert.Empty(Errors);
 		}
+
+		/// <summary>A matched game's first room, its monster felled by this player's right answers: before the next room the client syncs the room's end with the party,
+		/// sending the party's HP and clearing the room's event variables on the server.</summary>
+		[Fact]
+		public void FirstRoomWon_ItsEndIsSyncedWithTheParty_BeforeTheNextRoom()
+		{
+			QmaTable.AvatarPartsTable.Load();
+			Deck();
+			ResponseCacheBase<AlbumCache>.Instance.Parse(new Dictionary<string, object> { ["refresh"] = new List<object> { new Dictionary<string, object> { ["album_id"] = 10101L, ["fragments_id"] = 10101L,
+				["get_flag"] = 1L, ["level"] = 0L, ["multi_count"] = 0L, ["max_count"] = 10L, ["bonus_type1"] = 0L, ["bonus_total1"] = 0L, ["bonus_all1"] = 0L, ["bonus_type2"] = 0L, ["bonus_total2"] = 0L, ["bonus_all2"] = 0L, ["get_date"] = "2026-01-01 00:00:00" } } });
+			StopOnException = false;
+			var param = new MatchingLobby.Parameter();
+			param.SetFragmentsChallengeMatching(10101);
+			Run(SceneFlowBase.co_scene("MatchingLobby", SceneFlowBase.CoSceneOption.LoadEnd, null, null, param));
+			MatchingLobby lobby = null;
+			Until(() => (lobby = Find<MatchingLobby>()) != null, 30, false);
+			Frames(60);
+			Server.State.ComFillSeconds = int.MaxValue;
+			lobby.OnConnect();
+			Until(() => Room("hostId") as string == Player.PlayerId.ToString(), 30, false);
+			using var bob = Member(Server, "Bob", 1);
+			using var carl = Member(Server, "Carl", 2);
+			Server.State.ComFillSeconds = 0;
+			Until(() => global::MyPage.nextScene == global::MyPage.NextScene.StagePlay, 60, false);
+			var ends = new List<string>();
+			Server.Log += l => { if (l.StartsWith("ws <- ") && l.Contains("\"id\":\"" + Player.PlayerId + "\",\"name\":\"game_play.room_end\"")) lock (ends) ends.Add(l); };
+
+			Logs.Clear();
+			StopOnException = true;
+			Run(RootScene.CoStagePlay(false));
+			Until(() => Find<BattleStdMulti>() != null, 60);
+			var scene = Find<GamePlayScene>();
+			QuizOX quiz = null;
+			while (scene.roomId < 2)
+			{
+				Until(() => scene.roomId == 2 || (quiz = Find<QuizOX>()) != null && Get<UnityEngine.UI.Button>(quiz, "btnMaru").enabled, 60);
+				if (scene.roomId == 2) break;
+				if (Get<System.Xml.XmlNode>(quiz, "nodeQuiz").SelectSingleNode("answer").InnerText == "1") quiz.SetMaru(); else quiz.SetBatsu();
+				Until(() => Find<QuizOX>() == null || scene.roomId == 2, 60);
+			}
+			lock (ends)
+			{
+				var end = Assert.Single(ends);
+				Assert.Contains("\"gmply.party_hp\":" + scene.playerStatus.currentHp, end);
+				Assert.Contains("\"unsetmatch\":\"roomev.\"", end);
+			}
+			Assert.Empty(Errors);
+		}
 	}
 }
