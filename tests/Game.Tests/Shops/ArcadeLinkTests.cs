@@ -45,6 +45,34 @@ namespace Game.Tests.Shops
 		}
 
 		[Fact]
+		public void ACheckJustBeforeTheCodeRunsOut_StillTurnsTheScreenBackToIssuingANewCode()
+		{
+			var link = Open<ArcadeLink>("ArcadeLinkage");
+			Request("ac.GetACData");
+			EngineLoop.Run(3);
+			var main = Get<TMPro.TextMeshProUGUI>(link, "m_textMain");
+			var item = Get<TMPro.TextMeshProUGUI>(link, "m_textItemName");
+			for (int tries = 0; tries < 5 && main.text != "Enter this code at the arcade."; tries++)
+			{
+				long before = Player.AcCode;
+				Click(Get<Button>(link, "m_ButtonGauge"));
+				Press("Issue a linkage code?", "Yes");
+				Until(() => Get<bool>(link, "m_flagGauge"));
+				System.Threading.SpinWait.SpinUntil(() => Player.AcCode != before, 5000);
+				Until(() => !Get<bool>(link, "m_flagGauge"));
+				EngineLoop.Run(3);
+			}
+			Assert.Equal("Enter this code at the arcade.", main.text);
+			Server.State.ClockOffset = GameServer.AcCommands.CodeSeconds - 3;
+			Send(f => GameRequest.User.GetUserData(f, null, null));
+			Click(Get<Button>(link, "m_ButtonCheck"));
+			Request("ac.GetACData");
+			Until(() => item.text.Contains("The code expired. Please issue a new one."), 15);
+			Assert.Equal("Link your arcade card.", main.text);
+			Assert.True(Get<Button>(link, "m_ButtonGauge").interactable);
+		}
+
+		[Fact]
 		public void AnExpiredOrUnknownCode_IsRefusedAtTheArcade()
 		{
 			Assert.False(GameServer.AcCommands.RedeemAtArcade(Server.State, 123456789012, "X", "1"));
