@@ -33,6 +33,19 @@ namespace Game.Tests.Shops
 		}
 
 		[Fact]
+		public void MaintenanceWhileTheLinkStarts_ItsNoticeClosesTheWindow()
+		{
+			var window = OpenSetting();
+			Server.State.Maintenance = new System.Collections.Generic.Dictionary<string, object> { ["title"] = "Maintenance", ["body"] = "Back at 15:00", ["show_char"] = 1L };
+			Click(Get<Button>(window, "garvetraIDButton"));
+			Request("transit.GetGarvetraIdURL");
+			Click(Get<Button>(Find<DialogNon>(), "close"));
+			EngineLoop.Run(2);
+			Assert.True(window == null);
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
 		public void AnIdHoldingOtherData_AsksBeforeMovingIt()
 		{
 			var other = new GameServer.PlayerState { PlayerId = Server.State.NewId(), Name = "Bob", IdAccount = "bob@id" };
