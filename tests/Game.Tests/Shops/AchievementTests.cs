@@ -66,6 +66,16 @@ namespace Game.Tests.Shops
 		}
 
 		[Fact]
+		public void AnAchievementPartlyReached_IsReportedToThePlatformAsAPercentage()
+		{
+			Social.Active = new UnityEngine.SocialPlatforms.Local();
+			OpenPage(3, 0);
+			var local = (UnityEngine.SocialPlatforms.Local)Social.Active;
+			Assert.Equal(30, local.progress["ach_ten_fragments"], 6);
+			Assert.Equal(100, local.progress["ach_first_fragment"]);
+		}
+
+		[Fact]
 		public void BulkReward_ReceivesEveryReachedAchievement()
 		{
 			var page = OpenPage(10, 3);
