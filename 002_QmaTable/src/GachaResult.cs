@@ -88,7 +88,7 @@ public class GachaResult : MyPageSceneBase
 
     private List<QmaEnums.CharaId> m_listOpenChara = new List<QmaEnums.CharaId>();
 
-    // 追加コンテンツ I-TYPE対応 ITI-001
+    // 追加コンテンツ I-TYPE対応
     private bool m_isExecOnce = false;
 
     private enum Status
@@ -348,7 +348,7 @@ public class GachaResult : MyPageSceneBase
             m_execParam.costUnitName = "個";
             m_execParam.num = 3;
             m_execParam.cost = 2;
-            m_execParam.limitNum = 1;  // 追加コンテンツ I-TYPE対応 ITI-001
+            m_execParam.limitNum = 1;  // 追加コンテンツ I-TYPE対応
 
             // チュートリアルボイスが読み込まれていないと再生されない
             SoundPlayer.LoadMetisVoice();
