@@ -3,13 +3,13 @@ namespace Thumbnail
 	/// <summary>
 	/// ボタン状態ごとの設定(タッチモード、コリジョン、表示設定)
 	/// </summary>
-	public class ot<TTouchMode, TCollision, TVisibleSettings>
+	public class ButtonStateRow<TTouchMode, TCollision, TVisibleSettings>
 	{
 		public readonly TTouchMode touchMode;
 		public readonly TCollision collision;
 		public readonly TVisibleSettings visibleSettings;
 
-		public ot(TTouchMode touchMode, TCollision collision, TVisibleSettings visibleSettings)
+		public ButtonStateRow(TTouchMode touchMode, TCollision collision, TVisibleSettings visibleSettings)
 		{
 			this.touchMode = touchMode;
 			this.collision = collision;
@@ -20,14 +20,14 @@ namespace Thumbnail
 	/// <summary>
 	/// ボタン状態ごとの設定(タッチモード、コリジョン、テキスト拡大率、表示設定)
 	/// </summary>
-	public class oz<TTouchMode, TCollision, TScaleMoreText, TVisibleSettings>
+	public class ButtonStateRow<TTouchMode, TCollision, TScaleMoreText, TVisibleSettings>
 	{
 		public readonly TTouchMode touchMode;
 		public readonly TCollision collision;
 		public readonly TScaleMoreText scaleMoreText;
 		public readonly TVisibleSettings visibleSettings;
 
-		public oz(TTouchMode touchMode, TCollision collision, TScaleMoreText scaleMoreText, TVisibleSettings visibleSettings)
+		public ButtonStateRow(TTouchMode touchMode, TCollision collision, TScaleMoreText scaleMoreText, TVisibleSettings visibleSettings)
 		{
 			this.touchMode = touchMode;
 			this.collision = collision;
@@ -39,12 +39,12 @@ namespace Thumbnail
 	/// <summary>
 	/// ボタン状態ごとの設定(タッチモード、表示設定)
 	/// </summary>
-	public class ou<TTouchMode, TVisibleSettings>
+	public class ButtonStateRow<TTouchMode, TVisibleSettings>
 	{
 		public readonly TTouchMode touchMode;
 		public readonly TVisibleSettings visibleSettings;
 
-		public ou(TTouchMode touchMode, TVisibleSettings visibleSettings)
+		public ButtonStateRow(TTouchMode touchMode, TVisibleSettings visibleSettings)
 		{
 			this.touchMode = touchMode;
 			this.visibleSettings = visibleSettings;

@@ -237,10 +237,10 @@ namespace Thumbnail
 		void SetButtonState( ButtonState _buttonState )
 		{
 			// Rows are indexed by ButtonState: CharaList, PartyEdit, View.
-			var settings = new ot<ButtonMode, bool, VisibleSetting>[]{
-				new ot<ButtonMode, bool, VisibleSetting>( ButtonMode.Button,  true, VisibleSetting.List ),
-				new ot<ButtonMode, bool, VisibleSetting>( ButtonMode.Button,  true, VisibleSetting.List ),
-				new ot<ButtonMode, bool, VisibleSetting>( ButtonMode.ToolTip, false, VisibleSetting.Basic )
+			var settings = new ButtonStateRow<ButtonMode, bool, VisibleSetting>[]{
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>( ButtonMode.Button,  true, VisibleSetting.List ),
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>( ButtonMode.Button,  true, VisibleSetting.List ),
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>( ButtonMode.ToolTip, false, VisibleSetting.Basic )
 			};
 
 			m_buttonState = _buttonState;

@@ -295,11 +295,11 @@ namespace Thumbnail
         private void SetState(State _state)
         {
             // ★Note 状態ごとのタッチモードと表示設定
-            ou<ButtonMode, VisibleSetting>[] states = new ou<ButtonMode, VisibleSetting>[]
+            ButtonStateRow<ButtonMode, VisibleSetting>[] states = new ButtonStateRow<ButtonMode, VisibleSetting>[]
             {
-                new ou<ButtonMode, VisibleSetting>(ButtonMode.Button , VisibleSetting.List),
-                new ou<ButtonMode, VisibleSetting>(ButtonMode.Button , VisibleSetting.Basic),
-                new ou<ButtonMode, VisibleSetting>(ButtonMode.ToolTip , VisibleSetting.Reward)
+                new ButtonStateRow<ButtonMode, VisibleSetting>(ButtonMode.Button , VisibleSetting.List),
+                new ButtonStateRow<ButtonMode, VisibleSetting>(ButtonMode.Button , VisibleSetting.Basic),
+                new ButtonStateRow<ButtonMode, VisibleSetting>(ButtonMode.ToolTip , VisibleSetting.Reward)
             };
 
             // The field is written before the lookup because UpdateButtonState switches on
@@ -307,7 +307,7 @@ namespace Thumbnail
             m_state = _state;
 
             // ★Note タッチモードの設定
-            ou<ButtonMode, VisibleSetting> setting = states[(int)m_state];
+            ButtonStateRow<ButtonMode, VisibleSetting> setting = states[(int)m_state];
             // The state value indexes the table above, so the table order must match State:
             // Select, EquipSlot, Get. A new State value without a new row goes out of range.
             touchMode = setting.touchMode;

@@ -556,24 +556,24 @@ namespace Thumbnail
 			// Each row holds the touch mode, whether collision is enabled, and the visibility
 			// pattern passed to ElementVisibleSettings.GetSetting. The table is rebuilt on every
 			// call.
-			ot<ButtonMode, bool, VisibleSetting>[] visibleSettingArray =
+			ButtonStateRow<ButtonMode, bool, VisibleSetting>[] visibleSettingArray =
 			{
-				new ot<ButtonMode, bool, VisibleSetting>(ButtonMode.Button, true, VisibleSetting.Basic),       // ButtonState.Empty
-				new ot<ButtonMode, bool, VisibleSetting>(ButtonMode.Button, true, VisibleSetting.Basic),       // ButtonState.EquipSlot
-				new ot<ButtonMode, bool, VisibleSetting>(ButtonMode.Button, false, VisibleSetting.Basic),      // ButtonState.LockedSlot
-				new ot<ButtonMode, bool, VisibleSetting>(ButtonMode.ToolTip, false, VisibleSetting.List),      // ButtonState.View
-				new ot<ButtonMode, bool, VisibleSetting>(ButtonMode.Button, true, VisibleSetting.List),        // ButtonState.EquipSelect
-				new ot<ButtonMode, bool, VisibleSetting>(ButtonMode.Button, true, VisibleSetting.List),        // ButtonState.CombineBase
-				new ot<ButtonMode, bool, VisibleSetting>(ButtonMode.SelectLost, true, VisibleSetting.List),    // ButtonState.CombineSozai
-				new ot<ButtonMode, bool, VisibleSetting>(ButtonMode.SelectLost, true, VisibleSetting.List),    // ButtonState.WeaponCombineSozai
-				new ot<ButtonMode, bool, VisibleSetting>(ButtonMode.SelectLost, true, VisibleSetting.List),    // ButtonState.Sell
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>(ButtonMode.Button, true, VisibleSetting.Basic),       // ButtonState.Empty
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>(ButtonMode.Button, true, VisibleSetting.Basic),       // ButtonState.EquipSlot
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>(ButtonMode.Button, false, VisibleSetting.Basic),      // ButtonState.LockedSlot
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>(ButtonMode.ToolTip, false, VisibleSetting.List),      // ButtonState.View
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>(ButtonMode.Button, true, VisibleSetting.List),        // ButtonState.EquipSelect
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>(ButtonMode.Button, true, VisibleSetting.List),        // ButtonState.CombineBase
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>(ButtonMode.SelectLost, true, VisibleSetting.List),    // ButtonState.CombineSozai
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>(ButtonMode.SelectLost, true, VisibleSetting.List),    // ButtonState.WeaponCombineSozai
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>(ButtonMode.SelectLost, true, VisibleSetting.List),    // ButtonState.Sell
 
-				new ot<ButtonMode, bool, VisibleSetting>(ButtonMode.ToolTip, true, VisibleSetting.Reward),     // ButtonState.Get
-				new ot<ButtonMode, bool, VisibleSetting>(ButtonMode.ToolTip, true, VisibleSetting.Basic),      // ButtonState.BattleResult
-				new ot<ButtonMode, bool, VisibleSetting>(ButtonMode.ToolTip, true, VisibleSetting.Basic),      // ButtonState.WisemanTrial
-				new ot<ButtonMode, bool, VisibleSetting>(ButtonMode.Button, false, VisibleSetting.Basic),      // ButtonState.Battle
-                new ot<ButtonMode, bool, VisibleSetting>(ButtonMode.ToolTip, false, VisibleSetting.Basic),      // ButtonState.Detail
-				new ot<ButtonMode, bool, VisibleSetting>(ButtonMode.SelectLost, true, VisibleSetting.List),	// ButtonState.LimitBreakSozai
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>(ButtonMode.ToolTip, true, VisibleSetting.Reward),     // ButtonState.Get
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>(ButtonMode.ToolTip, true, VisibleSetting.Basic),      // ButtonState.BattleResult
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>(ButtonMode.ToolTip, true, VisibleSetting.Basic),      // ButtonState.WisemanTrial
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>(ButtonMode.Button, false, VisibleSetting.Basic),      // ButtonState.Battle
+                new ButtonStateRow<ButtonMode, bool, VisibleSetting>(ButtonMode.ToolTip, false, VisibleSetting.Basic),      // ButtonState.Detail
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>(ButtonMode.SelectLost, true, VisibleSetting.List),	// ButtonState.LimitBreakSozai
 			};
 
 			m_buttonState = _buttonState;
@@ -588,7 +588,7 @@ namespace Thumbnail
 
 			// The cast relies on ButtonState having consecutive values from 0. For example, Sell
 			// is 8 and picks the ninth row, SelectLost with collision on and the List visibility.
-			ot<ButtonMode, bool, VisibleSetting> data = visibleSettingArray[(int)m_buttonState];
+			ButtonStateRow<ButtonMode, bool, VisibleSetting> data = visibleSettingArray[(int)m_buttonState];
 			touchMode = data.touchMode;
 			SetCollisionEnable(data.collision);
 

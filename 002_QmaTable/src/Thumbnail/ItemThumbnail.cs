@@ -182,11 +182,11 @@ namespace Thumbnail
 
 		private void SetButtonState(ButtonState _buttonState)
 		{
-			ot<ButtonMode, bool, VisibleSetting>[] visibleSettingArray =
+			ButtonStateRow<ButtonMode, bool, VisibleSetting>[] visibleSettingArray =
 			{
-				new ot<ButtonMode, bool, VisibleSetting>(ButtonMode.ToolTip, true, VisibleSetting.Reward),      // ButtonState.Get
-				new ot<ButtonMode, bool, VisibleSetting>(ButtonMode.SelectLost, true, VisibleSetting.List),	// ButtonState.CompositSozai
-				new ot<ButtonMode, bool, VisibleSetting>(ButtonMode.SelectLost, true, VisibleSetting.List),	// ButtonState.LimitBrakeSozai
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>(ButtonMode.ToolTip, true, VisibleSetting.Reward),      // ButtonState.Get
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>(ButtonMode.SelectLost, true, VisibleSetting.List),	// ButtonState.CompositSozai
+				new ButtonStateRow<ButtonMode, bool, VisibleSetting>(ButtonMode.SelectLost, true, VisibleSetting.List),	// ButtonState.LimitBrakeSozai
 			};
 
 			m_buttonState = _buttonState;
@@ -198,7 +198,7 @@ namespace Thumbnail
 				return;
 			}
 
-			ot<ButtonMode, bool, VisibleSetting> data = visibleSettingArray[(int)m_buttonState];
+			ButtonStateRow<ButtonMode, bool, VisibleSetting> data = visibleSettingArray[(int)m_buttonState];
 			touchMode = data.touchMode;
 			SetCollisionEnable(data.collision);
 

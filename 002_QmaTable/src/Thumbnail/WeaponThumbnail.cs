@@ -406,24 +406,24 @@ namespace Thumbnail
 		{
 			// One row per ButtonState, in enum order: touch mode, collision enabled, text scale,
 			// visible settings.
-			var coordinateList = new oz<ThumbnailBase.ButtonMode, bool, float, VisibleSetting>[]
+			var coordinateList = new ButtonStateRow<ThumbnailBase.ButtonMode, bool, float, VisibleSetting>[]
 			{
 				//装備枠
-				new oz<ButtonMode, bool, float, VisibleSetting>( ButtonMode.Button, true, 1.2f, VisibleSetting.Basic),
+				new ButtonStateRow<ButtonMode, bool, float, VisibleSetting>( ButtonMode.Button, true, 1.2f, VisibleSetting.Basic),
 				//装備選択画面
-				new oz<ButtonMode, bool, float, VisibleSetting>( ButtonMode.Button, true, 1.2f, VisibleSetting.List),
+				new ButtonStateRow<ButtonMode, bool, float, VisibleSetting>( ButtonMode.Button, true, 1.2f, VisibleSetting.List),
 				//合成選択（ベース）
-				new oz<ButtonMode, bool, float, VisibleSetting>( ButtonMode.Button, true, 1.2f, VisibleSetting.List),
+				new ButtonStateRow<ButtonMode, bool, float, VisibleSetting>( ButtonMode.Button, true, 1.2f, VisibleSetting.List),
 				//合成選択（素材）
-				new oz<ButtonMode, bool, float, VisibleSetting>( ButtonMode.SelectLost, true, 1.2f, VisibleSetting.List),
+				new ButtonStateRow<ButtonMode, bool, float, VisibleSetting>( ButtonMode.SelectLost, true, 1.2f, VisibleSetting.List),
 				//売却選択
-				new oz<ButtonMode, bool, float, VisibleSetting>( ButtonMode.SelectLost, true, 1.2f, VisibleSetting.List),
+				new ButtonStateRow<ButtonMode, bool, float, VisibleSetting>( ButtonMode.SelectLost, true, 1.2f, VisibleSetting.List),
 				//入手画面
-				new oz<ButtonMode, bool, float, VisibleSetting>( ButtonMode.ToolTip, true, 1.2f, VisibleSetting.Reward),
+				new ButtonStateRow<ButtonMode, bool, float, VisibleSetting>( ButtonMode.ToolTip, true, 1.2f, VisibleSetting.Reward),
 				//キャラ装備選択画面、空ボタン
-				new oz<ButtonMode, bool, float, VisibleSetting>( ButtonMode.Button, true, 1.2f, VisibleSetting.Basic),
+				new ButtonStateRow<ButtonMode, bool, float, VisibleSetting>( ButtonMode.Button, true, 1.2f, VisibleSetting.Basic),
 				//閲覧
-				new oz<ButtonMode, bool, float, VisibleSetting>( ButtonMode.ToolTip, false, 1.2f, VisibleSetting.Basic),
+				new ButtonStateRow<ButtonMode, bool, float, VisibleSetting>( ButtonMode.ToolTip, false, 1.2f, VisibleSetting.Basic),
 			};
 
 			m_buttonState = _buttonState;
