@@ -228,11 +228,11 @@ public class QuizJunbannate : QuizBase
 
         //表示順をランダムに並べ替える
         var randam = useAnsIndex.OrderBy(i => Guid.NewGuid()).ToArray();
-        int ou = 0;
+        int answerIndex = 0;
         foreach (var n in randam)
         {
-            correctAns[ou] = int.Parse(n.ToString());
-            ou++;
+            correctAns[answerIndex] = int.Parse(n.ToString());
+            answerIndex++;
         }
         Array.Resize(ref correctAns, choiceCount);
 
