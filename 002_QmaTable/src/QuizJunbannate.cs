@@ -231,7 +231,7 @@ public class QuizJunbannate : QuizBase
         int answerIndex = 0;
         foreach (var n in randam)
         {
-            correctAns[answerIndex] = int.Parse(n.ToString());
+            correctAns[answerIndex] = n;
             answerIndex++;
         }
         Array.Resize(ref correctAns, choiceCount);
