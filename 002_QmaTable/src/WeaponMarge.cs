@@ -381,25 +381,25 @@ public class WeaponMarge : MyPageSceneBase
 
 	private void CreateDialogWindow()
 	{
-		bool flag = this.CheckWeaponLevel();
-		bool flag2 = this.CheckSkill();
-		bool flag3 = this.CheckRarity();
+		bool hasLeveledMaterial = this.CheckWeaponLevel();
+		bool hasSkillMaterial = this.CheckSkill();
+		bool hasRareMaterial = this.CheckRarity();
 		this.m_dialog = DialogManager.Instance.Create();
 		this.m_dialog.SetTitle(Dialog.Title.Confirm);
 		string text = string.Empty;
 		// Each warning is added to the front of the confirmation text, and any warning also turns
 		// on the check box before Yes.
-		if (flag || flag2 || flag3)
+		if (hasLeveledMaterial || hasSkillMaterial || hasRareMaterial)
 		{
-			if (flag)
+			if (hasLeveledMaterial)
 			{
 				text += Master.StringAccessor.Get("SELL_LEVEL_WEAPON");
 			}
-			if (flag2)
+			if (hasSkillMaterial)
 			{
 				text += Master.StringAccessor.Get("SELL_SKILL_WEAPON");
 			}
-			if (flag3)
+			if (hasRareMaterial)
 			{
 				text += Master.StringAccessor.Get("SELL_RARE_WEAPON");
 			}
@@ -502,19 +502,19 @@ public class WeaponMarge : MyPageSceneBase
 			uint atk = this.m_baseInstanceData.Atk;
 			uint def = this.m_baseInstanceData.Def;
 			uint tec = this.m_baseInstanceData.Tec;
-			string text = "<color=#ffffff>強化値：＋ " + level.ToString() + "</color>";
-			string text2 = "<color=#ffffff>" + Utils.GetFragmentsBonusName(QmaEnums.LevelBonusType.UpAtk) + "：" + atk + "</color>";
-			string text3 = "<color=#ffffff>" + Utils.GetFragmentsBonusName(QmaEnums.LevelBonusType.UpDef) + "：" + def + "</color>";
-			string text4 = "<color=#ffffff>" + Utils.GetFragmentsBonusName(QmaEnums.LevelBonusType.UpTec) + "：" + tec + "</color>";
+			string levelLine = "<color=#ffffff>強化値：＋ " + level.ToString() + "</color>";
+			string atkLine = "<color=#ffffff>" + Utils.GetFragmentsBonusName(QmaEnums.LevelBonusType.UpAtk) + "：" + atk + "</color>";
+			string defLine = "<color=#ffffff>" + Utils.GetFragmentsBonusName(QmaEnums.LevelBonusType.UpDef) + "：" + def + "</color>";
+			string tecLine = "<color=#ffffff>" + Utils.GetFragmentsBonusName(QmaEnums.LevelBonusType.UpTec) + "：" + tec + "</color>";
 			this.m_resultText.text = string.Concat(new string[]
 			{
-				text,
+				levelLine,
 				"\n",
-				text2,
+				atkLine,
 				"\n",
-				text3,
+				defLine,
 				"\n",
-				text4
+				tecLine
 			});
 		}
 		else
@@ -529,69 +529,69 @@ public class WeaponMarge : MyPageSceneBase
 		uint atk = this.m_baseInstanceData.Atk;
 		uint def = this.m_baseInstanceData.Def;
 		uint tec = this.m_baseInstanceData.Tec;
-		uint num = 0u;
-		uint num2 = 0u;
+		uint cost = 0u;
+		uint plusLv = 0u;
 		for (int i = 0; i < this.m_materialIDList.Count; i++)
 		{
 			QmaWeaponInstanceData qmaWeaponInstanceData = ResponseCacheBase<WeaponCache>.Instance.Find(this.m_materialIDList[i]);
 			// A material adds its own level plus one, so a level-0 material still gives +1.
 			// Example: materials at levels 0, 3 and 1 give 1 + 4 + 2 = 7.
-			num2 += qmaWeaponInstanceData.level + 1u;
+			plusLv += qmaWeaponInstanceData.level + 1u;
 		}
 		QmaTableTypes.WeaponDetail weaponDetail = Master.WeaponAccessor.Find(this.m_baseInstanceData.WeaponId);
 		// Only the enhancement value shows a before and after. Atk, Def and Tec show their current
 		// values, since this preview computes no stat change.
-		string text = "<color=#ffffff>強化値：＋ " + level.ToString() + " → </color>＋ " + (level + num2).ToString();
-		string text2 = "<color=#ffffff>" + Utils.GetFragmentsBonusName(QmaEnums.LevelBonusType.UpAtk) + "：" + atk;
-		string text3 = "<color=#ffffff>" + Utils.GetFragmentsBonusName(QmaEnums.LevelBonusType.UpDef) + "：" + def;
-		string text4 = "<color=#ffffff>" + Utils.GetFragmentsBonusName(QmaEnums.LevelBonusType.UpTec) + "：" + tec;
+		string levelLine = "<color=#ffffff>強化値：＋ " + level.ToString() + " → </color>＋ " + (level + plusLv).ToString();
+		string atkLine = "<color=#ffffff>" + Utils.GetFragmentsBonusName(QmaEnums.LevelBonusType.UpAtk) + "：" + atk;
+		string defLine = "<color=#ffffff>" + Utils.GetFragmentsBonusName(QmaEnums.LevelBonusType.UpDef) + "：" + def;
+		string tecLine = "<color=#ffffff>" + Utils.GetFragmentsBonusName(QmaEnums.LevelBonusType.UpTec) + "：" + tec;
 		this.m_resultText.text = string.Concat(new string[]
 		{
-			text,
+			levelLine,
 			"\n",
-			text2,
+			atkLine,
 			"\n",
-			text3,
+			defLine,
 			"\n",
-			text4
+			tecLine
 		});
-		num = this.CalcWeaponMargeCost(num2);
-		this.m_buttonLevelUp.Price = UtilsMath.Clamp(num, 0u, uint.MaxValue);
+		cost = this.CalcWeaponMargeCost(plusLv);
+		this.m_buttonLevelUp.Price = UtilsMath.Clamp(cost, 0u, uint.MaxValue);
 		this.m_buttonLevelUp.Button.interactable = true;
 		this.SetCursor();
 	}
 
 	private uint CalcWeaponMargeCost(uint plusLv)
 	{
-		uint num = 0u;
-		uint num2 = 0u;
+		uint totalCost = 0u;
+		uint highestLevel = 0u;
 		for (int i = 0; i < this.m_materialIDList.Count; i++)
 		{
 			QmaWeaponInstanceData qmaWeaponInstanceData = ResponseCacheBase<WeaponCache>.Instance.Find(this.m_materialIDList[i]);
-			if (qmaWeaponInstanceData.level >= num2)
+			if (qmaWeaponInstanceData.level >= highestLevel)
 			{
-				num2 = qmaWeaponInstanceData.level;
+				highestLevel = qmaWeaponInstanceData.level;
 			}
 		}
 		// The cost counts levels only above the higher of the base level and the highest material
 		// level, so fusing high-level materials lowers the number of paid steps.
-		num2 = ((this.m_baseInstanceData.level >= num2) ? this.m_baseInstanceData.level : num2);
-		uint num3 = this.m_baseInstanceData.level + plusLv;
-		uint num4 = 500u;
-		uint num5 = 1000u;
+		highestLevel = ((this.m_baseInstanceData.level >= highestLevel) ? this.m_baseInstanceData.level : highestLevel);
+		uint resultLevel = this.m_baseInstanceData.level + plusLv;
+		uint defaultCost = 500u;
+		uint upCost = 1000u;
 		// Unsigned subtraction: this assumes the base level plus the gain is at least the highest
 		// level among the base and the materials. The gain is never below one per material, so
 		// that holds here, but if the sum fell below the maximum the result would wrap to a huge
 		// loop count.
-		uint num6 = num3 - num2;
-		for (uint num7 = 0u; num7 < num6; num7 += 1u)
+		uint paidSteps = resultLevel - highestLevel;
+		for (uint step = 0u; step < paidSteps; step += 1u)
 		{
 			// Each extra level costs 500 plus (step + 1 + 1000) * step. Example: base level 2, two
 			// level-0 materials, so plusLv = 2 and the range is 2 - 2 + 2 = 2 steps. Step 0 costs
 			// 500 and step 1 costs 500 + 1002 = 1502, for a total of 2002.
-			num += num4 + (num7 + 1u + num5) * num7;
+			totalCost += defaultCost + (step + 1u + upCost) * step;
 		}
-		return num;
+		return totalCost;
 	}
 
 	private void SetMaterialImage()
