@@ -226,7 +226,6 @@ public class WeaponMarge : MyPageSceneBase
 		}, delegate(ulong _longTappedSerialId)
 		{
 		});
-		yield break;
 	}
 
 	private IEnumerator CoWeaponMaterialChoice()
@@ -271,7 +270,6 @@ public class WeaponMarge : MyPageSceneBase
 		{
 			this.SetWeaponMargeMode(WeaponMargeMode.BaseChoiceWait);
 		}
-		yield break;
 	}
 
 	private IEnumerator CoWeaponMargeWait()
@@ -332,7 +330,6 @@ public class WeaponMarge : MyPageSceneBase
 			yield return null;
 		}
 		yield return null;
-		yield break;
 	}
 
 	private bool CheckWeaponLevel()
@@ -432,7 +429,7 @@ public class WeaponMarge : MyPageSceneBase
 				this.m_bRequestWait = true;
 				// The last delegate leaves the scene instead of returning to the wait state, so a
 				// transport failure never resumes the fusion loop.
-				GameRequest.Weapon.Composite(this.m_baseInstanceData.SerialId, this.m_materialIDList, new RequestDelegate(this.ApiCallbackWeaponMarge), null, delegate(RequestParameter _parameter)
+				GameRequest.Weapon.Composite(this.m_baseInstanceData.SerialId, this.m_materialIDList, this.ApiCallbackWeaponMarge, null, delegate(RequestParameter _parameter)
 				{
 					this.Exit();
 				});
@@ -463,7 +460,6 @@ public class WeaponMarge : MyPageSceneBase
 			yield return null;
 		}
 		yield return null;
-		yield break;
 	}
 
 	private void ApiCallbackWeaponMarge(RequestParameter _parameter)
@@ -529,7 +525,6 @@ public class WeaponMarge : MyPageSceneBase
 		uint atk = this.m_baseInstanceData.Atk;
 		uint def = this.m_baseInstanceData.Def;
 		uint tec = this.m_baseInstanceData.Tec;
-		uint cost = 0u;
 		uint plusLv = 0u;
 		for (int i = 0; i < this.m_materialIDList.Count; i++)
 		{
@@ -555,8 +550,8 @@ public class WeaponMarge : MyPageSceneBase
 			"\n",
 			tecLine
 		});
-		cost = this.CalcWeaponMargeCost(plusLv);
-		this.m_buttonLevelUp.Price = UtilsMath.Clamp(cost, 0u, uint.MaxValue);
+		uint cost = this.CalcWeaponMargeCost(plusLv);
+		this.m_buttonLevelUp.Price = cost;
 		this.m_buttonLevelUp.Button.interactable = true;
 		this.SetCursor();
 	}
@@ -720,7 +715,6 @@ public class WeaponMarge : MyPageSceneBase
 		// The main loop starts in material-choice-wait even though no base is set yet. Tapping a
 		// material slot with no base falls back to BaseChoiceWait.
 		this.SetWeaponMargeMode(WeaponMargeMode.MaterialChoiceWait);
-		yield break;
 	}
 
 	protected override void Update()
