@@ -367,7 +367,7 @@ public class WeaponMarge : MyPageSceneBase
 		for (int i = 0; i < this.m_materialDataList.Count; i++)
 		{
 			// Rarity 2 or above counts as rare for the warning.
-			if ((int)this.m_materialDataList[i].Detail.rarity >= 2)
+			if ((int)this.m_materialDataList[i].Detail.rarity >= (int)QmaEnums.Rarity.SuperRare)
 			{
 				result = true;
 				break;
@@ -572,8 +572,8 @@ public class WeaponMarge : MyPageSceneBase
 		// level, so fusing high-level materials lowers the number of paid steps.
 		highestLevel = ((this.m_baseInstanceData.level >= highestLevel) ? this.m_baseInstanceData.level : highestLevel);
 		uint resultLevel = this.m_baseInstanceData.level + plusLv;
-		uint defaultCost = 500u;
-		uint upCost = 1000u;
+		uint defaultCost = (uint)QmaEnums.WeaponCompositeSettings.MixCostDefaultValue;
+		uint upCost = (uint)QmaEnums.WeaponCompositeSettings.MixCostUpValue;
 		// Unsigned subtraction: this assumes the base level plus the gain is at least the highest
 		// level among the base and the materials. The gain is never below one per material, so
 		// that holds here, but if the sum fell below the maximum the result would wrap to a huge
