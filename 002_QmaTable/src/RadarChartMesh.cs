@@ -61,19 +61,19 @@ public class RadarChartMesh : Graphic
         {
             // Spoke angle starts at the top and runs clockwise: with 8 values, i=2 gives pi/2,
             // pointing right.
-            float num = (float)i * 2f * 3.14159274f / (float)this.m_vol.Length;
-            float num2 = 4f;
+            float angle = (float)i * 2f * 3.14159274f / (float)this.m_vol.Length;
+            float bandWidth = 4f;
             // Each spoke gets two vertices 4 units apart centred on the value, e.g. 100 gives
             // radii 102 and 98, making a band of width 4.
-            float num3 = this.m_vol[i] + num2 / 2f;
-            position.x = Mathf.Sin(num) * num3;
-            position.y = Mathf.Cos(num) * num3;
+            float radius = this.m_vol[i] + bandWidth / 2f;
+            position.x = Mathf.Sin(angle) * radius;
+            position.y = Mathf.Cos(angle) * radius;
             vertex.position = position;
             vertex.color = this.m_col;
             vh.AddVert(vertex);
-            num3 -= num2;
-            position.x = Mathf.Sin(num) * num3;
-            position.y = Mathf.Cos(num) * num3;
+            radius -= bandWidth;
+            position.x = Mathf.Sin(angle) * radius;
+            position.y = Mathf.Cos(angle) * radius;
             vertex.position = position;
             vertex.color = this.m_col;
             vh.AddVert(vertex);
