@@ -61,7 +61,7 @@ public class RadarChartMesh : Graphic
         {
             // Spoke angle starts at the top and runs clockwise: with 8 values, i=2 gives pi/2,
             // pointing right.
-            float angle = i * 2f * 3.14159274f / this.m_vol.Length;
+            float angle = i * 2f * Mathf.PI / this.m_vol.Length;
             float bandWidth = 4f;
             // Each spoke gets two vertices 4 units apart centred on the value, e.g. 100 gives
             // radii 102 and 98, making a band of width 4.
