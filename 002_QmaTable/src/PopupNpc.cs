@@ -9,21 +9,21 @@ using TMPro;
 public class PopupNpc : MonoBehaviour
 {
       // Char Data
-      private struct t_t
+      private struct t_chara
       {
             public QmaEnums.NpcArea area;
             public string path;
-            public t_t(QmaEnums.NpcArea _a, string _p){
-                  area = _a;
-                  path = _p;
+            public t_chara(QmaEnums.NpcArea _area, string _path){
+                  area = _area;
+                  path = _path;
             }
       }
 
       // Char Tbl
-      private static readonly t_t[] chara_tbl = new t_t[]{
-            new t_t( QmaEnums.NpcArea.Market,  "GameObject/npc_riel"),
-            new t_t( QmaEnums.NpcArea.Labo,    "GameObject/npc_satuki"),
-            new t_t( QmaEnums.NpcArea.Student, "GameObject/npc_garuda")
+      private static readonly t_chara[] chara_tbl = new t_chara[]{
+            new t_chara( QmaEnums.NpcArea.Market,  "GameObject/npc_riel"),
+            new t_chara( QmaEnums.NpcArea.Labo,    "GameObject/npc_satuki"),
+            new t_chara( QmaEnums.NpcArea.Student, "GameObject/npc_garuda")
       };
 
       private TextMeshProUGUI m_text;
@@ -70,7 +70,7 @@ public class PopupNpc : MonoBehaviour
             // Every table entry is toggled, so exactly the matching character is shown; entries
             // whose child path is absent are skipped.
             m_area = _area;
-            foreach(t_t t in chara_tbl )
+            foreach(t_chara t in chara_tbl )
             {
                   Transform transform = this.transform.Find(t.path);
                   if (transform == null)
