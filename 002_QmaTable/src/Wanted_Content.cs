@@ -49,7 +49,7 @@ public class Wanted_Content : MonoBehaviour
 	{
 		// Fixed once at entry, so the daily tab keeps showing First-period missions for this
 		// screen's lifetime even if the tutorial passes 9900 meanwhile.
-		m_bTutorialAtEntry = (int)ResponseCacheBase<TutorialCache>.Instance.Step < 9900;
+		m_bTutorialAtEntry = (int)ResponseCacheBase<TutorialCache>.Instance.Step < (int)QmaEnums.TutorialStep.End;
 		delete_content_items();
 		btn_GetRewardInBulk_.onClick.AddListener(get_reward_in_bulk);
 		ScrollRectAdsorb_.SetAdorbTargetByContentIdx(0);
@@ -161,7 +161,7 @@ public class Wanted_Content : MonoBehaviour
 
 		// Below tutorial step 9000 the server is not asked; the cached list is used even when a
 		// refresh was requested.
-		if ((int)ResponseCacheBase<TutorialCache>.Instance.Step < 9000)
+		if ((int)ResponseCacheBase<TutorialCache>.Instance.Step < (int)QmaEnums.TutorialStep.StartMission)
 		{
 			bComm = false;
 		}

@@ -34,7 +34,7 @@ namespace GameServer
 			var p = c.NeedPlayer();
 			var now = DateTime.Now;
 			var layouts = new Dictionary<string, object>();
-			foreach (var group in Catalog.Where(g => g.Layout != LayoutTutorial || p.TutorialStep < 1400).GroupBy(g => g.Layout))
+			foreach (var group in Catalog.Where(g => g.Layout != LayoutTutorial || p.TutorialStep < (int)QmaEnums.TutorialStep.InputName).GroupBy(g => g.Layout))
 				layouts[group.Key.ToString()] = new Dictionary<string, object>
 				{
 					["layout_kind"] = new Dictionary<string, object>
