@@ -164,12 +164,12 @@ public class QmaWeaponInstanceData
 		// The cost rises with the skill count: 0 skills give 3000, 3 give 20000, 5 give 60000.
 		// With six or more skills no branch matches, so the value from an earlier Parse, or 0, is
 		// kept.
-		if( m_skill.Count	== 0) m_fragmentsMargeCost = 3000;
-		else if( m_skill.Count	== 1) m_fragmentsMargeCost = 5000;
-		else if( m_skill.Count	== 2) m_fragmentsMargeCost = 10000;
-		else if( m_skill.Count	== 3) m_fragmentsMargeCost = 20000;
-		else if( m_skill.Count	== 4) m_fragmentsMargeCost = 40000;
-		else if( m_skill.Count	== 5) m_fragmentsMargeCost = 60000;
+		if( m_skill.Count	== 0) m_fragmentsMargeCost = (uint)QmaEnums.WeaponFragmentsCompositePriceSetting.WeaponFragmentsComposite1st;
+		else if( m_skill.Count	== 1) m_fragmentsMargeCost = (uint)QmaEnums.WeaponFragmentsCompositePriceSetting.WeaponFragmentsComposite2nd;
+		else if( m_skill.Count	== 2) m_fragmentsMargeCost = (uint)QmaEnums.WeaponFragmentsCompositePriceSetting.WeaponFragmentsComposite3rd;
+		else if( m_skill.Count	== 3) m_fragmentsMargeCost = (uint)QmaEnums.WeaponFragmentsCompositePriceSetting.WeaponFragmentsComposite4th;
+		else if( m_skill.Count	== 4) m_fragmentsMargeCost = (uint)QmaEnums.WeaponFragmentsCompositePriceSetting.WeaponFragmentsComposite5th;
+		else if( m_skill.Count	== 5) m_fragmentsMargeCost = (uint)QmaEnums.WeaponFragmentsCompositePriceSetting.WeaponFragmentsComposite5thPlus;
 	}
 
 	//
