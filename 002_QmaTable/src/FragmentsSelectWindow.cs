@@ -467,7 +467,7 @@ public class FragmentsSelectWindow : MonoBehaviour
         {
             var instanceData = ResponseCacheBase<FragmentsCache>.Instance.Find(_selectSerialIds[i]);
             // Rarity alerts from value 1 up, while the sell screen warns only from 2.
-            if ((int)instanceData.Detail.rarity >= 1 && !alert.Contains(AlertType.Rarity))
+            if ((int)instanceData.Detail.rarity >= (int)QmaEnums.Rarity.Rare && !alert.Contains(AlertType.Rarity))
             {
                 alert.Add(AlertType.Rarity);
             }

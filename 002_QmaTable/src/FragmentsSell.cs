@@ -144,7 +144,7 @@ public class FragmentsSell : MyPageSceneBase
         {
             QmaFragmentsData data = ResponseCacheBase<FragmentsCache>.Instance.Find(_select[i]);
             // Rarity 2 or higher counts as rare here.
-            if ((int)data.Detail.rarity < 2)
+            if ((int)data.Detail.rarity < (int)QmaEnums.Rarity.SuperRare)
             {
                 continue;
             }

@@ -374,7 +374,7 @@ public class WeaponSell2 : MyPageSceneBase
 		{
 			if(obj.data != null)
 			{
-				if((int)obj.data.Detail.rarity >= 2)
+				if((int)obj.data.Detail.rarity >= (int)QmaEnums.Rarity.SuperRare)
 				{    // レアリティ２以上？
 					allow = true;
 					break;

@@ -69,7 +69,7 @@ namespace GameServer
 			if (g.Daily) p.GachaLastDraw[g.Id] = now;
 			var pool = MasterRows.Rows(c, "ms_fragments").Select(r => (id: MasterRows.N(r, "fragments_id"), rarity: MasterRows.N(r, "rarity"))).ToList();
 			if (pool.Count == 0) throw new CommandError("500", "GCH-004", "the fragments table is empty");
-			var rare = pool.Where(x => x.rarity >= 2).DefaultIfEmpty(pool[0]).ToList();
+			var rare = pool.Where(x => x.rarity >= (long)QmaEnums.Rarity.SuperRare).DefaultIfEmpty(pool[0]).ToList();
 			var rewards = new List<object>();
 			var added = new List<object>();
 			for (int i = 0; i < g.Num; i++)
