@@ -492,7 +492,7 @@ public class FragmentsLimitBreak : MyPageSceneBase {
                 FragmentsLimitBreakItemInfo info = obj.GetComponent<FragmentsLimitBreakItemInfo>();
                 // The row item ids are consecutive from 200001. A missing cache entry shows as a
                 // count of 0.
-                uint itemId = (uint)(200001 + i);
+                uint itemId = (uint)((int)QmaEnums.FragmentsLimitBreakItemSetting.RedItemId + i);
                 QmaItemInstanceData data = ResponseCacheBase<ItemCache>.Instance.Find(itemId);
                 uint itemNum = 0;
                 if(data != null) {
@@ -507,7 +507,7 @@ public class FragmentsLimitBreak : MyPageSceneBase {
         }
         else {
             for (int i = 0; i < m_itemNumObjList.Count; i++) {
-                uint itemId = (uint)(200001 + i);
+                uint itemId = (uint)((int)QmaEnums.FragmentsLimitBreakItemSetting.RedItemId + i);
                 QmaItemInstanceData data = ResponseCacheBase<ItemCache>.Instance.Find(itemId);
                 uint itemNum = 0;
                 if (data != null) {

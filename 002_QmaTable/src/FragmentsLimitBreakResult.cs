@@ -118,7 +118,7 @@ public class FragmentsLimitBreakResult : MyPageSceneBase
         SetAfterStatus();
 
         //かけらか
-        if ( materialFragmentsIds[0] == 200001 || materialFragmentsIds[0] == 200002 || materialFragmentsIds[0] == 200003 )
+        if ( materialFragmentsIds[0] == (uint)QmaEnums.FragmentsLimitBreakItemSetting.RedItemId || materialFragmentsIds[0] == (uint)QmaEnums.FragmentsLimitBreakItemSetting.BlueItemId || materialFragmentsIds[0] == (uint)QmaEnums.FragmentsLimitBreakItemSetting.GreenItemId )
         {
             int itemCount = (int)sceneArgs["itemCount"];
             // itemCount is read only on this branch, so fragment materials need no such argument.

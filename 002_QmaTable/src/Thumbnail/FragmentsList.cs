@@ -431,13 +431,13 @@ namespace Thumbnail
 			uint itemId = 0;
 			switch (_emblem) {
 			case (Emblem.Red):
-				itemId = 200001;
+				itemId = (uint)QmaEnums.FragmentsLimitBreakItemSetting.RedItemId;
 				break;				
 			case Emblem.Blue:
-				itemId = 200002;
+				itemId = (uint)QmaEnums.FragmentsLimitBreakItemSetting.BlueItemId;
 				break;
 			case Emblem.Green:
-				itemId = 200003;
+				itemId = (uint)QmaEnums.FragmentsLimitBreakItemSetting.GreenItemId;
 				break;
 			}
 			return itemId;
@@ -506,9 +506,9 @@ namespace Thumbnail
 
 			bool bCreated = false;
 
-			var red = ResponseCacheBase<ItemCache>.Instance.Find(200001);
-			var blue = ResponseCacheBase<ItemCache>.Instance.Find(200002);
-			var green = ResponseCacheBase<ItemCache>.Instance.Find(200003);
+			var red = ResponseCacheBase<ItemCache>.Instance.Find((uint)QmaEnums.FragmentsLimitBreakItemSetting.RedItemId);
+			var blue = ResponseCacheBase<ItemCache>.Instance.Find((uint)QmaEnums.FragmentsLimitBreakItemSetting.BlueItemId);
+			var green = ResponseCacheBase<ItemCache>.Instance.Find((uint)QmaEnums.FragmentsLimitBreakItemSetting.GreenItemId);
 
 			yield return StartCoroutine(CoGeneratePossessionsList(generateDataList,
 				delegate (FragmentsThumbnail _thumb) 
