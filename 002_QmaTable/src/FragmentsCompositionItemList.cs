@@ -34,11 +34,11 @@ public class FragmentsCompositionItemList : MonoBehaviour
 		m_superSuperRareItemIdList.Clear();
 		m_ultimateRareItemIdList.Clear();
 
-		QmaItemInstanceData normal = ResponseCacheBase<ItemCache>.Instance.Find( 300001 );
-		QmaItemInstanceData rare = ResponseCacheBase<ItemCache>.Instance.Find( 300002 );
-		QmaItemInstanceData superRare = ResponseCacheBase<ItemCache>.Instance.Find( 300003 );
-		QmaItemInstanceData superSuperRare = ResponseCacheBase<ItemCache>.Instance.Find( 300004 );
-		QmaItemInstanceData ultimateRare = ResponseCacheBase<ItemCache>.Instance.Find( 300005 );
+		QmaItemInstanceData normal = ResponseCacheBase<ItemCache>.Instance.Find( (uint)QmaEnums.FragmentsLevelUpSetting.CompositeItemNormal );
+		QmaItemInstanceData rare = ResponseCacheBase<ItemCache>.Instance.Find( (uint)QmaEnums.FragmentsLevelUpSetting.CompositeItemRare );
+		QmaItemInstanceData superRare = ResponseCacheBase<ItemCache>.Instance.Find( (uint)QmaEnums.FragmentsLevelUpSetting.CompositeItemSuperRare );
+		QmaItemInstanceData superSuperRare = ResponseCacheBase<ItemCache>.Instance.Find( (uint)QmaEnums.FragmentsLevelUpSetting.CompositeItemSuperSuperRare );
+		QmaItemInstanceData ultimateRare = ResponseCacheBase<ItemCache>.Instance.Find( (uint)QmaEnums.FragmentsLevelUpSetting.CompositeItemUltimateRare );
 
 		// サムネイル未作成時に作成.
 		if ( m_thumbnailList.Count == 0 )
@@ -153,7 +153,7 @@ public class FragmentsCompositionItemList : MonoBehaviour
 				// is the selected count. A count of 3 stores three entries of the same id.
 				for ( int i = 0; i < _itemNum; i++ )
 				{
-					m_normalItemIdList.Add( 300001 );
+					m_normalItemIdList.Add( (uint)QmaEnums.FragmentsLevelUpSetting.CompositeItemNormal );
 				}
 				break;
 
@@ -161,7 +161,7 @@ public class FragmentsCompositionItemList : MonoBehaviour
 				m_rareItemIdList.Clear();
 				for ( int i = 0; i < _itemNum; i++ )
 				{
-					m_rareItemIdList.Add( 300002 );
+					m_rareItemIdList.Add( (uint)QmaEnums.FragmentsLevelUpSetting.CompositeItemRare );
 				}
 				break;
 
@@ -169,7 +169,7 @@ public class FragmentsCompositionItemList : MonoBehaviour
 				m_superRareItemIdList.Clear();
 				for ( int i = 0; i < _itemNum; i++ )
 				{
-					m_superRareItemIdList.Add( 300003 );
+					m_superRareItemIdList.Add( (uint)QmaEnums.FragmentsLevelUpSetting.CompositeItemSuperRare );
 				}
 				break;
 
@@ -177,7 +177,7 @@ public class FragmentsCompositionItemList : MonoBehaviour
 				m_superSuperRareItemIdList.Clear();
 				for ( int i = 0; i < _itemNum; i++ )
 				{
-					m_superSuperRareItemIdList.Add( 300004 );
+					m_superSuperRareItemIdList.Add( (uint)QmaEnums.FragmentsLevelUpSetting.CompositeItemSuperSuperRare );
 				}
 				break;
 
@@ -185,7 +185,7 @@ public class FragmentsCompositionItemList : MonoBehaviour
 				m_ultimateRareItemIdList.Clear();
 				for ( int i = 0; i < _itemNum; i++ )
 				{
-					m_ultimateRareItemIdList.Add( 300005 );
+					m_ultimateRareItemIdList.Add( (uint)QmaEnums.FragmentsLevelUpSetting.CompositeItemUltimateRare );
 				}
 				break;
 

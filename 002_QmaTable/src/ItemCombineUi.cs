@@ -167,11 +167,11 @@ public class ItemCombineUI : MonoBehaviour
         // shown with the item thumbnail.
         if
         (
-            _materialId == 300001 ||
-            _materialId == 300002 ||
-            _materialId == 300003 ||
-            _materialId == 300004 ||
-            _materialId == 300005
+            _materialId == (ulong)QmaEnums.FragmentsLevelUpSetting.CompositeItemNormal ||
+            _materialId == (ulong)QmaEnums.FragmentsLevelUpSetting.CompositeItemRare ||
+            _materialId == (ulong)QmaEnums.FragmentsLevelUpSetting.CompositeItemSuperRare ||
+            _materialId == (ulong)QmaEnums.FragmentsLevelUpSetting.CompositeItemSuperSuperRare ||
+            _materialId == (ulong)QmaEnums.FragmentsLevelUpSetting.CompositeItemUltimateRare
         )
         {
             m_materialFragmentsThumbnail.gameObject.SetActive(false);
