@@ -31,7 +31,7 @@ public class SetCamPos : MonoBehaviour {
 	{
 		// Out-of-range enum values from serialized data fall back to UI, so the poslist index
 		// stays valid.
-		if((int)type != 0 && type != Type.UI3D)	type= Type.UI;
+		if(type != Type.UI && type != Type.UI3D)	type= Type.UI;
 		gameObject.transform.localPosition = poslist [(int)type];
 	}
 
