@@ -319,7 +319,7 @@ class QmaWsMatchingRoom : MonoBehaviour {
 		if ( argmentkw.ContainsKey( "room_status" ) ) {
 			int status = int.Parse( argmentkw["room_status"].ToString( ) );
 			// Room status 2 marks matching as confirmed, the same as a "start" command.
-			if ( status == 2 ) {
+			if ( status == (int)QmaEnums.MultiRoomStatus.MatchingEnd ) {
 				m_bMatchingConfirm = true;
 			}
 		}

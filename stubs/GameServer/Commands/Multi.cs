@@ -8,7 +8,7 @@ namespace GameServer
 	public sealed class MultiRoom
 	{
 		public string Topic;
-		public long FragmentsId, Status = 1, HostId;
+		public long FragmentsId, Status = (long)QmaEnums.MultiRoomStatus.Created, HostId;
 		public readonly List<(PlayerState Player, long CharaId)> Members = new List<(PlayerState, long)>();
 		public Dictionary<string, object> Dungeon, Deck;
 		public string Key;
@@ -76,13 +76,13 @@ namespace GameServer
 			Hook(c);
 			Remove(c, p);
 			long frag = c.Long("fragments_id");
-			var r = c.State.MultiRooms.FirstOrDefault(x => x.Status == 1 && x.FragmentsId == frag && x.Members.Count < MaxMember);
+			var r = c.State.MultiRooms.FirstOrDefault(x => x.Status == (long)QmaEnums.MultiRoomStatus.Created && x.FragmentsId == frag && x.Members.Count < MaxMember);
 			if (r == null)
 				c.State.MultiRooms.Add(r = new MultiRoom { Topic = "multi.room." + ServerState.NewKey(), FragmentsId = frag, HostId = p.PlayerId });
 			r.Members.Add((p, c.Long("chara_id")));
 			long sub = c.Session.Subscribe(r.Topic);
 			var kw = Players(r);
-			if (r.Members.Count == MaxMember) { r.Status = 2; kw["room_status"] = 2L; }
+			if (r.Members.Count == MaxMember) { r.Status = (long)QmaEnums.MultiRoomStatus.MatchingEnd; kw["room_status"] = (long)QmaEnums.MultiRoomStatus.MatchingEnd; }
 			c.Server.Wamp.AfterResult(() => Send(c, r, kw));
 			return new Dictionary<string, object> { ["topic"] = r.Topic, ["subscribed"] = new Dictionary<string, object> { [r.Topic] = sub }, ["host_id"] = r.HostId.ToString() };
 		}
@@ -107,11 +107,11 @@ namespace GameServer
 		static object EntryCheck(Call c)
 		{
 			var r = Host(c);
-			if (r.Status == 1 && c.Int("sec") >= c.State.ComFillSeconds)
+			if (r.Status == (long)QmaEnums.MultiRoomStatus.Created && c.Int("sec") >= c.State.ComFillSeconds)
 			{
-				r.Status = 2;
+				r.Status = (long)QmaEnums.MultiRoomStatus.MatchingEnd;
 				var kw = Players(r);
-				kw["room_status"] = 2L;
+				kw["room_status"] = (long)QmaEnums.MultiRoomStatus.MatchingEnd;
 				Send(c, r, kw);
 			}
 			return new Dictionary<string, object> { ["room_status"] = r.Status };
