@@ -16,8 +16,8 @@ namespace GameServer
 
 		public static readonly Goods[] Catalog =
 		{
-			new Goods { Id = 1, Layout = 1, Category = 5, ItemId = 10000, Num = 1, Cost = 100, Limit = 5 },
-			new Goods { Id = 2, Layout = 1, Category = 4, ItemId = 1, Num = 10, Cost = 500, Limit = 1 },
+			new Goods { Id = 1, Layout = 1, Category = (long)QmaEnums.ItemCategory.Item, ItemId = 10000, Num = 1, Cost = 100, Limit = 5 },
+			new Goods { Id = 2, Layout = 1, Category = (long)QmaEnums.ItemCategory.Stone, ItemId = 1, Num = 10, Cost = 500, Limit = 1 },
 		};
 
 		static long Remain(PlayerState p, Goods g) =>
@@ -60,8 +60,8 @@ namespace GameServer
 			string month = DateTime.Now.ToString("yyyyMM");
 			p.ShopBought[g.Id] = (month, g.Limit - Remain(p, g) + num);
 			var r = List(p);
-			if (g.Category == 5) { ItemCommands.Add(p, g.ItemId, g.Num * num); r["item"] = new Dictionary<string, object> { ["refresh"] = p.Items.Cast<object>().ToList() }; }
-			else if (g.Category == 4) { p.StoneFree += g.Num * num; r["user_data"] = p.UserData(); }
+			if (g.Category == (long)QmaEnums.ItemCategory.Item) { ItemCommands.Add(p, g.ItemId, g.Num * num); r["item"] = new Dictionary<string, object> { ["refresh"] = p.Items.Cast<object>().ToList() }; }
+			else if (g.Category == (long)QmaEnums.ItemCategory.Stone) { p.StoneFree += g.Num * num; r["user_data"] = p.UserData(); }
 			return r;
 		}
 	}
