@@ -49,7 +49,7 @@ public class BattleBonusEnemy : BattleEventBase
 
         // The fixed reward is given only when the battle result is Clear; any other result gives
         // 0.
-        var rewardNum = (int)BattleBase.battleResult == (int)BattleBase.BattleResult.Clear ? s_FixedNum : 0;
+        var rewardNum = BattleBase.battleResult == BattleBase.BattleResult.Clear ? s_FixedNum : 0;
         SetOutput( QmaEnums.EventResult.RewardBattle, EventBattleType.Level1, (uint)rewardNum );
         this.Exit();
 

@@ -415,7 +415,7 @@ public class FragmentsLimitBreakResult : MyPageSceneBase
             QmaTableTypes.SkillDetail skillDetail = Master.SkillAccessor.Find( tgSkillId );
 
             // 条件がturn効果でない
-            if ((int)skillDetail.condition_type == (int)QmaEnums.SkillConditionType.None)
+            if (skillDetail.condition_type == QmaEnums.SkillConditionType.None)
             {
                 switch (skillDetail.effect_type1)
                 {

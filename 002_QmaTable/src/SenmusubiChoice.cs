@@ -127,7 +127,7 @@ public class SenmusubiChoice : MonoBehaviour {
     public float GetAngle(Vector2 p1, Vector2 p2)
     {
         var distance = p2 - p1;
-        var radian = Mathf.Atan2((float)distance.y, (float)distance.x);
+        var radian = Mathf.Atan2(distance.y, distance.x);
         var angle = radian * Mathf.Rad2Deg;
         return angle;
     }

@@ -525,7 +525,7 @@ public class TextEffect : UIBehaviour, IMeshModifier
         if( unit <= 0f ) {
             return 0;
         }
-        return (int)Mathf.FloorToInt( this.elapsedTime / unit );
+        return Mathf.FloorToInt( this.elapsedTime / unit );
     }
 
     /// <summary>
