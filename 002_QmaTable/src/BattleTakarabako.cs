@@ -555,7 +555,7 @@ public class BattleTakarabako : BattleEventBase
 						// Four traps, one per party slot; the callbacks apply the damage only on
 						// the fourth hit and cntResult must reach 4 before continuing, so
 						// objTaraiPlayer and objArrowPlayer each need at least four entries.
-						for (int i = 0; i < 4; i++)
+						for (int i = 0; i < Const.Party.MemberMax; i++)
 						{
 							StartCoroutine(this.QuizFailedTarai(i));
 						}
@@ -566,7 +566,7 @@ public class BattleTakarabako : BattleEventBase
 						yield return Utils.WaitAnimEnd(animTakarabako, "takarabakoVanish");
 						// Waits until every trap animation has finished, so EndDamage runs after
 						// the damage applied from the hit callbacks.
-						yield return new WaitWhile(() => { return cntResult != 4; });
+						yield return new WaitWhile(() => { return cntResult != Const.Party.MemberMax; });
 						
 						scene.playerStatus.EndDamage();
 						AddBattleLogLabelFormat("EVENT_TAKARABAKO_MESSAGE_TARAI", damage);
@@ -580,13 +580,13 @@ public class BattleTakarabako : BattleEventBase
 						damage = scene.playerStatus.CalcPercentDamageFromMaxHp(eventParameter.GetDamage("failed").GetValue(1));
 						
 						scene.playerStatus.BeginDamage();
-						for (int i = 0; i < 4; i++)
+						for (int i = 0; i < Const.Party.MemberMax; i++)
 						{
 							StartCoroutine(this.QuizFailedArrow(i));
 						}
 						yield return new WaitForSeconds(0.5f);
 						SoundPlayer.PlaySe("SD_SPEAR1");
-						yield return new WaitWhile(() => { return cntResult != 4; });
+						yield return new WaitWhile(() => { return cntResult != Const.Party.MemberMax; });
 						
 						scene.playerStatus.EndDamage();
 						AddBattleLogLabelFormat("EVENT_TAKARABAKO_MESSAGE_ARROW", damage);
@@ -911,7 +911,7 @@ public class BattleTakarabako : BattleEventBase
 		{
 			yield return new WaitForSeconds(delay);
 		}
-		for (int i = 0; i < 4; i ++)
+		for (int i = 0; i < Const.Party.MemberMax; i ++)
 		{
 			stage.GetBattlePlayerFromOriginIndex(i).AnimDamage();
 		}
@@ -932,7 +932,7 @@ public class BattleTakarabako : BattleEventBase
 			// The effect is emitted only when the event carries at least three parameters.
 			if (param.Length >= 3)
 			{
-				for (int i = 0; i < 4; i++)
+				for (int i = 0; i < Const.Party.MemberMax; i++)
 				{
 					stage.GetBattlePlayerFromOriginIndex(i).EmmitEffect(param);
 				}
@@ -961,7 +961,7 @@ public class BattleTakarabako : BattleEventBase
 			cntHit ++;
 			
 			// Damage is applied once, after all four trap hits, not on each hit.
-			if (cntHit == 4)
+			if (cntHit == Const.Party.MemberMax)
 			{
                 scene.playerStatus.AddDamageSafe(damage);
 
@@ -983,7 +983,7 @@ public class BattleTakarabako : BattleEventBase
 			}
 			stage.GetBattlePlayerFromOriginIndex(playerIndex).AnimDamage();
 			cntHit ++;
-			if (cntHit == 4)
+			if (cntHit == Const.Party.MemberMax)
 			{
                 scene.playerStatus.AddDamageSafe(damage);
                 
