@@ -57,15 +57,8 @@ namespace Game.Tests.Multi
 			lock (server.State) return new Dictionary<string, object>(server.Wamp.Room(topic).Variables);
 		}
 
-		/// <summary>Three players matched in the lobby (two of them clients on the websocket that follow each sync), the fourth place filled with a computer member, the lobby hands
-		/// over to stage play; the first room's battle loads in sync (the monster's and the party's HP in the room's variables), Bob answers right and his hit shows, then this player
-		/// answers right and the monster falls: the room's variables, computed on the server from each turn's commands, hold the damage and both right answers, the battle ends in a win
-		/// and the next room begins. Through the next rooms to the boss room, whose unison quiz is a Choutatou quiz of the fragment's unison difficulty: Bob's and Carl's picks reach it
-		/// over the websocket, this player picks the rest up to the norma, the quiz is judged right and fells the boss, this player is the MVP; after the clear the computer member's
-		/// line shows over it (the server's answer to the quiz log waits for it, as the clear effect's animation would), the result is sent and the dungeon ended, the server records
-		/// no quest clear, and my page is set to open the Dictionary at the fragment's rarity.</summary>
-		[Fact]
-		public void FourPlayers_MatchThenBattle_ThroughTheRooms_TheUnisonQuizFellsTheBoss_AndTheResultIsSent()
+		/// <summary>This player and two websocket peers matched in the lobby for fragment 10101, the fourth place a computer member; the lobby hands over to stage play.</summary>
+		(Peer bob, Peer carl) MatchedGame()
 		{
 			QmaTable.AvatarPartsTable.Load();
 			Deck();
@@ -81,10 +74,25 @@ namespace Game.Tests.Multi
 			Server.State.ComFillSeconds = int.MaxValue;
 			lobby.OnConnect();
 			Until(() => Room("hostId") as string == Player.PlayerId.ToString(), 30, false);
-			using var bob = Member(Server, "Bob", 1);
-			using var carl = Member(Server, "Carl", 2);
+			var peers = (Member(Server, "Bob", 1), Member(Server, "Carl", 2));
 			Server.State.ComFillSeconds = 0;
 			Until(() => global::MyPage.nextScene == global::MyPage.NextScene.StagePlay, 60, false);
+			return peers;
+		}
+
+		/// <summary>Three players matched in the lobby (two of them clients on the websocket that follow each sync), the fourth place filled with a computer member, the lobby hands
+		/// over to stage play; the first room's battle loads in sync (the monster's and the party's HP in the room's variables), Bob answers right and his hit shows, then this player
+		/// answers right and the monster falls: the room's variables, computed on the server from each turn's commands, hold the damage and both right answers, the battle ends in a win
+		/// and the next room begins. Through the next rooms to the boss room, whose unison quiz is a Choutatou quiz of the fragment's unison difficulty: Bob's and Carl's picks reach it
+		/// over the websocket, this player picks the rest up to the norma, the quiz is judged right and fells the boss, this player is the MVP; after the clear the computer member's
+		/// line shows over it (the server's answer to the quiz log waits for it, as the clear effect's animation would), the result is sent and the dungeon ended, the server records
+		/// no quest clear, and my page is set to open the Dictionary at the fragment's rarity.</summary>
+		[Fact]
+		public void FourPlayers_MatchThenBattle_ThroughTheRooms_TheUnisonQuizFellsTheBoss_AndTheResultIsSent()
+		{
+			var (bob, carl) = MatchedGame();
+			using var bobPeer = bob;
+			using var carlPeer = carl;
 			var topic = (string)bob.Result("topic")["topic"];
 
 			Logs.Clear();
@@ -159,24 +167,9 @@ namespace Game.Tests.Multi
 		[Fact]
 		public void FirstRoomWon_ItsEndIsSyncedWithTheParty_BeforeTheNextRoom()
 		{
-			QmaTable.AvatarPartsTable.Load();
-			Deck();
-			ResponseCacheBase<AlbumCache>.Instance.Parse(new Dictionary<string, object> { ["refresh"] = new List<object> { new Dictionary<string, object> { ["album_id"] = 10101L, ["fragments_id"] = 10101L,
-				["get_flag"] = 1L, ["level"] = 0L, ["multi_count"] = 0L, ["max_count"] = 10L, ["bonus_type1"] = 0L, ["bonus_total1"] = 0L, ["bonus_all1"] = 0L, ["bonus_type2"] = 0L, ["bonus_total2"] = 0L, ["bonus_all2"] = 0L, ["get_date"] = "2026-01-01 00:00:00" } } });
-			StopOnException = false;
-			var param = new MatchingLobby.Parameter();
-			param.SetFragmentsChallengeMatching(10101);
-			Run(SceneFlowBase.co_scene("MatchingLobby", SceneFlowBase.CoSceneOption.LoadEnd, null, null, param));
-			MatchingLobby lobby = null;
-			Until(() => (lobby = Find<MatchingLobby>()) != null, 30, false);
-			Frames(60);
-			Server.State.ComFillSeconds = int.MaxValue;
-			lobby.OnConnect();
-			Until(() => Room("hostId") as string == Player.PlayerId.ToString(), 30, false);
-			using var bob = Member(Server, "Bob", 1);
-			using var carl = Member(Server, "Carl", 2);
-			Server.State.ComFillSeconds = 0;
-			Until(() => global::MyPage.nextScene == global::MyPage.NextScene.StagePlay, 60, false);
+			var (bob, carl) = MatchedGame();
+			using var bobPeer = bob;
+			using var carlPeer = carl;
 			var ends = new List<string>();
 			Server.Log += l => { if (l.StartsWith("ws <- ") && l.Contains("\"id\":\"" + Player.PlayerId + "\",\"name\":\"game_play.room_end\"")) lock (ends) ends.Add(l); };
 

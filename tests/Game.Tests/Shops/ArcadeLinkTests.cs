@@ -7,15 +7,9 @@ namespace Game.Tests.Shops
 {
 	public class ArcadeLinkTests : ShopsTest
 	{
-		[Fact]
-		public void CodeIssued_RedeemedAtTheArcade_ThenChecked_LinksAndGrantsTheRewardOnce_ThenUnlinks()
+		/// <summary>Taps the gauge and answers Yes until the screen shows an issued code (a tap can land while the gauge is still filling).</summary>
+		void IssueCode(ArcadeLink link, TMPro.TextMeshProUGUI main)
 		{
-			var link = Open<ArcadeLink>("ArcadeLinkage");
-			Request("ac.GetACData");
-			EngineLoop.Run(3);
-			var item = Get<TMPro.TextMeshProUGUI>(link, "m_textItemName");
-			Assert.Contains("Not linked", item.text);
-			var main = Get<TMPro.TextMeshProUGUI>(link, "m_textMain");
 			for (int tries = 0; tries < 5 && main.text != "Enter this code at the arcade."; tries++)
 			{
 				long before = Player.AcCode;
@@ -26,6 +20,18 @@ namespace Game.Tests.Shops
 				Until(() => !Get<bool>(link, "m_flagGauge"));
 				EngineLoop.Run(3);
 			}
+		}
+
+		[Fact]
+		public void CodeIssued_RedeemedAtTheArcade_ThenChecked_LinksAndGrantsTheRewardOnce_ThenUnlinks()
+		{
+			var link = Open<ArcadeLink>("ArcadeLinkage");
+			Request("ac.GetACData");
+			EngineLoop.Run(3);
+			var item = Get<TMPro.TextMeshProUGUI>(link, "m_textItemName");
+			Assert.Contains("Not linked", item.text);
+			var main = Get<TMPro.TextMeshProUGUI>(link, "m_textMain");
+			IssueCode(link, main);
 			Assert.Equal("Enter this code at the arcade.", main.text);
 			string shown = item.text.Split('\n')[0];
 			Assert.Equal(Player.AcCode.ToString("000000000000").Insert(8, " ").Insert(4, " "), shown);
@@ -52,16 +58,7 @@ namespace Game.Tests.Shops
 			EngineLoop.Run(3);
 			var main = Get<TMPro.TextMeshProUGUI>(link, "m_textMain");
 			var item = Get<TMPro.TextMeshProUGUI>(link, "m_textItemName");
-			for (int tries = 0; tries < 5 && main.text != "Enter this code at the arcade."; tries++)
-			{
-				long before = Player.AcCode;
-				Click(Get<Button>(link, "m_ButtonGauge"));
-				Press("Issue a linkage code?", "Yes");
-				Until(() => Get<bool>(link, "m_flagGauge"));
-				System.Threading.SpinWait.SpinUntil(() => Player.AcCode != before, 5000);
-				Until(() => !Get<bool>(link, "m_flagGauge"));
-				EngineLoop.Run(3);
-			}
+			IssueCode(link, main);
 			Assert.Equal("Enter this code at the arcade.", main.text);
 			Server.State.ClockOffset = GameServer.AcCommands.CodeSeconds - 3;
 			Send(f => GameRequest.User.GetUserData(f, null, null));
