@@ -97,15 +97,15 @@ public class AchievementNode : MonoBehaviour
 		// モードごとの描画設定
 		switch(m_mode)
 		{
-			// The button shows only in Done; Challange and Reward hide it.
+			// The button shows only in Reward; Challange and Done hide it.
 			case Mode.Challange:
 				m_recieveButton.gameObject.SetActive(false);
 				break;
 			case Mode.Done:
-				m_recieveButton.gameObject.SetActive(true);	// 報酬受け取りではActiveに戻す
+				m_recieveButton.gameObject.SetActive(false);
 				break;
 			case Mode.Reward:
-				m_recieveButton.gameObject.SetActive(false);
+				m_recieveButton.gameObject.SetActive(true);	// 報酬受け取りではActiveに戻す
 				break;
 		}
 	}
