@@ -319,13 +319,8 @@ public class AchievementPage : MonoBehaviour
                                         HeaderStatus.SyncUserParameter(null);
                                     }
                                 }
-								// The wait for the reward dialog happens only when characters
-								// follow it; otherwise the dialog is left open while the list
-								// becomes usable again.
-								if (newcharalist.Count >= 1)
-								{
-									yield return new WaitWhile(() => !bOk1);
-								}
+								// The list becomes usable again only after the reward dialog is closed.
+								yield return new WaitWhile(() => !bOk1);
 
                                 // 報酬ダイアログが終わってからキャラ表示
                                 if (newcharalist.Count >= 1)

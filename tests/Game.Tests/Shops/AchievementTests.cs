@@ -50,6 +50,18 @@ namespace Game.Tests.Shops
 		}
 
 		[Fact]
+		public void RewardWithoutCharacters_KeepsTheClaimOpenUntilItsDialogIsClosed()
+		{
+			var page = OpenPage(1, 0);
+			Click(Get<Button>(Node(page, "Own a fragment"), "btn_GetButton_"));
+			Until(() => Object.FindObjectOfType<RewardDialogPrefab>() != null);
+			EngineLoop.Run(10);
+			Assert.Equal(AchievementPage.AchievementMode.GetReward, Get<AchievementPage.AchievementMode>(page, "currentMode"));
+			Click(Get<Button>(Object.FindObjectOfType<RewardDialogPrefab>(), "close"));
+			Until(() => Get<AchievementPage.AchievementMode>(page, "currentMode") == AchievementPage.AchievementMode.ListViewWait);
+		}
+
+		[Fact]
 		public void PlatformButton_SignsInToPlayGames_ShowsItsList_AndReachedAchievementsAreReported()
 		{
 			Social.Active = new UnityEngine.SocialPlatforms.Local();
