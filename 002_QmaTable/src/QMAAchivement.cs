@@ -292,13 +292,13 @@ public class QMAAchivement: ResponseCacheBase<QMAAchivement>
                 }
                 if (data.platform_check_type == QmaEnums.PlatformAchievementType.Add)
                 {
-                    // For incremental achievements the full NowCount is sent as the increment,
-                    // e.g. 3 of 10 increments by 3.
+                    // For incremental achievements the steps are raised to at least NowCount,
+                    // e.g. 3 of 10 sets 3 steps however often it is reported.
                     int addNum = UtilsMath.RoundParam((float)(info.TotalCount * (nowSuccess / 100)));
                     int add = info.NowCount - addNum;
                     if (add > 0)
                     {
-                        GooglePlayGames.PlayGamesPlatform.Instance.IncrementAchievement(platform_id, add, (_success) => { });
+                        GooglePlayGames.PlayGamesPlatform.Instance.SetStepsAtLeast(platform_id, info.NowCount, (_success) => { });
                     }
 				}else{
 					Social.ReportProgress (platform_id, newPercent, (_success) => {});

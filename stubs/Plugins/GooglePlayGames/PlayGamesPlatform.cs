@@ -29,6 +29,13 @@ namespace GooglePlayGames
 			if (callback != null) pending.Add(callback);
 		}
 
+		public void SetStepsAtLeast(string achievementID, int steps, Action<bool> callback)
+		{
+			AchievementSteps.TryGetValue(achievementID, out int n);
+			AchievementSteps[achievementID] = Math.Max(n, steps);
+			if (callback != null) pending.Add(callback);
+		}
+
 		public void AnswerPending(bool success)
 		{
 			var list = pending.ToArray();
