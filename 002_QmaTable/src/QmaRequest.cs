@@ -251,9 +251,8 @@ public class QmaRequest : RequestManager<QmaRequest> {
 		// ends in CloseScene; true means the dialog is already shown and the generic failure path
 		// should not run.
 		Hashtable response = _parameter.Response;
-		// When the content type does not match, this branch always returns true, even when no
-		// update dialog is built, so such a response never falls through to the result-code checks
-		// below.
+		// When the content type does not match, this branch returns only once the update dialog is
+		// built; any other such response falls through to the result-code checks below.
 		if(_parameter.MismatchContentType){
 			if(response.ContainsKey("resultCode")){
 				string resultCode = response["resultCode"] + string.Empty;
@@ -284,8 +283,7 @@ public class QmaRequest : RequestManager<QmaRequest> {
 					}
 				}
 			}
-			ret = true;
-			return ret;
+			if(ret){ return ret; }
 		}
 		if(response.ContainsKey("resultCode")){
 			string resultCode = response["resultCode"] + string.Empty;
