@@ -118,8 +118,8 @@ public class BattleTarai : BattleEventBase
 	private enum TaraiTexType
 	{
 		Iron = 0,
-		Silver,
 		Gold,
+		Silver,
 		Red,
 		Max
 	}
