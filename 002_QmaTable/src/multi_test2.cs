@@ -543,7 +543,8 @@ public class multi_test2 : SceneFlowBase
 	}
 
 	/// <summary>
-	/// Local mode never creates m_WsGameControl, yet ExecQuiz reads from it.
+	/// Local mode creates no m_WsGameControl: ExecQuiz takes the quiz from the dropdown, and the quiz
+	/// scene runs offline.
 	/// </summary>
 	private IEnumerator CoScenarioLocal()
 	{
@@ -614,7 +615,7 @@ public class multi_test2 : SceneFlowBase
 		SoundPlayer.PlayBgm(SoundPlayer.BgmId.BGM_boss03);
 
 		// 数値取得
-		int index = m_WsGameControl.variableManager.GetValue<int>(QmaWsVarName.DebugPage.QuizType);
+		int index = m_WsGameControl != null ? m_WsGameControl.variableManager.GetValue<int>(QmaWsVarName.DebugPage.QuizType) : m_DropdownQuiz.value;
 
 		// On this early exit no scene is loaded, and the caller goes straight on to its teardown.
 		if (index < 0 || index >= s_MenuList.Count)
@@ -626,7 +627,7 @@ public class multi_test2 : SceneFlowBase
 
 		// 人数分パラメータを割り当てる
 		{
-			this.m_WsGameControl.party = GamePlayUtil.MakeMultiMemberDebug(this.m_WsGameControl);
+			if (m_WsGameControl != null) this.m_WsGameControl.party = GamePlayUtil.MakeMultiMemberDebug(this.m_WsGameControl);
 			QuizHistory.Initialize();
 		}
 
