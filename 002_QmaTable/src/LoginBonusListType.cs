@@ -263,8 +263,8 @@ public class LoginBonusListType : MyPageSceneBase
 			}
 		}
 
-		//通算のプレハブを表示
-		m_tuusanDispObject.SetActive( true );
+		//通算があればプレハブを表示
+		m_tuusanDispObject.SetActive( m_bTotalBonusGet );
 	}
 
 	/// <summary>

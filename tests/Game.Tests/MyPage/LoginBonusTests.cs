@@ -45,6 +45,13 @@ namespace Game.Tests.MyPage
 		}
 
 		[Fact]
+		public void NoTotalTypeCampaign_HidesTheTotalPanel()
+		{
+			var lb = Visit();
+			Assert.False(Get<GameObject>(lb, "m_tuusanDispObject").activeSelf);
+		}
+
+		[Fact]
 		public void TotalTypeCampaign_ShowsItsTotalReward_AndClosesAfterItsThreePages()
 		{
 			var rows = Get<List<QmaTableTypes.LoginBonusDetail>>(Master.LoginBonusAccessor, "detailList");
