@@ -330,6 +330,7 @@ public class LoginBonusListType : MyPageSceneBase
 					//次へ表示を行っていいか
 					if ( m_bNextSceneStart == true )
 					{
+						m_bNextSceneStart = false;
 						state = ListTypeSceneState.NexctSceneSet;
 					}
 
