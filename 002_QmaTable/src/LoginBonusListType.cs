@@ -383,6 +383,7 @@ public class LoginBonusListType : MyPageSceneBase
 		{
 			Destroy( tr.gameObject );
 		}
+		m_bonusItemList.Clear();
 
 		//ログイン開始日からの日付
 		m_nowUserStep = m_loginBonusData.Step;
