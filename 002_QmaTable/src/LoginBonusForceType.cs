@@ -104,8 +104,7 @@ public class LoginBonusForceType : SceneFlowBase
         m_itemNumTextMeshPro.text = "×" + m_itemCountList[0].ToString();
 
 
-        // The name is looked up in the item master by CategoryID whatever the item's category is.
-        itemName = Master.ItemAccessor.Find(m_itemInfoList[0].CategoryID).name;
+        itemName = RewardUtils.GetRewardName((QmaEnums.ItemCategory)(int)m_itemInfoList[0].CategoryType, m_itemInfoList[0].CategoryID);
         string resoltText = itemName + "を";
         m_fukidashiText.text = resoltText + m_itemCountList[0].ToString() + "個手に入れた！";
     }
