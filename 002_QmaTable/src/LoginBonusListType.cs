@@ -389,7 +389,7 @@ public class LoginBonusListType : MyPageSceneBase
 		m_nowUserStep = m_loginBonusData.Step;
 		List<QmaTableTypes.LoginBonusRewardDetail> detailList = new List<QmaTableTypes.LoginBonusRewardDetail>();
 		//ログインボーナスの報酬を入手するリスト、4ライフなど
-		detailList = Master.LoginBonusRewardAccessor.FindLoginBonusToRewardId(m_loginBonusData.LoginBonusID);
+		detailList = Master.LoginBonusRewardAccessor.FindLoginBonusToRewardId(Master.LoginBonusAccessor.Find(m_loginBonusData.LoginBonusID).reward_id);
 
 		// Item i stands for day i+1. With today at step 3, items 0 and 1 are marked as got and
 		// item 2 becomes today's reward.
@@ -449,7 +449,7 @@ public class LoginBonusListType : MyPageSceneBase
 			LoginBonusListPrefub bonusListPrefub = m_tuusanItemObject.GetComponent<LoginBonusListPrefub>();
 			//ログインボーナスの報酬を取得
 			QmaTableTypes.LoginBonusRewardDetail rete = new QmaTableTypes.LoginBonusRewardDetail();
-			rete = Master.LoginBonusRewardAccessor.Find( m_loginBonusData.LoginBonusID, 1, 1 );
+			rete = Master.LoginBonusRewardAccessor.Find( Master.LoginBonusAccessor.Find( m_loginBonusData.LoginBonusID ).reward_id, 1, 1 );
 			//表示する画像
 
 			string path = "SceneData/Icon/medium/item_time.png";
@@ -496,7 +496,7 @@ public class LoginBonusListType : MyPageSceneBase
 	{
 		//ログイン何日目情報
 		uint nextNum = m_nowUserStep + 1;
-		List<QmaTableTypes.LoginBonusRewardDetail> detailList = Master.LoginBonusRewardAccessor.FindLoginBonusToRewardId( m_loginBonusData.LoginBonusID );
+		List<QmaTableTypes.LoginBonusRewardDetail> detailList = Master.LoginBonusRewardAccessor.FindLoginBonusToRewardId( Master.LoginBonusAccessor.Find( m_loginBonusData.LoginBonusID ).reward_id );
 		//もしカウント数がログインボーナスより多かった場合達成文を表示
 		if ( nextNum > detailList.Count )
 		{
@@ -507,7 +507,7 @@ public class LoginBonusListType : MyPageSceneBase
 		{
 			//ログインボーナスの報酬を取得
 			QmaTableTypes.LoginBonusRewardDetail rete = new QmaTableTypes.LoginBonusRewardDetail();
-			rete = Master.LoginBonusRewardAccessor.Find( m_loginBonusData.LoginBonusID, nextNum, 1 );
+			rete = Master.LoginBonusRewardAccessor.Find( Master.LoginBonusAccessor.Find( m_loginBonusData.LoginBonusID ).reward_id, nextNum, 1 );
 			//リストに格納されているボーナス報酬から次に取得する予定のアイテムのIDを取得
 			uint id = rete.category_id;
 			//報酬IDからマスタより取得する
@@ -554,7 +554,7 @@ public class LoginBonusListType : MyPageSceneBase
 	private void TouchRightButton()
 	{
 		int index = m_itemScrollRect.GetCurrentIndex();
-		List<QmaTableTypes.LoginBonusRewardDetail> detailList = Master.LoginBonusRewardAccessor.FindLoginBonusToRewardId( m_loginBonusData.LoginBonusID );
+		List<QmaTableTypes.LoginBonusRewardDetail> detailList = Master.LoginBonusRewardAccessor.FindLoginBonusToRewardId( Master.LoginBonusAccessor.Find( m_loginBonusData.LoginBonusID ).reward_id );
 		//音を再生
 		SoundPlayer.PlaySe( "SD_QUIZ_GENRE_SELECT" );
 
