@@ -844,7 +844,7 @@ public class BattleTakarabako : BattleEventBase
 	private IEnumerator Upgrade()
 	{
 		// 上位レアリティMake
-		GameObject objUpgrade = Instantiate(objTakarabakos[(int)idxUpgradeTakarabako]);
+		GameObject objUpgrade = Instantiate(objTakarabakos[(int)idxUpgradeTakarabako-1]);
 		objUpgrade.transform.SetParent(this.transform.Find("stage_attach"));
 		objUpgrade.transform.position = objTakarabako.transform.position;
 		Animator animUpgrade = objUpgrade.GetComponent<Animator>();
