@@ -465,7 +465,7 @@ public class BattleTakarabako : BattleEventBase
 			yield return NaviCutin();
 			
 			// １つ上のレアリティ発現
-			GameObject objUpgrade = Instantiate(objTakarabakos[(int)idxUpgradeTakarabako]);
+			GameObject objUpgrade = Instantiate(objTakarabakos[(int)idxUpgradeTakarabako-1]);
 			Transform stageAttach = this.transform.Find("stage_attach");
 			objUpgrade.transform.SetParent(stageAttach);
 			Transform childTakarabako = objTakarabako.transform.Find("Takarabako");
