@@ -189,10 +189,8 @@ public class BattleTakarabako : BattleEventBase
 				break;
 		}
 		
-		// Any non-normal pattern, failures and mimic included, can be overridden into the upgrade
-		// success pattern when "alter1" passes, so this check runs before the mimic change below
-		// and a converted mimic no longer reaches it.
-		if (pattern != Pattern.PatternA_Normal && eventParameter.CalcProbSingle("alter1"))
+		// Only the plain success can become the upgrade success pattern when "alter1" passes.
+		if (pattern == Pattern.PatternA_Normal && eventParameter.CalcProbSingle("alter1"))
 		{
 			{
 				// 成功（報酬付宝箱）で普通、銀のみの代替（1つ上のレアリティ表示）
@@ -212,8 +210,7 @@ public class BattleTakarabako : BattleEventBase
 			}
 		}
 		
-		// Only a mimic that survived the "alter1" override gets here; "alter2" turns it into a
-		// fake mimic that reveals a higher-rarity box and still pays out.
+		// "alter2" turns a mimic into a fake mimic that reveals a higher-rarity box and still pays out.
 		if (pattern == Pattern.PatternE_Mimic)
 		{
 			if (eventParameter.CalcProbSingle("alter2"))

@@ -33,7 +33,7 @@ namespace Game.Tests.GamePlay
 
 		/// <summary>What the scene files hold inside their roots: the stage's scroll speed; the reward boxes (the chest prefab) and their parent, on; the quiz's magic circle and judge parents, on;
 		/// in the event scenes, the objects that are instances of the event prefabs (the tarai template, each player's tarai and arrow, the spear or saw template), the flying word's text and speed, the chests by rarity,
-		/// the tarai colours, the ground's collider, the chest's stage anchor, the quota areas' prop and safety places and the answer count's texts.</summary>
+		/// the tarai colours, the ground's collider, the chest's stage anchor and the navigator cut-in's animator, the quota areas' prop and safety places and the answer count's texts.</summary>
 		protected override void Loaded(Scene s)
 		{
 			base.Loaded(s);
@@ -62,6 +62,7 @@ namespace Game.Tests.GamePlay
 				box.objTaraiPlayer = Instances(root, "Assets/Prefabs/TaraiPlayer.prefab");
 				box.objArrowPlayer = Instances(root, "Assets/Prefabs/ArrowPlayer.prefab");
 				new GameObject("stage_attach").transform.SetParent(root.transform, false);
+				Get<GameObject>(box, "objNaviCutin").AddComponent<Animator>();
 			}
 			if (root.GetComponent<BattleArrow>() is BattleArrow arrow)
 			{
@@ -162,6 +163,27 @@ namespace Game.Tests.GamePlay
 			Assert.Equal(new object[] { "4", "none", "1" }, Reported());
 			Assert.Contains(QmaEnums.RewardRarity.Normal, Find<GamePlayScene>().footer.GetRewardList());
 			Assert.Equal(Party.maxHp, Party.currentHp);
+		}
+
+		/// <summary>Monday's chest, a washtub trap drawn and the upgrade roll passing (seed 10): the upgrade is the plain success's only, so the chest stays locked, the quiz answered wrong drops the washtubs and nothing falls.</summary>
+		[Fact]
+		public void Takarabako_ATrapDrawn_TheUpgradeRollPassing_StaysLocked()
+		{
+			Enter<BattleTakarabako>(1011, 10);
+			Choose(0);
+			Answer(false);
+			Assert.Equal(new object[] { "1", "none", "0" }, Reported());
+			Assert.True(Party.currentHp < Party.maxHp);
+		}
+
+		/// <summary>Monday's chest, the plain success drawn and the upgrade roll passing (seed 17): the navigator's cut-in turns the chest into an iron one, it opens unlocked and its ball brings an iron box to the footer.</summary>
+		[Fact]
+		public void Takarabako_ThePlainSuccess_TheUpgradeRollPassing_OpensAnIronBox()
+		{
+			Enter<BattleTakarabako>(1011, 17);
+			Choose(0);
+			Assert.Equal(new object[] { "4", "none", "1" }, Reported());
+			Assert.Contains(QmaEnums.RewardRarity.Iron, Find<GamePlayScene>().footer.GetRewardList());
 		}
 
 		/// <summary>Tuesday's spear trap, two quizzes to answer (seed 1): both OX quizzes answered right, the four-choice one that follows runs out with the event's time; the party has passed every spear, takes no damage, and the event's reward falls.</summary>
