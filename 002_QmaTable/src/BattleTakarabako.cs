@@ -668,19 +668,17 @@ public class BattleTakarabako : BattleEventBase
 							objTakarabako.SetActive(false);
 							
 							yield return CoExecBattleNormalEnemy();
+
+							// The reward count is zero unless the battle was won.
+							uint rewardNum = (BattleBase.battleResult == BattleBase.BattleResult.Clear) ? s_FixedNum : 0;
+							SetOutput(QmaEnums.EventResult.RewardBattle, EventBattleType.Rand, rewardNum);
 						}
 						break;
 					}
 				}
 	
-				// The alarm pattern always reports a battle result, even when the party opened the
-				// box, and the reward count is zero unless the battle was won.
-				if (this.pattern == Pattern.PatternD_Alarm)
-				{
-					uint rewardNum = (BattleBase.battleResult == BattleBase.BattleResult.Clear) ? s_FixedNum : 0;
-					SetOutput(QmaEnums.EventResult.RewardBattle, EventBattleType.Rand, rewardNum);
-				}
-				else
+				// The alarm pattern has reported its result above, whether the box opened or the battle ran.
+				if (this.pattern != Pattern.PatternD_Alarm)
 				{
 					SetOutput(QmaEnums.EventResult.None, EventBattleType.NoBattle);
 				}

@@ -165,6 +165,17 @@ namespace Game.Tests.GamePlay
 			Assert.Equal(Party.maxHp, Party.currentHp);
 		}
 
+		/// <summary>Monday's chest, the alarm drawn behind its lock (seed 23): the lock's quiz answered right opens the chest without a battle, and the room reports the event's reward alone.</summary>
+		[Fact]
+		public void Takarabako_TheAlarm_ItsLockQuizAnsweredRight_OpensAndRewards()
+		{
+			Enter<BattleTakarabako>(1011, 23);
+			Choose(0);
+			Answer(true);
+			Assert.Equal(new object[] { "4", "none", "1" }, Reported());
+			Assert.Contains(QmaEnums.RewardRarity.Normal, Find<GamePlayScene>().footer.GetRewardList());
+		}
+
 		/// <summary>Monday's chest, a washtub trap drawn and the upgrade roll passing (seed 10): the upgrade is the plain success's only, so the chest stays locked, the quiz answered wrong drops the washtubs and nothing falls.</summary>
 		[Fact]
 		public void Takarabako_ATrapDrawn_TheUpgradeRollPassing_StaysLocked()
