@@ -479,6 +479,7 @@ public class BattleTakarabako : BattleEventBase
 			// 古い箱とすげ替え
 			objTakarabako = objUpgrade;
 			animTakarabako = animUpgrade;
+			idxTakarabako = idxUpgradeTakarabako;
 
 			// 宝箱を開けた処理（宝箱オープン演出出力
 			yield return OpenTakarabako();
