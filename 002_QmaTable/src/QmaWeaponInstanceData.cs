@@ -219,10 +219,9 @@ public class QmaWeaponInstanceData
 	public uint SubMnd { get { return m_SubMnd; } }
 
   	/// <summary>
-  	/// This returns the number of skills the weapon currently has, not the max_skill value from the
-  	/// payload.
+  	/// The max_skill value from the payload, not the number of skills the weapon currently has.
   	/// </summary>
-  	public uint MaxSkill { get { return (uint)m_skill.Count; } }
+  	public uint MaxSkill { get { return m_maxSkill; } }
 	/// <summary>
 	/// The cast to int allows a negative difference, which the clamp then raises to 0. For example,
 	/// max_skill 4 with 1 skill gives 3 empty slots, and max_skill 2 with 3 skills gives 0.

@@ -268,9 +268,7 @@ namespace Thumbnail
                     }
                 }
 
-                // Runs to MaxSkill, not Skill.Count, so Skill must have at least MaxSkill entries
-                // or the index throws.
-                for (int i = 0; i < _data.MaxSkill; i++)
+                for (int i = 0; i < _data.Skill.Count; i++)
                 {
                     m_fragmentsSlot.AddSkill(_data.Skill[i]);
                 }

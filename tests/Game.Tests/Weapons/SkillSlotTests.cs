@@ -112,6 +112,28 @@ namespace Game.Tests.Weapons
 		}
 
 		[Fact]
+		public void SkillSlot_AWeaponWithNoSkillYet_IsOfferedWithItsEmptySlotsAndTakesItsFirstSkill()
+		{
+			Player.Magica = 3000;
+			var w = Weapon(1002, maxSkill: 2);
+			var f = Fragment(Server.State.NewId(), 10101);
+			var screen = OpenSlots();
+			PickWeapon(screen, w);
+			Assert.Equal(new[] { "空スロット", "空スロット" }, Slots(screen).Select(p => Get<TextMeshProUGUI>(p, "m_textSkillName").text));
+			PickFragment(screen, f);
+			TapSlot(screen, 0);
+			Assert.Equal(3000u, SetButton(screen).Price);
+			Click(SetButton(screen).Button);
+			Frames(3);
+			Press("合成します", "Yes");
+			var result = Find<WeaponFragmentsMargeResult>();
+			Assert.Equal(new uint[] { 1001 }, WeaponCache.Instance.Find(Serial(w)).Skill);
+			Until(() => Get<Text>(result, "m_textMessage").text != "");
+			Assert.StartsWith("Oak Staff　ATK：120　DEF：0　TEC：0\nQuick Wit　\n", Get<Text>(result, "m_textMessage").text);
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
 		public void SkillSlot_EnhancedLimitBrokenOrRareFragment_WarnsAndYesWaitsForTheCheckBox_NoSendsNothing()
 		{
 			Player.Magica = 30000;
