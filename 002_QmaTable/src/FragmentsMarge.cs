@@ -311,6 +311,7 @@ public class FragmentsMarge : MyPageSceneBase
 		
 				case MargeState.APICall:
 					m_bRequestWait = true;
+					GameRequest.Fragments.Composite(m_baseFragmentsSerialID, m_materialFragmentsSerialID, new List<uint>(), ApiCallbackFragmentsMarge, null, null);
 					state = MargeState.APIWait;
 					break;
 				
